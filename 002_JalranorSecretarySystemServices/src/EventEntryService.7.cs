@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using Jalranor.Common.Controls.ItemsForDisplayControl;
+using Jalranor.Common.Models;
+using Jalranor.Common.Models.Configuration;
+using Jalranor.Common.Models.Services;
+using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services.Contracts;
+
+namespace Jalranor.SecretarySystem.Services
+{
+    public partial class EventEntryService : ServiceBase, IEventEntryService
+    {
+        /// <summary>
+        /// One query runs per id in compEvtIds, and the results are appended in that order with no
+        /// de-duplication. An empty list returns an empty list.
+        /// </summary>
+        public async Task<List<int>> GetEventsCompletedThatShouldntBeById(int rodeoId, List<int> compEvtIds)
+        {
+            var eventList = new List<int>();
+
+            foreach (var ceId in compEvtIds)
+            {
+                // The join is on OriginalCompetitionEventId, so AllRidesComplete is checked on the
+                // event the entry came from, not on ceId. Each id in the result is that original
+                // event's id, repeated once per moved entry.
+                eventList.AddRange(await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                    ee => ee.OriginalCompetitionEventId,
+                    ce => ce.CompetitionEventId,
+                    (ee, ce) => new {ee, ce}).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true)
+                    .Select(ee => ee.ee.OriginalCompetitionEventId ?? 0).ToListAsync());
+            }
+            return eventList;
+        }
+
+        /// <summary>
+        /// This matches GetEventsCompletedThatShouldntBeById, except that original events with
+        /// EventTypeId 8, 9 or 10 are left out.
+        /// </summary>
+        public async Task<List<int>> GetQualifiedEventsCompletedThatShouldntBeById(int rodeoId, List<int> compEvtIds)
+        {
+            var eventList = new List<int>();
+
+            foreach (var ceId in compEvtIds)
+            {
+                eventList.AddRange(await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                    ee => ee.OriginalCompetitionEventId,
+                    ce => ce.CompetitionEventId,
+                    (ee, ce) => new { ee, ce }).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true && (x.ce.EventTypeId != 8 && x.ce.EventTypeId != 9 && x.ce.EventTypeId != 10))
+                    .Select(ee => ee.ee.OriginalCompetitionEventId ?? 0).ToListAsync());
+            }
+            return eventList;
+        }
+
+        public async Task<Data.Local.Entity.EventEntry> GetPreviousCompetitionEvent(int memberId, CompetitionEvent competitionEvent, List<int> excludedCompEvtIds)
+        {
+            // When nothing matches, FirstOrDefault overwrites this with null, so callers get null
+            // and not this empty entry.
+            var previousEvent = new Data.Local.Entity.EventEntry();
+
+            try
+            {
+                // The filter keeps only entries of the same member in the same rodeo, event and
+                // GoNumber, skipping excludedCompEvtIds. If there are several, the first from an
+                // unordered query is taken.
+                previousEvent = (await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                    ee => ee.CompetitionEventId,
+                    ce => ce.CompetitionEventId,
+                    (ee, ce) => new { ee, ce }).Where(x => x.ee.MemberId == memberId && x.ce.GoNumber == competitionEvent.GoNumber && x.ee.RodeoId == competitionEvent.RodeoId && x.ce.EventId == competitionEvent.EventId && !excludedCompEvtIds.Contains((int)x.ee.CompetitionEventId))
+                    .Select(ce => ce.ee).ToListAsync()).FirstOrDefault();
+
+            }
+            catch (System.Exception ex)
+            {
+
+                Common.Logging.LoggerService.Instance.Log(Common.Logging.Models.LogLevel.Critical, $"Error Getting previous Competition event: {ex.Message}", ex);
+                // The rethrow keeps the original stack trace after logging.
+                throw;
+            }
+
+            return previousEvent;
+
+        }
+    }
+}

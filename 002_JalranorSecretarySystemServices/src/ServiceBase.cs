@@ -1,0 +1,89 @@
+using Caliburn.Micro;
+using Jalranor.Common.Logging;
+using Jalranor.Common.Util;
+using Jalranor.SecretarySystem.Data.Local.Contracts;
+using System;
+using System.ComponentModel;
+
+namespace Jalranor.SecretarySystem.Services
+{
+    /// <summary>
+    /// Base class for Services
+    /// </summary>
+    public abstract class ServiceBase : IDisposable
+    {
+        #region UnitOfWork        
+
+        /// <summary>
+        /// Get the runtime UnitOfWork object from IoC container if not exist otherwise return back
+        /// </summary>
+        public ISecretarySystemUnitOfWork UnitOfWork
+        {
+            get
+            {
+                // Without an assigned unit, every get resolves a fresh one from the container and
+                // does not store it, so Dispose never releases those instances.
+                if (_unitOfWork == null)
+                {
+                    return IoC.Get<ISecretarySystemUnitOfWork>();
+                }
+                return _unitOfWork;
+            }
+            set
+            {
+                _unitOfWork = value;
+            }
+        }
+                
+        ISecretarySystemUnitOfWork _unitOfWork;
+        #endregion        
+
+        /// <summary>
+        /// Get descripton of enum value
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public string GetEnumValueDefault(Enum value)
+        {
+            // Falls back to the enum name when no DefaultValue attribute is present. A
+            // DefaultValue of null yields null.
+            DefaultValueAttribute[] attributes = (DefaultValueAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DefaultValueAttribute),false);
+            return attributes.Length == 0 ? value.ToString() : attributes[0].Value?.ToString();
+        }
+
+        /// <summary>
+        /// Get description of enum attribute
+        /// </summary>
+        /// <param name="enumObj"></param>
+        /// <returns></returns>
+        public string GetEnumDescription(Enum enumObj)
+        {
+            // Takes the first custom attribute of any type. If that attribute is not a
+            // DescriptionAttribute, the cast gives null and reading Description throws.
+            object[] attrib = enumObj.GetType().GetField(enumObj.ToString()).GetCustomAttributes(false);
+            if (attrib.Length == 0)
+            {
+                return enumObj.ToString();
+            }
+            return (attrib[0] as DescriptionAttribute).Description;
+        }
+
+        protected void HandleException(Exception ex)
+        {
+            // Only the innermost exception is logged, so messages from the outer wrappers are
+            // dropped.
+            LoggerService.Instance.Error(ex.GetInnermostException(), null);
+        }
+
+        #region IDisposable
+        /// <summary>
+        /// Dispose of the unitOfWork object
+        /// </summary>
+        public void Dispose()
+        {
+            // Disposes only a unit set through the property, never one resolved on demand.
+            _unitOfWork?.Dispose();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,35 @@
+namespace Jalranor.Common.Enum
+{
+    /// <summary>
+    /// Result codes for a ride. The numbers are stored, so keep them.
+    /// </summary>
+    public enum RideCodeIds
+    {
+        Unknown = 0,
+        Competed = 1,
+        Injured = 2,
+        Disqualified = 3,
+        NotReadyWhenCalled = 4,
+        Turnout = 5,
+        /// <summary>
+        /// Number 6 is held by this member, so new codes must not reuse it.
+        /// </summary>
+        UNUSED = 6,
+        MissedOut = 7,
+        TouchedWithFreeHand = 8,
+        BuckedOff = 9,
+        LostStirrup = 10,
+        LostOrChangedHandOnRein = 11,
+        BellRequired = 12,
+        DoubleGrabbed = 13,
+        HangingUp = 14,
+        Reride = 15,
+        /// <summary>
+        /// Keep Z at 16 whatever it names, because its number is stored.
+        /// </summary>
+        Z = 16,
+        LodgedSpursInRope = 17,
+        FingerTuck = 18,
+        Other = 19
+    }
+}

@@ -1,0 +1,33 @@
+namespace Jalranor.Common.Enum
+{
+    /// <summary>
+    /// Team Type Ids
+    /// </summary>
+    public enum TeamTypeIds
+    {
+        /// <summary>
+        /// Unknown Type
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// Event
+        /// </summary>
+        Event = 1,
+
+        /// <summary>
+        /// Mixed Event
+        /// </summary>
+        MixedEvent = 2,
+
+        /// <summary>
+        /// Champions Challenge
+        /// </summary>
+        ChampionsChallenge = 3,
+
+        /// <summary>
+        /// Circuit
+        /// </summary>
+        Circuit = 4
+    }
+}

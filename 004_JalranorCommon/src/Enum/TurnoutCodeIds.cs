@@ -1,0 +1,34 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+
+namespace Jalranor.Common.Enum
+{
+    public enum TurnoutCodeIds
+    {
+        /// <summary>
+        /// The descriptions are the short codes shown to users.
+        /// </summary>
+        Unknown = 0,
+        [Description("DO")]
+        [Display(Name = "DO")]
+        DrawOut = 1,
+        [Description("DR")]
+        [Display(Name="DR")]
+        DoctorRelease = 2,
+        [Description("NNTO")]
+        [Display(Name="NNTO")]
+        NonNotifiedAtRodeo = 3,
+        [Description("NTO")]
+        [Display(Name="NTO")]
+        NotifiedAtProcom = 4,
+        [Description("VI")]
+        [Display(Name="VI")]
+        VisibleInjury = 5,
+        /// <summary>
+        /// GBRelease shows as "VR", not GB; look it up by member, not by label.
+        /// </summary>
+        [Description("VR")]
+        [Display(Name="VR")]
+        GBRelease = 6
+    }
+}
