@@ -54,11 +54,11 @@ namespace Jalranor.Common
                     return "Unknown Download Error";
                 }
 
-                var eventPart = this.EventId == EventIds.UNKNOWN ? string.Empty : this.EventId.GetEventCode() + ": ";
+                var eventPart = this.EventId == EventIds.Unknown ? string.Empty : this.EventId.GetEventCode() + ": ";
 
                 // The competition part is omitted when CompetitionNumber is null or not positive,
                 // and the section is added only when it is positive, e.g. "Go 3 Section 2".
-                var competitionPart = this.CompetitionType == CompetitionType.NoCompetition || !(this.CompetitionNumber > 0)
+                var competitionPart = this.CompetitionType == CompetitionType.Unknown || !(this.CompetitionNumber > 0)
                                           ? string.Empty
                                           : $"{this.CompetitionType.GetDescription()} {this.CompetitionNumber}{(!(this.Section > 0) ? string.Empty : " Section " + this.Section)}";
 

@@ -398,7 +398,7 @@ namespace Jalranor.Common.Logging
         /// A rodeoId of 0 is treated as "no rodeo" and stored as null. The same mapping is used by
         /// every Log overload below.
         /// </summary>
-        public virtual void Log(LogLevel level, string message, int? rodeoId)
+        public virtual void Log(LogLevel level, string message, int? rodeoId = null)
         {
             Log(new ApplicationLogItem
             {
@@ -452,7 +452,7 @@ namespace Jalranor.Common.Logging
         /// <param name="message">The message being logged.</param>
         /// <param name="obj">An object to aid in logging the exception.</param>
         /// <param name="rodeoId"></param>
-        public virtual void Log(LogLevel level, Exception exception, string message, object obj, int? rodeoId = null)
+        public virtual void Log(LogLevel level, Exception exception, string message, object obj = null, int? rodeoId = null)
         {
             // TaskType is not set here, so items from this path keep the model default.
             var item = new ApplicationLogItem()

@@ -177,7 +177,7 @@ namespace Jalranor.Common.Logging
 
                 // Determine log level based on severity
                 var logLevel = elapsedMs >= VerySlowQueryThresholdMs
-                    ? Models.LogLevel.Warning
+                    ? Models.LogLevel.Warn
                     : Models.LogLevel.Info;
 
                 // Format result information

@@ -1,4 +1,3 @@
-using Jalranor.Common.Interfaces;
 using System.Collections.Generic;
 using Jalranor.Common.Enum;
 

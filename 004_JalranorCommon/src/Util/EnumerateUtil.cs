@@ -6,6 +6,8 @@ using System.Reflection;
 
 namespace Jalranor.Common.Util
 {
+    using Enum = System.Enum;
+
     public static class EnumerateUtil
     {
         /// <summary>

@@ -9,8 +9,8 @@ namespace Jalranor.Common.Util
 {
     public static class SecurityUtil
     {
-        private static string Key = "BASE64_ENCRYPTION_KEY_PLACEHOLDER";
-        private static string IV = "BASE64_ENCRYPTION_IV_PLACEHOLDER";
+        private static string Key = "tVDDmZdfuRsTvRJ8VvMcaAipzSA1lvKlJHMFfJBFNXg=";
+        private static string IV = "S1HV6d2mMsnGmQNvuXM7Pw==";
 
         /// <summary>
         /// Encrypt a string

@@ -1,0 +1,27 @@
+using Jalranor.Common.Util;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// The login request key: the client encrypts "username\npassword" and the server splits it back.
+    /// </summary>
+    public class SecurityUtilTests
+    {
+        [Fact]
+        public void EncryptUsername_RoundTripsThroughDecryptUsername()
+        {
+            var requestKey = SecurityUtil.EncryptUsername("secretary", "p@ss\nword");
+
+            Assert.NotEqual("secretary\np@ss\nword", requestKey);
+            Assert.Equal(new[] { "secretary", "p@ss\nword" }, SecurityUtil.DecryptUsername(requestKey, true));
+        }
+
+        [Fact]
+        public void DecryptUsername_WithoutSeparator_GivesNull()
+        {
+            Assert.Null(SecurityUtil.DecryptUsername(SecurityUtil.EncryptString("nopassword"), true));
+            Assert.Null(SecurityUtil.DecryptUsername("secretary\n", false));
+        }
+    }
+}
