@@ -348,6 +348,10 @@ namespace Jalranor.SecretarySystem.Data
         public DbSet<ReplacementHistory> ReplacementHistories { get; set; }
         public DbSet<AddedItemsByUser> AddedItemsByUsers { get; set; }
         public DbSet<ReplacementContestant> ReplacementContestants { get; set; }
+        public DbSet<Address> Addresses { get; set; }
+        public DbSet<RuleSet> RuleSets { get; set; }
+        public DbSet<RuleSetGoPositionDefault> RuleSetGoPositionDefaults { get; set; }
+        public DbSet<RuleSetEventBracketConfiguration> RuleSetEventBracketConfigurations { get; set; }
 
         #endregion Lookup entities
 

@@ -71,5 +71,6 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		ShowPrintDialog,					// True/False if the print dialog should be used for automatic printing
 		[DefaultValue( "false" )]
 		UseNfrPointsEntryLayout,                      //use nfr point layout or old layout.
+		ContestantOnlineFile,				// The offline file of the last online login: the encrypted accounts for offline login.
 	}
 }

@@ -26,5 +26,10 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
         /// </summary>
         [StringLength(100)]
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets AddressId.
+        /// </summary>
+        public int? AddressId { get; set; }
   }
 }

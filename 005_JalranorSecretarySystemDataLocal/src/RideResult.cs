@@ -129,6 +129,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
       public bool? JerkDownPenalty { get; set; }
       public bool? FieldPenalty { get; set; }
       public decimal? TotalTime { get; set; }
+      /// <summary>
+      /// The entry's place, ranking value and tie count in its standing group, written when the
+      /// rodeo event standings are calculated.
+      /// </summary>
+      public int? StandingPlace { get; set; }
+      public decimal? StandingPointScore { get; set; }
+      public int? StandingTies { get; set; }
 
       /// <summary>
       /// Checks that each judge's total is ride plus stock, e.g. 21.5 + 22 must equal 43.5.

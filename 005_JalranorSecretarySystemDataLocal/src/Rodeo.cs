@@ -44,6 +44,12 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		[ForeignKey("MainPhoneId")]
 		[Display(Name = "Main Phone")]
 		public Phone MainPhone { get; set; }
+		public int? AddressId { get; set; }
+		[ForeignKey("AddressId")]
+		public Address Address { get; set; }
+		public int? RuleSetId { get; set; }
+		[ForeignKey("RuleSetId")]
+		public RuleSet RuleSet { get; set; }
 		public DateTime? ArchivedDate { get; set; }
 		public DateTime? UploadedDate { get; set; }
 		public bool RodeoComplete { get; set; }
@@ -74,6 +80,10 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 			this.ExistsLocally = item.ExistsLocally;
 			this.MainPhone = item.MainPhone;
 			this.MainPhoneId = item.MainPhoneId;
+			this.Address = item.Address;
+			this.AddressId = item.AddressId;
+			this.RuleSet = item.RuleSet;
+			this.RuleSetId = item.RuleSetId;
 			this.Name = item.Name;
 			this.Number = item.Number;
 			this.Organization = item.Organization;

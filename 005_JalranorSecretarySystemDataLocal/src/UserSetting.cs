@@ -73,6 +73,11 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		ForceContractorForSR,
 		[DefaultValue( true )]
 		ForceContractorForRide,
-		ResetDBDate
+		ResetDBDate,
+
+		/// <summary>
+		/// ScoreboardUpdateData.
+		/// </summary>
+		ScoreboardUpdateData = 23
 	};
 }

@@ -36,7 +36,13 @@ namespace Jalranor.Common.Enum
         /// The added winnings type is Appearance Fee.
         /// </summary>
         [Description("Appearance Fee")]
-        AppearanceFee = 1
+        AppearanceFee = 1,
+
+        /// <summary>
+        /// Miscellaneous.
+        /// </summary>
+        [Description("Miscellaneous")]
+        Miscellaneous = 2
     }
 
     /// <summary>
@@ -73,7 +79,12 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The item stock type is NA
         /// </summary>
-        NA = 5
+        NA = 5,
+
+        /// <summary>
+        /// Cattle (market beef).
+        /// </summary>
+        Cattle = 6
     }
 
     /// <summary>
@@ -179,7 +190,37 @@ namespace Jalranor.Common.Enum
         /// The Team World and Rodeo Standings.
         /// </summary>
         [Description("Team World and Rodeo Standings")]
-        TeamWorldAndRodeoStandings = 8
+        TeamWorldAndRodeoStandings = 8,
+
+        /// <summary>
+        /// Top Percent.
+        /// </summary>
+        [Description("Top Percent")]
+        TopPercent = 9,
+
+        /// <summary>
+        /// Standard Top.
+        /// </summary>
+        [Description("Standard Top")]
+        StandardTop = 10,
+
+        /// <summary>
+        /// Money Place.
+        /// </summary>
+        [Description("Money Place")]
+        MoneyPlace = 11,
+
+        /// <summary>
+        /// Top Stats.
+        /// </summary>
+        [Description("Top Stats")]
+        TopStats = 12,
+
+        /// <summary>
+        /// Top Team Stats.
+        /// </summary>
+        [Description("Top Team Stats")]
+        TopTeamStats = 13
     }
 
     /// <summary>
@@ -230,7 +271,22 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The card honorary.
         /// </summary>
-        CardHonorary = 8
+        CardHonorary = 8,
+
+        /// <summary>
+        /// District Judge.
+        /// </summary>
+        DistrictJudge = 9,
+
+        /// <summary>
+        /// Farm Producer.
+        /// </summary>
+        FarmProducer = 10,
+
+        /// <summary>
+        /// Permanent Individual Judge.
+        /// </summary>
+        PermanentIndividualJudge = 11
     }
 
     /// <summary>
@@ -301,7 +357,137 @@ namespace Jalranor.Common.Enum
         /// The First Year.
         /// </summary>
         [Description("First Year")]
-        JALRANORFirstYear = 10
+        JALRANORFirstYear = 10,
+
+        /// <summary>
+        /// Active.
+        /// </summary>
+        [Description("Active")]
+        Active = 11,
+
+        /// <summary>
+        /// Complimentary.
+        /// </summary>
+        [Description("Complimentary")]
+        Complimentary = 12,
+
+        /// <summary>
+        /// Contestant.
+        /// </summary>
+        [Description("Contestant")]
+        Contestant = 13,
+
+        /// <summary>
+        /// Contestant or Member.
+        /// </summary>
+        [Description("Contestant or Member")]
+        ContestantOrMember = 14,
+
+        /// <summary>
+        /// Goat.
+        /// </summary>
+        [Description("Goat")]
+        Goat = 15,
+
+        /// <summary>
+        /// Headstall.
+        /// </summary>
+        [Description("Headstall")]
+        Headstall = 16,
+
+        /// <summary>
+        /// Headstall Permit.
+        /// </summary>
+        [Description("Headstall Permit")]
+        HeadstallPermit = 17,
+
+        /// <summary>
+        /// IPRA Lifetime Permit.
+        /// </summary>
+        [Description("IPRA Lifetime Permit")]
+        IpraLifetimePermit = 18,
+
+        /// <summary>
+        /// JALRANOR Belt Buckle Lifetime.
+        /// </summary>
+        [Description("JALRANOR Belt Buckle Lifetime")]
+        JalranorBeltBuckleLifetime = 19,
+
+        /// <summary>
+        /// JALRANOR Lifetime Permit.
+        /// </summary>
+        [Description("JALRANOR Lifetime Permit")]
+        JalranorLifetimePermit = 20,
+
+        /// <summary>
+        /// PROCA Member.
+        /// </summary>
+        [Description("PROCA Member")]
+        ProcaMember = 21,
+
+        /// <summary>
+        /// PROCA Member and RCA Cardholder.
+        /// </summary>
+        [Description("PROCA Member and RCA Cardholder")]
+        ProcaMemberAndRcaCardholder = 22,
+
+        /// <summary>
+        /// RSS.
+        /// </summary>
+        [Description("RSS")]
+        RSS = 23,
+
+        /// <summary>
+        /// Rodeo Secretary.
+        /// </summary>
+        [Description("Rodeo Secretary")]
+        Rodeo_Secretary = 24,
+
+        /// <summary>
+        /// Stick and Reins State.
+        /// </summary>
+        [Description("Stick and Reins State")]
+        StickAndReinsState = 25,
+
+        /// <summary>
+        /// Stick and Reins Will.
+        /// </summary>
+        [Description("Stick and Reins Will")]
+        StickAndReinsWill = 26,
+
+        /// <summary>
+        /// Unsanctioned.
+        /// </summary>
+        [Description("Unsanctioned")]
+        Unsanctioned = 27,
+
+        /// <summary>
+        /// WPCA.
+        /// </summary>
+        [Description("WPCA")]
+        WPCA = 28,
+
+        /// <summary>
+        /// WPCA Permit.
+        /// </summary>
+        [Description("WPCA Permit")]
+        WPCAPermit = 29,
+
+        /// <summary>
+        /// WMA Lifetime Membership.
+        /// </summary>
+        [Description("WMA Lifetime Membership")]
+        WmaLifetimeMembership = 30,
+
+        /// <summary>
+        /// Purchase.
+        /// </summary>
+        Purchase = 31,
+
+        /// <summary>
+        /// Team purchase.
+        /// </summary>
+        TeamPurchase = 32
     }
 
     /// <summary>
@@ -423,7 +609,30 @@ namespace Jalranor.Common.Enum
         /// The contestant signup type is only special sections.
         /// </summary>
         [Description("Special Section")]
-        SpecialSection = 3
+        SpecialSection = 3,
+
+        /// <summary>
+        /// The championship round.
+        /// </summary>
+        [Description("Championship")]
+        Championship = 4,
+
+        /// <summary>
+        /// The finals.
+        /// </summary>
+        [Description("Finals")]
+        Finals = 5,
+
+        /// <summary>
+        /// The shoot out.
+        /// </summary>
+        [Description("ShootOut")]
+        ShootOut = 6,
+
+        /// <summary>
+        /// Extended performance.
+        /// </summary>
+        ExtendedPerformance = 7
     }
 
     /// <summary>
@@ -554,7 +763,23 @@ namespace Jalranor.Common.Enum
         /// The TE Stock Contractor
         /// </summary>
         [Description("TE Stk Contractor")]
-        TEStockContractor = 22
+        TEStockContractor = 22,
+
+        /// <summary>
+        /// Stock Contractor.
+        /// </summary>
+        [Description("Stock Contractor")]
+        Stock = 23,
+
+        /// <summary>
+        /// BackupRider.
+        /// </summary>
+        BackupRider = 24,
+
+        /// <summary>
+        /// BackupJudge.
+        /// </summary>
+        BackupJudge = 25
     }
 
     /// <summary>
@@ -2083,7 +2308,82 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The database rule set payoff places override.
         /// </summary>
-        RulesetPayoffOverride = 39
+        RulesetPayoffOverride = 39,
+
+        /// <summary>
+        /// The added winnings and aggregate (winnings) data.
+        /// </summary>
+        Winnings = 41,
+
+        /// <summary>
+        /// Application logs and application settings.
+        /// </summary>
+        All = 42,
+
+        /// <summary>
+        /// The rodeo contract personnel.
+        /// </summary>
+        ContractPersonnel = 43,
+
+        /// <summary>
+        /// The event money configuration.
+        /// </summary>
+        EventMoneyConfiguration = 44,
+
+        /// <summary>
+        /// The exhibit (bench show) entries.
+        /// </summary>
+        BenchShow = 45,
+
+        /// <summary>
+        /// The replacement history.
+        /// </summary>
+        ReplacementHistories = 46,
+
+        /// <summary>
+        /// The reride history.
+        /// </summary>
+        RerideHistory = 47,
+
+        /// <summary>
+        /// The ride results.
+        /// </summary>
+        RideResults = 48,
+
+        /// <summary>
+        /// The rodeo stock contractor event configuration.
+        /// </summary>
+        RodeoStockContractorEventDataDownload = 49,
+
+        /// <summary>
+        /// The rule sets.
+        /// </summary>
+        RuleSet = 50,
+
+        /// <summary>
+        /// The rule set event bracket configuration.
+        /// </summary>
+        RuleSetEventBracketConfiguration = 51,
+
+        /// <summary>
+        /// The rule set go position defaults.
+        /// </summary>
+        RuleSetGoPositionDefaults = 52,
+
+        /// <summary>
+        /// The active trade history.
+        /// </summary>
+        DownloadActiveTradeHistory = 53,
+
+        /// <summary>
+        /// The turnout and trade process log.
+        /// </summary>
+        TurnoutTradeProcessLog = 54,
+
+        /// <summary>
+        /// The user settings.
+        /// </summary>
+        UserSettingsSnapshots = 55
     }
 
     /// <summary>
@@ -2174,6 +2474,161 @@ namespace Jalranor.Common.Enum
         [Description("Standings")]
         [Display(Name = "Standings")]
         PartialStandings = 90,
+
+        /// <summary>
+        /// Application data, winnings and aggregate data.
+        /// </summary>
+        All = 91,
+
+        /// <summary>
+        /// The event entries.
+        /// </summary>
+        AllReadyEvents = 92,
+
+        /// <summary>
+        /// The ride results.
+        /// </summary>
+        AllSeason = 93,
+
+        /// <summary>
+        /// The rodeo season.
+        /// </summary>
+        AllStandings = 94,
+
+        /// <summary>
+        /// Association designation.
+        /// </summary>
+        AssocDesignation = 95,
+
+        /// <summary>
+        /// The rodeo stock contractors.
+        /// </summary>
+        Bucksheet = 96,
+
+        /// <summary>
+        /// The data file: payments and replacement contestants.
+        /// </summary>
+        Datafile = 97,
+
+        /// <summary>
+        /// Standings and payoff places overrides.
+        /// </summary>
+        Download = 98,
+
+        /// <summary>
+        /// Event replacement contestants.
+        /// </summary>
+        Event = 99,
+
+        /// <summary>
+        /// Event money configuration and exhibit entries.
+        /// </summary>
+        EventRODEO = 100,
+
+        /// <summary>
+        /// Competitions, competition events and their flows.
+        /// </summary>
+        ExternalToLocal = 101,
+
+        /// <summary>
+        /// The rodeo stock.
+        /// </summary>
+        Get = 102,
+
+        /// <summary>
+        /// Rule set payoff masters, percentages and overrides.
+        /// </summary>
+        Incremental = 103,
+
+        /// <summary>
+        /// Competition flows, flow overrides and contestant events.
+        /// </summary>
+        Initial = 104,
+
+        /// <summary>
+        /// No download; downloaders that apply to it are never picked by type.
+        /// </summary>
+        None = 105,
+
+        /// <summary>
+        /// The rule set go position defaults.
+        /// </summary>
+        Pcs = 106,
+
+        /// <summary>
+        /// Fee codes and fee configuration.
+        /// </summary>
+        PreRODEO = 107,
+
+        /// <summary>
+        /// The reride entries.
+        /// </summary>
+        RerideEntryHistory = 108,
+
+        /// <summary>
+        /// The reride history.
+        /// </summary>
+        RerideHistory = 109,
+
+        /// <summary>
+        /// Resend of the Q10 messages; sent only when asked for.
+        /// </summary>
+        ResendQ10Messages = 110,
+
+        /// <summary>
+        /// Resend of the Q40 messages; sent only when asked for.
+        /// </summary>
+        ResendQ40Messages = 111,
+
+        /// <summary>
+        /// Rodeo data: rule sets, histories, turnout codes and user settings.
+        /// </summary>
+        Rodeo = 112,
+
+        /// <summary>
+        /// The rodeo type payoff masters.
+        /// </summary>
+        RodeoTypes = 113,
+
+        /// <summary>
+        /// Members, member master and fees.
+        /// </summary>
+        SecretarySystem = 114,
+
+        /// <summary>
+        /// The member master for results.
+        /// </summary>
+        SecretarySystemResults = 115,
+
+        /// <summary>
+        /// Rule set payoff places and percentage overrides.
+        /// </summary>
+        SecretarySystemRodeo = 116,
+
+        /// <summary>
+        /// The stock contractors.
+        /// </summary>
+        StockContractor = 117,
+
+        /// <summary>
+        /// The rodeo stock only, keeping local changes.
+        /// </summary>
+        StockOnly = 118,
+
+        /// <summary>
+        /// Standings for the world standings finals.
+        /// </summary>
+        WorldStandingsFinals = 119,
+
+        /// <summary>
+        /// OCE.
+        /// </summary>
+        OCE = 120,
+
+        /// <summary>
+        /// WorldFinals.
+        /// </summary>
+        WorldFinals = 121
     }
 
     /// <summary>
@@ -2513,7 +2968,216 @@ namespace Jalranor.Common.Enum
         /// The LB.
         /// </summary>
         [Description("Breakaway Roping")]
-        LB = 12
+        LB = 12,
+
+        /// <summary>
+        /// Abr (no event row is seeded for it).
+        /// </summary>
+        [Description("Abr")]
+        Abr = 13,
+
+        /// <summary>
+        /// Aggregate (no event row is seeded for it).
+        /// </summary>
+        [Description("Aggregate")]
+        Aggregate = 14,
+
+        /// <summary>
+        /// Animal Team Roping Header (no event row is seeded for it).
+        /// </summary>
+        [Description("Animal Team Roping Header")]
+        AnimalTeamRopingHeader = 15,
+
+        /// <summary>
+        /// Average (no event row is seeded for it).
+        /// </summary>
+        [Description("Average")]
+        Average = 16,
+
+        /// <summary>
+        /// Bull Rider Bonus (no event row is seeded for it).
+        /// </summary>
+        [Description("Bull Rider Bonus")]
+        BullRiderBonus = 17,
+
+        /// <summary>
+        /// Calves (no event row is seeded for it).
+        /// </summary>
+        [Description("Calves")]
+        Calves = 18,
+
+        /// <summary>
+        /// Calves Sync (no event row is seeded for it).
+        /// </summary>
+        [Description("Calves Sync")]
+        CalvesSync = 19,
+
+        /// <summary>
+        /// Champions Challenge (no event row is seeded for it).
+        /// </summary>
+        [Description("Champions Challenge")]
+        ChampionsChallenge = 20,
+
+        /// <summary>
+        /// Horse Team Roping Header (no event row is seeded for it).
+        /// </summary>
+        [Description("Horse Team Roping Header")]
+        HorseTeamRopingHeader = 21,
+
+        /// <summary>
+        /// Roping Calf Header (no event row is seeded for it).
+        /// </summary>
+        [Description("Roping Calf Header")]
+        RopingCalfHeader = 22,
+
+        /// <summary>
+        /// Steer Riding (no event row is seeded for it).
+        /// </summary>
+        [Description("Steer Riding")]
+        SteerRiding = 23,
+
+        /// <summary>
+        /// Steer Riding Go (no event row is seeded for it).
+        /// </summary>
+        [Description("Steer Riding Go")]
+        SteerRidingGo = 24,
+
+        /// <summary>
+        /// Team (no event row is seeded for it).
+        /// </summary>
+        [Description("Team")]
+        Team = 25,
+
+        /// <summary>
+        /// Team Ribbon Roping (no event row is seeded for it).
+        /// </summary>
+        [Description("Team Ribbon Roping")]
+        TeamRibbonRoping = 26,
+
+        /// <summary>
+        /// Team Roping Go (no event row is seeded for it).
+        /// </summary>
+        [Description("Team Roping Go")]
+        TeamRopingGo = 27,
+
+        /// <summary>
+        /// Goat Tying.
+        /// </summary>
+        [Description("Goat Tying")]
+        GoatTying = 28,
+
+        /// <summary>
+        /// Pole Bending.
+        /// </summary>
+        [Description("Pole Bending")]
+        PoleBending = 29,
+
+        /// <summary>
+        /// Mounted Shooting.
+        /// </summary>
+        [Description("Mounted Shooting")]
+        MountedShooting = 30,
+
+        /// <summary>
+        /// Team Penning.
+        /// </summary>
+        [Description("Team Penning")]
+        TeamPenning = 31,
+
+        /// <summary>
+        /// Wild Horse Race.
+        /// </summary>
+        [Description("Wild Horse Race")]
+        WildHorseRace = 32,
+
+        /// <summary>
+        /// Long Go.
+        /// </summary>
+        [Description("Long Go")]
+        LongGo = 33,
+
+        /// <summary>
+        /// Unknown Position Event.
+        /// </summary>
+        [Description("Unknown Position Event")]
+        UnknownPositionEvent = 34,
+
+        /// <summary>
+        /// Raggedy JALRANOR Rigged Position.
+        /// </summary>
+        [Description("Raggedy JALRANOR Rigged Position")]
+        RaggedyJalranorRiggedPosition = 35,
+
+        /// <summary>
+        /// Raggedy ACHA Rigged Position.
+        /// </summary>
+        [Description("Raggedy ACHA Rigged Position")]
+        RaggedyAchaRiggedPosition = 36,
+
+        /// <summary>
+        /// Bus riding (no event row is seeded for it).
+        /// </summary>
+        Bus = 37,
+
+        /// <summary>
+        /// Derby (no event row is seeded for it).
+        /// </summary>
+        Derby = 38,
+
+        /// <summary>
+        /// Double performance stake (no event row is seeded for it).
+        /// </summary>
+        DoublePerformanceStake = 39,
+
+        /// <summary>
+        /// Performance stake (no event row is seeded for it).
+        /// </summary>
+        PerformanceStake = 40,
+
+        /// <summary>
+        /// Stake (no event row is seeded for it).
+        /// </summary>
+        Stake = 41,
+
+        /// <summary>
+        /// Reride points (no event row is seeded for it).
+        /// </summary>
+        ReridePoints = 42,
+
+        /// <summary>
+        /// Reride points and competition points (no event row is seeded for it).
+        /// </summary>
+        ReridePointsAndCompetitionPoints = 43,
+
+        /// <summary>
+        /// Steer (no event row is seeded for it).
+        /// </summary>
+        Steer = 44,
+
+        /// <summary>
+        /// Barrel (no event row is seeded for it).
+        /// </summary>
+        Barrel = 45,
+
+        /// <summary>
+        /// Cow horse (no event row is seeded for it).
+        /// </summary>
+        CowHorse = 46,
+
+        /// <summary>
+        /// Score card (no event row is seeded for it).
+        /// </summary>
+        ScoreCard = 47,
+
+        /// <summary>
+        /// Miscellaneous income (no event row is seeded for it).
+        /// </summary>
+        MiscellaneousIncome = 48,
+
+        /// <summary>
+        /// Notes (no event row is seeded for it).
+        /// </summary>
+        Notes = 49
     }
 
     /// <summary>
@@ -2618,6 +3282,11 @@ namespace Jalranor.Common.Enum
         /// </summary>
         [Description("Breakway Roping")]
         LB = 9,
+
+        /// <summary>
+        /// No event selection has been read yet; below zero, so no lookup is made for it.
+        /// </summary>
+        Undefined = -1,
     }
 
     /// <summary>
@@ -2675,7 +3344,22 @@ namespace Jalranor.Common.Enum
         /// The event as listed on the go.
         /// </summary>
         [Display(Name = "All Events")]
-        AllEvents = 4
+        AllEvents = 4,
+
+        /// <summary>
+        /// A rodeo view (breed only, no contractor initials).
+        /// </summary>
+        Rodeo = 5,
+
+        /// <summary>
+        /// StandardEvent.
+        /// </summary>
+        StandardEvent = 6,
+
+        /// <summary>
+        /// Average.
+        /// </summary>
+        Average = 7
     }
 
     /// <summary>
@@ -2756,6 +3440,83 @@ namespace Jalranor.Common.Enum
         /// </summary>
         [Description("Ground Fee")]
         GBGroundFee = 11,
+
+        /// <summary>
+        /// Background.
+        /// </summary>
+        [Description("Background")]
+        Background = 12,
+
+        /// <summary>
+        /// Go Fee.
+        /// </summary>
+        [Description("Go Fee")]
+        GoFee = 13,
+
+        /// <summary>
+        /// Nomination Fee.
+        /// </summary>
+        [Description("Nomination Fee")]
+        NominationFee = 14,
+
+        /// <summary>
+        /// Stock Fee for Short Go.
+        /// </summary>
+        [Description("Stock Fee for Short Go")]
+        StockFeeForShortGo = 16,
+
+        /// <summary>
+        /// Judge.
+        /// </summary>
+        [Description("Judge")]
+        Judge = 17,
+
+        /// <summary>
+        /// Secretary.
+        /// </summary>
+        [Description("Secretary")]
+        Secretary = 18,
+
+        /// <summary>
+        /// NSSA.
+        /// </summary>
+        [Description("NSSA")]
+        NSSA = 19,
+
+        /// <summary>
+        /// Parking Fee.
+        /// </summary>
+        [Description("Parking Fee")]
+        ParkingFee = 20,
+
+        /// <summary>
+        /// Rodeo Fees.
+        /// </summary>
+        [Description("Rodeo Fees")]
+        RodeoFees = 21,
+
+        /// <summary>
+        /// Aggregate Entry Fees.
+        /// </summary>
+        [Description("Aggregate Entry Fees")]
+        AggregateEntryFees = 22,
+
+        /// <summary>
+        /// Membership Share Competition Event.
+        /// </summary>
+        [Description("Membership Share Competition Event")]
+        MembershipShareCompetitionEvent = 23,
+
+        /// <summary>
+        /// Entries.
+        /// </summary>
+        [Description("Entries")]
+        Entries = 24,
+
+        /// <summary>
+        /// Early entry.
+        /// </summary>
+        EarlyEntry = 25
     }
 
     /// <summary>
@@ -2837,7 +3598,105 @@ namespace Jalranor.Common.Enum
         /// The shoot out.
         /// </summary>
         [Description("ShootOut")]
-        ShootOut = 5
+        ShootOut = 5,
+
+        /// <summary>
+        /// The short go.
+        /// </summary>
+        [Description("Short Go")]
+        Short = 6,
+
+        /// <summary>
+        /// The semi final go.
+        /// </summary>
+        [Description("Semi")]
+        Semi = 7,
+
+        /// <summary>
+        /// Stock Short.
+        /// </summary>
+        [Description("Stock Short")]
+        StockShort = 8,
+
+        /// <summary>
+        /// After Go 1 Back.
+        /// </summary>
+        [Description("After Go 1 Back")]
+        AfterGo1Back = 9,
+
+        /// <summary>
+        /// Go Rounds.
+        /// </summary>
+        [Description("Go Rounds")]
+        GoRounds = 10,
+
+        /// <summary>
+        /// Timed.
+        /// </summary>
+        [Description("Timed")]
+        Timed = 11,
+
+        /// <summary>
+        /// Riding.
+        /// </summary>
+        [Description("Riding")]
+        Riding = 12,
+
+        /// <summary>
+        /// Riding and Timed.
+        /// </summary>
+        [Description("Riding and Timed")]
+        RidingAndTimed = 13,
+
+        /// <summary>
+        /// AroundGo.
+        /// </summary>
+        AroundGo = 14,
+
+        /// <summary>
+        /// ChampionShip.
+        /// </summary>
+        ChampionShip = 15,
+
+        /// <summary>
+        /// Average go.
+        /// </summary>
+        Average = 16,
+
+        /// <summary>
+        /// Average runoff go.
+        /// </summary>
+        AverageRunoff = 17,
+
+        /// <summary>
+        /// Brackets go.
+        /// </summary>
+        Brackets = 18,
+
+        /// <summary>
+        /// Breakaway go.
+        /// </summary>
+        Breakaway = 19,
+
+        /// <summary>
+        /// Roughstock go.
+        /// </summary>
+        Roughstock = 20,
+
+        /// <summary>
+        /// Jalranor go.
+        /// </summary>
+        Jalranor = 21,
+
+        /// <summary>
+        /// Result round.
+        /// </summary>
+        ResultRd = 22,
+
+        /// <summary>
+        /// Final showdown go.
+        /// </summary>
+        FinalShowdown = 23
     }
 
     /// <summary>
@@ -2861,7 +3720,12 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Code uses array reference 0, 1, 2 directly.  Please use 2 to interpret as add and substitute for HoldBackContestant.Add.
         /// </summary>
-        Add = 2
+        Add = 2,
+
+        /// <summary>
+        /// The end of the go.
+        /// </summary>
+        EndOfGo = 3
     }
 
     /// <summary>
@@ -2957,7 +3821,12 @@ namespace Jalranor.Common.Enum
         /// Bottom to top display order fill type.
         /// </summary>
         [Description("Bottom to Top")]
-        BottomToTop = 2
+        BottomToTop = 2,
+
+        /// <summary>
+        /// Rotating fill order.
+        /// </summary>
+        Rotating = 3
     }
 
     /// <summary>
@@ -2998,6 +3867,31 @@ namespace Jalranor.Common.Enum
         /// The local entrant organization.
         /// </summary>
         [Display(Name = "Local Entrants")]
-        LocalEntrants = 5
+        LocalEntrants = 5,
+
+        /// <summary>
+        /// Headstall.
+        /// </summary>
+        Headstall = 6,
+
+        /// <summary>
+        /// ICMRA.
+        /// </summary>
+        ICMRA = 7,
+
+        /// <summary>
+        /// RSS.
+        /// </summary>
+        RSS = 8,
+
+        /// <summary>
+        /// WPCA.
+        /// </summary>
+        WPCA = 9,
+
+        /// <summary>
+        /// RMCPRA.
+        /// </summary>
+        RMCPRA = 10
     }
 }

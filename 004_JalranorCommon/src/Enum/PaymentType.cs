@@ -18,6 +18,11 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The patron has had an adjustment placed on their account which has now been voided.
         /// </summary>
-        Voided = 2
+        Voided = 2,
+
+        /// <summary>
+        /// Reverse Refund.
+        /// </summary>
+        ReverseRefund = 3
     }
 }

@@ -14,6 +14,7 @@ namespace Jalranor.Common.Enum
         [Description("Go")] Go = 0,
         [Description("Performance")] Performance = 1,
         [Description("Bracket")] Bracket = 2,
-        [Description("Section")] Section = 3
+        [Description("Section")] Section = 3,
+        [Description("Re-calc")] Re_calc = 4
     }
 }

@@ -11,6 +11,11 @@ namespace Jalranor.Common.Enum
         Mobile = 0,
         Main = 1,
         Home = 2,
-        Office = 3
+        Office = 3,
+
+        /// <summary>
+        /// The type is not known.
+        /// </summary>
+        Unknown = 4
     }
 }

@@ -14,6 +14,7 @@ namespace Jalranor.Common.Enum
         [Description("Financial Reports")] Financial = 1,
         [Description("Rodeo Reports")] Rodeo = 2,
         [Description("NFR Reports")] NFR = 3,
-        [Description("Email Reports")] Email = 4
+        [Description("Email Reports")] Email = 4,
+        [Description("Media Reports")] Media = 5
     }
 }

@@ -70,6 +70,10 @@ namespace Jalranor.Common.Enum
         /// </summary>
         ReplacementContestant = 50,
         TurnoutTradeProcessLog = 51,
-        RodeoSeason = 52
+        RodeoSeason = 52,
+        RuleSet = 53,
+        RuleSetEventBracketConfiguration = 54,
+        RuleSetGoPositionDefaults = 55,
+        RestoreTeamMember = 56
     }
 }

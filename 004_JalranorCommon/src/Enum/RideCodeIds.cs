@@ -30,6 +30,12 @@ namespace Jalranor.Common.Enum
         Z = 16,
         LodgedSpursInRope = 17,
         FingerTuck = 18,
-        Other = 19
+        Other = 19,
+        NoScoreNoMoney = 20,
+        NoScoreNoTimeMoneyCounts = 21,
+        ElectedToNotShow = 22,
+        Scratched = 23,
+        NotRideNR = 24,
+        NoDecision = 25
     }
 }

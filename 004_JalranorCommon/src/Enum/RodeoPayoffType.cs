@@ -42,6 +42,14 @@ namespace Jalranor.Common.Enum
 
         [Display(Name = "ShootOut")]
         [Description("ShootOut")]
-        ShootOut = 6
+        ShootOut = 6,
+
+        [Display(Name = "Short Round")]
+        [Description("Short Round")]
+        ShortRound = 7,
+
+        [Display(Name = "Flat")]
+        [Description("Flat")]
+        Flat = 8
     }
 }

@@ -32,6 +32,30 @@ namespace Jalranor.Common.Enum
         SteerWrestling = 20,
         XBareback = 21,
         NFR = 22,
-        NFSR = 23
+        NFSR = 23,
+        /// <summary>
+        /// The rodeo type the default payoff rules are seeded for; no rodeo type row is seeded for it.
+        /// </summary>
+        Pca = 24,
+
+        /// <summary>
+        /// The rope against time (single) rule set's type; no rodeo type row is seeded for it.
+        /// </summary>
+        RopeagainstTimeSingle = 25,
+
+        /// <summary>
+        /// A world standings rodeo; no rodeo type row is seeded for it.
+        /// </summary>
+        World = 26,
+
+        /// <summary>
+        /// A live goal field rodeo; no rodeo type row is seeded for it.
+        /// </summary>
+        LiveGoalField = 27,
+
+        /// <summary>
+        /// BoysRodeo.
+        /// </summary>
+        BoysRodeo = 28
     }
 }

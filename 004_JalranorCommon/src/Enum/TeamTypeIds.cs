@@ -28,6 +28,16 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Circuit
         /// </summary>
-        Circuit = 4
+        Circuit = 4,
+
+        /// <summary>
+        /// A team downloaded from the ZENSAVAN (web) server; no team type row is seeded for it.
+        /// </summary>
+        ZENSAVAN = 5,
+
+        /// <summary>
+        /// Hotshot.
+        /// </summary>
+        Hotshot = 6
     }
 }

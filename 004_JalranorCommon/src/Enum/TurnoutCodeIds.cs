@@ -29,6 +29,56 @@ namespace Jalranor.Common.Enum
         /// </summary>
         [Description("VR")]
         [Display(Name="VR")]
-        GBRelease = 6
+        GBRelease = 6,
+
+        /// <summary>
+        /// Disqualified.
+        /// </summary>
+        [Description("Disqualified")]
+        Disqualified = 7,
+
+        /// <summary>
+        /// No Corral.
+        /// </summary>
+        [Description("No Corral")]
+        NoCorral = 8,
+
+        /// <summary>
+        /// No Correspondence Course.
+        /// </summary>
+        [Description("No Correspondence Course")]
+        NoCorrespondenceCourse = 9,
+
+        /// <summary>
+        /// Not Confirmed.
+        /// </summary>
+        [Description("Not Confirmed")]
+        NotConfirmed = 10,
+
+        /// <summary>
+        /// Suspended.
+        /// </summary>
+        [Description("Suspended")]
+        Suspended = 11,
+
+        /// <summary>
+        /// The bus rider's code (shown only for the bus event).
+        /// </summary>
+        CBS = 12,
+
+        /// <summary>
+        /// NoTurnOut.
+        /// </summary>
+        NoTurnOut = 13,
+
+        /// <summary>
+        /// TurnedOut.
+        /// </summary>
+        TurnedOut = 14,
+
+        /// <summary>
+        /// Exempt.
+        /// </summary>
+        Exempt = 15
     }
 }

@@ -120,6 +120,26 @@ namespace Jalranor.Common.Enum
         /// Despite the remark that index does not matter, the values differ from RestoreAction and
         /// SaveType. Map between them by name.
         /// </summary>
-        UserSetting = 50
+        UserSetting = 50,
+
+        /// <summary>
+        /// AddressListUpload.
+        /// </summary>
+        AddressListUpload = 51,
+
+        /// <summary>
+        /// RuleSet.
+        /// </summary>
+        RuleSet = 52,
+
+        /// <summary>
+        /// RuleSetEventBracketConfiguration.
+        /// </summary>
+        RuleSetEventBracketConfiguration = 53,
+
+        /// <summary>
+        /// RuleSetGoPositionDefault.
+        /// </summary>
+        RuleSetGoPositionDefault = 54
     }
 }

@@ -13,6 +13,11 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Archive
         /// </summary>
-        Archive = 1
+        Archive = 1,
+
+        /// <summary>
+        /// Validate.
+        /// </summary>
+        Validate = 2
     }
 }

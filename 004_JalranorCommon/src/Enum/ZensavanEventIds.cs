@@ -21,6 +21,7 @@ namespace Jalranor.Common.Enum
         [Description("Team Roping (Headers)")] TRHD = 10,
         [Description("Team Roping (Heelers)")] TRHL = 11,
         [Description("All-Around")] AA = 12,
-        [Description("Breakaway Roping")] LB = 13
+        [Description("Breakaway Roping")] LB = 13,
+        [Description("Market Beef")] MarketBeef = 14
     }
 }

@@ -543,7 +543,7 @@ namespace Jalranor.Common.Logging
         /// <param name="obj"></param>
         /// <param name="changedText"></param>
         /// <param name="rodeoId"></param>
-        public virtual void Log(LogLevel level, LogTaskType taskType, string message, string view, string control, object obj, string changedText, int? rodeoId = null)
+        public virtual void Log(LogLevel level, LogTaskType taskType, string message, string view, string control, object obj, string changedText = null, int? rodeoId = null)
         {
             // Title repeats the message because this path has no exception source to use.
             var item = new ApplicationLogItem()

@@ -9,6 +9,7 @@ namespace Jalranor.Common.Models
 	{
 		public int RuleSetEventBracketConfigurationId { get; set; }
 		public int RodeoTypeid { get; set; }
+		public int RuleSetId { get; set; }
 		public EventIds EventId { get; set; }
 		public bool UseBrackets { get; set; }
 		public int LongGoBrackets { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using Jalranor.Common.Data.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using System.Data;
@@ -11,8 +12,9 @@ namespace Jalranor.SecretarySystem.Data.Local.Contracts
   /// <summary>
   /// The unit-of-work contract over the local database. It exposes the context configuration,
   /// transaction control, change tracking and one DbSet for each local table.
+  /// The unit of work is disposed by its callers.
   /// </summary>
-  public interface ISecretarySystemUnitOfWork : IUnitOfWork
+  public interface ISecretarySystemUnitOfWork : IUnitOfWork, IDisposable
   {
     DbContextConfiguration Configuration { get; }
 
@@ -184,5 +186,9 @@ namespace Jalranor.SecretarySystem.Data.Local.Contracts
     DbSet<EmailMessage> EmailMessages { get; set; }
     DbSet<EmailAttachment> EmailAttachments { get; set; }
     DbSet<ReplacementContestant> ReplacementContestants { get; set; }
+    DbSet<Address> Addresses { get; set; }
+    DbSet<RuleSet> RuleSets { get; set; }
+    DbSet<RuleSetGoPositionDefault> RuleSetGoPositionDefaults { get; set; }
+    DbSet<RuleSetEventBracketConfiguration> RuleSetEventBracketConfigurations { get; set; }
   }
 }

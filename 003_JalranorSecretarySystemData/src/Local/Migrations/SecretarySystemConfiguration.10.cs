@@ -44,7 +44,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
         {
           RodeoId = null,
           ReportId = null,
-          Image = File.ReadAllBytes(Environment.CurrentDirectory + @"\JALRANORLogoNew.png")
+          Image = File.ReadAllBytes(Path.Combine(Environment.CurrentDirectory, "JALRANORLogoNew.png"))
         }
         );
 
@@ -66,7 +66,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@RodeoId",
           Title = "Rodeo Id",
           Order = order,
-          ParameterType = ReportParameterType.Int,
+          ParameterType = ReportParameterType.Integer,
           DefaultValue = null
         };
       }
@@ -78,7 +78,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@GoNumber",
           Title = "Go Number",
           Order = order,
-          ParameterType = ReportParameterType.Int,
+          ParameterType = ReportParameterType.Integer,
           DefaultValue = null
         };
       }
@@ -90,7 +90,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@CompetitionId",
           Title = "Competition Id",
           Order = order,
-          ParameterType = ReportParameterType.Int,
+          ParameterType = ReportParameterType.Integer,
           DefaultValue = null
         };
       }
@@ -102,23 +102,23 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@EventSelectionId",
           Title = "Event",
           Order = order,
-          ParameterType = ReportParameterType.Int,
+          ParameterType = ReportParameterType.Integer,
           DefaultValue = null
         };
       }
 
       /// <summary>
-      /// WhatIf is the only parameter here with a default, stored as the text "True" or "False" for
-      /// a Bit type.
+      /// WhatIf is the only parameter here with a default (off unless given), stored as the text
+      /// "True" or "False" for a Boolean type.
       /// </summary>
-      public static ReportParameter WhatIf(int order, bool defaultValue)
+      public static ReportParameter WhatIf(int order, bool defaultValue = false)
       {
         return new ReportParameter
         {
           Name = "@WhatIf",
           Title = "What If",
           Order = order,
-          ParameterType = ReportParameterType.Bit,
+          ParameterType = ReportParameterType.Boolean,
           DefaultValue = defaultValue ? "True" : "False"
         };
       }
@@ -133,7 +133,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@EventSelections",
           Title = "Events",
           Order = order,
-          ParameterType = ReportParameterType.MultivaluedChoice,
+          ParameterType = ReportParameterType.CheckBox,
           DefaultValue = null,
           ChoiceValues = "EventSelections"
         };

@@ -31,7 +31,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 				//AUS
 				new State {
-					StateId = StateIds.QL,
+					StateId = StateIds.AU_Queensland,
 					Code = "QL",
 					Description = "Queensland",
 					Country = country,
@@ -39,7 +39,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.VI,
+					StateId = StateIds.AU_Victoria,
 					Code = "VI",
 					Description = "Victoria",
 					Country = country,
@@ -47,7 +47,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TS,
+					StateId = StateIds.AU_Tasmania,
 					Code = "TS",
 					Description = "Tasmania",
 					Country = country,
@@ -55,7 +55,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SA,
+					StateId = StateIds.AU_South_Australia,
 					Code = "SA",
 					Description = "South Australia",
 					Country = country,
@@ -63,7 +63,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WN,
+					StateId = StateIds.AU_Western_Australia,
 					Code = "WN",
 					Description = "Western Australia",
 					Country = country,
@@ -71,7 +71,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SW,
+					StateId = StateIds.AU_New_South_Wales,
 					Code = "SW",
 					Description = "New South Wales",
 					Country = country,
@@ -81,13 +81,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 			//CAN
 			country = context.Countries.Where(x => x.Code == "CA").FirstOrDefault();
-			// Same upsert as above, for the country found by code "CA". The StateIds.CA further
+			// Same upsert as above, for the country found by code "CA". The StateIds.California further
 			// down is a state identifier and has no link to this country code.
 			context.States.AddOrUpdate(c => c.StateId,
 
 				//CAN
 				new State {
-					StateId = StateIds.AB,
+					StateId = StateIds.CA_Alberta,
 					Code = "AB",
 					Description = "Alberta",
 					Country = country,
@@ -95,7 +95,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BC,
+					StateId = StateIds.CA_British_Columbia,
 					Code = "BC",
 					Description = "British Columbia",
 					Country = country,
@@ -103,7 +103,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MB,
+					StateId = StateIds.CA_Manitoba,
 					Code = "MB",
 					Description = "Manitoba",
 					Country = country,
@@ -111,7 +111,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NB,
+					StateId = StateIds.CA_New_Brunswick,
 					Code = "NB",
 					Description = "New Brunswick",
 					Country = country,
@@ -119,7 +119,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NF,
+					StateId = StateIds.CA_Newfoundland_and_Labrador,
 					Code = "NF",
 					Description = "Newfoundland and Labrador",
 					Country = country,
@@ -127,7 +127,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NT,
+					StateId = StateIds.CA_Northwest_Territories,
 					Code = "NT",
 					Description = "Northwest Territories",
 					Country = country,
@@ -135,7 +135,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NS,
+					StateId = StateIds.CA_Nova_Scotia,
 					Code = "NS",
 					Description = "Nova Scotia",
 					Country = country,
@@ -143,7 +143,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NU,
+					StateId = StateIds.CA_Nunavut,
 					Code = "NU",
 					Description = "Nunavut",
 					Country = country,
@@ -151,7 +151,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ON,
+					StateId = StateIds.CA_Ontario,
 					Code = "ON",
 					Description = "Ontario",
 					Country = country,
@@ -159,7 +159,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PE,
+					StateId = StateIds.CA_Prince_Edward_Island,
 					Code = "PE",
 					Description = "Prince Edward Island",
 					Country = country,
@@ -167,7 +167,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.QC,
+					StateId = StateIds.CA_Quebec,
 					Code = "QC",
 					Description = "Quebec",
 					Country = country,
@@ -175,7 +175,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SK,
+					StateId = StateIds.CA_Saskatchewan,
 					Code = "SK",
 					Description = "Saskatchewan",
 					Country = country,
@@ -183,7 +183,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.YT,
+					StateId = StateIds.CA_Yukon,
 					Code = "YT",
 					Description = "Yukon",
 					Country = country,
@@ -200,7 +200,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 				//FRA
 				new State {
-					StateId = StateIds.BD,
+					StateId = StateIds.FR_Bouches_du_Rhône,
 					Code = "BD",
 					Description = "Bouches-du-Rhône",
 					Country = country,
@@ -217,7 +217,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 				//BE
 				new State {
-					StateId = StateIds.AN,
+					StateId = StateIds.BE_Antwerp,
 					Code = "AN",
 					Description = "Antwerp",
 					Country = country,
@@ -225,7 +225,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.OV,
+					StateId = StateIds.BE_East_Flanders,
 					Code = "OV",
 					Description = "East Flanders",
 					Country = country,
@@ -233,7 +233,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.VB,
+					StateId = StateIds.BE_Flemish_Brabant,
 					Code = "VB",
 					Description = "Flemish Brabant",
 					Country = country,
@@ -241,7 +241,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.LI,
+					StateId = StateIds.BE_Limburg,
 					Code = "LI",
 					Description = "Limburg",
 					Country = country,
@@ -249,7 +249,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WV_BE,
+					StateId = StateIds.BE_West_Flanders,
 					Code = "WV",
 					Description = "West Flanders",
 					Country = country,
@@ -257,7 +257,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.HT,
+					StateId = StateIds.BE_Hainaut,
 					Code = "HT",
 					Description = "Hainaut",
 					Country = country,
@@ -265,7 +265,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.LG,
+					StateId = StateIds.BE_Liège,
 					Code = "LG",
 					Description = "Liège",
 					Country = country,
@@ -273,7 +273,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.LX,
+					StateId = StateIds.BE_Luxembourg,
 					Code = "LX",
 					Description = "Luxembourg",
 					Country = country,
@@ -281,7 +281,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NA_BE,
+					StateId = StateIds.BE_Namur,
 					Code = "NA",
 					Description = "Namur",
 					Country = country,
@@ -289,7 +289,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BW,
+					StateId = StateIds.BE_Walloon_Brabant,
 					Code = "BW",
 					Description = "Walloon Brabant",
 					Country = country,
@@ -304,7 +304,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 			// its own StateId, because the match is made on StateId.
 			context.States.AddOrUpdate(c => c.StateId,
 				new State {
-					StateId = StateIds.AG,
+					StateId = StateIds.MX_Aguascalientes,
 					Code = "AG",
 					Description = "Aguascalientes",
 					Country = country,
@@ -312,7 +312,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BJ,
+					StateId = StateIds.MX_Baja_California,
 					Code = "BJ",
 					Description = "Baja California",
 					Country = country,
@@ -320,7 +320,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BS,
+					StateId = StateIds.MX_Baja_California_Sur,
 					Code = "BS",
 					Description = "Baja California Sur",
 					Country = country,
@@ -328,7 +328,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CM,
+					StateId = StateIds.MX_Campeche,
 					Code = "CM",
 					Description = "Campeche",
 					Country = country,
@@ -336,7 +336,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CP,
+					StateId = StateIds.MX_Chiapas,
 					Code = "CP",
 					Description = "Chiapas",
 					Country = country,
@@ -344,7 +344,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CH,
+					StateId = StateIds.MX_Chihuahua,
 					Code = "CH",
 					Description = "Chihuahua",
 					Country = country,
@@ -352,7 +352,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CU,
+					StateId = StateIds.MX_Coahuila,
 					Code = "CU",
 					Description = "Coahuila",
 					Country = country,
@@ -360,7 +360,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CL,
+					StateId = StateIds.MX_Colima,
 					Code = "CL",
 					Description = "Colima",
 					Country = country,
@@ -368,7 +368,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.DF,
+					StateId = StateIds.MX_Distrito_Federal,
 					Code = "DF",
 					Description = "Distrito Federal",
 					Country = country,
@@ -376,7 +376,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.DU,
+					StateId = StateIds.MX_Durango,
 					Code = "DU",
 					Description = "Durango",
 					Country = country,
@@ -384,7 +384,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.GT,
+					StateId = StateIds.MX_Guanajuato,
 					Code = "GT",
 					Description = "Guanajuato",
 					Country = country,
@@ -392,7 +392,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.GR,
+					StateId = StateIds.MX_Guerrero,
 					Code = "GR",
 					Description = "Guerrero",
 					Country = country,
@@ -400,7 +400,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.HG,
+					StateId = StateIds.MX_Hidalgo,
 					Code = "HG",
 					Description = "Hidalgo",
 					Country = country,
@@ -408,7 +408,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.JA,
+					StateId = StateIds.MX_Jalisco,
 					Code = "JA",
 					Description = "Jalisco",
 					Country = country,
@@ -416,7 +416,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.EM,
+					StateId = StateIds.MX_Mexico,
 					Code = "EM",
 					Description = "Mexico",
 					Country = country,
@@ -424,7 +424,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MC,
+					StateId = StateIds.MX_Michoacan,
 					Code = "MC",
 					Description = "Michoacan",
 					Country = country,
@@ -432,7 +432,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MR,
+					StateId = StateIds.MX_Morelos,
 					Code = "MR",
 					Description = "Morelos",
 					Country = country,
@@ -440,7 +440,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NA,
+					StateId = StateIds.MX_Nayarit,
 					Code = "NA",
 					Description = "Nayarit",
 					Country = country,
@@ -448,7 +448,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NL,
+					StateId = StateIds.MX_Nuevo_Leon,
 					Code = "NL",
 					Description = "Nuevo Leon",
 					Country = country,
@@ -456,7 +456,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.OA,
+					StateId = StateIds.MX_Oaxaca,
 					Code = "OA",
 					Description = "Oaxaca",
 					Country = country,
@@ -464,7 +464,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PU,
+					StateId = StateIds.MX_Puebla,
 					Code = "PU",
 					Description = "Puebla",
 					Country = country,
@@ -472,7 +472,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.QE,
+					StateId = StateIds.MX_Queretaro,
 					Code = "QE",
 					Description = "Queretaro",
 					Country = country,
@@ -480,7 +480,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.QR,
+					StateId = StateIds.MX_Quintana_Roo,
 					Code = "QR",
 					Description = "Quintana Roo",
 					Country = country,
@@ -488,7 +488,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SL,
+					StateId = StateIds.MX_San_Luis_Potosi,
 					Code = "SL",
 					Description = "San Luis Potosi",
 					Country = country,
@@ -496,7 +496,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SI,
+					StateId = StateIds.MX_Sinaloa,
 					Code = "SI",
 					Description = "Sinaloa",
 					Country = country,
@@ -504,7 +504,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SO,
+					StateId = StateIds.MX_Sonora,
 					Code = "SO",
 					Description = "Sonora",
 					Country = country,
@@ -512,7 +512,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TB,
+					StateId = StateIds.MX_Tabasco,
 					Code = "TB",
 					Description = "Tabasco",
 					Country = country,
@@ -520,7 +520,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TM,
+					StateId = StateIds.MX_Tamaulipas,
 					Code = "TM",
 					Description = "Tamaulipas",
 					Country = country,
@@ -528,7 +528,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TL,
+					StateId = StateIds.MX_Tlaxcala,
 					Code = "TL",
 					Description = "Tlaxcala",
 					Country = country,
@@ -536,7 +536,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.VE,
+					StateId = StateIds.MX_Veracruz,
 					Code = "VE",
 					Description = "Veracruz",
 					Country = country,
@@ -544,7 +544,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.YU,
+					StateId = StateIds.MX_Yucatan,
 					Code = "YU",
 					Description = "Yucatan",
 					Country = country,
@@ -552,7 +552,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ZA,
+					StateId = StateIds.MX_Zacatecas,
 					Code = "ZA",
 					Description = "Zacatecas",
 					Country = country,
@@ -562,13 +562,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 			//NZ
 			country = context.Countries.Where(x => x.Code == "NZ").FirstOrDefault();
-			// StateIds.AU below is the identifier for Auckland. It is unrelated to the country
+			// StateIds.NZ_Auckland below is the identifier for Auckland. It is unrelated to the country
 			// code "AU" used for the first block.
 			context.States.AddOrUpdate(c => c.StateId,
 
 				//NZ
 				new State {
-					StateId = StateIds.CN,
+					StateId = StateIds.NZ_Canterbury,
 					Code = "CN",
 					Description = "Canterbury",
 					Country = country,
@@ -576,7 +576,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AU,
+					StateId = StateIds.NZ_Auckland,
 					Code = "AU",
 					Description = "Auckland",
 					Country = country,
@@ -584,7 +584,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BP,
+					StateId = StateIds.NZ_Bay_of_Plenty,
 					Code = "BP",
 					Description = "Bay of Plenty",
 					Country = country,
@@ -593,14 +593,14 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 			);
 
 			//US
-			country = context.Countries.Where(x => x.Code == "US ").FirstOrDefault();
+			country = context.Countries.Where(x => x.Code == "US").FirstOrDefault();
 			// The country is looked up by exactly this literal. Whether a stored code matches it
 			// is decided by the database's string comparison rules, not by C#. AP and AE are
 			// seeded as states of this country even though they are postal military designations
 			// rather than regions.
 			context.States.AddOrUpdate(c => c.StateId,
 				new State {
-					StateId = StateIds.AK,
+					StateId = StateIds.Alaska,
 					Code = "AK",
 					Description = "Alaska",
 					Country = country,
@@ -608,7 +608,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AL,
+					StateId = StateIds.Alabama,
 					Code = "AL",
 					Description = "Alabama",
 					Country = country,
@@ -616,7 +616,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AR,
+					StateId = StateIds.Arkansas,
 					Code = "AR",
 					Description = "Arkansas",
 					Country = country,
@@ -624,7 +624,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AZ,
+					StateId = StateIds.Arizona,
 					Code = "AZ",
 					Description = "Arizona",
 					Country = country,
@@ -632,7 +632,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CA,
+					StateId = StateIds.California,
 					Code = "CA",
 					Description = "California",
 					Country = country,
@@ -640,7 +640,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CO,
+					StateId = StateIds.Colorado,
 					Code = "CO",
 					Description = "Colorado",
 					Country = country,
@@ -648,7 +648,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CT,
+					StateId = StateIds.Connecticut,
 					Code = "CT",
 					Description = "Connecticut",
 					Country = country,
@@ -656,7 +656,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.DC,
+					StateId = StateIds.District_Of_Columbia,
 					Code = "DC",
 					Description = "District Of Columbia",
 					Country = country,
@@ -664,7 +664,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.DE,
+					StateId = StateIds.Delaware,
 					Code = "DE",
 					Description = "Delaware",
 					Country = country,
@@ -672,7 +672,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.FL,
+					StateId = StateIds.Florida,
 					Code = "FL",
 					Description = "Florida",
 					Country = country,
@@ -680,7 +680,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.GA,
+					StateId = StateIds.Georgia,
 					Code = "GA",
 					Description = "Georgia",
 					Country = country,
@@ -688,7 +688,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.HI,
+					StateId = StateIds.Hawaii,
 					Code = "HI",
 					Description = "Hawaii",
 					Country = country,
@@ -696,7 +696,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.IA,
+					StateId = StateIds.Iowa,
 					Code = "IA",
 					Description = "Iowa",
 					Country = country,
@@ -704,7 +704,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ID,
+					StateId = StateIds.Idaho,
 					Code = "ID",
 					Description = "Idaho",
 					Country = country,
@@ -712,7 +712,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.IL,
+					StateId = StateIds.Illinois,
 					Code = "IL",
 					Description = "Illinois",
 					Country = country,
@@ -720,7 +720,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.IN,
+					StateId = StateIds.Indiana,
 					Code = "IN",
 					Description = "Indiana",
 					Country = country,
@@ -728,7 +728,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.KS,
+					StateId = StateIds.Kansas,
 					Code = "KS",
 					Description = "Kansas",
 					Country = country,
@@ -736,7 +736,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.KY,
+					StateId = StateIds.Kentucky,
 					Code = "KY",
 					Description = "Kentucky",
 					Country = country,
@@ -744,7 +744,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.LA,
+					StateId = StateIds.Louisiana,
 					Code = "LA",
 					Description = "Louisiana",
 					Country = country,
@@ -752,7 +752,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MA,
+					StateId = StateIds.Massachusetts,
 					Code = "MA",
 					Description = "Massachusetts",
 					Country = country,
@@ -760,7 +760,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MD,
+					StateId = StateIds.Maryland,
 					Code = "MD",
 					Description = "Maryland",
 					Country = country,
@@ -768,7 +768,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ME,
+					StateId = StateIds.Maine,
 					Code = "ME",
 					Description = "Maine",
 					Country = country,
@@ -776,7 +776,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MI,
+					StateId = StateIds.Michigan,
 					Code = "MI",
 					Description = "Michigan",
 					Country = country,
@@ -784,7 +784,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MN,
+					StateId = StateIds.Minnesota,
 					Code = "MN",
 					Description = "Minnesota",
 					Country = country,
@@ -792,7 +792,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MO,
+					StateId = StateIds.Missouri,
 					Code = "MO",
 					Description = "Missouri",
 					Country = country,
@@ -800,7 +800,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MS,
+					StateId = StateIds.Mississippi,
 					Code = "MS",
 					Description = "Mississippi",
 					Country = country,
@@ -808,7 +808,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MT,
+					StateId = StateIds.Montana,
 					Code = "MT",
 					Description = "Montana",
 					Country = country,
@@ -816,7 +816,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NC,
+					StateId = StateIds.North_Carolina,
 					Code = "NC",
 					Description = "North Carolina",
 					Country = country,
@@ -824,7 +824,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ND,
+					StateId = StateIds.North_Dakota,
 					Code = "ND",
 					Description = "North Dakota",
 					Country = country,
@@ -832,7 +832,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NE,
+					StateId = StateIds.Nebraska,
 					Code = "NE",
 					Description = "Nebraska",
 					Country = country,
@@ -840,7 +840,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NH,
+					StateId = StateIds.New_Hampshire,
 					Code = "NH",
 					Description = "New Hampshire",
 					Country = country,
@@ -848,7 +848,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NJ,
+					StateId = StateIds.New_Jersey,
 					Code = "NJ",
 					Description = "New Jersey",
 					Country = country,
@@ -856,7 +856,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NM,
+					StateId = StateIds.New_Mexico,
 					Code = "NM",
 					Description = "New Mexico",
 					Country = country,
@@ -864,7 +864,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NV,
+					StateId = StateIds.Nevada,
 					Code = "NV",
 					Description = "Nevada",
 					Country = country,
@@ -872,7 +872,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.NY,
+					StateId = StateIds.New_York,
 					Code = "NY",
 					Description = "New York",
 					Country = country,
@@ -880,7 +880,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.OH,
+					StateId = StateIds.Ohio,
 					Code = "OH",
 					Description = "Ohio",
 					Country = country,
@@ -888,7 +888,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.OK,
+					StateId = StateIds.Oklahoma,
 					Code = "OK",
 					Description = "Oklahoma",
 					Country = country,
@@ -896,7 +896,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.OR,
+					StateId = StateIds.Oregon,
 					Code = "OR",
 					Description = "Oregon",
 					Country = country,
@@ -904,7 +904,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PA,
+					StateId = StateIds.Pennsylvania,
 					Code = "PA",
 					Description = "Pennsylvania",
 					Country = country,
@@ -912,7 +912,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PR,
+					StateId = StateIds.Puerto_Rico,
 					Code = "PR",
 					Description = "Puerto Rico",
 					Country = country,
@@ -920,7 +920,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RI,
+					StateId = StateIds.Rhode_Island,
 					Code = "RI",
 					Description = "Rhode Island",
 					Country = country,
@@ -928,7 +928,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SC,
+					StateId = StateIds.South_Carolina,
 					Code = "SC",
 					Description = "South Carolina",
 					Country = country,
@@ -936,7 +936,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SD,
+					StateId = StateIds.South_Dakota,
 					Code = "SD",
 					Description = "South Dakota",
 					Country = country,
@@ -944,7 +944,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TN,
+					StateId = StateIds.Tennessee,
 					Code = "TN",
 					Description = "Tennessee",
 					Country = country,
@@ -952,7 +952,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TX,
+					StateId = StateIds.Texas,
 					Code = "TX",
 					Description = "Texas",
 					Country = country,
@@ -960,7 +960,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.UT,
+					StateId = StateIds.Utah,
 					Code = "UT",
 					Description = "Utah",
 					Country = country,
@@ -968,7 +968,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.VA,
+					StateId = StateIds.Virginia,
 					Code = "VA",
 					Description = "Virginia",
 					Country = country,
@@ -976,7 +976,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.VT,
+					StateId = StateIds.Vermont,
 					Code = "VT",
 					Description = "Vermont",
 					Country = country,
@@ -984,7 +984,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WA,
+					StateId = StateIds.Washington,
 					Code = "WA",
 					Description = "Washington",
 					Country = country,
@@ -992,7 +992,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WI,
+					StateId = StateIds.Wisconsin,
 					Code = "WI",
 					Description = "Wisconsin",
 					Country = country,
@@ -1000,7 +1000,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WV,
+					StateId = StateIds.West_Virginia,
 					Code = "WV",
 					Description = "West Virginia",
 					Country = country,
@@ -1008,7 +1008,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.WY,
+					StateId = StateIds.Wyoming,
 					Code = "WY",
 					Description = "Wyoming",
 					Country = country,
@@ -1016,7 +1016,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AP,
+					StateId = StateIds.APO___military_address,
 					Code = "AP",
 					Description = "APO - military address",
 					Country = country,
@@ -1024,7 +1024,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AE,
+					StateId = StateIds.AEO___Military_ship_board_address,
 					Code = "AE",
 					Description = "AEO - Military ship board address",
 					Country = country,
@@ -1040,7 +1040,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 
 				//USVI
 				new State {
-					StateId = StateIds.ST,
+					StateId = StateIds.VI_Saint_Thomas,
 					Code = "ST",
 					Description = "Saint Thomas",
 					Country = country,
@@ -1057,7 +1057,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 			context.States.AddOrUpdate(c => c.StateId,
 
 				new State {
-					StateId = StateIds.XX,
+					StateId = StateIds.XX_Unknown,
 					Code = "XX",
 					Description = "Unknown",
 					Country = country,
@@ -1075,7 +1075,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 			context.States.AddOrUpdate(s => s.StateId,
 
 				new State {
-					StateId = StateIds.AC,
+					StateId = StateIds.BR_Acre,
 					Code = "AC",
 					Description = "Acre",
 					Country = country,
@@ -1083,7 +1083,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AL_BR,
+					StateId = StateIds.BR_Alagoas,
 					Code = "AL",
 					Description = "Alagoas",
 					Country = country,
@@ -1091,7 +1091,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AP_BR,
+					StateId = StateIds.BR_Amapá,
 					Code = "AP",
 					Description = "Amapá",
 					Country = country,
@@ -1099,7 +1099,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.AM,
+					StateId = StateIds.BR_Amazonas,
 					Code = "AM",
 					Description = "Amazonas",
 					Country = country,
@@ -1107,7 +1107,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.BA,
+					StateId = StateIds.BR_Bahia,
 					Code = "BA",
 					Description = "Bahia",
 					Country = country,
@@ -1115,7 +1115,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.CE,
+					StateId = StateIds.BR_Ceara,
 					Code = "CE",
 					Description = "Ceará",
 					Country = country,
@@ -1123,7 +1123,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.DF_BR,
+					StateId = StateIds.BR_Distrito_Federal,
 					Code = "DF",
 					Description = "Distrito Federal",
 					Country = country,
@@ -1131,7 +1131,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.ES,
+					StateId = StateIds.BR_Espírito_Santo,
 					Code = "ES",
 					Description = "Espírito Santo",
 					Country = country,
@@ -1139,7 +1139,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.GO,
+					StateId = StateIds.BR_Goias,
 					Code = "GO",
 					Description = "Goiás",
 					Country = country,
@@ -1147,7 +1147,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MA_BR,
+					StateId = StateIds.BR_Maranhao,
 					Code = "MA",
 					Description = "Maranhão",
 					Country = country,
@@ -1155,7 +1155,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MT_BR,
+					StateId = StateIds.BR_Mato_Grosso,
 					Code = "MT",
 					Description = "Mato Grosso",
 					Country = country,
@@ -1163,7 +1163,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MS_BR,
+					StateId = StateIds.BR_Mato_Grosso_do_Sul,
 					Code = "MS",
 					Description = "Mato Grosso do Sul",
 					Country = country,
@@ -1171,7 +1171,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.MG,
+					StateId = StateIds.BR_Minas_Gerais,
 					Code = "MG",
 					Description = "Minas Gerais",
 					Country = country,
@@ -1179,7 +1179,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PA_BR,
+					StateId = StateIds.BR_Para,
 					Code = "PA",
 					Description = "Pará",
 					Country = country,
@@ -1187,7 +1187,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PB,
+					StateId = StateIds.BR_Paraiba,
 					Code = "PB",
 					Description = "Paraíba",
 					Country = country,
@@ -1195,7 +1195,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PR_BR,
+					StateId = StateIds.BR_Parana,
 					Code = "PR",
 					Description = "Paraná",
 					Country = country,
@@ -1203,7 +1203,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PE_BR,
+					StateId = StateIds.BR_Pernambuco,
 					Code = "PE",
 					Description = "Pernambuco",
 					Country = country,
@@ -1211,7 +1211,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.PI,
+					StateId = StateIds.BR_Piaui,
 					Code = "PI",
 					Description = "Piaui",
 					Country = country,
@@ -1219,7 +1219,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RJ,
+					StateId = StateIds.BR_Rio_de_Janeiro,
 					Code = "RJ",
 					Description = "Rio de Janeiro",
 					Country = country,
@@ -1227,7 +1227,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RN,
+					StateId = StateIds.BR_Rio_Grande_do_Norte,
 					Code = "RN",
 					Description = "Rio Grande do Norte",
 					Country = country,
@@ -1235,7 +1235,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RS,
+					StateId = StateIds.BR_Rio_Grande_do_Sul,
 					Code = "RS",
 					Description = "Rio Grande do Sul",
 					Country = country,
@@ -1243,7 +1243,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RO,
+					StateId = StateIds.BR_Rondonia,
 					Code = "RO",
 					Description = "Rondônia",
 					Country = country,
@@ -1251,7 +1251,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.RR,
+					StateId = StateIds.BR_Roraima,
 					Code = "RR",
 					Description = "Roraima",
 					Country = country,
@@ -1259,7 +1259,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SC_BR,
+					StateId = StateIds.BR_Santa_Catarina,
 					Code = "SC",
 					Description = "Santa Catarina",
 					Country = country,
@@ -1267,7 +1267,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SP,
+					StateId = StateIds.BR_Sao_Paulo,
 					Code = "SP",
 					Description = "São Paulo",
 					Country = country,
@@ -1275,7 +1275,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.SE,
+					StateId = StateIds.BR_Sergipe,
 					Code = "SE",
 					Description = "Sergipe",
 					Country = country,
@@ -1283,7 +1283,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations {
 				},
 
 				new State {
-					StateId = StateIds.TO,
+					StateId = StateIds.BR_Tocantins,
 					Code = "TO",
 					Description = "Tocantins",
 					Country = country,

@@ -242,93 +242,93 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 skip = false;
                 if (skipPopulationIfRecords)
                 {
-                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.SteerWrestling))
+                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.SW))
                     {
                         skip = true;
                     }
                 }
                 if (!skip)
                 {
-                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.SteerWrestling));
+                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.SW));
                     // These bands are the same as the TeamRopingGo bands. The rounds split above
                     // 12,500.00 works the same way: 8 places for two or more rounds, and 10, 12 or
                     // 15 places for a single round.
                     context.RuleSetPayoffPlaces.AddRange(new List<RuleSetPayoffPlaces>()
                     {
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SteerWrestling,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.SW,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
                     });
                 }
                 skip = false;
                 if (skipPopulationIfRecords)
                 {
-                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.TeamRopingHeeler))
+                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.TRHL))
                     {
                         skip = true;
                     }
                 }
                 if (!skip)
                 {
-                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.TeamRopingHeeler));
+                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.TRHL));
                     // These bands are the same as the TeamRopingGo bands. For example, a single
                     // round with a purse of 35,000.00 pays 15 places.
                     context.RuleSetPayoffPlaces.AddRange(new List<RuleSetPayoffPlaces>()
                     {
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TeamRopingHeeler,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TRHL,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
                     });
                 }
                 skip = false;
                 if (skipPopulationIfRecords)
                 {
-                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.TieDown))
+                    if (context.RuleSetPayoffPlaces.Any(x => x.RodeoTypeId == rodeoTypeId && x.EventId == EventIds.TD))
                     {
                         skip = true;
                     }
                 }
                 if (!skip)
                 {
-                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.TieDown));
+                    context.RuleSetPayoffPlaces.RemoveRange(context.RuleSetPayoffPlaces.Where(r => r.RodeoTypeId == rodeoTypeId && r.EventId == EventIds.TD));
                     // These bands are the same as the TeamRopingGo bands. For example, a single
                     // round with a purse of 35,000.00 pays 15 places, and three rounds with the
                     // same purse pay 8.
                     context.RuleSetPayoffPlaces.AddRange(new List<RuleSetPayoffPlaces>()
                     {
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.98M,HasFinals=true,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=0.00M,UpperMoney=2999.99M,HasFinals=false,NumberPlaces=4},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.98M,HasFinals=true,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=3000.00M,UpperMoney=6999.99M,HasFinals=false,NumberPlaces=6},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=999,LowerMoney=7000.00M,UpperMoney=12500.00M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=true,NumberPlaces=8},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=2,UpperGo=999,LowerMoney=12500.01M,UpperMoney=999999999.99M,HasFinals=false,NumberPlaces=8},
 
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
-                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TieDown,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=1,LowerMoney=12500.00M,UpperMoney=22500.99M,HasFinals=false,NumberPlaces=10},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=1,LowerMoney=22501.00M,UpperMoney=29999.99M,HasFinals=false,NumberPlaces=12},
+                        new RuleSetPayoffPlaces(){RodeoTypeId=rodeoTypeId,EventId=EventIds.TD,LowerGo=1,UpperGo=1,LowerMoney=30000.00M,UpperMoney=999999999.00M,HasFinals=false,NumberPlaces=15},
 
                     });
                 }

@@ -22,18 +22,18 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.FeeCodeId,
                 new[]
                 {
-                    new FeeCode{FeeCodeId = FeeCodeIds.UNKNOWN, Code = "UNKNOWN", Description = "Unknown", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.ENTRY, Code = "ENTRY", Description = "Entry", RodeoLevel = false, IncludeInPayoff = true},
-                    new FeeCode{FeeCodeId = FeeCodeIds.STOCK, Code = "STOCK", Description = "Stock Charge", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.DAY, Code = "DAY", Description = "Day Money", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.MOUNT, Code = "MOUNT", Description = "Mount Money", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.PROCOM, Code = "PROCOM", Description = "Procom", RodeoLevel = true, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.EYE, Code = "EYE", Description = "Electric Eye", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.INS, Code = "INS", Description = "Insurance", RodeoLevel = true, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.CIR, Code = "CIR", Description = "Circuit", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.FINALS, Code = "FINALS", Description = "Finals", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.ADDTL, Code = "ADDTL COMP", Description = "Additional Competition", RodeoLevel = false, IncludeInPayoff = false},
-                    new FeeCode{FeeCodeId = FeeCodeIds.GROUND, Code = "GROUND", Description = "GB Ground Fee", RodeoLevel = false, IncludeInPayoff = false}
+                    new FeeCode{FeeCodeId = FeeCodeIds.Unknown, Code = "UNKNOWN", Description = "Unknown", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.Entry, Code = "ENTRY", Description = "Entry", RodeoLevel = false, IncludeInPayoff = true},
+                    new FeeCode{FeeCodeId = FeeCodeIds.StockCharge, Code = "STOCK", Description = "Stock Charge", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.DayMoney, Code = "DAY", Description = "Day Money", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.MountMoney, Code = "MOUNT", Description = "Mount Money", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.Procom, Code = "PROCOM", Description = "Procom", RodeoLevel = true, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.ElectricEye, Code = "EYE", Description = "Electric Eye", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.Insurance, Code = "INS", Description = "Insurance", RodeoLevel = true, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.Circuit, Code = "CIR", Description = "Circuit", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.Finals, Code = "FINALS", Description = "Finals", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.AdditionalCompetition, Code = "ADDTL COMP", Description = "Additional Competition", RodeoLevel = false, IncludeInPayoff = false},
+                    new FeeCode{FeeCodeId = FeeCodeIds.GBGroundFee, Code = "GROUND", Description = "GB Ground Fee", RodeoLevel = false, IncludeInPayoff = false}
                 });
         }
 
@@ -44,11 +44,11 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.MoneyCodeId,
                 new[]
                 {
-                    new MoneyCode { MoneyCodeId = MoneyCodeIds.COMMPURSE, Description = "Committee Purse" },
-                    new MoneyCode { MoneyCodeId = MoneyCodeIds.SPONPURSE, Description = "Sponsor Purse" },
-                    new MoneyCode { MoneyCodeId = MoneyCodeIds.FINALSAMT, Description = "Finals Amount" },
-                    new MoneyCode { MoneyCodeId = MoneyCodeIds.COMMEVENTMONEY, Description = "Committee Event Money" },
-                    new MoneyCode { MoneyCodeId = MoneyCodeIds.ADDTLCOMP, Description = "Additional Compensation" }
+                    new MoneyCode { MoneyCodeId = MoneyCodeIds.CommitteePurse, Description = "Committee Purse" },
+                    new MoneyCode { MoneyCodeId = MoneyCodeIds.SponsorPurse, Description = "Sponsor Purse" },
+                    new MoneyCode { MoneyCodeId = MoneyCodeIds.FinalsAmount, Description = "Finals Amount" },
+                    new MoneyCode { MoneyCodeId = MoneyCodeIds.CommitteeEventMoney, Description = "Committee Event Money" },
+                    new MoneyCode { MoneyCodeId = MoneyCodeIds.AdditionalCompensation, Description = "Additional Compensation" }
                 });
         }
 
@@ -66,18 +66,18 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.EventId,
                 new[]
                 {
-                    new Event{ EventId = EventIds.UNKNOWN, OrganizationId = OrganizationIds.JALRANOR, Code = "UK", Description = "Unknown", DisplayOrder = 22, EventType = EventType.roughStock, AnimalType = AnimalTypeIds.NA},
-                    new Event{ EventId = EventIds.BAREBACK, OrganizationId = OrganizationIds.JALRANOR, Code = "BB", Description = "Bareback Riding", DisplayOrder = 1, EventType = EventType.roughStock, AnimalType = AnimalTypeIds.Horse},
-                    new Event{ EventId = EventIds.STEERWRESTLING, OrganizationId = OrganizationIds.JALRANOR, Code = "SW", Description = "Steer Wrestling", DisplayOrder = 2, EventType = EventType.timed, AnimalType = AnimalTypeIds.Steer},
-                    new Event{ EventId = EventIds.TEAMROPINGHEADER, OrganizationId = OrganizationIds.JALRANOR, Code = "TRHD", Description = "Team Roping (Headers)", DisplayOrder = 4, EventType = EventType.timed, AnimalType = AnimalTypeIds.Calf},
-                    new Event{ EventId = EventIds.TEAMROPINGHEELER, OrganizationId = OrganizationIds.JALRANOR, Code = "TRHL", Description = "Team Roping (Heelers)", DisplayOrder = 5, EventType = EventType.timed, AnimalType = AnimalTypeIds.Calf},
-                    new Event{ EventId = EventIds.SADDLEBRONC, OrganizationId = OrganizationIds.JALRANOR, Code = "SB", Description = "Saddle Bronc Riding", DisplayOrder = 6, EventType = EventType.roughStock, AnimalType = AnimalTypeIds.Horse},
-                    new Event{ EventId = EventIds.TIEDOWN, OrganizationId = OrganizationIds.JALRANOR, Code = "TD", Description = "Tie-down Roping", DisplayOrder = 7, EventType = EventType.timed, AnimalType = AnimalTypeIds.Calf},
-                    new Event{ EventId = EventIds.BARREL, OrganizationId = OrganizationIds.WPRA, Code = "GB", Description = "Barrel Racing", DisplayOrder = 8, EventType = EventType.timed, AnimalType = AnimalTypeIds.NA},
-                    new Event{ EventId = EventIds.STEERROPING, OrganizationId = OrganizationIds.JALRANOR, Code = "SR", Description = "Steer Roping", DisplayOrder = 9, EventType = EventType.timed, AnimalType = AnimalTypeIds.Steer},
-                    new Event{ EventId = EventIds.BULL, OrganizationId = OrganizationIds.JALRANOR, Code = "BR", Description = "Bull Riding", DisplayOrder = 10, EventType = EventType.roughStock, AnimalType = AnimalTypeIds.Bull},
-                    new Event{ EventId = EventIds.ALLAROUND, Code = "AA", Description = "All-Around", DisplayOrder = 11, EventType = EventType.allAround, AnimalType = AnimalTypeIds.NA},
-                    new Event{ EventId = EventIds.BREAKAWAY, OrganizationId = OrganizationIds.WPRA, Code = "LB", Description = "Breakaway Roping", DisplayOrder = 12, EventType = EventType.timed, AnimalType = AnimalTypeIds.Calf}
+                    new Event{ EventId = EventIds.Unknown, OrganizationId = OrganizationIds.JALRANOR, Code = "UK", Description = "Unknown", DisplayOrder = 22, EventType = EventType.Riding, AnimalType = AnimalTypeIds.NA},
+                    new Event{ EventId = EventIds.BB, OrganizationId = OrganizationIds.JALRANOR, Code = "BB", Description = "Bareback Riding", DisplayOrder = 1, EventType = EventType.Riding, AnimalType = AnimalTypeIds.Horse},
+                    new Event{ EventId = EventIds.SW, OrganizationId = OrganizationIds.JALRANOR, Code = "SW", Description = "Steer Wrestling", DisplayOrder = 2, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Steer},
+                    new Event{ EventId = EventIds.TRHD, OrganizationId = OrganizationIds.JALRANOR, Code = "TRHD", Description = "Team Roping (Headers)", DisplayOrder = 4, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Calf},
+                    new Event{ EventId = EventIds.TRHL, OrganizationId = OrganizationIds.JALRANOR, Code = "TRHL", Description = "Team Roping (Heelers)", DisplayOrder = 5, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Calf},
+                    new Event{ EventId = EventIds.SB, OrganizationId = OrganizationIds.JALRANOR, Code = "SB", Description = "Saddle Bronc Riding", DisplayOrder = 6, EventType = EventType.Riding, AnimalType = AnimalTypeIds.Horse},
+                    new Event{ EventId = EventIds.TD, OrganizationId = OrganizationIds.JALRANOR, Code = "TD", Description = "Tie-down Roping", DisplayOrder = 7, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Calf},
+                    new Event{ EventId = EventIds.GB, OrganizationId = OrganizationIds.WPRA, Code = "GB", Description = "Barrel Racing", DisplayOrder = 8, EventType = EventType.Timed, AnimalType = AnimalTypeIds.NA},
+                    new Event{ EventId = EventIds.SR, OrganizationId = OrganizationIds.JALRANOR, Code = "SR", Description = "Steer Roping", DisplayOrder = 9, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Steer},
+                    new Event{ EventId = EventIds.BR, OrganizationId = OrganizationIds.JALRANOR, Code = "BR", Description = "Bull Riding", DisplayOrder = 10, EventType = EventType.Riding, AnimalType = AnimalTypeIds.Bull},
+                    new Event{ EventId = EventIds.AA, Code = "AA", Description = "All-Around", DisplayOrder = 11, EventType = EventType.AllAround, AnimalType = AnimalTypeIds.NA},
+                    new Event{ EventId = EventIds.LB, OrganizationId = OrganizationIds.WPRA, Code = "LB", Description = "Breakaway Roping", DisplayOrder = 12, EventType = EventType.Timed, AnimalType = AnimalTypeIds.Calf}
                 });
 
             // The retired event is found by its raw value 10 rather than a named member. This
@@ -114,63 +114,63 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                         // DisplayOrder differs from the order listed here. The three rough stock
                         // selections take 1 to 3 and sort ahead of the timed ones, which take 4 to
                         // 9.
-                        EventSelectionID = EventSelectionIds.BAREBACK,
+                        EventSelectionID = EventSelectionIds.BB,
                         DisplayValue = "Bareback Riding",
                         DisplayOrder = 1,
                         IsRoughStockEvent = true
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.STEERWRESTLING,
+                        EventSelectionID = EventSelectionIds.SW,
                         DisplayValue = "Steer Wrestling",
                         DisplayOrder = 5,
                         IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.TEAMROPING,
+                        EventSelectionID = EventSelectionIds.TR,
                         DisplayValue = "Team Roping",
                         DisplayOrder = 6,
                         IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.SADDLEBRONC,
+                        EventSelectionID = EventSelectionIds.SB,
                         DisplayValue = "Saddle Bronc Riding",
                         DisplayOrder = 2,
                         IsRoughStockEvent = true
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.TIEDOWN,
+                        EventSelectionID = EventSelectionIds.TD,
                         DisplayValue = "Tie-Down Roping",
                         DisplayOrder = 4,
                         IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.BARREL,
+                        EventSelectionID = EventSelectionIds.GB,
                         DisplayValue = "Barrel Racing",
                         DisplayOrder = 8,
                         IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                       EventSelectionID = EventSelectionIds.BREAKAWAY,
+                       EventSelectionID = EventSelectionIds.LB,
                        DisplayValue = "Breakaway Roping",
                        DisplayOrder = 9,
                        IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.STEERROPING,
+                        EventSelectionID = EventSelectionIds.SR,
                         DisplayValue = "Steer Roping",
                         DisplayOrder = 7,
                         IsRoughStockEvent = false
                     },
                     new EventSelection
                     {
-                        EventSelectionID = EventSelectionIds.BULLRIDING,
+                        EventSelectionID = EventSelectionIds.BR,
                         DisplayValue = "Bull Riding",
                         DisplayOrder = 3,
                         IsRoughStockEvent = true
@@ -202,53 +202,53 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                         // The header and heeler events both point at the single TEAMROPING
                         // selection. This gives ten links for nine selections, and every other
                         // selection has exactly one event.
-                        EventID = EventIds.BAREBACK,
-                        EventSelectionID = EventSelectionIds.BAREBACK
+                        EventID = EventIds.BB,
+                        EventSelectionID = EventSelectionIds.BB
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.STEERWRESTLING,
-                        EventSelectionID = EventSelectionIds.STEERWRESTLING
+                        EventID = EventIds.SW,
+                        EventSelectionID = EventSelectionIds.SW
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.TEAMROPINGHEADER,
-                        EventSelectionID = EventSelectionIds.TEAMROPING
+                        EventID = EventIds.TRHD,
+                        EventSelectionID = EventSelectionIds.TR
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.TEAMROPINGHEELER,
-                        EventSelectionID = EventSelectionIds.TEAMROPING
+                        EventID = EventIds.TRHL,
+                        EventSelectionID = EventSelectionIds.TR
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.SADDLEBRONC,
-                        EventSelectionID = EventSelectionIds.SADDLEBRONC
+                        EventID = EventIds.SB,
+                        EventSelectionID = EventSelectionIds.SB
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.TIEDOWN,
-                        EventSelectionID = EventSelectionIds.TIEDOWN
+                        EventID = EventIds.TD,
+                        EventSelectionID = EventSelectionIds.TD
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.BARREL,
-                        EventSelectionID = EventSelectionIds.BARREL
+                        EventID = EventIds.GB,
+                        EventSelectionID = EventSelectionIds.GB
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.BREAKAWAY,
-                        EventSelectionID = EventSelectionIds.BREAKAWAY
+                        EventID = EventIds.LB,
+                        EventSelectionID = EventSelectionIds.LB
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.STEERROPING,
-                        EventSelectionID = EventSelectionIds.STEERROPING
+                        EventID = EventIds.SR,
+                        EventSelectionID = EventSelectionIds.SR
                     },
                     new EventSelectionLink
                     {
-                        EventID = EventIds.BULL,
-                        EventSelectionID = EventSelectionIds.BULLRIDING
+                        EventID = EventIds.BR,
+                        EventSelectionID = EventSelectionIds.BR
                     }
                 }
             );
@@ -259,12 +259,12 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
         /// </summary>
         private void SeedOrganizations(SecretarySystemUnitOfWork context)
         {
-            Country us = context.Countries.Where(x => x.CountryId == CountryIds.US).FirstOrDefault();
+            Country us = context.Countries.Where(x => x.CountryId == CountryIds.United_States).FirstOrDefault();
             Country ca = context.Countries.Where(x => x.CountryId == CountryIds.Canada).FirstOrDefault();
             Country mx = context.Countries.Where(x => x.CountryId == CountryIds.Mexico).FirstOrDefault();
-            State tx = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.TX).FirstOrDefault();
-            State ks = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.KS).FirstOrDefault();
-            State al = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.AB).FirstOrDefault();
+            State tx = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.Texas).FirstOrDefault();
+            State ks = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.Kansas).FirstOrDefault();
+            State al = context.States.Include(x => x.Country).Where(x => x.StateId == StateIds.CA_Alberta).FirstOrDefault();
 
             // Organizations are keyed by OrganizationId. Events and card types refer to these ids,
             // so an id here must not change once rows point to it.
@@ -276,7 +276,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     new Organization { OrganizationId = OrganizationIds.WPRA, Code = "WPRA", Name = "Women's Professional Rodeo Association" },
                     new Organization { OrganizationId = OrganizationIds.CPRA, Code = "CPRA", Name = "Canadian Professional Rodeo Association" },
                     new Organization { OrganizationId = OrganizationIds.MRF   , Code = "MRF", Name = "Mexican Rodeo Federation" },
-                    new Organization { OrganizationId = OrganizationIds.LOCAL , Code = "LOCAL", Name = "Local Entrants" }
+                    new Organization { OrganizationId = OrganizationIds.LocalEntrants , Code = "LOCAL", Name = "Local Entrants" }
                }
            );
         }
@@ -310,7 +310,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             Organization wpra = context.Organizations.Where(x => x.OrganizationId == OrganizationIds.WPRA).FirstOrDefault();
             Organization cpra = context.Organizations.Where(x => x.OrganizationId == OrganizationIds.CPRA).FirstOrDefault();
             Organization mrf = context.Organizations.Where(x => x.OrganizationId == OrganizationIds.MRF).FirstOrDefault();
-            Organization local = context.Organizations.Where(x => x.OrganizationId == OrganizationIds.LOCAL).FirstOrDefault();
+            Organization local = context.Organizations.Where(x => x.OrganizationId == OrganizationIds.LocalEntrants).FirstOrDefault();
 
             // Each card type sets both the navigation and the key of its organization. Both come
             // from the row just loaded, so they always agree. Two kinds per association share the
@@ -320,16 +320,16 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                c => c.CardTypeId,
                new[]
                {
-                    new CardType { CardTypeId = CardTypeIds.JALRANOR_CARD,   Description = "Card",     Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "C"},
-                    new CardType { CardTypeId = CardTypeIds.JALRANOR_PERMIT, Description = "Permit",    Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "P"},
-                    new CardType { CardTypeId = CardTypeIds.WPRA_CARD,   Description = "Card",      Organization = wpra,  OrganizationId = wpra.OrganizationId,  LegacyPrefix = "W"},
-                    new CardType { CardTypeId = CardTypeIds.WPRA_PERMIT, Description = "Permit",     Organization = wpra,  OrganizationId = wpra.OrganizationId,  LegacyPrefix = "R"},
-                    new CardType { CardTypeId = CardTypeIds.CPRA_CARD,   Description = "Card",      Organization = cpra,  OrganizationId = cpra.OrganizationId,  LegacyPrefix = "X"},
-                    new CardType { CardTypeId = CardTypeIds.CPRA_PERMIT, Description = "Permit",     Organization = cpra,  OrganizationId = cpra.OrganizationId,  LegacyPrefix = "Y"},
-                    new CardType { CardTypeId = CardTypeIds.MRF_CARD,    Description = "Card",      Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "M"},
-                    new CardType { CardTypeId = CardTypeIds.MRF_PERMIT,  Description = "Permit",    Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "N"},
-                    new CardType { CardTypeId = CardTypeIds.LOCAL_FY,    Description = "First Year", Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "F"},
-                    new CardType { CardTypeId = CardTypeIds.LOCAL_LOCAL, Description = "Local",      Organization = local, OrganizationId = local.OrganizationId, LegacyPrefix = "L"}
+                    new CardType { CardTypeId = CardTypeIds.JALRANORCard,   Description = "Card",     Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "C"},
+                    new CardType { CardTypeId = CardTypeIds.JALRANORPermit, Description = "Permit",    Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "P"},
+                    new CardType { CardTypeId = CardTypeIds.WPRACard,   Description = "Card",      Organization = wpra,  OrganizationId = wpra.OrganizationId,  LegacyPrefix = "W"},
+                    new CardType { CardTypeId = CardTypeIds.WPRAPermit, Description = "Permit",     Organization = wpra,  OrganizationId = wpra.OrganizationId,  LegacyPrefix = "R"},
+                    new CardType { CardTypeId = CardTypeIds.CPRACard,   Description = "Card",      Organization = cpra,  OrganizationId = cpra.OrganizationId,  LegacyPrefix = "X"},
+                    new CardType { CardTypeId = CardTypeIds.CPRAPermit, Description = "Permit",     Organization = cpra,  OrganizationId = cpra.OrganizationId,  LegacyPrefix = "Y"},
+                    new CardType { CardTypeId = CardTypeIds.MRFCard,    Description = "Card",      Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "M"},
+                    new CardType { CardTypeId = CardTypeIds.MRFPermit,  Description = "Permit",    Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "N"},
+                    new CardType { CardTypeId = CardTypeIds.JALRANORFirstYear,    Description = "First Year", Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "F"},
+                    new CardType { CardTypeId = CardTypeIds.LocalEntrant, Description = "Local",      Organization = local, OrganizationId = local.OrganizationId, LegacyPrefix = "L"}
                }
            );
         }

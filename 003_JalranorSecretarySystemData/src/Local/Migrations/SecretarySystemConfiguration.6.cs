@@ -26,49 +26,49 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.CardLevelId,
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.FreedomPermit,
+                    CardLevelId = CardLevelIds.FirstPermit,
                     Description = "Permit",
                     Code = "FP"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.SportsmanPermit,
+                    CardLevelId = CardLevelIds.SecondPermit,
                     Description = "Permit",
                     Code = "SP"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Rookie,
+                    CardLevelId = CardLevelIds.CardFirstYear,
                     Description = "Rookie",
                     Code = "R"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Full,
+                    CardLevelId = CardLevelIds.CardFull,
                     Description = "Full",
                     Code = "F"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Life,
+                    CardLevelId = CardLevelIds.CardLife,
                     Description = "Life",
                     Code = "L"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Silver,
+                    CardLevelId = CardLevelIds.CardSilver,
                     Description = "Silver",
                     Code = "S"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Gold,
+                    CardLevelId = CardLevelIds.CardGold,
                     Description = "Gold",
                     Code = "G"
                 },
                 new CardLevel
                 {
-                    CardLevelId = CardLevelIds.Honorary,
+                    CardLevelId = CardLevelIds.CardHonorary,
                     Description = "Honorary",
                     Code = "H"
                 });
@@ -92,19 +92,19 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new PaymentOption
                 {
-                    PaymentOptionId = PaymentOptionIds.NoCheck,
+                    PaymentOptionId = PaymentOptionIds.NoChecks,
                     Code = "NOCHECK",
                     Description = "No Checks"
                 },
                 new PaymentOption
                 {
-                    PaymentOptionId = PaymentOptionIds.NoCredit,
+                    PaymentOptionId = PaymentOptionIds.NoCreditCards,
                     Code = "NOCREDIT",
                     Description = "No Credit Cards"
                 },
                 new PaymentOption
                 {
-                    PaymentOptionId = PaymentOptionIds.Cash,
+                    PaymentOptionId = PaymentOptionIds.CashOnly,
                     Code = "CASHONLY",
                     Description = "Cash Only"
                 });
@@ -122,7 +122,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.RodeoTypeId,
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.StandardRodeo,
+                    RodeoTypeId = RodeoTypeIds.Standard,
                     Description = "Standard Rodeo",
                     Name = "Standard Rodeo",
                     SortOrder = 10,
@@ -143,77 +143,77 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.BarebackHorizonSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.BarebackHorizon,
                     Description = "Bareback Horizon",
                     Name = "Bareback Horizon",
                     SortOrder = 1,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.XtremeBullsSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.XBulls,
                     Description = "Xtreme Bulls",
                     Name = "Xtreme Bulls",
                     SortOrder = 16,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.SteerRopingWorldsSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.SteerRoping,
                     Description = "Steer Roping",
                     Name = "Steer Roping",
                     SortOrder = 11,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.XtremeBroncsSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.XBroncs,
                     Description = "Xtreme Broncs",
                     Name = "Xtreme Broncs",
                     SortOrder = 15,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.WorldsToughestSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.WorldsToughest,
                     Description = "Worlds Toughest",
                     Name = "Worlds Toughest",
                     SortOrder = 10,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.TimedEventSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.TimedEvent,
                     Description = "Timed Event",
                     Name = "Timed Event",
                     SortOrder = 12,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.LegacySteerRopingSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.LegacySR,
                     Description = "Legacy Steer Roping",
                     Name = "Legacy Steer Roping",
                     SortOrder = 7,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.CircuitFinalsSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.CircuitFinals,
                     Description = "Circuit Finals",
                     Name = "Circuit Finals",
                     SortOrder = 4,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.FinaleSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.Finale,
                     Description = "Finale",
                     Name = "Finale",
                     SortOrder = 5,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.BreakawaySanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.Breakaway,
                     Description = "Breakaway",
                     Name = "Breakaway",
                     SortOrder = 2,
                 }, 
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.CanadaCoSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.CanadaCoSanction,
                     Description = "Canada Co-Sanction",
                     Name = "Canadian Co-Sanctioned",
                     SortOrder = 3,
@@ -227,56 +227,56 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.TeamRopingSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.TeamRoping,
                     Description = "Team Roping",
                     Name = "Team Roping",
                     SortOrder = 17,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.TieDownSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.TDRoping,
                     Description = "Tie-down Roping",
                     Name = "Tie-down Roping",
                     SortOrder = 18,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.RolloverSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.Rollover,
                     Description = "Rollover",
                     Name = "Rollover",
                     SortOrder = 19,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.ChampionsChallengeSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.ChampionsChallenge,
                     Description = "Champions Challenge",
                     Name = "Champions Challenge",
                     SortOrder = 20,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.SteerWrestlingSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.SteerWrestling,
                     Description = "Steer Wrestling",
                     Name = "Steer Wrestling",
                     SortOrder = 21,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.XtremeBarebackSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.XBareback,
                     Description = "Xtreme Bareback",
                     Name = "Xtreme Bareback",
                     SortOrder = 14,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.NFRSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.NFR,
                     Description = "NFR",
                     Name = "NFR",
                     SortOrder = 22,
                 },
                 new RodeoType
                 {
-                    RodeoTypeId = RodeoTypeIds.NFSRSanctionedEvent,
+                    RodeoTypeId = RodeoTypeIds.NFSR,
                     Description = "NFSR",
                     Name = "NFSR",
                     SortOrder = 23,
@@ -335,7 +335,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     RideCodeId = RideCodeIds.Competed,
                     Description = "Competed",
                     Code = "C",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     StockCanGetScore = true
                 },
                 new RideCode
@@ -344,7 +344,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     Description = "Injured",
                     Code = "INJ",
                     Shortcut = "I",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     StockCanGetScore = true
                 },
                 new RideCode
@@ -353,16 +353,16 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     Description = "Disqualified",
                     Code = "DQ",
                     Shortcut = "Q",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.Late,
+                    RideCodeId = RideCodeIds.NotReadyWhenCalled,
                     Description = "Not Ready When Called",
                     Code = "Late",
                     Shortcut = "L",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     StockCanGetScore = true
                 },
                 new RideCode
@@ -370,101 +370,101 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     RideCodeId = RideCodeIds.Turnout,
                     Description = "Turnout",
                     Code = "TO",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.SB_Stirrup_Loss,
+                    RideCodeId = RideCodeIds.LostStirrup,
                     Description = "Lost Stirrup (SB)",
                     Code = "Stirrup",
-                    EventId = EventIds.SaddleBroncRiding,
-                    EventType = EventType.Stock,
+                    EventId = EventIds.SB,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.Bull_Spur_Loop,
+                    RideCodeId = RideCodeIds.LodgedSpursInRope,
                     Description = "Lodged Spurs in Rope (BR)",
                     Code = "Loop",
                     Shortcut = "G",
-                    EventId = EventIds.BullRiding,
-                    EventType = EventType.Stock,
+                    EventId = EventIds.BR,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Tuck,
+                    RideCodeId = RideCodeIds.FingerTuck,
                     Description = "Finger Tuck (BB)",
                     Code = "Tuck",
                     Shortcut = "T",
-                    EventId = EventIds.BarebackRiding,
-                    EventType = EventType.Stock,
+                    EventId = EventIds.BB,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Hang_Up,
+                    RideCodeId = RideCodeIds.HangingUp,
                     Description = "Hanging Up (BB)",
                     Code = "Hang-Up",
                     Shortcut = "H",
-                    EventId = EventIds.BarebackRiding,
-                    EventType = EventType.Stock,
+                    EventId = EventIds.BB,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Bucked_Off,
+                    RideCodeId = RideCodeIds.BuckedOff,
                     Description = "Bucked Off",
                     Code = "Bucked",
                     Shortcut = "O",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Missed_Out,
+                    RideCodeId = RideCodeIds.MissedOut,
                     Description = "Missed Out",
                     Code = "MO",
                     Shortcut = "M",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Double_Grabbed,
+                    RideCodeId = RideCodeIds.DoubleGrabbed,
                     Description = "Double Grabbed",
                     Code = "DG",
                     Shortcut = "D",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Slapped,
+                    RideCodeId = RideCodeIds.TouchedWithFreeHand,
                     Description = "Touched with Free Hand",
                     Code = "Slapped",
                     Shortcut = "S",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Rein,
+                    RideCodeId = RideCodeIds.LostOrChangedHandOnRein,
                     Description = "Lost or Changed Hand on Rein",
                     Code = "Rein",
                     Shortcut = "R",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.BB_Bell,
+                    RideCodeId = RideCodeIds.BellRequired,
                     Description = "Bell Required (BR)",
                     Code = "Bell",
                     Shortcut = "B",
-                    EventId = EventIds.BullRiding,
-                    EventType = EventType.Stock,
+                    EventId = EventIds.BR,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
@@ -472,15 +472,15 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     RideCodeId = RideCodeIds.Reride,
                     Description = "Reride",
                     Code = "RR",
-                    EventType = EventType.Stock,
+                    EventType = EventType.Riding,
                     StockCanGetScore = true
                 },
                 new RideCode
                 {
-                    RideCodeId = RideCodeIds.RerideOther,
+                    RideCodeId = RideCodeIds.Other,
                     Description = "Other Codes Not Listed",
                     Shortcut = "X",
-                    EventType = EventType.Global,
+                    EventType = EventType.AllEvents,
                     Code = "Other",
                     StockCanGetScore = true
                 });
@@ -498,57 +498,57 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 c => c.RerideCodeId,
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_Inferior,
+                    RerideCodeId = RerideCodeIds.InferiorPerformance,
                     Description = "Inferior Performance"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_StockInjured,
+                    RerideCodeId = RerideCodeIds.StockInjuredPrior,
                     Description = "Stock Injured Prior"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_StockFell,
+                    RerideCodeId = RerideCodeIds.StockFell,
                     Description = "Stock Fell"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_StockUnavailable,
+                    RerideCodeId = RerideCodeIds.StockUnavailable,
                     Description = "Stock Unavailable"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_Flank,
+                    RerideCodeId = RerideCodeIds.Flank,
                     Description = "Flank"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_OutsideAssistance,
+                    RerideCodeId = RerideCodeIds.OutsideAssistance,
                     Description = "Outside Assistance"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_BrokeEquipment,
+                    RerideCodeId = RerideCodeIds.Fouled,
                     Description = "Fouled"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_TippedMaterial,
+                    RerideCodeId = RerideCodeIds.ImproperlyTipped,
                     Description = "Improperly Tipped"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_JudgeAwarded,
+                    RerideCodeId = RerideCodeIds.JudgeAwarded,
                     Description = "Judge Awarded"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_HookBroke,
+                    RerideCodeId = RerideCodeIds.BackedOut,
                     Description = "Backed Out"
                 },
                 new RerideCode
                 {
-                    RerideCodeId = RerideCodeIds.ReRide_NotApplicable,
+                    RerideCodeId = RerideCodeIds.NotApplicable,
                     Description = "Not Applicable"
                 });
         }

@@ -25,42 +25,42 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             context.ContractPersonnelTypes.AddOrUpdate(c => c.ContractPersonnelTypeId,
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Secretary,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.RodeoSecretary,
                     Code = "SEC",
                     Description = "Rodeo Secretary",
                     Sequence = 1,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Judge,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Judges,
                     Code = "JUD",
                     Description = "Judge",
                     Sequence = 2,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Timer,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Timers,
                     Code = "TIM",
                     Description = "Timer",
                     Sequence = 3,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Announcer,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Announcers,
                     Code = "ANN",
                     Description = "Announcer",
                     Sequence = 4,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SpecialtyAct,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SpecialtyActs,
                     Code = "SPC",
                     Description = "Specialty Act",
                     Sequence = 5,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Music,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.MusicDirector,
                     Code = "MUS",
                     Description = "Music Director/Provider",
                     Sequence = 6,
@@ -88,14 +88,14 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.PickupMan,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.PickupMen,
                     Code = "PUM",
                     Description = "Pickup Man",
                     Sequence = 10,
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Flankman,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Flankmen,
                     Code = "FLM",
                     Description = "Flankman",
                     Sequence = 11,
@@ -116,42 +116,42 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.Laborer,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.OtherLaborer,
                     Code = "OTH",
                     Description = "Other (Laborer)",
                     Sequence = 14
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TEContractor,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TEStockContractor,
                     Code = "TEC",
                     Description = "TE Stock Contractor",
                     Sequence = 15
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TDContractor,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TDStockContractor,
                     Code = "TDC",
                     Description = "TD Stock Contractor",
                     Sequence = 16
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SWContractor,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SWStockContractor,
                     Code = "SWC",
                     Description = "SW Stock Contractor",
                     Sequence = 17
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TRContractor,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.TRStockContractor,
                     Code = "TRC",
                     Description = "TR Stock Contractor",
                     Sequence = 18
                 },
                 new ContractPersonnelType
                 {
-                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SRContractor,
+                    ContractPersonnelTypeId = ContractPersonnelTypeIds.SRStockContractor,
                     Code = "SRC",
                     Description = "SR Stock Contractor",
                     Sequence = 19
@@ -192,7 +192,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new TurnoutCode
                 {
-                    TurnoutCodeId = TurnoutCodeIds.NonNotifiedTurnout,
+                    TurnoutCodeId = TurnoutCodeIds.NonNotifiedAtRodeo,
                     Code = "NNTO",
                     Description = "Non-Notified Turnout at Rodeo",
                     AdjustsPayoff = false,
@@ -201,7 +201,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new TurnoutCode
                 {
-                    TurnoutCodeId = TurnoutCodeIds.NotifiedTurnout,
+                    TurnoutCodeId = TurnoutCodeIds.NotifiedAtProcom,
                     Code = "NTO",
                     Description = "Notified Turnout At Procom",
                     AdjustsPayoff = false,
@@ -224,7 +224,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     Description = "GB Release",
                     AdjustsPayoff = true,
                     CodeUsedAtCD = "S",
-                    EventId = EventIds.BarrelRacing
+                    EventId = EventIds.GB
                 }
                 );
         }
@@ -363,7 +363,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             context.StandingTypes.AddOrUpdate(st =>st.StandingTypeId,
                 new StandingType
                 {
-                    StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
+                    StandingTypeId = StandingTypeIds.WorldStandings,
                     IsActive = true,
                     Name = "JALRANOR World Standings", 
                     SortOrder = 1,
@@ -379,7 +379,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new StandingType
                 {
-                    StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
+                    StandingTypeId = StandingTypeIds.AllAmerican,
                     IsActive = true,
                     Name = "All American ProRodeo Series",
                     SortOrder = 3,
@@ -457,105 +457,105 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                new StandingTypeEvent
                {
                    StandingTypeEventId = 1,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.BullRiding
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.BR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 2,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.BareBackRiding
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.BB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 3,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.SaddleBroncRiding
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.SB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 4,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.StecerRoping
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.SR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 5,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.TeamRoping
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.TR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 6,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.TieDownRoping
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.TD
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 7,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.BarrelRacing
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.GB
                },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 50,
-                              StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
+                              StandingTypeId = StandingTypeIds.WorldStandings,
                               EventId = EventIds.ChampionsChallenge
                           },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 8,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
+                   StandingTypeId = StandingTypeIds.WorldStandings,
                    EventId = EventIds.SteerRiding
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 9,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
+                   StandingTypeId = StandingTypeIds.WorldStandings,
                    EventId = EventIds.BullRiderBonus
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 10,
-                   StandingTypeId = StandingTypeIds.JALRANORWorldStandings,
-                   EventId = EventIds.BreakawayRoping
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.LB
                },
                           // WranglerMillionDollarTour
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 11,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.BullRiding
+                              EventId = EventIds.BR
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 12,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.BareBackRiding
+                              EventId = EventIds.BB
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 13,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.SaddleBroncRiding
+                              EventId = EventIds.SB
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 14,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.StecerRoping
+                              EventId = EventIds.SR
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 15,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.TeamRoping
+                              EventId = EventIds.TR
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 16,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.TieDownRoping
+                              EventId = EventIds.TD
                           },
                           new StandingTypeEvent
                           {
@@ -567,50 +567,50 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           new StandingTypeEvent
                {
                    StandingTypeEventId = 18,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.BullRiding
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.BR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 19,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.BareBackRiding
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.BB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 20,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.SaddleBroncRiding
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.SB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 21,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.StecerRoping
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.SR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 22,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.TeamRoping
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.TR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 23,
-                   StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                   EventId = EventIds.TieDownRoping
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.TD
                },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 24,
-                              StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
+                              StandingTypeId = StandingTypeIds.AllAmerican,
                               EventId = EventIds.SteerRiding
                           },
                           new StandingTypeEvent
                           {
                               StandingTypeEventId = 25,
-                              StandingTypeId = StandingTypeIds.AllAmericanProRodeoSeries,
-                              EventId = EventIds.BreakawayRoping
+                              StandingTypeId = StandingTypeIds.AllAmerican,
+                              EventId = EventIds.LB
                           },
                           // XtremeBulls
                           new StandingTypeEvent
@@ -624,37 +624,37 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 27,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.BullRiding
+                   EventId = EventIds.BR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 28,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.BareBackRiding
+                   EventId = EventIds.BB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 29,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.SaddleBroncRiding
+                   EventId = EventIds.SB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 30,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.StecerRoping
+                   EventId = EventIds.SR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 31,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.TeamRoping
+                   EventId = EventIds.TR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 32,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.TieDownRoping
+                   EventId = EventIds.TD
                },
                           new StandingTypeEvent
                           {
@@ -667,37 +667,37 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 34,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.BullRiding
+                   EventId = EventIds.BR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 35,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.BareBackRiding
+                   EventId = EventIds.BB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 36,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.SaddleBroncRiding
+                   EventId = EventIds.SB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 37,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.StecerRoping
+                   EventId = EventIds.SR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 38,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.TeamRoping
+                   EventId = EventIds.TR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 39,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.TieDownRoping
+                   EventId = EventIds.TD
                },
                           new StandingTypeEvent
                           {
@@ -709,44 +709,44 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 41,
                               StandingTypeId = StandingTypeIds.Rookie,
-                              EventId = EventIds.BreakawayRoping
+                              EventId = EventIds.LB
                           },
                           // Permit
                           new StandingTypeEvent
                {
                    StandingTypeEventId = 42,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.BullRiding
+                   EventId = EventIds.BR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 43,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.BareBackRiding
+                   EventId = EventIds.BB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 44,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.SaddleBroncRiding
+                   EventId = EventIds.SB
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 45,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.StecerRoping
+                   EventId = EventIds.SR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 46,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.TeamRoping
+                   EventId = EventIds.TR
                },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 47,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.TieDownRoping
+                   EventId = EventIds.TD
                },
                new StandingTypeEvent
                {
@@ -758,7 +758,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 49,
                               StandingTypeId = StandingTypeIds.Permit,
-                              EventId = EventIds.BreakawayRoping
+                              EventId = EventIds.LB
                           }
                );
         }

@@ -302,8 +302,8 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             // overwritten with these values. AddOrUpdate requires the match to be unique, so two
             // rows with that brand make seeding fail. Keep "XXXX" unused for real animals.
             context.Stock.AddOrUpdate(s => s.Brand,
-                new Stock { ZensavanId = 72384, Name = "JUDGESDRAW", Brand = "XXXX", EventId = Jalranor.Common.Enum.EventIds.None, DeliveryType = Jalranor.Common.Enum.DeliveryType.None, ContractorId = null, 
-                    AnimalTypeId = Jalranor.Common.Enum.AnimalTypeIds.None, StockIdentifier = null, Active = true });
+                new Stock { ZensavanId = 72384, Name = "JUDGESDRAW", Brand = "XXXX", EventId = Jalranor.Common.Enum.EventIds.Unknown, DeliveryType = Jalranor.Common.Enum.DeliveryType.Unassigned, ContractorId = null, 
+                    AnimalTypeId = Jalranor.Common.Enum.AnimalTypeIds.Unknown, StockIdentifier = null, Active = true });
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@PlaceCount",
                             Title = "Places",
                             Order = 3,
-                            ParameterType = ReportParameterType.Int,
+                            ParameterType = ReportParameterType.Integer,
                             DefaultValue = "20"
                         }
                     }
@@ -82,7 +82,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAllContestants",
                             Title = "Show All Contestants",
                             Order = 5,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -90,7 +90,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAggregateData",
                             Title = "Show Aggregate Data",
                             Order = 6,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -98,7 +98,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowMemberNumber",
                             Title = "Show Member Number",
                             Order = 7,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -106,7 +106,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowPayoff",
                             Title = "Show Payoff",
                             Order = 8,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "True"
                         },
                         new ReportParameter
@@ -114,7 +114,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowWorldEarnings",
                             Title = "Show World Earnings",
                             Order = 9,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -122,7 +122,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAllBracketPayouts",
                             Title = "Show All Bracket Payouts",
                             Order = 10,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         }
                     }
@@ -142,7 +142,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAllContestants",
                             Title = "Show All Contestants",
                             Order = 4,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -150,7 +150,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowMemberNumber",
                             Title = "Show Member Number",
                             Order = 5,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -158,7 +158,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowPayoff",
                             Title = "Show Payoff",
                             Order = 6,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "True"
                         },
                         new ReportParameter
@@ -166,7 +166,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideCompetition",
                             Title = "Show Competition Drop Down",
                             Order = 7,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -174,7 +174,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideGo",
                             Title = "Show Go Drop Down",
                             Order = 8,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = "False"
                         }
                     }
@@ -257,7 +257,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "LongSheetReport.rdlc",
                     Title = "Long Sheet Report",
                     FileName = "Long Sheet Report",
@@ -269,7 +269,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "StockRunReport.rdlc",
                     Title = "Stock Run Report",
                     FileName = "Stock Run Report",
@@ -281,7 +281,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "PositionReport.rdlc",
                     Title = "Position Report",
                     FileName = "Position Report",
@@ -295,7 +295,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "JudgesSheetReport.rdlc",
                     Title = "Judges Sheet Report",
                     FileName = "Judges Sheet Report",
@@ -309,7 +309,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "ProgramReport.rdlc",
                     Title = "Program Report",
                     FileName = "Program Report",
@@ -320,7 +320,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "StockListReport.rdlc",
                     Title = "Stock List Report",
                     FileName = "Stock List Report",
@@ -332,7 +332,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@OrderBy",
                             Title = "Order By",
                             Order = 3,
-                            ParameterType = ReportParameterType.Choice,
+                            ParameterType = ReportParameterType.ComboBox,
                             ChoiceValues = "StockSortOrder",
                             DefaultValue = "Brand"
                         },
@@ -342,14 +342,14 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowNumbers",
                             Title = "Show Line Numbers",
                             Order = 4,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "true"
                         }
                     }
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "RodeoRecapReport.rdlc",
                     Title = "Rodeo Recap Report",
                     FileName = "Rodeo Recap Report",
@@ -360,7 +360,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "StockRankingReport.rdlc",
                     Title = "Stock Ranking Report",
                     FileName = "Stock Ranking Report",
@@ -422,7 +422,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "WalkupUnofficialReport.rdlc",
                     Title = "Walkup Unofficial Report",
                     FileName = "Walkup Unofficial Report",
@@ -433,7 +433,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "RodeoAllAroundReport.rdlc",
                     Title = "Rodeo All Around Report",
                     FileName = "Rodeo All Around Report",
@@ -445,7 +445,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "StandingsReport.rdlc",
                     Title = "Rodeo Standings",
                     FileName = "Rodeo Standings",
@@ -460,7 +460,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAggregate",
                             Title = "Show Aggregate",
                             Order = 5,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -468,7 +468,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@StandingsReport",
                             Title = "Standings Radios",
                             Order = 6,
-                            ParameterType = ReportParameterType.Standing,
+                            ParameterType = ReportParameterType.StandingsReport,
                             DefaultValue = "10"
                         },
                         new ReportParameter
@@ -476,7 +476,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@SortOrder",
                             Title = "Sort Order",
                             Order = 7,
-                            ParameterType = ReportParameterType.List,
+                            ParameterType = ReportParameterType.ComboBox,
                             ChoiceValues = "StandingsSortOrder"
                         },
                         new ReportParameter
@@ -484,14 +484,14 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideCompetition",
                             Title = "Show Competition Drop Down",
                             Order = 8,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = "False"
                         }
                     }
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "ContractPersonnelReport.rdlc",
                     Title = "Contract Personnel Report",
                     FileName = "Contract Personnel Report",
@@ -516,7 +516,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAllContestants",
                             Title = "Show All Contestants",
                             Order = 4,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -524,7 +524,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowMemberNumber",
                             Title = "Show Member Number",
                             Order = 5,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -532,7 +532,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowPayoff",
                             Title = "Show Payoff",
                             Order = 6,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "True"
                         },
                         new ReportParameter
@@ -540,7 +540,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowWorldEarnings",
                             Title = "Show World Earnings",
                             Order = 7,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         },
                         ReportParameterFactory.GoNumber(8),
@@ -574,7 +574,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "RodeoConfigurationReport.rdlc",
                     Title = "Rodeo Configuration Report",
                     FileName = "Rodeo Configuration Report",
@@ -607,7 +607,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "ContestantListReport.rdlc",
                     Title = "Contestant List Report",
                     FileName = "Contestant List Report",
@@ -618,7 +618,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "PointsEntryReport.rdlc",
                     Title = "Points Entry Report",
                     FileName = "Points Entry Report",
@@ -644,7 +644,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@PaymentId",
                             Title = "Payment Id",
                             Order = 2,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = null
                         },
                         new ReportParameter
@@ -652,7 +652,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@DisplayComment",
                             Title = "Display Comment",
                             Order = 3,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = null
                         }
                     }
@@ -670,7 +670,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Reports,
+                    Category = ReportCategory.Rodeo,
                     Name = "ContestantReleaseReport.rdlc",
                     Title = "First Go DR/DO/VR Report",
                     FileName = "First Go DR DO VR Report",
@@ -681,7 +681,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 },
                 new Report
                 {
-                    Category = ReportCategory.Results,
+                    Category = ReportCategory.Event,
                     Name = "HorizontalPlacementReport.rdlc",
                     Title = "Performance Placement Report",
                     FileName = "Performance Placement Report",
@@ -696,7 +696,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@ShowAggregate",
                             Title = "Show Aggregate",
                             Order = 5,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -704,7 +704,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@StandingsReport",
                             Title = "Standings Radios",
                             Order = 6,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             DefaultValue = "10"
                         },
                         new ReportParameter
@@ -712,7 +712,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@SortOrder",
                             Title = "Sort Order",
                             Order = 7,
-                            ParameterType = ReportParameterType.String,
+                            ParameterType = ReportParameterType.Text,
                             ChoiceValues = "StandingsSortOrder"
                         },
                         new ReportParameter
@@ -720,7 +720,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HighlightTurnouts",
                             Title = "Highlight Turnouts",
                             Order = 8,
-                            ParameterType = ReportParameterType.Bool,
+                            ParameterType = ReportParameterType.Boolean,
                             DefaultValue = "False"
                         }
                     }

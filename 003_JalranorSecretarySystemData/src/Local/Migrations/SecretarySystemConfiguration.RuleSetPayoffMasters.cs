@@ -412,13 +412,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 				// This event also uses the Abr values. Keeping it in step with Abr, CalvesSync and
 				// TieDown means editing all four blocks.
 				if (!(skipPopulationIfRecords && context.RodeoTypePayoffMasters.Any(x => x.RodeoTypeId == rodeoTypeId
-				&& x.EventId == EventIds.BreakawayRoping)))
+				&& x.EventId == EventIds.LB)))
 					context.RodeoTypePayoffMasters.AddOrUpdate(
 						c => new { c.RodeoTypeId, c.EventId, c.GoCount, c.Finals },
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 1,
 							Finals = false,
 							PayoffDivider = 1.0M,
@@ -427,7 +427,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 2,
 							Finals = false,
 							PayoffDivider = 3.0M,
@@ -436,7 +436,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 3,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -445,7 +445,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 4,
 							Finals = false,
 							PayoffDivider = 6.0M,
@@ -454,7 +454,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 5,
 							Finals = false,
 							PayoffDivider = 8.0M,
@@ -463,7 +463,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 6,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -472,7 +472,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 7,
 							Finals = false,
 							PayoffDivider = 10.0M,
@@ -481,7 +481,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 8,
 							Finals = false,
 							PayoffDivider = 11.0M,
@@ -490,7 +490,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 9,
 							Finals = false,
 							PayoffDivider = 12.0M,
@@ -499,7 +499,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 10,
 							Finals = false,
 							PayoffDivider = 13.0M,
@@ -508,7 +508,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 1,
 							Finals = true,
 							PayoffDivider = 2.0M,
@@ -517,7 +517,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 2,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -526,7 +526,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 3,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -535,7 +535,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 4,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -544,7 +544,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 5,
 							Finals = true,
 							PayoffDivider = 8.0M,
@@ -553,7 +553,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 6,
 							Finals = true,
 							PayoffDivider = 9.0M,
@@ -562,7 +562,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 7,
 							Finals = true,
 							PayoffDivider = 10.0M,
@@ -571,7 +571,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 8,
 							Finals = true,
 							PayoffDivider = 11.0M,
@@ -580,7 +580,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 9,
 							Finals = true,
 							PayoffDivider = 12.0M,
@@ -589,7 +589,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.BreakawayRoping,
+							EventId = EventIds.LB,
 							GoCount = 10,
 							Finals = true,
 							PayoffDivider = 13.0M,
@@ -604,13 +604,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 				// skipPopulationIfRecords false, rows that Abr-style defaults might have left are
 				// overwritten with these values, because the key includes the event.
 				if (!(skipPopulationIfRecords && context.RodeoTypePayoffMasters.Any(x => x.RodeoTypeId == rodeoTypeId
-				&& x.EventId == EventIds.TeamRoping)))
+				&& x.EventId == EventIds.TR)))
 					context.RodeoTypePayoffMasters.AddOrUpdate(
 						c => new { c.RodeoTypeId, c.EventId, c.GoCount, c.Finals },
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 1,
 							Finals = false,
 							PayoffDivider = 1.0M,
@@ -619,7 +619,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 2,
 							Finals = false,
 							PayoffDivider = 7.0M,
@@ -628,7 +628,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 3,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -637,7 +637,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 4,
 							Finals = false,
 							PayoffDivider = 6.0M,
@@ -646,7 +646,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 5,
 							Finals = false,
 							PayoffDivider = 8.0M,
@@ -655,7 +655,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 6,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -664,7 +664,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 7,
 							Finals = false,
 							PayoffDivider = 10.0M,
@@ -673,7 +673,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 8,
 							Finals = false,
 							PayoffDivider = 11.0M,
@@ -682,7 +682,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 9,
 							Finals = false,
 							PayoffDivider = 12.0M,
@@ -691,7 +691,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 10,
 							Finals = false,
 							PayoffDivider = 13.0M,
@@ -700,7 +700,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 1,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -709,7 +709,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 2,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -718,7 +718,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 3,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -727,7 +727,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 4,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -736,7 +736,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 5,
 							Finals = true,
 							PayoffDivider = 8.0M,
@@ -745,7 +745,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 6,
 							Finals = true,
 							PayoffDivider = 9.0M,
@@ -754,7 +754,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 7,
 							Finals = true,
 							PayoffDivider = 10.0M,
@@ -763,7 +763,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 8,
 							Finals = true,
 							PayoffDivider = 11.0M,
@@ -772,7 +772,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 9,
 							Finals = true,
 							PayoffDivider = 12.0M,
@@ -781,7 +781,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TeamRoping,
+							EventId = EventIds.TR,
 							GoCount = 10,
 							Finals = true,
 							PayoffDivider = 13.0M,
@@ -793,13 +793,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 				// between blocks that use the second table. Regular go count 2 is divider 3 and
 				// multiplier 1, and finals go count 1 is divider 2 and multiplier 1.
 				if (!(skipPopulationIfRecords && context.RodeoTypePayoffMasters.Any(x => x.RodeoTypeId == rodeoTypeId
-				&& x.EventId == EventIds.TieDown)))
+				&& x.EventId == EventIds.TD)))
 					context.RodeoTypePayoffMasters.AddOrUpdate(
 						c => new { c.RodeoTypeId, c.EventId, c.GoCount, c.Finals },
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 1,
 							Finals = false,
 							PayoffDivider = 1.0M,
@@ -808,7 +808,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 2,
 							Finals = false,
 							PayoffDivider = 3.0M,
@@ -817,7 +817,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 3,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -826,7 +826,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 4,
 							Finals = false,
 							PayoffDivider = 6.0M,
@@ -835,7 +835,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 5,
 							Finals = false,
 							PayoffDivider = 8.0M,
@@ -844,7 +844,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 6,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -853,7 +853,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 7,
 							Finals = false,
 							PayoffDivider = 10.0M,
@@ -862,7 +862,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 8,
 							Finals = false,
 							PayoffDivider = 11.0M,
@@ -871,7 +871,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 9,
 							Finals = false,
 							PayoffDivider = 12.0M,
@@ -880,7 +880,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 10,
 							Finals = false,
 							PayoffDivider = 13.0M,
@@ -889,7 +889,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 1,
 							Finals = true,
 							PayoffDivider = 2.0M,
@@ -898,7 +898,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 2,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -907,7 +907,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 3,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -916,7 +916,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 4,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -925,7 +925,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 5,
 							Finals = true,
 							PayoffDivider = 8.0M,
@@ -934,7 +934,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 6,
 							Finals = true,
 							PayoffDivider = 9.0M,
@@ -943,7 +943,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 7,
 							Finals = true,
 							PayoffDivider = 10.0M,
@@ -952,7 +952,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 8,
 							Finals = true,
 							PayoffDivider = 11.0M,
@@ -961,7 +961,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 9,
 							Finals = true,
 							PayoffDivider = 12.0M,
@@ -970,7 +970,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.TieDown,
+							EventId = EventIds.TD,
 							GoCount = 10,
 							Finals = true,
 							PayoffDivider = 13.0M,
@@ -1735,13 +1735,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 				// when skipPopulationIfRecords is true and any row for this rodeo type and event
 				// is already in the database.
 				if (!(skipPopulationIfRecords && context.RodeoTypePayoffMasters.Any(x => x.RodeoTypeId == rodeoTypeId
-				&& x.EventId == EventIds.Bulldogging)))
+				&& x.EventId == EventIds.SW)))
 					context.RodeoTypePayoffMasters.AddOrUpdate(
 						c => new { c.RodeoTypeId, c.EventId, c.GoCount, c.Finals },
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 1,
 							Finals = false,
 							PayoffDivider = 1.0M,
@@ -1750,7 +1750,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 2,
 							Finals = false,
 							PayoffDivider = 7.0M,
@@ -1759,7 +1759,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 3,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -1768,7 +1768,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 4,
 							Finals = false,
 							PayoffDivider = 6.0M,
@@ -1777,7 +1777,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 5,
 							Finals = false,
 							PayoffDivider = 8.0M,
@@ -1786,7 +1786,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 6,
 							Finals = false,
 							PayoffDivider = 9.0M,
@@ -1795,7 +1795,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 7,
 							Finals = false,
 							PayoffDivider = 10.0M,
@@ -1804,7 +1804,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 8,
 							Finals = false,
 							PayoffDivider = 11.0M,
@@ -1813,7 +1813,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 9,
 							Finals = false,
 							PayoffDivider = 12.0M,
@@ -1822,7 +1822,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 10,
 							Finals = false,
 							PayoffDivider = 13.0M,
@@ -1831,7 +1831,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 1,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -1840,7 +1840,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 2,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -1849,7 +1849,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 3,
 							Finals = true,
 							PayoffDivider = 5.0M,
@@ -1858,7 +1858,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 4,
 							Finals = true,
 							PayoffDivider = 7.0M,
@@ -1867,7 +1867,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 5,
 							Finals = true,
 							PayoffDivider = 8.0M,
@@ -1876,7 +1876,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 6,
 							Finals = true,
 							PayoffDivider = 9.0M,
@@ -1885,7 +1885,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 7,
 							Finals = true,
 							PayoffDivider = 10.0M,
@@ -1894,7 +1894,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 8,
 							Finals = true,
 							PayoffDivider = 11.0M,
@@ -1903,7 +1903,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 9,
 							Finals = true,
 							PayoffDivider = 12.0M,
@@ -1912,7 +1912,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 						new RodeoTypePayoffMaster
 						{
 							RodeoTypeId = rodeoTypeId,
-							EventId = EventIds.Bulldogging,
+							EventId = EventIds.SW,
 							GoCount = 10,
 							Finals = true,
 							PayoffDivider = 13.0M,

@@ -43,7 +43,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             SeedRodeoTypes(context);
             context.SaveChanges();
 
-            SeedRuleSetPayoffPercentages(context, RodeoTypeIds.Pca, false);
+            SeedRuleSetPayoffMasters(context, RodeoTypeIds.Pca, false);
             SeedRuleSetPayoffPlaces(context, RodeoTypeIds.Pca, false);
 
             SeedFeeCodes(context);

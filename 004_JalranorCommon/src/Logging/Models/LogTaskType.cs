@@ -35,5 +35,15 @@ namespace Jalranor.Common.Logging.Models
         TurnoutTradeNotifications = 24,
         PlacementTradeList = 25,
         FlowConfiguration = 26,
+
+        /// <summary>
+        /// Services.
+        /// </summary>
+        Services = 27,
+
+        /// <summary>
+        /// Rodeos.
+        /// </summary>
+        Rodeos = 28
     }
 }

@@ -18,5 +18,20 @@ namespace Jalranor.Common.Logging.Models
         PartialDownloadStart,
         PartialDownloadEnd,
         ArchiveQueueProcessingEnd,
+
+        /// <summary>
+        /// ValidationCompletedResult.
+        /// </summary>
+        ValidationCompletedResult = 12,
+
+        /// <summary>
+        /// ImportFinalStart.
+        /// </summary>
+        ImportFinalStart = 13,
+
+        /// <summary>
+        /// ImportFinalComplete.
+        /// </summary>
+        ImportFinalComplete = 14
     }
 }
