@@ -51,7 +51,7 @@ namespace Jalranor.SecretarySystem.Services
                 // given. The overload without a ride result never reaches the go-round rule.
                 RodeoTypeIds? rodeo = await uow.Rodeos.Where(r => r.RodeoId == rodeoId).Select(r => r.RodeoTypeId).FirstOrDefaultAsync();
                 // An XBulls bareback go-round counts as 1 go-round
-                if (rodeo != null && rodeo == RodeoTypeIds.XB && rideResult.CompetitionEvent.GoType == GoType.GoRound)
+                if (rodeo != null && rodeo == RodeoTypeIds.XBulls && rideResult.CompetitionEvent.GoType == GoType.LongGo)
                 {
                     // Only rides with a no-decision code in go-type 1 count, and the ride being
                     // checked is excluded, so one such ride on another result is enough to make
@@ -117,7 +117,7 @@ namespace Jalranor.SecretarySystem.Services
             stopwatch.Restart();
 
             // Only XBulls rodeos need linked ride analysis
-            if (cache.RodeoTypes.ContainsValue(RodeoTypeIds.XB))
+            if (cache.RodeoTypes.ContainsValue(RodeoTypeIds.XBulls))
             {
                 // Only load rides with NoDecision RideCode for go-round analysis
                 cache.QualifiedRideResults = await uow.Rides.AsNoTracking()
@@ -169,9 +169,9 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // Check go-round linking for XBulls rodeos
-            if (rideResult?.CompetitionEvent?.GoType == GoType.GoRound && 
+            if (rideResult?.CompetitionEvent?.GoType == GoType.LongGo && 
                 cache.RodeoTypes.TryGetValue(rodeoId, out RodeoTypeIds? rodeoType) && 
-                rodeoType == RodeoTypeIds.XB)
+                rodeoType == RodeoTypeIds.XBulls)
             {
                 // Check if this member has any other qualified rides in the same go-round
                 var otherQualifiedRides = (cache.QualifiedRideResults.GetValueOrDefault((rodeoId, memberId)) ?? new List<int>())

@@ -78,35 +78,35 @@ namespace Jalranor.SecretarySystem.Services
         public async Task SaveWindowSettings(WindowSettingsModel model)
         {
             var uow = this.UnitOfWork;
-            await SetSettingValue(uow, ApplicationSettingType.MainWindowTop, model.Top);
-            await SetSettingValue(uow, ApplicationSettingType.MainWindowLeft, model.Left);
-            await SetSettingValue(uow, ApplicationSettingType.MainWindowWidth, model.Width);
-            await SetSettingValue(uow, ApplicationSettingType.MainWindowHeight, model.Height);
-            await SetSettingValue(uow, ApplicationSettingType.MainWindowState, model.WindowState);
+            await SetSettingValue(uow, ApplicationSettingType.Top, model.Top);
+            await SetSettingValue(uow, ApplicationSettingType.Left, model.Left);
+            await SetSettingValue(uow, ApplicationSettingType.WindowWidth, model.Width);
+            await SetSettingValue(uow, ApplicationSettingType.WindowHeight, model.Height);
+            await SetSettingValue(uow, ApplicationSettingType.WindowState, model.WindowState);
 
             await uow.SaveChangesAsync();
         }
 
         public async Task SaveRodeoDownloadDate(int rodeoId)
         {
-            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.RodeoAllLastDownload);
+            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.RodeoDownload);
         }
 
         public async Task SaveRodeoLastTurnoutTradesDownloadDate(int rodeoId)
         {
-            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.RodeoLastTurnoutTradeListDownload);
+            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.TurnoutsAndTradeListsDownload);
         }
 
         public async Task SaveRodeoLastTurnoutTradesProcessedDate(int rodeoId)
         {
-            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.RodeoLastTurnoutTradeListProcessed);
+            await SaveRodeoDownloadDate(rodeoId, ApplicationSettingType.TurnoutsAndTradeListsLastProcessed);
         }
 
         /// <summary>
         /// Keeps one JSON dictionary of rodeo id to UTC time per setting type, e.g. {"12":"...Z"};
         /// each save rewrites the whole dictionary.
         /// </summary>
-        private async Task SaveRodeoDownloadDate(int rodeoId, ApplicationSettingType rodeoDownloadDateType = ApplicationSettingType.RodeoAllLastDownload)
+        private async Task SaveRodeoDownloadDate(int rodeoId, ApplicationSettingType rodeoDownloadDateType = ApplicationSettingType.RodeoDownload)
         {
             // On the first read of a missing setting the default was not reported as successful,
             // so this starts from an empty dictionary.
@@ -159,7 +159,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public DateTime GetRodeoLastTurnoutTradeListDownload(int rodeoId)
         {
-            var rodeoSyncDownloadDates = GetRodeoDownloadDates(ApplicationSettingType.RodeoLastTurnoutTradeListDownload);
+            var rodeoSyncDownloadDates = GetRodeoDownloadDates(ApplicationSettingType.TurnoutsAndTradeListsDownload);
             if (!rodeoSyncDownloadDates.ContainsKey(rodeoId))
             {
                 return DateTime.MinValue;
@@ -170,7 +170,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public DateTime GetRodeoLastTurnoutTradeListProcessDate(int rodeoId)
         {
-            var rodeoSyncDownloadDates = GetRodeoDownloadDates(ApplicationSettingType.RodeoLastTurnoutTradeListProcessed);
+            var rodeoSyncDownloadDates = GetRodeoDownloadDates(ApplicationSettingType.TurnoutsAndTradeListsLastProcessed);
             if (!rodeoSyncDownloadDates.ContainsKey(rodeoId))
             {
                 return DateTime.MinValue;
@@ -183,7 +183,7 @@ namespace Jalranor.SecretarySystem.Services
         /// Returns an empty dictionary when the setting is missing, unreadable, or fails to
         /// deserialize, so callers never see an exception from bad JSON.
         /// </summary>
-        private Dictionary<int, DateTime> GetRodeoDownloadDates(ApplicationSettingType rodeoDownloadDateType = ApplicationSettingType.RodeoAllLastDownload)
+        private Dictionary<int, DateTime> GetRodeoDownloadDates(ApplicationSettingType rodeoDownloadDateType = ApplicationSettingType.RodeoDownload)
         {
             var rodeoSyncDownloadDates = new Dictionary<int, DateTime>();
             try

@@ -7,7 +7,6 @@ using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Services;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -211,7 +210,7 @@ namespace Jalranor.SecretarySystem.Services
 
     }
 
-    public async Task<List<CompetitionEvent>> GetCompetitionsForEventAsync(int rodeoId, EventIds eventEntryId, int? bracketId)
+    public async Task<List<CompetitionEvent>> GetCompetitionsForEventAsync(int rodeoId, EventIds eventEntryId, int? bracketId = null)
     {
       try
       {
@@ -290,7 +289,7 @@ namespace Jalranor.SecretarySystem.Services
       var uow = UnitOfWork;
       int competitionEventId = selectedCompetitionEventIds.FirstOrDefault();
 
-      CompetitionEventFlow flow = uow.CompetitionEventFlows.FirstOrDefault(c => c.CompetitionEventId == competitionEventId && c.ChildType == ChildCompetitionEventTypes.Flow);
+      CompetitionEventFlow flow = uow.CompetitionEventFlows.FirstOrDefault(c => c.CompetitionEventId == competitionEventId && c.ChildType == EventFlowChildType.Destination);
       if (flow != null)
       {
         return flow.Entries;
@@ -390,7 +389,7 @@ namespace Jalranor.SecretarySystem.Services
       // The go type filter runs in memory, after every go type has been loaded.
       if (!includeShortGos)
       {
-        response = response.Where(y => y.GoType == GoType.Normal).ToList();
+        response = response.Where(y => y.GoType == GoType.LongGo).ToList();
       }
 
       return response;
@@ -449,7 +448,7 @@ namespace Jalranor.SecretarySystem.Services
       List<RideResult> rides;
       // Performance events rank by highest score and other events by lowest time. Only the ride
       // count is used below.
-      if (compEvt.Event.EventType == EventType.Performance)
+      if (compEvt.Event.EventType == EventType.Riding)
       {
         rides = await uow.Rides.AsNoTracking().Where(y => evtEntryIds.Contains(y.EventEntryId.Value))
           .OrderByDescending(o => o.TotalScore).ToListAsync();
@@ -666,7 +665,7 @@ namespace Jalranor.SecretarySystem.Services
         List<int> evtEntryIds = evtEntries.Select(ee => ee.EventEntryId).ToList();
 
         // Filter RideResults for these EventEntries
-        List<RideResult> rides = compEvt.Event.EventType == EventType.Performance
+        List<RideResult> rides = compEvt.Event.EventType == EventType.Riding
           ? allRides.Where(r => evtEntryIds.Contains(r.EventEntryId.Value)).OrderByDescending(o => o.TotalScore).ToList()
           : allRides.Where(r => evtEntryIds.Contains(r.EventEntryId.Value)).OrderBy(o => o.TotalTime).ToList();
 
@@ -893,7 +892,7 @@ namespace Jalranor.SecretarySystem.Services
           case PayoffAction.Go:
             isComplete = await IsGoComplete(compEvents.First().RodeoId, compEvents.First().EventId, compEvents.First().GoNumber);
             break;
-          case PayoffAction.Competition:
+          case PayoffAction.Performance:
             isComplete = await IsCompetitionComplete(compEvents.First());
             break;
           case PayoffAction.Bracket:
@@ -947,7 +946,7 @@ namespace Jalranor.SecretarySystem.Services
       var uow = UnitOfWork;
 
       // Only normal gos whose competition has a type other than None count as performances.
-      return await uow.CompetitionEvents.Where(ce => ce.RodeoId == rodeoId && ce.EventId == eventId && ce.GoType == GoType.Normal && ce.Competition.CompetitionType != CompetitionTypes.None).AnyAsync();
+      return await uow.CompetitionEvents.Where(ce => ce.RodeoId == rodeoId && ce.EventId == eventId && ce.GoType == GoType.LongGo && ce.Competition.CompetitionType != CompetitionType.Unknown).AnyAsync();
 
     }
 

@@ -10,7 +10,6 @@ using Jalranor.Common.Models;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Data.Local.Entity.ViewModels;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Extensions;
 using Jalranor.SecretarySystem.Services.Models;
@@ -65,7 +64,7 @@ namespace Jalranor.SecretarySystem.Services
         }
 
         /// <summary>
-        /// Returns the largest Entries value among child event flows of this flow for the event,
+        /// Returns the largest Entries value among source event flows of this flow for the event,
         /// not a sum. Sections with BracketId 0 count as part of every bracket. Max on an empty
         /// sequence throws, so the Any check makes "no matching flows" come back as 0.
         /// </summary>
@@ -76,7 +75,7 @@ namespace Jalranor.SecretarySystem.Services
             var entryCount = from cef in uow.CompetitionEventFlows
                              join ce in uow.CompetitionEvents
                              on cef.CompetitionEventId equals ce.CompetitionEventId
-                             where cef.CompetitionFlowId == flowId && cef.ChildType == EventFlowChildType.Child && (ce.BracketId == bracketId || ce.BracketId == 0) && ce.EventId == (EventIds)eventId
+                             where cef.CompetitionFlowId == flowId && cef.ChildType == EventFlowChildType.Source && (ce.BracketId == bracketId || ce.BracketId == 0) && ce.EventId == (EventIds)eventId
                              select cef.Entries;
             // Any and Max are separate queries, so the flow rows are read twice.
             if (entryCount.Any())
@@ -101,15 +100,38 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<List<CompetitionFlowHeaderModel>> CompetitionFlowsForRodeo(int activeRodeoId, List<EventIds> eventIds)
         {
-            // The stored procedure gets all event ids as one comma-joined string, not as a table
-            // parameter. The tuple field order must match the procedure's column order.
-            List<(int SourceCompetitionFlowId, int SourceEntryCount, string SourceGoType, string DestinationGoType, decimal SequenceNumber, GoType GoType, int GoNumber, int FlowNumber,
-                string Performance, int? SourceBracketId, int DestinationEntryCount,
-                OrderOfFillType FillOrder, PlacementType Placement, int CompetitionFlowId, int CompetitionEventFlowId, EventIds EventId)> flowData =
-                (await UnitOfWork.Database.SqlQuery<(int SourceCompetitionFlowId, int SourceEntryCount, string SourceGoType, string DestinationGoType, decimal SequenceNumber, GoType GoType, int GoNumber, int FlowNumber,
-                string Performance, int? SourceBracketId, int DestinationEntryCount,
-                OrderOfFillType FillOrder, PlacementType Placement, int CompetitionFlowId, int CompetitionEventFlowId, EventIds EventId)>("exec sp_CompetitionFlowsForRodeo @RodeoId, @EventIds", new System.Data.SqlClient.SqlParameter("@RodeoId", activeRodeoId), new System.Data.SqlClient.SqlParameter("@EventIds", string.Join(",", eventIds.Select(s => s)))).ToListAsync());
-            List<CompetitionFlowHeaderModel> retVal = flowData.Select(s => AutoMapperConfig.Mapper.Map<CompetitionFlowHeaderModel>(s)).ToList();
+            // One header row per event flow link whose section belongs to the rodeo and one of
+            // the events. The source and destination go types are the earliest go types among
+            // the flow's Source and Destination sections.
+            var flowData = await UnitOfWork.CompetitionEventFlows
+                .Where(cef => cef.CompetitionEvent.RodeoId == activeRodeoId && eventIds.Contains(cef.CompetitionEvent.EventId))
+                .Include(cef => cef.CompetitionFlow)
+                .Include(cef => cef.CompetitionEvent.Competition)
+                .ToListAsync();
+            List<CompetitionFlowHeaderModel> retVal = flowData
+                .Select(s => new CompetitionFlowHeaderModel
+                {
+                    RodeoId = s.CompetitionFlow.RodeoId,
+                    FlowNumber = s.CompetitionFlow.FlowNumber,
+                    CompetitionFlowId = s.CompetitionFlowId,
+                    CompetitionChildType = s.ChildType,
+                    SourceGoType = flowData.Where(f => f.CompetitionFlowId == s.CompetitionFlowId && f.ChildType == EventFlowChildType.Source).Select(f => f.CompetitionEvent.GoType).DefaultIfEmpty(s.CompetitionEvent.GoType).Min(),
+                    DestinationGoType = flowData.Where(f => f.CompetitionFlowId == s.CompetitionFlowId && f.ChildType == EventFlowChildType.Destination).Select(f => f.CompetitionEvent.GoType).DefaultIfEmpty(s.CompetitionEvent.GoType).Min(),
+                    CompetitionEventFlowId = s.CompetitionEventFlowId,
+                    CompetitionEventId = s.CompetitionEventId,
+                    CompetitionName = s.CompetitionEvent.Competition?.Description,
+                    BracketNumber = s.CompetitionEvent.BracketId,
+                    Entries = s.Entries,
+                    Order = s.CompetitionFlow.FillOrder,
+                    Placement = s.CompetitionFlow.PlacementType,
+                    CompetitionEventIds = new List<int> { s.CompetitionEventId },
+                    CompetitionId = s.CompetitionEvent.CompetitionId,
+                    GoNumber = s.CompetitionEvent.GoNumber,
+                    Sequence = s.CompetitionEvent.Competition?.SequenceNumber ?? 0,
+                    BackToBack = s.CompetitionFlow.BackToBack
+                })
+                .OrderBy(s => s.FlowNumber).ThenBy(s => s.Sequence)
+                .ToList();
             return retVal;
         }
 
@@ -140,10 +162,10 @@ namespace Jalranor.SecretarySystem.Services
                 {
                     or.SourceGoType = sourceCEs.Min(s => s.GoType);
                     or.DestinationGoType = destCEs.Min(s => s.GoType);
-                    // One Child row stands for all source sections of the group.
+                    // One Source row stands for all source sections of the group.
                     // CompetitionEventIds carries them all, while the single-id fields take the
                     // first source section.
-                    or.CompetitionChildType = EventFlowChildType.Child;
+                    or.CompetitionChildType = EventFlowChildType.Source;
                     or.FlowNumber = FlowNum.GetValueOrDefault();
                     or.RodeoId = orGroup.First().RodeoId;
                     or.CompetitionFlowId = 0;
@@ -192,6 +214,11 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<List<CompetitionFlow>> CompetitionFlowsForRodeo(int activeRodeoId, int eventId)
         {
             return await UnitOfWork.CompetitionFlows.Include(c => c.CompetitionEventFlows.Select(x => x.CompetitionEvent)).Where(cf => cf.CompetitionEventFlows.Any(c => (c.CompetitionEvent.EventId == (EventIds)eventId) && cf.RodeoId == activeRodeoId)).ToListAsync();
+        }
+
+        public List<CompetitionFlow> CompetitionFlowsForRodeo(int activeRodeoId, int eventId, GoType goType)
+        {
+            return UnitOfWork.CompetitionFlows.Include(c => c.CompetitionEventFlows.Select(x => x.CompetitionEvent)).Where(cf => cf.RodeoId == activeRodeoId && cf.CompetitionEventFlows.Any(c => c.CompetitionEvent.EventId == (EventIds)eventId && c.CompetitionEvent.GoType == goType)).ToList();
         }
 
         public async Task<CompetitionFlow> GetCompetitionFlow(int flowId)
@@ -253,7 +280,7 @@ namespace Jalranor.SecretarySystem.Services
             foreach (EventIds id in events)
             {
                 // Notset is not a real event, so it gets no section or flow.
-                if (id == EventIds.Notset)
+                if (id == EventIds.Unknown)
                 {
                     continue;
                 }
@@ -284,14 +311,14 @@ namespace Jalranor.SecretarySystem.Services
                 //adds all of the competition events for all brackets
                 foreach (var compEvent in competitionEvents.Where(e => e.EventId == id))
                 {
-                    // Child links point every existing section of this event at the new flow, with
+                    // Source links point every existing section of this event at the new flow, with
                     // AdvanceTopN as their entry count.
                     uow.CompetitionEventFlows.Add(new CompetitionEventFlow
                     {
                         CompetitionEventId = compEvent.CompetitionEventId,
                         CompetitionFlow = flow,
                         Entries = competition.AdvanceTopN,
-                        ChildType = EventFlowChildType.Child
+                        ChildType = EventFlowChildType.Source
                     });
                 }
 
@@ -339,7 +366,7 @@ namespace Jalranor.SecretarySystem.Services
         /// <param name="memberId"></param>
         /// <param name="eventIds"></param>
         /// <returns></returns>
-        public async Task<List<CompetitionModel>> GetNonCompetedCompetitionsForContestant(int rodeoId, int memberId, List<EventIds> eventIds)
+        public async Task<List<Models.CompetitionModel>> GetNonCompetedCompetitionsForContestant(int rodeoId, int memberId, List<EventIds> eventIds)
         {
 
             // This gets all CompEvents for the performer/rodeo.
@@ -353,7 +380,7 @@ namespace Jalranor.SecretarySystem.Services
             // A section is left out once the contestant has any ride recorded in it. One row is
             // returned per remaining entry, so a competition can appear more than once.
             return await UnitOfWork.EventEntries.Include(e => e.CompetitionEvent).Include(e => e.CompetitionEvent.Competition).Where(e => validCompEvts.Contains(e.CompetitionEventId ?? 0) && e.RodeoId == rodeoId && e.MemberId == memberId)
-                .Select(e => new CompetitionModel
+                .Select(e => new Models.CompetitionModel
                 {
                     CompetitionId = e.CompetitionEvent.Competition.CompetitionId,
                     GoNumber = e.CompetitionEvent.GoNumber,
@@ -540,13 +567,13 @@ namespace Jalranor.SecretarySystem.Services
             var uow = UnitOfWork;
             // If the new section already has a child link, nothing is done. This keeps a section
             // to at most one child flow through this method.
-            if (await uow.CompetitionEventFlows.FirstOrDefaultAsync(c => c.CompetitionEventId == newCompEventId && c.ChildType == EventFlowChildType.Child) != null)
+            if (await uow.CompetitionEventFlows.FirstOrDefaultAsync(c => c.CompetitionEventId == newCompEventId && c.ChildType == EventFlowChildType.Source) != null)
             {
                 //it already exists
                 return;
             }
 
-            var ce = uow.CompetitionEventFlows.FirstOrDefault(c => c.CompetitionEventId == mainCompEventId && c.ChildType == EventFlowChildType.Child);
+            var ce = uow.CompetitionEventFlows.FirstOrDefault(c => c.CompetitionEventId == mainCompEventId && c.ChildType == EventFlowChildType.Source);
             if (ce == null)
             {
                 return;
@@ -605,10 +632,10 @@ namespace Jalranor.SecretarySystem.Services
 
             foreach (var cf in flows)
             {
-                // In these flows, Child rows are where the flow starts, Source rows mark the last
+                // In these flows, Source rows are where the flow starts, Through rows mark the last
                 // section in its scope, and Destination rows are where contestants go.
-                var sourceCEFs = cf.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Child).ToList();
-                var thruCEFs = cf.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Source).ToList();
+                var sourceCEFs = cf.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Source).ToList();
+                var thruCEFs = cf.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Through).ToList();
                 var destCEFs = cf.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Destination).ToList();
                 // A flow that ends in the target section does not lead onward from it, so it is
                 // not listed.
@@ -688,8 +715,8 @@ namespace Jalranor.SecretarySystem.Services
             foreach (var cm in retFlows)
             {
                 sb.AppendLine();
-                var sourceCEFs = cm.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Child).ToList();
-                var thruCEFs = cm.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Source).ToList();
+                var sourceCEFs = cm.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Source).ToList();
+                var thruCEFs = cm.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Through).ToList();
                 if (sourceCEFs.Any() && thruCEFs.Any())
                 {
                     var ceSource = competitionEvents.FirstOrDefault(e => e.CompetitionEventId == sourceCEFs.First().CompetitionEventId);
@@ -707,7 +734,7 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 sb.AppendLine($"Rule: {GetAdvancementTypeRule(cm.AdvancementType)}");
-                if (cm.AdvancementType == BracketAdvanceType.AllOtherNotPlaced)
+                if (cm.AdvancementType == BracketAdvanceType.AllOthers)
                 {
                     sb.AppendLine("- Target: All Other Contestants Not Placed");
                 }
@@ -718,7 +745,7 @@ namespace Jalranor.SecretarySystem.Services
 
                 // For WinningsExceedAmount, AdvanceValue is a money threshold. For other types it
                 // is a 1-based start position, so a value of 3 prints "Skip: First 2 Contestants".
-                if (cm.AdvanceValue > 0 && cm.AdvancementType == BracketAdvanceType.WinningsExceedAmount)
+                if (cm.AdvanceValue > 0 && cm.AdvancementType == BracketAdvanceType.WinningsExceed)
                 {
                     sb.AppendLine($"- Target: Winnings Exceed Amount of {cm.AdvanceValue}");
                 }
@@ -747,7 +774,7 @@ namespace Jalranor.SecretarySystem.Services
                 sb.AppendLine();
                 sb.AppendLine($"Scope: Bracket {ovr.SourceBracketId}");
                 sb.AppendLine($"Rule (Override): {GetAdvancementTypeRule(ovr.AdvancementType)}");
-                if (ovr.AdvancementType == BracketAdvanceType.AllOtherNotPlaced)
+                if (ovr.AdvancementType == BracketAdvanceType.AllOthers)
                 {
                     sb.AppendLine("- Target: All Other Contestants Not Placed");
                 }
@@ -804,9 +831,9 @@ namespace Jalranor.SecretarySystem.Services
             // events and TimedBasedPlace for timed events.
             switch (flowPlacementType)
             {
-                case PlacementType.TimeBasedPlace:
+                case PlacementType.BasedOnGoRiding:
                     return "NFR Riding Event Order";
-                case PlacementType.TimedBasedPlace:
+                case PlacementType.BasedOnGoTimed:
                     return "NFR Timed Event Order";
                 case PlacementType.Place:
                     return "Place";
@@ -821,21 +848,21 @@ namespace Jalranor.SecretarySystem.Services
         {
             switch (flowAdvancementType)
             {
-                case BracketAdvanceType.AllOtherNotPlaced:
+                case BracketAdvanceType.AllOthers:
                     return "All Other Contestants";
-                case BracketAdvanceType.TopAverages:
+                case BracketAdvanceType.TopNAverage:
                     return "Top N By Average Score";
-                case BracketAdvanceType.TopNextTopMoneys:
+                case BracketAdvanceType.TopNMoney:
                     return "Top N By Money";
-                case BracketAdvanceType.AllTeamsInWorldStandingNFR:
+                case BracketAdvanceType.TeamWorldStandings:
                     return "Team World Standings: NFR";
-                case BracketAdvanceType.AllTeamsInWorldAndRodeoStandingNFR:
+                case BracketAdvanceType.TeamWorldAndRodeoStandings:
                     return "Team World and Rodeo Standings: NFR";
-                case BracketAdvanceType.WinningsExceedAmount:
+                case BracketAdvanceType.WinningsExceed:
                     return "Winnings Exceed Amount";
-                case BracketAdvanceType.WorldAndRodeoStandingNFR:
+                case BracketAdvanceType.WorldAndRodeoStandings:
                     return "World and Rodeo Standings: NFR";
-                case BracketAdvanceType.WorldStandingNFR:
+                case BracketAdvanceType.WorldStandings:
                     return "World Standings: NFR";
                 default:
                     return "Unknown";

@@ -108,6 +108,21 @@ namespace Jalranor.SecretarySystem.Services
             return await query.ToListAsync();
         }
 
+        /// <summary>
+        /// The contestant events of the team's members whose entries, among the given event entry
+        /// ids, put them on the team in this rodeo.
+        /// </summary>
+        public List<ContestantEvent> GetByTeamId(int rodeoId, int teamId, List<int> eventEntryIds)
+        {
+            var uow = this.UnitOfWork;
+            var teamEntries = uow.EventEntries.Where(e => e.RodeoId == rodeoId && e.TeamId == teamId && eventEntryIds.Contains(e.EventEntryId));
+
+            return uow.ContestantEvents.Include(x => x.Member)
+                                       .Include(x => x.Event)
+                                       .Where(c => c.RodeoId == rodeoId && teamEntries.Any(e => e.MemberId == c.MemberId && e.CompetitionEvent.EventId == c.EventId))
+                                       .ToList();
+        }
+
         public async Task UpdateContestantNumberAsync(int rodeoId, int? memberId, int? contestantNumber)
         {
             LoggerService.Instance.Audit($"Updating contestant number {contestantNumber} for memberId: {memberId}");
@@ -143,8 +158,8 @@ namespace Jalranor.SecretarySystem.Services
                 .Where(c => c.RodeoId == rodeoId && competitionEventIds.Contains(c.CompetitionEventId))
                 .Select(e => new {
                     ContestantEvent = e,
-                    TeamMember = e.Member.TeamMembers.FirstOrDefault(tm => tm.RodeoId == rodeoId),
-                    Team = e.Member.TeamMembers.FirstOrDefault(tm => tm.RodeoId == rodeoId).Team
+                    TeamMember = e.Member.TeamMembers.FirstOrDefault(tm => tm.Team.RodeoId == rodeoId),
+                    Team = e.Member.TeamMembers.FirstOrDefault(tm => tm.Team.RodeoId == rodeoId).Team
                 });
 
             // The projection runs in the database, so the Include calls above do not shape the
@@ -155,7 +170,7 @@ namespace Jalranor.SecretarySystem.Services
                 .Select(e => new ContestantEventDrawModel() {
                     ContestantEvent = e.ContestantEvent
                     , TeamId = e.Team?.TeamId
-                    , TeamSeq = e.Team?.SequenceNumber
+                    , TeamSeq = e.TeamMember?.SequenceNumber
                 })
                 .ToList();
         }

@@ -306,17 +306,17 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // Error checking, set to default if 0
-            if (destination.CardTypeId == CardTypeIds.None)
+            if (destination.CardTypeId == CardTypeIds.Unknown)
             {
                 if (destination.OrganizationId == OrganizationIds.ICMRA)
                 {
                     destination.CardTypeId = CardTypeIds.WmaLifetimeMembership;
-                    destination.CardLevelId = CardLevelIds.Lifetime;
+                    destination.CardLevelId = CardLevelIds.CardLife;
                 }
                 else
                 {
                     destination.CardTypeId = CardTypeIds.JalranorBeltBuckleLifetime;
-                    destination.CardLevelId = CardLevelIds.Lifetime;
+                    destination.CardLevelId = CardLevelIds.CardLife;
                 }
             }
 
@@ -399,13 +399,13 @@ namespace Jalranor.SecretarySystem.Services
                 if (destination.OrganizationId == OrganizationIds.ICMRA)
                 {
                     destination.CardTypeId = CardTypeIds.WmaLifetimeMembership;
-                    destination.CardLevelId = CardLevelIds.Lifetime;
+                    destination.CardLevelId = CardLevelIds.CardLife;
                 }
                 else
                 {
                     // Default to ProfessionalRodeoCowboysAssociation, JALRANOR belt buckle lifetime
                     destination.CardTypeId = CardTypeIds.JalranorBeltBuckleLifetime;
-                    destination.CardLevelId = CardLevelIds.Lifetime;
+                    destination.CardLevelId = CardLevelIds.CardLife;
                 }
             }
 
@@ -698,7 +698,7 @@ namespace Jalranor.SecretarySystem.Services
                 Nickname = contestant.Nickname.SafeTrim(),
                 PublishName = contestant.PublishName.SafeTrim(),
                 HometownCity = contestant.HometownCity,
-                HometownState = contestant.HometownStateId ?? StateIds.None,
+                HometownState = contestant.HometownStateId ?? StateIds.Unknown,
                 Circuit = contestant.Circuit,
                 Suffix = contestant.Suffix
             };
@@ -732,10 +732,57 @@ namespace Jalranor.SecretarySystem.Services
                 PublishName = contestant.PublishName.SafeTrim(),
                 Suffix = contestant.Suffix.SafeTrim(),
                 HometownCity = contestant.HometownCity,
-                HometownState = contestant.HometownStateId ?? StateIds.None,
+                HometownState = contestant.HometownStateId ?? StateIds.Unknown,
                 Circuit = contestant.Circuit,
                 ContestantNumber = contestantNumber
             };
+        }
+
+        /// <summary>
+        /// With showAtRodeo, the rodeo's own members (those entered in filterEvents when given);
+        /// otherwise the master records, less those already members of the rodeo unless
+        /// excludeMemberTable. Sorted by last then first name; itemsToTake 0 takes all.
+        /// </summary>
+        public async Task<List<ContestantModel>> GetAvailableContestantsForRodeo(int rodeoId, bool showAtRodeo = false, List<EventIds> filterEvents = null, int itemsToTake = 0, int itemsToSkip = 0, bool excludeMemberTable = true)
+        {
+            var uow = UnitOfWork;
+            if (showAtRodeo)
+            {
+                var members = uow.Members.Include(m => m.CardType).Include(m => m.CardLevel).Include(m => m.Circuit)
+                    .Where(m => m.RodeoId == rodeoId);
+                if (filterEvents != null)
+                {
+                    members = members.Where(m => uow.ContestantEvents.Any(c => c.RodeoId == rodeoId && c.MemberId == m.MemberId && filterEvents.Contains(c.EventId.Value)));
+                }
+
+                members = members.OrderBy(m => m.LastName).ThenBy(m => m.FirstName).ThenBy(m => m.MemberId).Skip(itemsToSkip);
+                var page = await (itemsToTake > 0 ? members.Take(itemsToTake) : members).ToListAsync();
+                return page.Select(m => new ContestantModel
+                {
+                    MemberId = m.MemberId,
+                    LastName = m.LastName.SafeTrim(),
+                    MiddleName = m.MiddleName.SafeTrim(),
+                    FirstName = m.FirstName.SafeTrim(),
+                    MemberNumber = m.MemberNumber,
+                    CardType = m.CardType,
+                    CardLevel = m.CardLevel,
+                    Nickname = m.Nickname.SafeTrim(),
+                    PublishName = m.PublishName.SafeTrim(),
+                    Suffix = m.Suffix.SafeTrim(),
+                    Circuit = m.Circuit
+                }).ToList();
+            }
+
+            var masters = uow.MemberMasters.Include(m => m.CardType).Include(m => m.CardLevel).Include(m => m.Circuit);
+            if (!excludeMemberTable)
+            {
+                var rodeoMemberNumbers = uow.Members.Where(m => m.RodeoId == rodeoId).Select(m => m.MemberNumber);
+                masters = masters.Where(m => !rodeoMemberNumbers.Contains(m.MemberNumber));
+            }
+
+            masters = masters.OrderBy(m => m.LastName).ThenBy(m => m.FirstName).ThenBy(m => m.MemberMasterId).Skip(itemsToSkip);
+            var masterPage = await (itemsToTake > 0 ? masters.Take(itemsToTake) : masters).ToListAsync();
+            return masterPage.Select(CopyEntityToModel).ToList();
         }
 
         /// <summary>

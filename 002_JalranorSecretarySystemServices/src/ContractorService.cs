@@ -349,7 +349,7 @@ namespace Jalranor.SecretarySystem.Services
                     // ensure only one primary contractor, demoting others to additional
                     foreach (var item in await context.RodeoStockContractors.Where(w => w.RodeoId == rodeoId && w.ContractorTypeId == StockContractorTypeIds.Primary && w.ContractorId != contractorId).ToListAsync())
                     {
-                        item.ContractorTypeId = StockContractorTypeIds.Additional;
+                        item.ContractorTypeId = StockContractorTypeIds.Co;
                     }
                 }
                 await context.SaveChangesAsync();
@@ -446,7 +446,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (rsc.ZensavanId == 0)
                 {
                     var linkedIds = rscec.Select(s => s.EventConfigurationId).ToList();
-                    var ridingIds = await context.EventConfigurations.Where(w => w.RodeoId == rodeoId && w.Event.EventType == EventTypes.Riding).Select(s => s.EventConfigurationId).ToListAsync();
+                    var ridingIds = await context.EventConfigurations.Where(w => w.RodeoId == rodeoId && w.Event.EventType == EventType.Riding).Select(s => s.EventConfigurationId).ToListAsync();
                     var newRSCList = eventConfigIds
                         .Where(id => ridingIds.Contains(id) && !linkedIds.Contains(id))
                         .ToList();

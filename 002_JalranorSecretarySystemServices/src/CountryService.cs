@@ -1,7 +1,6 @@
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Helpers;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;

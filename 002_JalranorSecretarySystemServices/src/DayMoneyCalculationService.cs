@@ -74,7 +74,7 @@ namespace Jalranor.SecretarySystem.Services
 			var competitionEventId = model.Rides.First().CompetitionEventId;
 			if (competitionEventId == null)
 			{
-				Common.Logging.LoggerService.Instance.Warn("CalculateDayMoneyAsync - No CompetitionEventId found on first ride");
+				Jalranor.Common.Logging.LoggerService.Instance.Warn("CalculateDayMoneyAsync - No CompetitionEventId found on first ride");
 				return new DayMoneyInfo { AllRidersHaveGone = false };
 			}
 
@@ -86,7 +86,7 @@ namespace Jalranor.SecretarySystem.Services
 			var entForRideIncomplete = uow.EventEntries
 				.Join(uow.Fees, ee => ee.MemberId, f => f.MemberId, (ee, f) => new { ee, f })
 				.Where(x =>
-					x.f.RodeoId == model.RodeoId && x.f.EventId == model.EventId && x.f.Refunded == false && x.f.FeeCodeId == FeeCodeIds.Contestant &&
+					x.f.RodeoId == model.RodeoId && x.f.EventId == model.EventId && x.f.Refunded == false && x.f.FeeCodeId == FeeCodeIds.Entry &&
 					compEvtIds.Contains(x.ee.OriginalCompetitionEventId.Value))
 				.Select(x => x.ee);
 			var eligibleEventEntryWithoutRide = new List<EventEntry>();
@@ -151,9 +151,9 @@ namespace Jalranor.SecretarySystem.Services
 
 				// Team roping is worked out separately for heading and heeling. Any team roping id
 				// expands to both sides.
-				var eventIdsToTry = eventId != EventIds.TeamRoping && eventId != EventIds.TeamRopingHeading && eventId != EventIds.TeamRopingHeeling
+				var eventIdsToTry = eventId != EventIds.TR && eventId != EventIds.TRHD && eventId != EventIds.TRHL
 					? new List<EventIds> { eventId }
-					: new List<EventIds> { EventIds.TeamRopingHeading, EventIds.TeamRopingHeeling };
+					: new List<EventIds> { EventIds.TRHD, EventIds.TRHL };
 
 				// Get all potentially relevant comp events for the rodeo and event
 				var relevantCompEvents = await uow.CompetitionEvents.Where(x => x.RodeoId == rodeoId && eventIdsToTry.Contains(x.EventId)).ToListAsync();
@@ -230,7 +230,7 @@ namespace Jalranor.SecretarySystem.Services
 				// Errors are logged and returned as text rather than thrown, so the caller checks
 				// for an empty string.
 				errorMessage = $"Error calculating Day Money for event {currentEventId ?? eventId}";
-				Common.Logging.LoggerService.Instance.Error(loggingTaskType, ex, errorMessage, rodeoId);
+				Jalranor.Common.Logging.LoggerService.Instance.Error(loggingTaskType, ex, errorMessage, rodeoId);
 			}
 			return errorMessage;
 		}
@@ -328,18 +328,18 @@ namespace Jalranor.SecretarySystem.Services
 
 			var uow = UnitOfWork;
 			var entryFees = uow.Fees
-				.Where(f => f.RodeoId == model.RodeoId && f.EventId == model.EventId && f.Refunded == false && f.FeeCodeId == FeeCodeIds.Contestant &&
+				.Where(f => f.RodeoId == model.RodeoId && f.EventId == model.EventId && f.Refunded == false && f.FeeCodeId == FeeCodeIds.Entry &&
 					memberIds.Contains(f.MemberId));
 
 			// If there are entries, add in the contestant fees amounts
 			if (entryFees != null && entryFees.Count() > 0)
 			{
 				var eventFeeCfgs = uow.EventFeeConfigurations
-					.Where(e => e.RodeoId == model.RodeoId && e.EventId == model.EventId && e.FeeCodeId == FeeCodeIds.Contestant && e.GoNumber == 1);
+					.Where(e => e.RodeoId == model.RodeoId && e.EventId == model.EventId && e.FeeCodeId == FeeCodeIds.Entry && e.GoNumber == 1);
 
 				if (!eventFeeCfgs.Any())
 				{
-					Common.Logging.LoggerService.Instance.Log(LogLevel.Warn, $"No event fee configurations found for event {model.EventId}, FeeCode: {FeeCodeIds.Contestant}, Go: 1", model.RodeoId);
+					Jalranor.Common.Logging.LoggerService.Instance.Log(LogLevel.Warn, $"No event fee configurations found for event {model.EventId}, FeeCode: {FeeCodeIds.Entry}, Go: 1", model.RodeoId);
 				}
 				var contestantFeeAmount = eventFeeCfgs.FirstOrDefault()?.Amount ?? 0;
 

@@ -36,11 +36,11 @@ namespace Jalranor.SecretarySystem.Services
 
             // Deferred query; it is enumerated again by each Contains and by the dictionary build
             // below.
-            var eventEntryIds = requests.Where(r => r.EntryType != StockEntryType.Reride).SelectMany(r => r.ItemIds);
+            var eventEntryIds = requests.Where(r => r.EntryType != StockEntryType.RerideEntry).SelectMany(r => r.ItemIds);
             var eventEntryIdsForRers = await UnitOfWork.Rides.Where(r => r.EventEntryId > 0
                                                                      && eventEntryIds.Contains(r.EventEntryId.Value)).Select(r => r.RideResultId).ToListAsync();
 
-            var rerideIds = requests.Where(r => r.EntryType == StockEntryType.Reride).SelectMany(r => r.ItemIds);
+            var rerideIds = requests.Where(r => r.EntryType == StockEntryType.RerideEntry).SelectMany(r => r.ItemIds);
             // Matched against event entry ids, not reride ids, so only a reride whose id also
             // appears among the entry ids counts as completed.
             var completedRerides = await UnitOfWork.RerideHistories.Where(h => eventEntryIds.Contains(h.EventEntryId)).Select(h => h.EventEntryId).ToListAsync();

@@ -371,7 +371,7 @@ namespace Jalranor.SecretarySystem.Services
         public bool IsContestantInAllLongGos(int rodeoId, int memberId, EventIds eventId)
         {
             IQueryable<CompetitionEvent> cevts = UnitOfWork.CompetitionEvents
-                .Where(x => x.GoType == GoType.Long && x.RodeoId == rodeoId && x.EventId == eventId);
+                .Where(x => x.GoType == GoType.LongGo && x.RodeoId == rodeoId && x.EventId == eventId);
 
             // Max throws when the rodeo has no long gos for this event, so callers must only ask
             // about events that have them.

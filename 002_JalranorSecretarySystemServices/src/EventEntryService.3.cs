@@ -62,7 +62,7 @@ namespace Jalranor.SecretarySystem.Services
                     x.CompetitionEvent.EventId == eventEntry.CompetitionEvent.EventId &&
                     x.MemberId == eventEntry.MemberId &&
                     x.EventEntryId != eventEntry.EventEntryId &&
-                    x.CompetitionEvent.GoType != GoTypeCodeIds.PerformanceGo).ToListAsync();
+                    x.CompetitionEvent.GoType != GoType.LongGo).ToListAsync();
 
             // These codes carry forward: every later go-round entry for the same member and event
             // gets the same code. Entries in earlier gos keep their own codes.
@@ -86,7 +86,7 @@ namespace Jalranor.SecretarySystem.Services
             // same event is still active (null or None turnout). Example: with entries in go 1 and
             // go 2, turning out go 1 while go 2 is still active refunds nothing; the refund comes
             // when the last active entry is turned out.
-            if (allTurnoutEntries.Count(x => x.TurnoutCodeId == null || x.TurnoutCodeId == TurnoutCodeIds.None) == 0 && eventEntry.CompetitionEvent != null)
+            if (allTurnoutEntries.Count(x => x.TurnoutCodeId == null || x.TurnoutCodeId == TurnoutCodeIds.Unknown) == 0 && eventEntry.CompetitionEvent != null)
             {
                 await this.FeeMaintenanceService.RefundEventFees(new RefundEventFeesModel
                 {
@@ -107,6 +107,56 @@ namespace Jalranor.SecretarySystem.Services
             // rows added through the unit of work.
             await uow.SaveChangesAsync();
             return eventEntry;
+        }
+
+        /// <summary>
+        /// The rodeo's stock for the competition event's event that is not yet drawn in it, each
+        /// with how often it was drawn in the rodeo's performances up to perfDateTime;
+        /// showAllStock adds the active stock of the rodeo's contractors for that event that is not
+        /// attached to the rodeo.
+        /// </summary>
+        public List<DrawMaintenanceItemModel> GetStockList(int rodeoId, DateTime perfDateTime, CompetitionEvent compEvent, bool showAllStock)
+        {
+            var uow = this.UnitOfWork;
+            var drawnStockIds = uow.EventEntries.Where(e => e.CompetitionEventId == compEvent.CompetitionEventId && e.StockId != null)
+                .Select(e => e.StockId.Value).ToList();
+            var usage = uow.EventEntries.Where(e => e.RodeoId == rodeoId && e.StockId != null && e.CompetitionEvent.EventId == compEvent.EventId
+                                                    && e.CompetitionEvent.Competition.StartDate <= perfDateTime)
+                .GroupBy(e => e.StockId.Value).Select(g => new { StockId = g.Key, Count = g.Count() }).ToList();
+
+            // One row per stock; the rodeo's own brand, name and tag come before the stock record's.
+            var items = uow.RodeoStock.Include(s => s.Stock.Contractor)
+                .Where(s => s.RodeoId == rodeoId && s.EventId == compEvent.EventId && s.Stock.Active).ToList()
+                .GroupBy(s => s.StockId).Select(g => g.First())
+                .Select(s => new DrawMaintenanceItemModel
+                {
+                    StockId = s.StockId,
+                    StockBrand = string.IsNullOrEmpty(s.Brand) ? s.Stock.Brand : s.Brand,
+                    StockName = string.IsNullOrEmpty(s.Name) ? s.Stock.Name : s.Name,
+                    TagNumber = s.TagNumber,
+                    ContractorInitials = s.Stock.Contractor?.Initials,
+                    ContractorName = s.Stock.Contractor?.Name
+                }).ToList();
+
+            if (showAllStock)
+            {
+                var contractorIds = uow.RodeoStockContractors.Where(c => c.RodeoId == rodeoId).Select(c => c.ContractorId).ToList();
+                var attachedStockIds = items.Select(i => i.StockId.Value).ToList();
+                items.AddRange(uow.Stock.Include(s => s.Contractor)
+                    .Where(s => s.Active && s.EventId == compEvent.EventId && contractorIds.Contains(s.ContractorId ?? 0) && !attachedStockIds.Contains(s.StockId)).ToList()
+                    .Select(s => new DrawMaintenanceItemModel
+                    {
+                        StockId = s.StockId,
+                        StockBrand = s.Brand,
+                        StockName = s.Name,
+                        ContractorInitials = s.Contractor?.Initials,
+                        ContractorName = s.Contractor?.Name
+                    }));
+            }
+
+            items.RemoveAll(i => drawnStockIds.Contains(i.StockId.Value));
+            items.ForEach(i => i.UsageCount = usage.FirstOrDefault(u => u.StockId == i.StockId)?.Count ?? 0);
+            return items;
         }
 
         /// <summary>
@@ -169,20 +219,6 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             return true;
-        }
-
-        /// <summary>
-        /// This method will add a new entry for an event for the specified member.
-        /// </summary>
-        /// <param name="eventEntry"></param>
-        /// <param name="rodeoId"></param>
-        /// <param name="recalculatePayoff"></param>
-        /// <param name="turnedoutContestant"></param>
-        /// <returns></returns>
-        public async Task<EventEntry> AddEventEntry(EventEntry eventEntry, int rodeoId, bool recalculatePayoff = true, bool turnedoutContestant = false)
-        {
-            LoggerService.Instance.Audit($"Adding evententry: MemberId = {eventEntry.MemberId}, TeamId = {eventEntry.TeamId}", eventEntry, rodeoId);
-            return await this.AddEventEntryAndRecalculatePositions(eventEntry, rodeoId, recalculatePayoff, turnedoutContestant);
         }
 
         /// <summary>
@@ -323,19 +359,9 @@ namespace Jalranor.SecretarySystem.Services
         /// <returns></returns>
         public async Task<EventEntry> GetPreviousEventEntry(CompetitionEvent competitionEvent, int memberId, List<int> excludedCompEvtIds)
         {
-            var uow = this.UnitOfWork;
-            // This picks the entry with the highest go number below the given event's go, in a
-            // go-round and not a performance go, whose event is not excluded. Permanent arena
-            // workers are skipped. The memberId parameter is not used in the filter.
-            return await uow.EventEntries.AsQueryable().OrderByDescending(evt => evt.CompetitionEvent.GoNumber)
-                .FirstOrDefaultAsync(i => i.CompetitionEvent.RodeoEvents != null
-                                          && competitionEvent.RodeoEvents.FirstOrDefault() != null
-                                          && competitionEvent.RodeoEvents.FirstOrDefault().RodeoEventGroup != null
-                                          && i.CompetitionEvent.GoNumber < competitionEvent.GoNumber
-                                          && i.CompetitionEvent.RodeoEvents.Any(j => j.IsGoRound)
-                                          && !excludedCompEvtIds.Contains((int)i.CompetitionEvent.EventId)
-                                          && i.CompetitionEvent.GoType != GoTypeCodeIds.PerformanceGo
-                                          && !i.Member.IsPermanentArenaWorker);
+            // The member's entry in the same rodeo, event and go, outside the excluded competition
+            // events (EventEntryService.7.cs).
+            return await this.GetPreviousCompetitionEvent(memberId, competitionEvent, excludedCompEvtIds);
         }
 
         /// <summary>

@@ -265,7 +265,7 @@ namespace Jalranor.SecretarySystem.Services
             }
         }
 
-        public async Task<(int MaxCompPos, int MaxGoPos)> GetMaxPositions(CompetitionEvent compEvent)
+        public async Task<(int MaxGoPos, int MaxCompPos)> GetMaxPositions(CompetitionEvent compEvent)
         {
             var uow = UnitOfWork;
 
@@ -283,10 +283,10 @@ namespace Jalranor.SecretarySystem.Services
                 : await uow.EventEntries.Where(m => m.RodeoId == compEvent.RodeoId
                     && m.CompetitionEvent.GoNumber == compEvent.GoNumber
                     && m.CompetitionEvent.EventId == compEvent.EventId
-                    && m.CompetitionEvent.Competition.CompetitionTypeId == compEvent.Competition.CompetitionTypeId)
+                    && m.CompetitionEvent.Competition.CompetitionType == compEvent.Competition.CompetitionType)
                     .OrderByDescending(m => m.GoPosition).Select(m => m.GoPosition).FirstOrDefaultAsync();
 
-            return (maxCompPos, maxGoPos);
+            return (maxGoPos, maxCompPos);
         }
 
         /// <summary>

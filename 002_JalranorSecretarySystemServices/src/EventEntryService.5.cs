@@ -46,7 +46,7 @@ namespace Jalranor.SecretarySystem.Services
                             // the section-0 event; if the rodeo has no section-0 event,
                             // FirstOrDefault returns null and the copy fails.
                             newCe = competitionEvents.FirstOrDefault(ce => ce.SectionNumber == 0)
-                                                     .Copy(true);
+                                                     .Copy<CompetitionEvent, CompetitionEvent>(true);
                             newCe.SectionNumber = sectionModel.SectionNumber;
                             uow.CompetitionEvents.Add(newCe);
                         }
@@ -69,7 +69,7 @@ namespace Jalranor.SecretarySystem.Services
             }
         }
 
-        public async Task<EventEntry> AddEventEntry(EventEntry eventEntry, int rodeoId, bool turnedoutContestant, bool recalculatePayoff)
+        public async Task<EventEntry> AddEventEntry(EventEntry eventEntry, int rodeoId, bool recalculatePayoff = true, bool turnedoutContestant = false)
         {
             LoggerService.Instance.Audit("Adding event entry", eventEntry, rodeoId);
 
@@ -119,8 +119,8 @@ namespace Jalranor.SecretarySystem.Services
             if (recalculatePayoff)
             {
                 // Published after the save so the recalculation sees the stored entry; when the
-                // navigation property is not loaded the event id falls back to EventIds.NA.
-                EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel(rodeoId, ee.CompetitionEvent?.EventId ?? EventIds.NA));
+                // navigation property is not loaded the event id falls back to EventIds.Unknown.
+                EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel(rodeoId, ee.CompetitionEvent?.EventId ?? EventIds.Unknown));
             }
 
             // CompetitionEventId must have a value here, or .Value throws after the entry is
@@ -139,7 +139,10 @@ namespace Jalranor.SecretarySystem.Services
                           where ee.RodeoId == rodeoId &&
                                 (ee.OriginalCompetitionEventId == null || ee.CompetitionEventId != ee.OriginalCompetitionEventId ||
                                  ee.CompetitionPosition != ee.OriginalCompetitionPosition) &&
-                                ce.SectionCount == 1
+                                // A competition event not split into sections: the only one of its
+                                // event, performance and go.
+                                uow.CompetitionEvents.Count(s => s.RodeoId == ce.RodeoId && s.CompetitionId == ce.CompetitionId &&
+                                                                 s.EventId == ce.EventId && s.GoNumber == ce.GoNumber) == 1
                           select ce.CompetitionEventId).Distinct().ToList();
 
             // Only the requested ids that also appear in the query result are returned, in the

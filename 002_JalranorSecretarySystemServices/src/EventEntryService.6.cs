@@ -11,7 +11,7 @@ namespace Jalranor.SecretarySystem.Services
     /// <summary>
     /// Provides functionality for SecretarySystemUnitOfWork.EventEntry.
     /// </summary>
-    public class EventEntryService : ServiceBase, IEventEntryService
+    public partial class EventEntryService : ServiceBase, IEventEntryService
     {
         /// <summary>
         /// Returns the highest go position across the rodeo's round of this event and the highest
@@ -36,14 +36,14 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // MaxAsync over nullable positions gives null when no entries match, which becomes
                 // 0.
-                int compNumber = await this.UnitOfWork.EventEntries.Where(ee => ee.RodeoId == compEvent.RodeoId && ee.CompetitionEventId.HasValue && compEvtIds.Contains(ee.CompetitionEventId.Value)).Select(ee => ee.CompetitionPosition).MaxAsync() ?? 0;
+                int compNumber = await this.UnitOfWork.EventEntries.Where(ee => ee.RodeoId == compEvent.RodeoId && ee.CompetitionEventId.HasValue && compEvtIds.Contains(ee.CompetitionEventId.Value)).Select(ee => (int?)ee.CompetitionPosition).MaxAsync() ?? 0;
 
                 var unitOfWork = this.UnitOfWork;
                 // The go maximum spans all competitions of this event and go, not just this one.
                 int goNumber = await (from ee in unitOfWork.EventEntries
                                       join ce in unitOfWork.CompetitionEvents on ee.CompetitionEventId equals ce.CompetitionEventId
                                       where ee.RodeoId == compEvent.RodeoId && ce.GoNumber == compEvent.GoNumber && ce.EventId == compEvent.EventId
-                                      select ee.GoPosition).MaxAsync() ?? 0;
+                                      select (int?)ee.GoPosition).MaxAsync() ?? 0;
 
                 return (goNumber, compNumber);
             }

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
-using Jalranor.Common.Controls.ItemsForDisplayControl;
 using Jalranor.Common.Models;
-using Jalranor.Common.Models.Configuration;
-using Jalranor.Common.Models.Services;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 
@@ -48,7 +45,7 @@ namespace Jalranor.SecretarySystem.Services
                 eventList.AddRange(await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
                     ee => ee.OriginalCompetitionEventId,
                     ce => ce.CompetitionEventId,
-                    (ee, ce) => new { ee, ce }).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true && (x.ce.EventTypeId != 8 && x.ce.EventTypeId != 9 && x.ce.EventTypeId != 10))
+                    (ee, ce) => new { ee, ce }).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true && ((int)x.ce.EventId != 8 && (int)x.ce.EventId != 9 && (int)x.ce.EventId != 10))
                     .Select(ee => ee.ee.OriginalCompetitionEventId ?? 0).ToListAsync());
             }
             return eventList;
@@ -75,7 +72,7 @@ namespace Jalranor.SecretarySystem.Services
             catch (System.Exception ex)
             {
 
-                Common.Logging.LoggerService.Instance.Log(Common.Logging.Models.LogLevel.Critical, $"Error Getting previous Competition event: {ex.Message}", ex);
+                Jalranor.Common.Logging.LoggerService.Instance.Log(Jalranor.Common.Logging.Models.LogLevel.Fatal, $"Error Getting previous Competition event: {ex.Message}", ex);
                 // The rethrow keeps the original stack trace after logging.
                 throw;
             }

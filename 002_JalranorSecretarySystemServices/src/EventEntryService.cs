@@ -1,4 +1,3 @@
-using Jalranor.Common.Data.Config;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
@@ -6,10 +5,6 @@ using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Contracts.Models;
-using Jalranor.SecretarySystem.Services.Contracts.Models.Exceptions;
-using Jalranor.SecretarySystem.Services.Services.ExcelConversion;
-using Jalranor.SecretarySystem.Services.Services.Trace;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -294,26 +289,6 @@ namespace Jalranor.SecretarySystem.Services
                 LoggerService.Instance.Log(LogLevel.Error, ex, "Error in GetByCompetition");
                 throw;
             }
-        }
-
-        public async Task<List<EventEntry>> GetRelatedByTeam(int rodeoId, int teamId, int competitionEventId, ISecretarySystemUnitOfWork uow)
-        {
-            // This first query runs synchronously on the given unit of work; its member ids,
-            // including nulls, feed the second query.
-            var teamEntryMemberIds = uow.EventEntries
-                .Where(e => e.RodeoId == rodeoId && e.CompetitionEventId == competitionEventId && e.TeamId == teamId)
-                .Select(e => e.MemberId)
-                .ToList();
-
-            // Returns entries in the same rodeo and competition event that belong to another team
-            // or to none, but share a member with the given team.
-            return await uow.EventEntries
-                .Where(e =>
-                    e.RodeoId == rodeoId &&
-                    e.CompetitionEventId == competitionEventId &&
-                    (e.TeamId == null || e.TeamId != teamId) &&
-                    teamEntryMemberIds.Contains(e.MemberId))
-                .ToListAsync();
         }
 
         public void HideTeamEventEntries(int rodeoId, int teamId)

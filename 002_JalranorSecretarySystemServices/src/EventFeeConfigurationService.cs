@@ -73,7 +73,7 @@ namespace Jalranor.SecretarySystem.Services
                         {
                             LoggerService.Instance.Audit($"Saving event fee configuration for event {eventId} and card type {cardTypeId}", model, model.RodeoId);
 
-                            // For Stall fees the lookup ignores card type and level. After the
+                            // For day money fees the lookup ignores card type and level. After the
                             // first pair adds the single card-free record, every later pair finds
                             // it and updates it instead of adding a duplicate.
                             var item = GetEventFeeConfigurationItems(model.FeeCodeId, existingConfigs, cardTypeId, cardLevelId).FirstOrDefault();
@@ -96,12 +96,12 @@ namespace Jalranor.SecretarySystem.Services
                                 item = new EventFeeConfiguration
                                 {
                                     RodeoId = model.RodeoId,
-                                    CardTypeId = (model.FeeCodeId != FeeCodeIds.Stall) ? cardTypeId : (CardTypeIds?)null,
-                                    CardLevelId = (model.FeeCodeId != FeeCodeIds.Stall) ? cardLevelId : (CardLevelIds?)null,
+                                    CardTypeId = (model.FeeCodeId != FeeCodeIds.DayMoney) ? cardTypeId : (CardTypeIds?)null,
+                                    CardLevelId = (model.FeeCodeId != FeeCodeIds.DayMoney) ? cardLevelId : (CardLevelIds?)null,
                                     FeeCodeId = model.FeeCodeId,
                                     EventId = eventId,
                                     Amount = model.Amount,
-                                    GoNumber = (model.FeeCodeId == FeeCodeIds.Stall) ? 1 : 0,
+                                    GoNumber = (model.FeeCodeId == FeeCodeIds.DayMoney) ? 1 : 0,
                                     StockFeeForShortGo = model.StockFeeForShortGo,
                                     StockFeeForShortGoAmount = model.StockFeeForShortGoAmount
                                 };
@@ -143,7 +143,7 @@ namespace Jalranor.SecretarySystem.Services
                                 item.StockFeeForShortGoAmount = model.StockFeeForShortGoAmount;
                             }
 
-                            if (model.FeeCodeId == FeeCodeIds.Stall)
+                            if (model.FeeCodeId == FeeCodeIds.DayMoney)
                             {
                                 if (!dayMoneyUpdated)
                                 {
@@ -201,7 +201,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // New fees are only created for a positive amount. Parking fees are never created
                 // here. Stock fees are only created when the stock fee toggle is on.
-                if(efcModel.Amount > 0 && efcModel.FeeCodeId != FeeCodeIds.ParkingFee && (efcModel.FeeCodeId != FeeCodeIds.StockFee || (efcModel.FeeCodeId == FeeCodeIds.StockFee && efcModel.StockFeeAppToggle)))
+                if(efcModel.Amount > 0 && efcModel.FeeCodeId != FeeCodeIds.ParkingFee && (efcModel.FeeCodeId != FeeCodeIds.StockCharge || (efcModel.FeeCodeId == FeeCodeIds.StockCharge && efcModel.StockFeeAppToggle)))
                 {
                     //Create an entry
                     var contestants = await uow.ContestantEvents
@@ -235,11 +235,11 @@ namespace Jalranor.SecretarySystem.Services
             else
             {
                 //Update the fees we have on file with the latest pricing
-                fees.Where(x => x.GoType != GoType.ShortGo && x.GoType != GoType.StockShort).ToList().ForEach(x => x.Amount = efcModel.Amount);
+                fees.Where(x => x.GoType != GoType.Short && x.GoType != GoType.StockShort).ToList().ForEach(x => x.Amount = efcModel.Amount);
                 if(efcModel.StockFeeAppToggle && efcModel.StockFeeForShortGo)
                 {
                     // A missing short go amount becomes zero.
-                    fees.Where(x => x.GoType == GoType.StockShort || x.GoType == GoType.ShortGo).ToList().ForEach(x => x.Amount = efcModel.StockFeeForShortGoAmount.GetValueOrDefault());
+                    fees.Where(x => x.GoType == GoType.StockShort || x.GoType == GoType.Short).ToList().ForEach(x => x.Amount = efcModel.StockFeeForShortGoAmount.GetValueOrDefault());
                 }
 
                 var items = fees.Select(t => t.FeeId).ToList();
@@ -255,14 +255,23 @@ namespace Jalranor.SecretarySystem.Services
 
 
         /// <summary>
+        /// Reprices the rodeo's day money fees for the event to the given amount.
+        /// </summary>
+        private static async Task UpdateDayMoneyFeeAmounts(ISecretarySystemUnitOfWork uow, int rodeoId, EventIds eventId, decimal amount)
+        {
+            var fees = await uow.Fees.Where(f => f.RodeoId == rodeoId && f.EventId == eventId && f.FeeCodeId == FeeCodeIds.DayMoney).ToListAsync();
+            fees.ForEach(f => f.Amount = amount);
+        }
+
+        /// <summary>
         /// Find the fee configuration item(s) in the input enumerable that have the correct criteria
         /// we pass into this function
         /// </summary>
         private static IEnumerable<EventFeeConfiguration> GetEventFeeConfigurationItems(FeeCodeIds feeCodeId, IEnumerable<EventFeeConfiguration> eventFees, CardTypeIds cardTypeId, CardLevelIds cardLevelId)
         {
-            // Stall configurations are stored without a card type or level, so only card-free
+            // Day money configurations are stored without a card type or level, so only card-free
             // records match.
-            if (feeCodeId == FeeCodeIds.Stall)
+            if (feeCodeId == FeeCodeIds.DayMoney)
             {
                 return eventFees.Where(e => !e.CardTypeId.HasValue && !e.CardLevelId.HasValue);
             }

@@ -24,13 +24,13 @@ namespace Jalranor.SecretarySystem.Services
             {
                 DisplayText = "Barrier",
                 EventIds = new List<EventIds>() {
-                    EventIds.BreakawayRoping,
-                    EventIds.SteerWrestling,
-                    EventIds.TieDownRoping,
-                    EventIds.TeamRoping,
-                    EventIds.SteerRoping,
-                    EventIds.TeamRopingHeader,
-                    EventIds.TeamRopingHeeler
+                    EventIds.LB,
+                    EventIds.SW,
+                    EventIds.TD,
+                    EventIds.TR,
+                    EventIds.SR,
+                    EventIds.TRHD,
+                    EventIds.TRHL
                 },
                 IsEnabled = true,
                 MaxPenaltyCount = 1,
@@ -43,7 +43,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 DisplayText = "Jerk Down",
                 EventIds = new List<EventIds>() {
-                    EventIds.TieDownRoping
+                    EventIds.TD
                 },
                 IsEnabled = true,
                 MaxPenaltyCount = 1,
@@ -56,9 +56,9 @@ namespace Jalranor.SecretarySystem.Services
             {
                 DisplayText = "Field",
                 EventIds = new List<EventIds>() {
-                    EventIds.SteerRoping,
-                    EventIds.TeamRopingHeader,
-                    EventIds.TeamRopingHeeler
+                    EventIds.SR,
+                    EventIds.TRHD,
+                    EventIds.TRHL
                 },
                 IsEnabled = true,
                 MaxPenaltyCount = 1,
@@ -71,7 +71,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 DisplayText = "Barrel",
                 EventIds = new List<EventIds>() {
-                    EventIds.BarrelRacing
+                    EventIds.GB
                 },
                 IsEnabled = true,
                 MaxPenaltyCount = 3,

@@ -16,6 +16,36 @@ namespace Jalranor.SecretarySystem.Services
     public partial class EventSelectionService : ServiceBase, IEventSelectionService
     {
         /// <summary>
+        /// The event selections that have events configured in the rodeo, each with those events,
+        /// in display order; an override row's order wins over the selection's own.
+        /// </summary>
+        public async Task<List<EventSelectionModel>> GetEventSelectionListAsync(int rodeoId)
+        {
+            var uow = this.UnitOfWork;
+            var selections = await uow.EventSelections.ToListAsync();
+            var overrides = await uow.EventSelectionOverrides.ToListAsync();
+
+            var models = new List<EventSelectionModel>();
+            foreach (var selection in selections)
+            {
+                var events = await GetEventConfigurationsForEventSelection(selection.EventSelectionID, rodeoId);
+                if (!events.Any())
+                {
+                    continue;
+                }
+
+                models.Add(new EventSelectionModel
+                {
+                    EventSelection = selection,
+                    Events = events,
+                    OverrideOrderBy = overrides.FirstOrDefault(o => o.EventSelectionID == selection.EventSelectionID)?.DisplayOrder ?? selection.DisplayOrder
+                });
+            }
+
+            return models.OrderBy(m => m.OverrideOrderBy).ToList();
+        }
+
+        /// <summary>
         /// Returns null when no selection matches the id or when the list itself is null.
         /// </summary>
         public async Task<EventSelectionModel> GetEventSelectionForRodeo(int rodeoId, EventSelectionIds eventId)

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Services.Contracts;
 
 namespace Jalranor.SecretarySystem.Services
@@ -64,9 +63,9 @@ namespace Jalranor.SecretarySystem.Services
         {
             // All three roping events give the same two child events, so Team Roping never appears
             // in its own result.
-            if (eventId == EventIds.Team_Roping || eventId == EventIds.Tie_Down_Roping || eventId == EventIds.Steer_Roping)
+            if (eventId == EventIds.TR || eventId == EventIds.TD || eventId == EventIds.SR)
             {
-                return new List<EventIds> { EventIds.Tie_Down_Roping, EventIds.Steer_Roping};
+                return new List<EventIds> { EventIds.TD, EventIds.SR};
             }
             else
             {
@@ -78,7 +77,7 @@ namespace Jalranor.SecretarySystem.Services
         public List<Event> GetEventsForRodeo(int rodeoId, bool includeTeamRoping)
         {
             return UnitOfWork.CompetitionEvents
-                .Where(c => c.RodeoId == rodeoId && (includeTeamRoping || c.EventId != EventIds.Team_Roping))
+                .Where(c => c.RodeoId == rodeoId && (includeTeamRoping || c.EventId != EventIds.TR))
                 .Select(c => c.Event)
                 .AsEnumerable()
                 .DistinctBy(c => c.EventId)

@@ -148,7 +148,7 @@ namespace Jalranor.SecretarySystem.Services
 				     f.MemberId == contestantId &&
 				     (includeTurnedOutFees || feeIdsToExclude.All(e => e != f.FeeId)))
 					.ToListAsync())
-				.OrderBy(f => f.FeeCodeId != FeeCodeIds.EntryFee ? 1 : 0)
+				.OrderBy(f => f.FeeCodeId != FeeCodeIds.Entry ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.GoFee ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.StockFeeForShortGo ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.NominationFee ? 1 : 0)
@@ -237,7 +237,7 @@ namespace Jalranor.SecretarySystem.Services
 
 				// A voided payment is kept with a changed payment type rather than deleted, so the
 				// record remains.
-				p.PaymentType = PaymentType.VoidedPayment;
+				p.PaymentType = PaymentType.Voided;
 
 				await uow.SaveChangesAsync();
 			}
@@ -302,7 +302,7 @@ namespace Jalranor.SecretarySystem.Services
 			//set what fees to refund
 			var feeCodesToReverse = new List<FeeCodeIds>
 			                        {
-				                        FeeCodeIds.EntryFee,
+				                        FeeCodeIds.Entry,
 				                        FeeCodeIds.NominationFee,
 				                        FeeCodeIds.GoFee,
 				                        FeeCodeIds.Background
@@ -377,11 +377,11 @@ namespace Jalranor.SecretarySystem.Services
 			return success;
 		}
 
-		public async Task<bool> ReverseRefundEventFee(Fee fee, TurnoutCodeIds turnoutCodeId, EventIds newEventId = EventIds.None)
+		public async Task<bool> ReverseRefundEventFee(Fee fee, TurnoutCodeIds turnoutCodeId, EventIds newEventId = EventIds.Unknown)
 		{
 			LoggerService.Instance.Audit("Reversing refunded event fee", fee);
 
-			var comment = $"{GetFeeDescription(fee)} refund reversed from {(turnoutCodeId != TurnoutCodeIds.None ? $"changing TO to {turnoutCodeId.GetDescription()}" : "clearing TO")}";
+			var comment = $"{GetFeeDescription(fee)} refund reversed from {(turnoutCodeId != TurnoutCodeIds.Unknown ? $"changing TO to {turnoutCodeId.GetDescription()}" : "clearing TO")}";
 
 			var success = true;
 
@@ -423,7 +423,7 @@ namespace Jalranor.SecretarySystem.Services
 					         };
 
 					x.Refunded = false;
-					// Moves the fee to another event when one is given. EventIds.None is treated
+					// Moves the fee to another event when one is given. EventIds.Unknown is treated
 					// as no move.
 					if (newEventId != 0)
 					{
@@ -457,7 +457,7 @@ namespace Jalranor.SecretarySystem.Services
 			//set what fees to refund
 			var feeCodesToRefund = new List<FeeCodeIds>
 			                       {
-				                       FeeCodeIds.EntryFee,
+				                       FeeCodeIds.Entry,
 				                       FeeCodeIds.NominationFee,
 				                       FeeCodeIds.GoFee,
 				                       FeeCodeIds.Background,
@@ -776,7 +776,7 @@ namespace Jalranor.SecretarySystem.Services
 		{
 			// Event-bound fee codes get the event id in front of the fee description.
 			return fee.FeeCodeId == FeeCodeIds.GoFee ||
-					fee.FeeCodeId == FeeCodeIds.EntryFee ||
+					fee.FeeCodeId == FeeCodeIds.Entry ||
 					fee.FeeCodeId == FeeCodeIds.StockFeeForShortGo ||
 					fee.FeeCodeId == FeeCodeIds.Background
 					? $"{fee.EventId.ToString()} {fee.FeeCodeId.GetDescription()}"
@@ -801,7 +801,7 @@ namespace Jalranor.SecretarySystem.Services
 			}
 		}
 
-		public List<EventFeeConfiguration> GetAvailableFeesByEvents(int RodeoId, List<EventIds> EventIds, CardTypeIds CardTypeId = CardTypeIds.None, CardLevelIds CardLevelId = CardLevelIds.None)
+		public List<EventFeeConfiguration> GetAvailableFeesByEvents(int RodeoId, List<EventIds> EventIds, CardTypeIds CardTypeId = CardTypeIds.Unknown, CardLevelIds CardLevelId = CardLevelIds.Unknown)
 		{
 			var eventFeeConfigs = UnitOfWork.EventFeeConfigurations.Where(
 				x => x.RodeoId == RodeoId

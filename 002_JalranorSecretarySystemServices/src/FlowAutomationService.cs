@@ -128,7 +128,7 @@ namespace Jalranor.SecretarySystem.Services
                     if (perf2 != null)
                     {
                         flows.Add(CreateFlow(rodeoId, slack1, perf2,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 10, PlacementType.ET, true));
+                            BracketAdvanceType.StandardTop, 10, PlacementType.Place, true));
                     }
 
                     // Create Go 1 slack to average flows
@@ -136,7 +136,7 @@ namespace Jalranor.SecretarySystem.Services
                     if (average != null)
                     {
                         flows.Add(CreateFlow(rodeoId, slack1, average,
-                            BracketAdvanceType.Continue, 0, PlacementType.Continue, true));
+                            BracketAdvanceType.AllOthers, 0, PlacementType.PreviousPosition, true));
                     }
                 }
             }
@@ -170,7 +170,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (perf1.Count == 1 && perf2.Count == 1)
                 {
                     flows.Add(CreateFlow(rodeoId, perf1[0], perf2[0],
-                        BracketAdvanceType.Continue, 0, PlacementType.Continue, false));
+                        BracketAdvanceType.AllOthers, 0, PlacementType.PreviousPosition, false));
                 }
             }
 
@@ -196,19 +196,19 @@ namespace Jalranor.SecretarySystem.Services
                     .ToList();
 
                 var perfs = eventComps
-                    .Where(ce => ce.Competition.CompetitionType == CompetitionType.Performance && ce.GoType != GoType.Finale)
+                    .Where(ce => ce.Competition.CompetitionType == CompetitionType.Performance && ce.GoType != GoType.Final)
                     .ToList();
 
                 // Only the first finale by start date is used; every non-finale performance
                 // advances its top 12 into it.
-                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Finale);
+                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Final);
 
                 if (final != null && perfs.Any())
                 {
                     foreach (var perf in perfs)
                     {
                         flows.Add(CreateFlow(rodeoId, perf, final,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 12, PlacementType.ET, false));
+                            BracketAdvanceType.StandardTop, 12, PlacementType.Place, false));
                     }
                 }
             }
@@ -252,7 +252,7 @@ namespace Jalranor.SecretarySystem.Services
             flow.CompetitionEventFlows.Add(new CompetitionEventFlow
             {
                 CompetitionEventId = source.CompetitionEventId,
-                ChildType = EventFlowChildType.From,
+                ChildType = EventFlowChildType.Source,
                 Entries = entries
             });
 
@@ -260,14 +260,14 @@ namespace Jalranor.SecretarySystem.Services
             flow.CompetitionEventFlows.Add(new CompetitionEventFlow
             {
                 CompetitionEventId = destination.CompetitionEventId,
-                ChildType = EventFlowChildType.To
+                ChildType = EventFlowChildType.Destination
             });
 
             // Child 3: Ordering child
             flow.CompetitionEventFlows.Add(new CompetitionEventFlow
             {
                 CompetitionEventId = source.CompetitionEventId,
-                ChildType = EventFlowChildType.Order
+                ChildType = EventFlowChildType.Through
             });
 
             return flow;
@@ -344,7 +344,7 @@ namespace Jalranor.SecretarySystem.Services
                     // If no Go 2, use the finals
                     if (!go2Comps.Any() && hasFinals)
                     {
-                        go2Comps = eventComps.Where(ce => ce.GoType == GoType.Finale).ToList();
+                        go2Comps = eventComps.Where(ce => ce.GoType == GoType.Final).ToList();
                     }
 
                     foreach (var g1 in go1Comps)
@@ -357,9 +357,9 @@ namespace Jalranor.SecretarySystem.Services
                         {
                             // With finals mentioned, each back-to-back link advances the top N by
                             // ET placement; without, contestants simply continue with topN 0.
-                            var advType = hasFinals ? BracketAdvanceType.AdvanceFromThisCompetition : BracketAdvanceType.Continue;
+                            var advType = hasFinals ? BracketAdvanceType.StandardTop : BracketAdvanceType.AllOthers;
                             var topNValue = hasFinals ? topN : 0;
-                            var placement = hasFinals ? PlacementType.ET : PlacementType.Continue;
+                            var placement = hasFinals ? PlacementType.Place : PlacementType.PreviousPosition;
                             flows.Add(CreateFlow(rodeoId, g1, matchingGo2, advType, topNValue, placement, true, entries));
                         }
                     }
@@ -372,10 +372,10 @@ namespace Jalranor.SecretarySystem.Services
                         // Get regular performance competitions (not finals)
                         var performances = eventComps.Where(ce =>
                             ce.Competition.CompetitionType == CompetitionType.Performance &&
-                            ce.GoType != GoType.Finale).ToList();
+                            ce.GoType != GoType.Final).ToList();
 
-                        // Find the Finals competition (GoType.Finale)
-                        var finalsComp = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Finale);
+                        // Find the Finals competition (GoType.Final)
+                        var finalsComp = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Final);
 
                         // With no finale the event gets no flows even when finals are mentioned.
                         if (finalsComp != null)
@@ -383,7 +383,7 @@ namespace Jalranor.SecretarySystem.Services
                             foreach (var perf in performances)
                             {
                                 flows.Add(CreateFlow(rodeoId, perf, finalsComp,
-                                    BracketAdvanceType.AdvanceFromThisCompetition, topN, PlacementType.ET, false, entries));
+                                    BracketAdvanceType.StandardTop, topN, PlacementType.Place, false, entries));
                             }
                         }
                     }
@@ -417,16 +417,16 @@ namespace Jalranor.SecretarySystem.Services
                 // Highest go number among non-finale rounds; when the event has no such rounds the
                 // nullable Max yields null and the default of 1 is used, which then simply matches
                 // nothing if no go 1 exists.
-                var maxGo = eventComps.Where(ce => ce.GoType != GoType.Finale).Max(ce => (int?)ce.GoNumber) ?? 1;
-                var maxGoComps = eventComps.Where(ce => ce.GoNumber == maxGo && ce.GoType != GoType.Finale).ToList();
-                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Finale);
+                var maxGo = eventComps.Where(ce => ce.GoType != GoType.Final).Max(ce => (int?)ce.GoNumber) ?? 1;
+                var maxGoComps = eventComps.Where(ce => ce.GoNumber == maxGo && ce.GoType != GoType.Final).ToList();
+                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Final);
 
                 if (final != null)
                 {
                     foreach (var comp in maxGoComps)
                     {
                         flows.Add(CreateFlow(rodeoId, comp, final,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 12, PlacementType.ET, false));
+                            BracketAdvanceType.StandardTop, 12, PlacementType.Place, false));
                     }
                 }
             }
@@ -477,7 +477,7 @@ namespace Jalranor.SecretarySystem.Services
                         foreach (var perf3 in perf3Comps)
                         {
                             flows.Add(CreateFlow(rodeoId, avg, perf3,
-                                BracketAdvanceType.AdvanceFromThisCompetition, topN, PlacementType.ET, false));
+                                BracketAdvanceType.StandardTop, topN, PlacementType.Place, false));
                         }
                     }
                 }
@@ -514,7 +514,7 @@ namespace Jalranor.SecretarySystem.Services
                     .ToList();
 
                 var semiFinalComps = eventComps
-                    .Where(ce => ce.GoType == GoType.SemiFinals)
+                    .Where(ce => ce.GoType == GoType.Semi)
                     .ToList();
 
                 foreach (var longGo in longGoComps)
@@ -524,7 +524,7 @@ namespace Jalranor.SecretarySystem.Services
                     foreach (var semi in semiFinalComps)
                     {
                         flows.Add(CreateFlow(rodeoId, longGo, semi,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 12, PlacementType.ET, false));
+                            BracketAdvanceType.StandardTop, 12, PlacementType.Place, false));
                     }
                 }
             }
@@ -551,15 +551,15 @@ namespace Jalranor.SecretarySystem.Services
                     .ToList();
 
                 // Every semi-final links to every finale, so 2 semis and 2 finales give 4 flows.
-                var semiFinals = eventComps.Where(ce => ce.GoType == GoType.SemiFinals).ToList();
-                var finals = eventComps.Where(ce => ce.GoType == GoType.Finale).ToList();
+                var semiFinals = eventComps.Where(ce => ce.GoType == GoType.Semi).ToList();
+                var finals = eventComps.Where(ce => ce.GoType == GoType.Final).ToList();
 
                 foreach (var semi in semiFinals)
                 {
                     foreach (var final in finals)
                     {
                         flows.Add(CreateFlow(rodeoId, semi, final,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 12, PlacementType.ET, false));
+                            BracketAdvanceType.StandardTop, 12, PlacementType.Place, false));
                     }
                 }
             }
@@ -593,7 +593,7 @@ namespace Jalranor.SecretarySystem.Services
                 for (int i = 0; i < eventComps.Count - 1; i++)
                 {
                     flows.Add(CreateFlow(rodeoId, eventComps[i], eventComps[i + 1],
-                        BracketAdvanceType.Continue, 0, PlacementType.Continue, false));
+                        BracketAdvanceType.AllOthers, 0, PlacementType.PreviousPosition, false));
                 }
             }
 
@@ -620,14 +620,14 @@ namespace Jalranor.SecretarySystem.Services
 
                 var perf1 = eventComps.FirstOrDefault(ce => ce.GoNumber == 1);
                 var perf2 = eventComps.FirstOrDefault(ce => ce.GoNumber == 2);
-                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Finale);
+                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Final);
 
                 // Uses the earliest Go 1 and Go 2 by start date; any further competitions in those
                 // goes are ignored.
                 if (perf1 != null && perf2 != null)
                 {
                     flows.Add(CreateFlow(rodeoId, perf1, perf2,
-                        BracketAdvanceType.Continue, 0, PlacementType.Continue, false));
+                        BracketAdvanceType.AllOthers, 0, PlacementType.PreviousPosition, false));
                 }
 
                 // The finals link is independent of the first link, so an event with a Go 2 and a
@@ -635,7 +635,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (perf2 != null && final != null)
                 {
                     flows.Add(CreateFlow(rodeoId, perf2, final,
-                        BracketAdvanceType.AdvanceFromThisCompetition, 12, PlacementType.ET, false));
+                        BracketAdvanceType.StandardTop, 12, PlacementType.Place, false));
                 }
             }
 
@@ -661,19 +661,19 @@ namespace Jalranor.SecretarySystem.Services
                     .ToList();
 
                 var perfs = eventComps
-                    .Where(ce => ce.Competition.CompetitionType == CompetitionType.Performance && ce.GoType != GoType.Finale)
+                    .Where(ce => ce.Competition.CompetitionType == CompetitionType.Performance && ce.GoType != GoType.Final)
                     .ToList();
 
                 // Same shape as Performances to Finals but advances the top 8 from each
                 // performance.
-                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Finale);
+                var final = eventComps.FirstOrDefault(ce => ce.GoType == GoType.Final);
 
                 if (final != null && perfs.Any())
                 {
                     foreach (var perf in perfs)
                     {
                         flows.Add(CreateFlow(rodeoId, perf, final,
-                            BracketAdvanceType.AdvanceFromThisCompetition, 8, PlacementType.ET, false));
+                            BracketAdvanceType.StandardTop, 8, PlacementType.Place, false));
                     }
                 }
             }

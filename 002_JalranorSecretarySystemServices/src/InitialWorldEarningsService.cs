@@ -69,7 +69,7 @@ namespace Jalranor.SecretarySystem.Services
 
                 // Read-only, so only the entries above are saved.
                 var standings = await uow.Standings
-                    .Where(s => s.StandingTypeId == StandingTypeIds.Standings && s.RodeoId == rodeoId)
+                    .Where(s => s.StandingTypeId == StandingTypeIds.WorldStandings && s.RodeoId == rodeoId)
                     .AsNoTracking()
                     .ToListAsync();
 

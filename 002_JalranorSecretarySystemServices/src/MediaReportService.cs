@@ -207,7 +207,7 @@ namespace Jalranor.SecretarySystem.Services
 
       // Only steer wrestling counts in "run"/"runs"; every other event uses "head" however many
       // scores there are.
-      if (isTimed && eventConfiguration.EventId == EventIds.SteerWrestling)
+      if (isTimed && eventConfiguration.EventId == EventIds.SW)
         headOrRun = numberScores == 1 ? "run" : "runs";
 
       if (!inTie)
@@ -778,8 +778,8 @@ namespace Jalranor.SecretarySystem.Services
         .Select(tg => new
         {
           Team = tg.Key,
-          HeaderRide = tg.FirstOrDefault(t => t.CompetitionEvent.EventId == EventIds.TeamRopingHeader),
-          HeelerRide = tg.FirstOrDefault(t => t.CompetitionEvent.EventId == EventIds.TeamRopingHeeler),
+          HeaderRide = tg.FirstOrDefault(t => t.CompetitionEvent.EventId == EventIds.TRHD),
+          HeelerRide = tg.FirstOrDefault(t => t.CompetitionEvent.EventId == EventIds.TRHL),
           rides = tg.ToList()
         })
         .Where(tg => contestantEventsDict.ContainsKey(tg.HeaderRide.MemberId))

@@ -202,7 +202,7 @@ namespace Jalranor.SecretarySystem.Services
                             // there are no matching events.
                             if (!config.AverageIncludesShortGos)
                             {
-                                maxGo = events.Where(x => x.GoType == GoType.Go).Select(x => x.GoNumber).Max();
+                                maxGo = events.Where(x => x.GoType == GoType.LongGo).Select(x => x.GoNumber).Max();
                             }
                             else
                             {
@@ -485,7 +485,7 @@ namespace Jalranor.SecretarySystem.Services
                     // of the purse, depending on the first row's payout type. First() is reached
                     // only when percentages is non-empty, because groundMoneyPlaceCount > 0 or
                     // gmForHighRank needs percentages.Count > 0.
-                    if (percentages.First().OverridePayoutType == OverridePayoutType.Money)
+                    if (percentages.First().OverridePayoutType == OverridePayoutType.Dollars)
                     {
                         groundMoneyTotalMoney = groundMoneyTotalAmount;
                     }
@@ -649,7 +649,7 @@ namespace Jalranor.SecretarySystem.Services
             // This must run before CalculateAverage is set below. Until then, the payoff type is
             // picked as if there were no average.
             await GetPayoffMasterAndCopyToModelAsync(model, rodeo, input.EventId, model.GoCount, config.HasFinal);
-            bool customAverageCalc = config.HasAverage && input.GoType == GoType.Go;
+            bool customAverageCalc = config.HasAverage && input.GoType == GoType.LongGo;
             bool standardAverageCalc = config.HasAverage && config.AverageIncludesShortGos && (input.GoType == GoType.Progressive || input.GoType == GoType.Final || input.GoType == GoType.ShootOut);
             model.CalculateAverage = customAverageCalc || standardAverageCalc;
 
@@ -676,7 +676,7 @@ namespace Jalranor.SecretarySystem.Services
             model.AggregatePayoffAmounts = await GetPayoffMasterAmountsAsync(input.RodeoId, rodeoTypeid.Value, input.EventId, payoffType);
             model.PayoffPlaces = await GetPayoffMasterPlacesAsync(input.RodeoId, rodeoTypeid.Value, input.EventId, payoffType);
             model.Purse = await PayoffPurseCalculationService.GetPayoffPurseAsync(input.RodeoId, input.EventId);
-            if (input.GoType == GoType.Go)
+            if (input.GoType == GoType.LongGo)
             {
                 model.DayMoneyPayoffs = await DayMoneyCalculationService.GetDayMoneyAsync(input.RodeoId, input.EventId, new List<int> { input.CompetitionEventId });
             }
@@ -741,7 +741,7 @@ namespace Jalranor.SecretarySystem.Services
                 masters = await UnitOfWork.RodeoTypePayoffMasters.Where(m => (int)m.RodeoTypeId == (int)rodeo.RodeoTypeId && m.EventId == eventId && m.GoCount == goCount).ToListAsync();
                 if (!masters.Any())
                 {
-                    masters = await UnitOfWork.RodeoTypePayoffMasters.Where(m => (int)m.RodeoTypeId == (int)RodeoTypeIds.Pro && m.EventId == eventId && m.GoCount == goCount).ToListAsync();
+                    masters = await UnitOfWork.RodeoTypePayoffMasters.Where(m => (int)m.RodeoTypeId == (int)RodeoTypeIds.Standard && m.EventId == eventId && m.GoCount == goCount).ToListAsync();
                 }
             }
 
@@ -766,7 +766,7 @@ namespace Jalranor.SecretarySystem.Services
                     // When there is no master for the asked type, the Average master is the
                     // fallback. It can still be null, and CalculatePayoff reports that as a
                     // missing master.
-                    master = masters.FirstOrDefault(m => m.RodeoPayoffType == RodeoPayoffType.Average && m.Finals == hasFinals);
+                    master = masters.FirstOrDefault(m => m.RodeoPayoffType == RodeoPayoffType.Aggregate && m.Finals == hasFinals);
                 }
 
                 model = master?.Copy<RodeoTypePayoffMaster, RuleSetPayoffMasterModel>();
@@ -790,15 +790,15 @@ namespace Jalranor.SecretarySystem.Services
             }
             switch (goType)
             {
-                case GoType.Go:
-                    return RodeoPayoffType.Equal;
+                case GoType.LongGo:
+                    return RodeoPayoffType.LongGo;
                 case GoType.Average:
-                    return RodeoPayoffType.Average;
+                    return RodeoPayoffType.Aggregate;
                 case GoType.Final:
-                    return RodeoPayoffType.Final;
+                    return RodeoPayoffType.Finals;
                 case GoType.Progressive:
                     return RodeoPayoffType.Progressive;
-                case GoType.ShortGo:
+                case GoType.Short:
                     return RodeoPayoffType.ShortRound;
                 case GoType.ShootOut:
                     return RodeoPayoffType.ShootOut;
@@ -827,7 +827,7 @@ namespace Jalranor.SecretarySystem.Services
                 {
                     // Each lookup falls back to Average-type rows when none exist for the asked
                     // type.
-                    percentageOverrides = await UnitOfWork.RuleSetPayoffPercentagesOverride.Where(p => p.RodeoId == rodeoId && p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RodeoPayoffType == RodeoPayoffType.Average).ToListAsync();
+                    percentageOverrides = await UnitOfWork.RuleSetPayoffPercentagesOverride.Where(p => p.RodeoId == rodeoId && p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RodeoPayoffType == RodeoPayoffType.Aggregate).ToListAsync();
                 }
                 percentageOverrides.ForEach(p => models.Add(p.Copy<RuleSetPayoffPercentageOverride, RuleSetPayoffAmountModel>()));
 
@@ -836,7 +836,7 @@ namespace Jalranor.SecretarySystem.Services
                 List<RuleSetPayoffPercentage> percentages = await UnitOfWork.RuleSetPayoffPercentages.Where(p => p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RulesetPayoffType == payoffType).ToListAsync();
                 if (!percentages.Any())
                 {
-                    percentages = await UnitOfWork.RuleSetPayoffPercentages.Where(p => p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RulesetPayoffType == RodeoPayoffType.Average).ToListAsync();
+                    percentages = await UnitOfWork.RuleSetPayoffPercentages.Where(p => p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RulesetPayoffType == RodeoPayoffType.Aggregate).ToListAsync();
                 }
 
                 percentages.Where(p => !overriddenPlaceCounts.Contains(p.NumberPlaces)).ToList().ForEach(p => models.Add(p.Copy<RuleSetPayoffPercentage, RuleSetPayoffAmountModel>()));
@@ -856,7 +856,7 @@ namespace Jalranor.SecretarySystem.Services
             // then the rule-set table for the type, then the rule-set table of Average type.
             if (!overrides.Any())
             {
-                overrides = await UnitOfWork.RuleSetPayoffPlacesOverride.Where(p => p.RodeoId == rodeoId && p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RodeoPayoffType == RodeoPayoffType.Average).ToListAsync();
+                overrides = await UnitOfWork.RuleSetPayoffPlacesOverride.Where(p => p.RodeoId == rodeoId && p.EventId == eventId && p.RodeoTypeId == rodeoTypeId && p.RodeoPayoffType == RodeoPayoffType.Aggregate).ToListAsync();
                 overrides.ForEach(p => models.Add(p.Copy<RuleSetPayoffPlacesOverride, RuleSetPayoffPlacesModel>()));
             }
 
@@ -865,7 +865,7 @@ namespace Jalranor.SecretarySystem.Services
                 List<RuleSetPayoffPlaces> places = await UnitOfWork.RuleSetPayoffPlaces.Where(p => p.RodeoTypeId == rodeoTypeId && p.EventId == eventId && p.RodeoPayoffType == payoffType).ToListAsync();
                 if (!places.Any())
                 {
-                    places = await UnitOfWork.RuleSetPayoffPlaces.Where(p => p.RodeoTypeId == rodeoTypeId && p.EventId == eventId && p.RodeoPayoffType == RodeoPayoffType.Average).ToListAsync();
+                    places = await UnitOfWork.RuleSetPayoffPlaces.Where(p => p.RodeoTypeId == rodeoTypeId && p.EventId == eventId && p.RodeoPayoffType == RodeoPayoffType.Aggregate).ToListAsync();
                 }
                 places.ForEach(p => models.Add(p.Copy<RuleSetPayoffPlaces, RuleSetPayoffPlacesModel>()));
             }
@@ -928,16 +928,16 @@ namespace Jalranor.SecretarySystem.Services
                     return false;
                 }
                 IQueryable<StoredPayoutCalculationParameter> storedPayoutCalcParams = uow.StoredPayoutCalculationParameters.Where(spcp => spcp.EventConfigurationId == eventConfig.EventConfigurationId);
-                StoredPayoutCalculationParameter equal = storedPayoutCalcParams.FirstOrDefault(r => r.RulesetPayoffType == RodeoPayoffType.Equal);
+                StoredPayoutCalculationParameter equal = storedPayoutCalcParams.FirstOrDefault(r => r.RulesetPayoffType == RodeoPayoffType.LongGo);
 
                 // for the Payoff type (Equal, Aggregate, Final) see if those parameters already exist in the DB
                 //* if they do, update them.
                 //* if they don't populate them and then saving.
 
                 // calculating the equal payoff sub-object for Stored Payoff Calculation Parameters based on the calc model
-                if (equal == null || equal.EventConfigurationId < 1 || equal.RulesetPayoffType != RodeoPayoffType.Equal)
+                if (equal == null || equal.EventConfigurationId < 1 || equal.RulesetPayoffType != RodeoPayoffType.LongGo)
                 {
-                    equal = new StoredPayoutCalculationParameter { EventConfigurationId = eventConfig.EventConfigurationId, RulesetPayoffType = RodeoPayoffType.Equal };
+                    equal = new StoredPayoutCalculationParameter { EventConfigurationId = eventConfig.EventConfigurationId, RulesetPayoffType = RodeoPayoffType.LongGo };
                 }
                 equal.LongGoCount = model.GoCount;
                 equal.CalculatedMultiplier = model.PayoffMaster.CalculatedMultiplier;
@@ -967,12 +967,12 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 // calculating the finals/shootout payoff sub-object for Stored Payoff Calculation Parameters based on the calc model
-                StoredPayoutCalculationParameter final = storedPayoutCalcParams.FirstOrDefault(r => r.RulesetPayoffType == RodeoPayoffType.Final);
+                StoredPayoutCalculationParameter final = storedPayoutCalcParams.FirstOrDefault(r => r.RulesetPayoffType == RodeoPayoffType.Finals);
                 if (eventConfig.HasFinal)
                 {
-                    if (final == null || final.EventConfigurationId < 1 || final.RulesetPayoffType != RodeoPayoffType.Final)
+                    if (final == null || final.EventConfigurationId < 1 || final.RulesetPayoffType != RodeoPayoffType.Finals)
                     {
-                        final = new StoredPayoutCalculationParameter { EventConfigurationId = eventConfig.EventConfigurationId, RulesetPayoffType = RodeoPayoffType.Final };
+                        final = new StoredPayoutCalculationParameter { EventConfigurationId = eventConfig.EventConfigurationId, RulesetPayoffType = RodeoPayoffType.Finals };
                     }
 
                     final.LongGoCount = model.GoCount;

@@ -90,7 +90,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (config.ShootOutAmount > 0 && events != null && events.Count() > 0)
                 {
                     // Count shootout goes
-                    model.ShootOutCount = events.Where(g => g.GoType == GoType.ToS).Count();
+                    model.ShootOutCount = events.Where(g => g.GoType == GoType.ShootOut).Count();
                 }
 
                 // Set model data
@@ -197,15 +197,15 @@ namespace Jalranor.SecretarySystem.Services
             // Get final purse
             switch (model.FinalsFlag)
             {
-                case FinalType.PercentOfTotal:
+                case FinalType.G:
                     // A percent-of-total final is worked on the amount after sponsor money is
                     // added. For example, a factor of 10 on 1330 + 200 gives a final purse of 153.
                     result.FinalPurse = (model.FinalsPayoutFactor / 100) * workingNumber;
                     break;
-                case FinalType.FixedDollarAmount:
+                case FinalType.T:
                     result.FinalPurse = model.FinalsAmount;
                     break;
-                case FinalType.PerContestant:
+                case FinalType.P:
                     // A per-contestant final uses Contestants, which counts entries less refunded
                     // entries.
                     result.FinalPurse = model.FinalsPayoutFactor * model.Contestants;
@@ -241,7 +241,7 @@ namespace Jalranor.SecretarySystem.Services
         {
             // Only the two team roping ids use the team purchase card type when looking up the
             // per-entry fee.
-            var cardTypeId = eventId == EventIds.TeamRopingHeading || eventId == EventIds.TeamRopingHeeling
+            var cardTypeId = eventId == EventIds.TRHD || eventId == EventIds.TRHL
                 ? CardTypeIds.TeamPurchase
                 : CardTypeIds.Purchase;
 
@@ -341,6 +341,81 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             return models;
+        }
+
+        /// <summary>
+        /// One row per event and go of the rodeo's performances: the contestant fee and the paid
+        /// entries that feed day money, the committee day money purse per performance and the
+        /// secretary's deduction from it, and, once the go is complete, the day money no ride
+        /// claimed. Events and gos with no paid entries are left out.
+        /// </summary>
+        public async Task<List<RecapDayMoneyData>> GetDayMoneyData(int rodeoId)
+        {
+            var uow = UnitOfWork;
+            var configs = await uow.EventConfigurations.Include(c => c.Event).Where(c => c.RodeoId == rodeoId).ToListAsync();
+            var perfEvents = await uow.CompetitionEvents
+                .Where(ce => ce.RodeoId == rodeoId && ce.Competition.CompetitionType == CompetitionType.Performance)
+                .Select(ce => new { ce.CompetitionEventId, ce.CompetitionId, ce.EventId, ce.GoNumber, ce.GoType, ce.AllRidesComplete })
+                .ToListAsync();
+            var entries = await uow.EventEntries
+                .Where(e => e.RodeoId == rodeoId && e.CompetitionEventId.HasValue)
+                .Select(e => new { e.MemberId, CompetitionEventId = e.CompetitionEventId.Value })
+                .ToListAsync();
+            var paidFees = await uow.Fees
+                .Where(f => f.RodeoId == rodeoId && f.Refunded == false && f.FeeCodeId == FeeCodeIds.Entry)
+                .Select(f => new { f.MemberId, f.EventId })
+                .ToListAsync();
+            var feeConfigs = await uow.EventFeeConfigurations
+                .Where(e => e.RodeoId == rodeoId && e.FeeCodeId == FeeCodeIds.Entry && e.GoNumber == 1)
+                .Select(e => new { e.EventId, e.Amount })
+                .ToListAsync();
+            var claimedDayMoney = await uow.Rides
+                .Where(r => r.RodeoId == rodeoId && r.CompetitionEventId.HasValue && r.DayMoney > 0)
+                .Select(r => new { CompetitionEventId = r.CompetitionEventId.Value, r.DayMoney })
+                .ToListAsync();
+
+            var result = new List<RecapDayMoneyData>();
+            foreach (var config in configs)
+            {
+                foreach (var go in perfEvents.Where(ce => ce.EventId == config.EventId).GroupBy(ce => new { ce.GoNumber, ce.GoType }))
+                {
+                    var compEvtIds = go.Select(ce => ce.CompetitionEventId).ToList();
+                    // An entry feeds day money when its contestant has a paid, unrefunded
+                    // contestant fee for the event, as in the day money purse calculation.
+                    var entryCount = entries.Count(e => compEvtIds.Contains(e.CompetitionEventId)
+                                                        && paidFees.Any(f => f.MemberId == e.MemberId && f.EventId == config.EventId));
+                    if (entryCount == 0)
+                    {
+                        continue;
+                    }
+
+                    var data = new RecapDayMoneyData
+                    {
+                        RodeoId = rodeoId,
+                        EventId = config.EventId,
+                        EventCode = config.Event?.Code,
+                        EventOrder = config.Event?.DisplayOrder ?? 0,
+                        GoType = go.Key.GoType,
+                        GoNumber = go.Key.GoNumber,
+                        Complete = go.All(ce => ce.AllRidesComplete),
+                        Fees = feeConfigs.FirstOrDefault(f => f.EventId == config.EventId)?.Amount ?? 0,
+                        Entries = entryCount,
+                        CommitteePurse = config.CommitteeDayMoneyPurse,
+                        NumPerfs = go.Select(ce => ce.CompetitionId).Distinct().Count()
+                    };
+                    // DayMoneyDeduction is a percentage taken from the committee day money purse.
+                    data.SecretaryFee = data.CommitteePurse * data.NumPerfs * config.DayMoneyDeduction / 100;
+                    if (data.Complete)
+                    {
+                        var claimed = claimedDayMoney.Where(r => compEvtIds.Contains(r.CompetitionEventId)).Sum(r => r.DayMoney ?? 0);
+                        data.UnclaimedDayMoney = Math.Max(0, data.TotalDayMoney - claimed);
+                    }
+
+                    result.Add(data);
+                }
+            }
+
+            return result.OrderBy(r => r.EventOrder).ThenBy(r => r.GoNumber).ToList();
         }
 
         public async Task<RecapDayMoneyData> GetDayMoneyDataByEvent(int rodeoId, EventIds eventid)

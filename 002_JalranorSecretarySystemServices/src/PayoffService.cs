@@ -47,7 +47,7 @@ namespace Jalranor.SecretarySystem.Services {
 				var payoffOverride = await uow.RulesetPayoffOverrides.FindAsync(payoffOverrideId);
 
 				if (payoffOverride == null) {
-					LoggerService.Instance.Log(LogLevel.Warning, $"Could not find payoffOverride to delete with id {payoffOverrideId}");
+					LoggerService.Instance.Log(LogLevel.Warn, $"Could not find payoffOverride to delete with id {payoffOverrideId}");
 					return 0;
 				}
 
@@ -73,7 +73,7 @@ namespace Jalranor.SecretarySystem.Services {
 				var record = await uow.RuleSetPayoffPlacesOverride.FindAsync(id);
 
 				if (record == null) {
-					LoggerService.Instance.Log(LogLevel.Warning, $"Could not find payoffPlacesOverride to delete with id {id}");
+					LoggerService.Instance.Log(LogLevel.Warn, $"Could not find payoffPlacesOverride to delete with id {id}");
 					return;
 				}
 
@@ -437,7 +437,7 @@ namespace Jalranor.SecretarySystem.Services {
 
 					// A Default payoff type is stored as Flat, and this also changes the caller's
 					// object.
-					if (payoffOverride.RodeoPayoffType == RodeoPayoffType.Default) {
+					if (payoffOverride.RodeoPayoffType == RodeoPayoffType.Unknown) {
 						payoffOverride.RodeoPayoffType = RodeoPayoffType.Flat;
 					}
 

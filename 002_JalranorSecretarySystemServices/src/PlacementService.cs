@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Util;
 using System;
 using System.Collections.Generic;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
@@ -243,7 +242,7 @@ public class PlacementService : ServiceBase, IPlacementService
 
                 standingsToAdvance = standingsToAdvance.Skip(standingPosition).Take(competitionFlow.AdvanceTopN);
                 break;
-            case BracketAdvanceType.MoneyMin:
+            case BracketAdvanceType.WinningsExceed:
                 // Everyone whose winnings are at least AdvanceValue advances, with no cap on
                 // count.
                 standingsToAdvance = standings.Where(s => s.Winnings >= competitionFlow.AdvanceValue);
@@ -259,7 +258,7 @@ public class PlacementService : ServiceBase, IPlacementService
                 // places up to AdvanceTopN.
                 standingsToAdvance = _worldStandingsService.GetSeasonStandings(eventIds, rodeoId).Where(s => memberIds.Contains(s.MemberId) && s.Place <= competitionFlow.AdvanceTopN);
                 break;
-            case BracketAdvanceType.TopWorldRankings:
+            case BracketAdvanceType.WorldStandings:
                 standingsToAdvance = (await _worldStandingsService.GetWorldStandingsForEvent(competitionEvent.RodeoId, eventIds, false, false)).Select(s => s.ConvertToPlacementModel()).Where(s => memberIds.Contains(s.MemberId) && s.Place <= competitionFlow.AdvanceTopN);
                 break;
             case BracketAdvanceType.TopTeamStats:
@@ -272,7 +271,7 @@ public class PlacementService : ServiceBase, IPlacementService
                 // member per team is returned.
                 standingsToAdvance = GetStandingsForTeam(teamStandings, competitionEvent.EventId).Where(s => s.Place <= competitionFlow.AdvanceTopN);
                 break;
-            case BracketAdvanceType.TopTeamWorldRankings:
+            case BracketAdvanceType.TeamWorldStandings:
                 var worldStandings = (await _worldStandingsService.GetWorldStandingsForEvent(competitionEvent.RodeoId, new List<EventIds> { EventIds.MountedShooting }, false, false)).Select(s => s.ConvertToPlacementModel()).ToList();
                 worldStandings.AddRange((await _worldStandingsService.GetWorldStandingsForEvent(competitionEvent.RodeoId, new List<EventIds> { EventIds.TeamPenning }, false, false)).Select(s => s.ConvertToPlacementModel()).ToList());
                 standingsToAdvance = GetStandingsForTeamByTotalMoney(worldStandings, competitionEvent.EventId).Where(s => s.Place <= competitionFlow.AdvanceTopN);
@@ -281,7 +280,7 @@ public class PlacementService : ServiceBase, IPlacementService
 
         // The reversal is undone again for CompetitionPosition placement, which sorts by position
         // itself. It matters for the Go placement types, which keep the incoming order.
-        if (competitionFlow.FillOrder == OrderOfFillType.ReversePosition)
+        if (competitionFlow.FillOrder == OrderOfFillType.BottomToTop)
         {
             standingsToAdvance = standingsToAdvance.Reverse();
         }
@@ -323,16 +322,16 @@ public class PlacementService : ServiceBase, IPlacementService
     {
         switch (placementType)
         {
-            case PlacementType.CompetitionPosition:
+            case PlacementType.PreviousPosition:
                 // Orders by competition position, descending for ReversePosition fill.
-                standingsToAdvance = fillOrder == OrderOfFillType.ReversePosition
+                standingsToAdvance = fillOrder == OrderOfFillType.BottomToTop
                     ? standingsToAdvance.OrderByDescending(s => s.Position).ToList()
                     : standingsToAdvance.OrderBy(s => s.Position).ToList();
                 break;
-            case PlacementType.GoTimed:
+            case PlacementType.BasedOnGoTimed:
                 standingsToAdvance = AdjustStandingsByGoTimed(standingsToAdvance, goNumber, advanceValue);
                 break;
-            case PlacementType.GoRiding:
+            case PlacementType.BasedOnGoRiding:
                 standingsToAdvance = AdjustStandingsByGoRiding(standingsToAdvance, goNumber, advanceValue);
                 break;
         }
@@ -549,7 +548,7 @@ public class PlacementService : ServiceBase, IPlacementService
                     cef => cef.CompetitionFlowId,
                     cf => cf.CompetitionFlowId,
                     (cef, cf) => new { cef, cf })
-                .Where(h => competitionEventIds.Contains(h.cef.CompetitionEventId) && h.cef.ChildType != ChildType.Competition)
+                .Where(h => competitionEventIds.Contains(h.cef.CompetitionEventId) && h.cef.ChildType != EventFlowChildType.Destination)
                 .Select(h => h.cf)
                 .ToListAsync();
 
@@ -574,7 +573,7 @@ public class PlacementService : ServiceBase, IPlacementService
         {
             var targetEventId = await UnitOfWork.CompetitionEvents.Where(ce => ce.CompetitionEventId == competitionEventId).Select(ce => ce.EventId).FirstOrDefaultAsync();
 
-            return await UnitOfWork.CompetitionEventFlows.Where(flow => flow.ChildType == ChildType.Competition && flow.CompetitionFlowId == flowPlacement.CompetitionFlowId && flow.CompetitionEvent.EventId == targetEventId)
+            return await UnitOfWork.CompetitionEventFlows.Where(flow => flow.ChildType == EventFlowChildType.Destination && flow.CompetitionFlowId == flowPlacement.CompetitionFlowId && flow.CompetitionEvent.EventId == targetEventId)
                 .Select(flow => flow.CompetitionEvent).Include(ce => ce.Event).ToListAsync();
         }
 
@@ -606,7 +605,7 @@ public class PlacementService : ServiceBase, IPlacementService
 
             // Get all competition events associated with the competition flows, matching the event ID
             return await unitOfWork.CompetitionEventFlows
-                .Where(flow => flow.ChildType == ChildType.Competition
+                .Where(flow => flow.ChildType == EventFlowChildType.Destination
                                && competitionFlowIds.Contains(flow.CompetitionFlowId)
                                && flow.CompetitionEvent != null
                                && flow.CompetitionEvent.EventId == eventId)
@@ -703,10 +702,10 @@ public class PlacementService : ServiceBase, IPlacementService
             .Select(ev => ev.CompetitionEventId);
 
         var initialQuery = unitOfWork.CompetitionEventFlows
-            .Where(sf => initialEventIds.Contains(sf.CompetitionEventId) && sf.ChildType != ChildType.Competition);
+            .Where(sf => initialEventIds.Contains(sf.CompetitionEventId) && sf.ChildType != EventFlowChildType.Destination);
 
         var targetQuery = unitOfWork.CompetitionEventFlows
-            .Where(tf => tf.ChildType != ChildType.Competition &&
+            .Where(tf => tf.ChildType != EventFlowChildType.Destination &&
                          validCompetitionEventIds.Contains(tf.CompetitionEventId));
 
         // Finds events sharing a source flow with the given ones, restricted to the requested

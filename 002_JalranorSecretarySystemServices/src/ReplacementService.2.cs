@@ -1,9 +1,7 @@
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
-using Jalranor.SecretarySystem.Data.Local.Contracts.Repository;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Mapper;
 using Jalranor.SecretarySystem.Services.Models;
 using System;
 using System.Collections.Generic;
@@ -40,7 +38,7 @@ namespace Jalranor.SecretarySystem.Services
             // A null model also raises this warning through the short-circuit. Otherwise it warns
             // in the first go when the new member is not entered in this event but is already
             // entered in bull riding or steer wrestling.
-            if (model == null || (model.IsFirstGo && model.NewMemberEvents.All(n => n.EventId != model.EventId) && model.NewMemberEvents.Any(n => n.EventId == EventIds.BULR || n.EventId == EventIds.STEER)))
+            if (model == null || (model.IsFirstGo && model.NewMemberEvents.All(n => n.EventId != model.EventId) && model.NewMemberEvents.Any(n => n.EventId == EventIds.BR || n.EventId == EventIds.SW)))
 			{
 				resp.AddWarning(SameRopingEvent);
 			}

@@ -7,11 +7,10 @@ using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Entity;
 
 namespace Jalranor.SecretarySystem.Services
 {
-    public class ReplacementService : ServiceBase, IReplacementService
+    public partial class ReplacementService : ServiceBase, IReplacementService
     {
         #region Public Methods
 
@@ -47,7 +46,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // GoatTying and TieDown are dropped from the group, so entrants of those two
                 // events are never offered here even when the group holds them.
-                notSameEventIds = EventIds.Where(m => !(m == Jalranor.Common.Enum.EventIds.GoatTying || m == Jalranor.Common.Enum.EventIds.TieDown)).ToList();
+                notSameEventIds = EventIds.Where(m => !(m == Jalranor.Common.Enum.EventIds.GoatTying || m == Jalranor.Common.Enum.EventIds.TD)).ToList();
 
                 var res1 = this.UnitOfWork.ContestantEvents
                                    .Include(ce => ce.Member)
@@ -137,7 +136,7 @@ namespace Jalranor.SecretarySystem.Services
                 List <ContestantEvent> ids = contestantEvents;
                 var memberIds = ids.Select(m => m.MemberId);
                 var trIds = await this.UnitOfWork.ContestantEvents
-                    .Where(ce => ce.RodeoId == rodeoId && (ce.EventId == Jalranor.Common.Enum.EventIds.TieDown || ce.EventId == Jalranor.Common.Enum.EventIds.GoatTying))
+                    .Where(ce => ce.RodeoId == rodeoId && (ce.EventId == Jalranor.Common.Enum.EventIds.TD || ce.EventId == Jalranor.Common.Enum.EventIds.GoatTying))
                     .Select(ce => ce.MemberId).ToListAsync();
 
                 // Excluded members are everyone in TieDown or GoatTying at this rodeo plus
@@ -148,7 +147,7 @@ namespace Jalranor.SecretarySystem.Services
                 // several such events is added once per event.
                 var wr = from ce in this.UnitOfWork.ContestantEvents.Include(ce => ce.Member)
                          where ce.RodeoId == rodeoId &&
-                               ce.EventId != Jalranor.Common.Enum.EventIds.TieDown &&
+                               ce.EventId != Jalranor.Common.Enum.EventIds.TD &&
                                ce.EventId != Jalranor.Common.Enum.EventIds.GoatTying &&
                                !trIds.Contains(ce.MemberId)
                             && (int)ce.Member.OrganizationId == 1

@@ -97,7 +97,7 @@ namespace Jalranor.SecretarySystem.Services
                         {
                             TeamId = team1.TeamId,
                             MemberId = otherMember.MemberId,
-                            EventId = team1.EventId == Common.Enum.EventIds.TieDown ? Common.Enum.EventIds.Breakaway : Common.Enum.EventIds.TieDown,
+                            EventId = team1.EventId == Jalranor.Common.Enum.EventIds.TD ? Jalranor.Common.Enum.EventIds.LB : Jalranor.Common.Enum.EventIds.TD,
                             SequenceNumber = team1.SequenceNumber == 1 ? 2 : 1
                         };
 

@@ -1,21 +1,17 @@
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Data.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Helpers = Jalranor.Common.Enum.Helpers;
 using Enums = Jalranor.Common.Enum;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using Jalranor.Common;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Services.Contracts;
-using Jalranor.Common.Data.Services.Contracts;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Jalranor.SecretarySystem.Services.Models;
@@ -90,51 +86,44 @@ namespace Jalranor.SecretarySystem.Services
 
             var validEventIds = new List<Enums.EventIds>
             {
-                Enums.EventIds.Heading,
-                Enums.EventIds.Heeling,
-                Enums.EventIds.BarrelRacing,
+                Enums.EventIds.TRHD,
+                Enums.EventIds.TRHL,
+                Enums.EventIds.GB,
                 Enums.EventIds.PoleBending,
-                Enums.EventIds.Breakaway
+                Enums.EventIds.LB
             };
             var membersWithRides = new List<int>();
-            TradeService availibleTrades;
+            List<TradeHistory> availibleTrades;
             List<int> membersInTrades;
 
             using (var uow = UnitOfWork)
             {
-                // Gold and Silver members join trades on CardFour and may have no contestant entry
-                // in this rodeo; other levels must have an entry whose event matches, so for them
-                // the event filters below act as inner-join conditions.
-                validTeammateEntries = (await (from m in uow.Members
+                // Gold and Silver members may have no contestant entry in this rodeo; other levels
+                // must have an entry whose event matches, so for them the event filters below act
+                // as inner-join conditions. The rows are read first and the ContestantEvent models
+                // are built from them in memory, as EF cannot construct an entity in a query.
+                validTeammateEntries = (from row in await (from m in uow.Members
                                                join um in uow.Members on originalMemberId equals um.MemberId
                                                join ce in uow.ContestantEvents
-                                               on m equals ce.Member into mj
+                                               on m.MemberId equals ce.MemberId into mj
                                                from ce in mj.DefaultIfEmpty()
-                                               join t in TeamService.GetTradesForContestant(rodeoId, originalMemberId)
-                                               on ((um.CardLevelId == Enums.CardLevelIds.Gold ||
-                                                   um.CardLevelId == Enums.CardLevelIds.Silver)
-                                                      ? m.MemberId
-                                                      : ce.MemberId)
-                                               equals ((um.CardLevelId == Enums.CardLevelIds.Gold ||
-                                                   um.CardLevelId == Enums.CardLevelIds.Silver)
-                                                      ? t.CardFour
-                                                      : t.MemberId)
-                                                   into tj
-                                               from t in tj.DefaultIfEmpty()
                                                where m.MemberId != originalMemberId &&
                     (um.CardTypeId != Enums.CardTypeIds.StickAndReinsState || ((ce.MemberId != null && m.CardTypeId == Enums.CardTypeIds.StickAndReinsWill) || (ce.MemberId == null && m.CardTypeId == Enums.CardTypeIds.StickAndReinsState))) &&
-                                                   (((m.CardLevelId == Enums.CardLevelIds.Gold ||
-                                                   m.CardLevelId == Enums.CardLevelIds.Silver))
+                                                   (((m.CardLevelId == Enums.CardLevelIds.CardGold ||
+                                                   m.CardLevelId == Enums.CardLevelIds.CardSilver))
                                                        ? true
                                                        : (eventId == null)
                                                            ? (ce.RodeoId == rodeoId && validEventIds.Contains(ce.EventId.Value))
                                                            : (ce.EventId == eventId)) &&
-                                                   (((m.CardLevelId == Enums.CardLevelIds.Gold ||
-                                                   m.CardLevelId == Enums.CardLevelIds.Silver))
+                                                   (((m.CardLevelId == Enums.CardLevelIds.CardGold ||
+                                                   m.CardLevelId == Enums.CardLevelIds.CardSilver))
                                                        ? true
                                                        : (eventId == null)
                                                            ? validEventIds.Contains(ce.EventId.Value)
                                                            : (ce.EventId == eventId))
+                                               select new { m, ce }).ToListAsync()
+                                               let m = row.m
+                                               let ce = row.ce
                                                select new ContestantEvent()
                                                {
                                                    CardLevelId = m.CardLevelId,
@@ -147,15 +136,14 @@ namespace Jalranor.SecretarySystem.Services
                                                    ContestantNumber = (ce == null)
                                                                            ? 0
                                                                            : ce.ContestantNumber
-                                               })
-                                               .PagedResultAsync()).Result;
-                availibleTrades = this.TeamService.GetTradesForUser(rodeoId, originalMemberId);
+                                               }).ToList();
+                availibleTrades = this.TeamService.GetTradesForContestant(rodeoId, originalMemberId);
 
-                if (availibleTrades.Trades != null && availibleTrades.Trades.Any())
+                if (availibleTrades != null && availibleTrades.Any())
                 {
-                    // Each trade names the other party in CardFour when the original member is
-                    // MemberId, else in MemberId; Value throws if that side is null.
-                    membersInTrades = availibleTrades.Trades.Select(t => ((t.MemberId == originalMemberId) ? t.CardFour : t.MemberId).Value).ToList();
+                    // Each trade names the other party as destination when the original member is
+                    // the source, else as source; Value throws if that side is null.
+                    membersInTrades = availibleTrades.Select(t => ((t.SourceMemberId == originalMemberId) ? t.DestinationMemberId : t.SourceMemberId).Value).ToList();
                     // The original member is added so they can never be offered as their own
                     // partner, even when the query returned them.
                     membersInTrades.Add(originalMemberId);
@@ -327,13 +315,6 @@ namespace Jalranor.SecretarySystem.Services
             }
         }
 
-        public Task Undo(ReplacementHistory history)
-        {
-            return Task.Factory.StartNew(() =>
-            {
-            });
-        }
-
         public Task Undo2(ReplacementHistory history)
         {
             return Task.Factory.StartNew(() =>
@@ -354,11 +335,11 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             Team team = uow.Teams.Create();
-            team.TeamTypeId = Enums.TeamTypeIds.Team;
+            team.TeamTypeId = Enums.TeamTypeIds.Event;
             team.RodeoId = rodeoId;
-            // The team number is one past the highest in this rodeo, e.g. 7 becomes 8; MaxAsync
-            // throws when the rodeo has no teams yet.
-            team.Number = (await uow.Teams.Where(t => t.RodeoId == rodeoId).MaxAsync(t => t.Number)) + 1;
+            // The team number is one past the highest in this rodeo, e.g. 7 becomes 8; the rodeo's
+            // first team is 1.
+            team.Number = (await uow.Teams.Where(t => t.RodeoId == rodeoId).MaxAsync(t => (int?)t.Number) ?? 0) + 1;
             team.Name = "Team " + team.Number;
             uow.Teams.Add(team);
             // This id is read before saving, so it is the unsaved key value; the team members
@@ -369,15 +350,15 @@ namespace Jalranor.SecretarySystem.Services
             teamMember.MemberId = otherTeamMemberId;
             // The partner takes the opposite roping role, so a heeling replacement gets a heading
             // partner; any event other than Heading counts as the heeler side.
-            teamMember.EventId = eventId == Enums.EventIds.Heading ? Enums.EventIds.Heeling : Enums.EventIds.Heading;
+            teamMember.EventId = eventId == Enums.EventIds.TRHD ? Enums.EventIds.TRHL : Enums.EventIds.TRHD;
             // Headers get sequence 1 and heelers 2.
-            teamMember.SequenceNumber = teamMember.EventId == Enums.EventIds.Heading ? 1 : 2;
+            teamMember.SequenceNumber = teamMember.EventId == Enums.EventIds.TRHD ? 1 : 2;
             teamMember.TeamId = teamId;
             uow.TeamMembers.Add(teamMember);
             teamMember = uow.TeamMembers.Create();
             teamMember.MemberId = memberId;
             teamMember.EventId = eventId;
-            teamMember.SequenceNumber = teamMember.EventId == Enums.EventIds.Heading ? 1 : 2;
+            teamMember.SequenceNumber = teamMember.EventId == Enums.EventIds.TRHD ? 1 : 2;
             teamMember.TeamId = teamId;
             uow.TeamMembers.Add(teamMember);
 

@@ -141,7 +141,7 @@ namespace Jalranor.SecretarySystem.Services
         /// yields null.
         /// </summary>
         public IEnumerable GetParameterData(int rodeoId, string dataSourceName,
-            EventSelectionIds selectedEvent = EventSelectionIds.All)
+            EventSelectionIds selectedEvent = EventSelectionIds.Unknown)
         {
             switch (dataSourceName)
             {
@@ -168,8 +168,8 @@ namespace Jalranor.SecretarySystem.Services
                 new ParameterValue<EventSelectionIds>
                 {
                     Key = "All",
-                    Value = EventSelectionIds.All,
-                    Selected = selectedEvent == EventSelectionIds.All
+                    Value = EventSelectionIds.Unknown,
+                    Selected = selectedEvent == EventSelectionIds.Unknown
                 }
             };
             // Compared as integers because the stored selection id and the requested value are

@@ -72,6 +72,13 @@ namespace Jalranor.SecretarySystem.Services
             return true;
         }
         /// <summary>
+        /// Completes a reride step: writes the changes still pending in the unit of work.
+        /// </summary>
+        public void Complete()
+        {
+            UnitOfWork.SaveChanges();
+        }
+        /// <summary>
         /// Updates the Reride order changing rerideNumber
         /// variable.
         /// </summary>
@@ -148,7 +155,7 @@ namespace Jalranor.SecretarySystem.Services
                 // stock with the scores saved in the history; missing saved scores become 0.
                 foreach (RideResult ride in rideResults)
                 {
-                    ride.RideCodeId = RideCodeIds.Ride;
+                    ride.RideCodeId = RideCodeIds.Competed;
                     ride.RerideCodeId = null;
                     ride.StockId = rerideHistoryEntry.EventEntry.StockId;
                     ride.StockName = stock.Name;
@@ -301,7 +308,7 @@ namespace Jalranor.SecretarySystem.Services
                                                           .Include(x => x.Rodeo)
                                                           .Include(x => x.Stock)
                                                           .Where(x => x.RodeoId == rodeoId && eventIds.Contains(x.CompetitionEvent.EventId) &&
-                                                                                ((x.TurnoutCodeId.HasValue && x.TurnoutCodeId.Value != TurnoutCodeIds.None) ||
+                                                                                ((x.TurnoutCodeId.HasValue && x.TurnoutCodeId.Value != TurnoutCodeIds.Unknown) ||
                                                                                  (x.RideResults.Any(r => r.RideCode.RideCodeId == RideCodeIds.NotRideNR))) && //"NR - not ride
                                                                                 x.StockId.HasValue && x.StockId.Value > 0
                                                                                 )
@@ -438,7 +445,7 @@ namespace Jalranor.SecretarySystem.Services
             }
             return GetReridesForCompetitionEvents(ceList, eventIds, includeTurnouts);
         }
-        public List<RerideEntry> GetReridesForCompetitionEvents(List<CompetitionEvent> competitionEvents, List<EventIds> eventIds, bool includeTurnouts)
+        public List<RerideEntry> GetReridesForCompetitionEvents(List<CompetitionEvent> competitionEvents, List<EventIds> eventIds, bool includeTurnouts = false)
         {
             var uow = UnitOfWork;
             try

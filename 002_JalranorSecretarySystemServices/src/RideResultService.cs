@@ -30,8 +30,8 @@ namespace Jalranor.SecretarySystem.Services
         {
             // The true branch keeps only the DQ and INJ codes; the false branch returns every
             // code.
-            return filterAllExceptDQInj ?  UnitOfWork.RideCodes.Where(x => (int)x.RideCodeId == (int)RideCodeIds.DQ || 
-                        (int)x.RideCodeId == (int)RideCodeIds.INJ).ToList() : 
+            return filterAllExceptDQInj ?  UnitOfWork.RideCodes.Where(x => (int)x.RideCodeId == (int)RideCodeIds.Disqualified || 
+                        (int)x.RideCodeId == (int)RideCodeIds.Injured).ToList() : 
                         UnitOfWork.RideCodes.ToList();
         }
 
@@ -120,7 +120,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (onlyCompletedRides)
                 {
                     // A missing ride code is treated as 0 and so never matches Completed.
-                    allRides = allRides.Where(x => (x.RideCodeId ?? 0) == RideCodeIds.Completed).ToList();
+                    allRides = allRides.Where(x => (x.RideCodeId ?? 0) == RideCodeIds.Competed).ToList();
                 }
                 return allRides;
             }

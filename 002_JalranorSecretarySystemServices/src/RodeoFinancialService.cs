@@ -16,10 +16,10 @@ namespace Jalranor.SecretarySystem.Services
         {
             var model = new RodeoFinancialModel();
 
-            model.GrossJalranorContestants = await GetGrossContestants(rodeoId, null, OrganizationIds.Jalranor);
+            model.GrossJalranorContestants = await GetGrossContestants(rodeoId, null, OrganizationIds.JALRANOR);
             model.GrossTRContestants = 0;
-            model.JalranorFee = await GetJalranorFeeAmount(rodeoId, null, OrganizationIds.Jalranor);
-            model.TrJalranorFee = await GetJalranorFeeAmount(rodeoId, new List<EventIds> { EventIds.BarrelHorse, EventIds.Poles }, OrganizationIds.Jalranor);
+            model.JalranorFee = await GetJalranorFeeAmount(rodeoId, null, OrganizationIds.JALRANOR);
+            model.TrJalranorFee = await GetJalranorFeeAmount(rodeoId, new List<EventIds> { EventIds.GB, EventIds.PoleBending }, OrganizationIds.JALRANOR);
 
             // The BarrelHorse/Poles tour is split out only when its highest ProcomFee differs from
             // the highest fee across all events. When the two are equal, every TR figure stays 0
@@ -28,12 +28,12 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // Tour members are picked out by having paid exactly the tour fee amount, with the
                 // fee not refunded.
-                var trMemberIds = await GetContestantsByProcomFee(rodeoId, model.TrJalranorFee, OrganizationIds.Jalranor);
+                var trMemberIds = await GetContestantsByProcomFee(rodeoId, model.TrJalranorFee, OrganizationIds.JALRANOR);
 
                 var trContestants = await UnitOfWork.ContestantEvents
                     .Where(r =>
                         r.RodeoId == rodeoId &&
-                        (r.EventId == EventIds.BarrelHorse || r.EventId == EventIds.Poles) &&
+                        (r.EventId == EventIds.GB || r.EventId == EventIds.PoleBending) &&
                         trMemberIds.Contains(r.MemberId))
                     .Select(r => r.MemberId)
                     .OrderBy(r => r)
@@ -47,18 +47,18 @@ namespace Jalranor.SecretarySystem.Services
             // Tour contestants were counted inside the gross figure, so they are taken out here to
             // keep the two totals apart.
             model.GrossJalranorContestants = model.GrossJalranorContestants - model.GrossTRContestants;
-            model.GrossWpraContestants = await GetGrossContestants(rodeoId, null, OrganizationIds.Wpra);
+            model.GrossWpraContestants = await GetGrossContestants(rodeoId, null, OrganizationIds.WPRA);
 
-            model.JalranorDrawOuts = await GetDrawOuts(rodeoId, null, OrganizationIds.Jalranor);
+            model.JalranorDrawOuts = await GetDrawOuts(rodeoId, null, OrganizationIds.JALRANOR);
             model.TotalTRdrawouts = 0;
 
             if (model.TrJalranorFee != model.JalranorFee)
             {
-                model.TotalTRdrawouts = await GetDrawOuts(rodeoId, new List<EventIds> { EventIds.BarrelHorse, EventIds.Poles }, OrganizationIds.Jalranor);
+                model.TotalTRdrawouts = await GetDrawOuts(rodeoId, new List<EventIds> { EventIds.GB, EventIds.PoleBending }, OrganizationIds.JALRANOR);
                 model.JalranorDrawOuts = model.JalranorDrawOuts - model.TotalTRdrawouts;
             }
 
-            model.WpraDrawOuts = await GetDrawOuts(rodeoId, null, OrganizationIds.Wpra);
+            model.WpraDrawOuts = await GetDrawOuts(rodeoId, null, OrganizationIds.WPRA);
 
             // Adjusted count is gross minus draw-outs, both taken after the tour members were
             // removed.
@@ -73,9 +73,9 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // This is a sum of non-refunded ProcomFee amounts, not a contestant count.
-            model.AdjustedTotalJALRANOR = await GetProcomAmount(rodeoId, OrganizationIds.Jalranor);
+            model.AdjustedTotalJALRANOR = await GetProcomAmount(rodeoId, OrganizationIds.JALRANOR);
             model.AdjustedWpraContestants = model.GrossWpraContestants - model.WpraDrawOuts;
-            model.WpraFee = await GetJalranorFeeAmount(rodeoId, null, OrganizationIds.Wpra);
+            model.WpraFee = await GetJalranorFeeAmount(rodeoId, null, OrganizationIds.WPRA);
             model.TotalProComFeesDue = await GetTotalProComFeesDue(rodeoId);
 
             return model;
@@ -114,7 +114,7 @@ namespace Jalranor.SecretarySystem.Services
             return await UnitOfWork.Fees
                 .Where(f =>
                     f.RodeoId == rodeoId &&
-                    f.FeeCodeId == FeeCodeIds.ProcomFee &&
+                    f.FeeCodeId == FeeCodeIds.Procom &&
                     !f.Refunded &&
                     f.Event.OrganizationId == organizationId)
                 .SumAsync(s => (decimal?)s.Amount) ?? 0;
@@ -128,7 +128,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 return 0;
             }
-            return await UnitOfWork.Fees.Where(f => f.RodeoId == rodeoId && (int)f.FeeCodeId == (int)FeeCodeIds.ProcomFee).Select(f => f.Amount).SumAsync();
+            return await UnitOfWork.Fees.Where(f => f.RodeoId == rodeoId && (int)f.FeeCodeId == (int)FeeCodeIds.Procom).Select(f => f.Amount).SumAsync();
 
         }
 
@@ -141,7 +141,7 @@ namespace Jalranor.SecretarySystem.Services
             return await UnitOfWork.Fees
                 .Where(f =>
                     f.RodeoId == rodeoId &&
-                    f.FeeCodeId == FeeCodeIds.ProcomFee &&
+                    f.FeeCodeId == FeeCodeIds.Procom &&
                     f.Event.OrganizationId == organizationId && f.Amount == fee && f.Refunded == false)
                 .Select(s => s.MemberId).ToListAsync();
         }
@@ -158,7 +158,7 @@ namespace Jalranor.SecretarySystem.Services
             };
 
             var turnOuts = await UnitOfWork.Fees
-                .Where(f => f.FeeCodeId == FeeCodeIds.ProcomFee && f.Refunded == true)
+                .Where(f => f.FeeCodeId == FeeCodeIds.Procom && f.Refunded == true)
                 .Select(m => m.MemberId)
                 .Distinct()
                 .ToListAsync();
@@ -222,7 +222,7 @@ namespace Jalranor.SecretarySystem.Services
                     var barrelHorseCount = await UnitOfWork.EventEntries.CountAsync(c =>
                         c.RodeoId == rodeoId &&
                         c.MemberId == turnedOutMemberId &&
-                        c.CompetitionEvent.EventId == EventIds.BarrelHorse &&
+                        c.CompetitionEvent.EventId == EventIds.GB &&
                         jalranorContestantFilter.Contains(c.TurnoutCodeId));
 
                     if (barrelHorseCount > 0)
@@ -240,7 +240,7 @@ namespace Jalranor.SecretarySystem.Services
                     var polesCount = await UnitOfWork.EventEntries.CountAsync(c =>
                         c.RodeoId == rodeoId &&
                         c.MemberId == turnedOutMemberId &&
-                        c.CompetitionEvent.EventId == EventIds.Poles &&
+                        c.CompetitionEvent.EventId == EventIds.PoleBending &&
                         jalranorContestantFilter.Contains(c.TurnoutCodeId));
 
                     if (polesCount > 0)
@@ -262,7 +262,7 @@ namespace Jalranor.SecretarySystem.Services
         {
             var query = UnitOfWork.EventFeeConfigurations
                 .Where(r => r.RodeoId == rodeoId &&
-                    r.FeeCodeId == FeeCodeIds.ProcomFee &&
+                    r.FeeCodeId == FeeCodeIds.Procom &&
                     r.Event.OrganizationId == organizationId);
 
             if (eventIds != null)
@@ -274,7 +274,7 @@ namespace Jalranor.SecretarySystem.Services
             // With a result of 0, the comparisons in GetRodeoFinancials treat a rodeo that has no
             // tour fees as having a different tour fee whenever the main fee is non-zero.
             return await query
-                .Select(e => e.Amount)
+                .Select(e => (decimal?)e.Amount)
                 .MaxAsync() ?? 0;
         }
 
@@ -283,7 +283,7 @@ namespace Jalranor.SecretarySystem.Services
             var query = UnitOfWork.Fees
                 .Where(f =>
                     f.RodeoId == rodeoId &&
-                    f.FeeCodeId == FeeCodeIds.ProcomFee &&
+                    f.FeeCodeId == FeeCodeIds.Procom &&
                     f.Event.OrganizationId == organizationId);
 
             if (eventIds != null)

@@ -602,7 +602,7 @@ namespace Jalranor.SecretarySystem.Services
         /// <returns></returns>
         public async Task<ServiceResponse> CallAPFormat(int rodeoId)
         {
-            LoggerService.Instance.Info((LogTaskType)LogTaskIds.Rodeos, "Calling Media Service for AP Format.");
+            LoggerService.Instance.Info(LogTaskType.Rodeos, "Calling Media Service for AP Format.");
 
             // Result echoes the rodeo id back to the caller whether the call succeeds or not.
             var serviceResponse = new ServiceResponse<int>() { Success = true, Message = String.Empty, Result = rodeoId };
@@ -659,7 +659,7 @@ namespace Jalranor.SecretarySystem.Services
         /// <returns>Returns the rodeo list with the rodeo objects.</returns>
         public async Task<ServiceResponse<ICollection<Rodeo>>> GetDownloadList(int loggedInMemberNumber, bool baseDownload, int rodeoSeasonId, CancellationToken token)
         {
-            LoggerService.Instance.Info((LogTaskType)LogTaskIds.Rodeos, "Downloading Rodeo List");
+            LoggerService.Instance.Info(LogTaskType.Rodeos, "Downloading Rodeo List");
 
             var serviceResponse = new ServiceResponse<ICollection<Rodeo>>() {
                 Success = true, Message = string.Empty, Result = new List<Rodeo>()
@@ -1249,7 +1249,7 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<bool> HasFinalsAsync(int rodeoId)
         {
             // True when any event of the rodeo is a finals go.
-            return await UnitOfWork.CompetitionEvents.Where(c => c.RodeoId == rodeoId).AnyAsync(c => c.GoType == GoType.Finals);
+            return await UnitOfWork.CompetitionEvents.Where(c => c.RodeoId == rodeoId).AnyAsync(c => c.GoType == GoType.Final);
         }
 
         public async Task<bool> IsRodeoComplete(int rodeoId)
@@ -1472,7 +1472,7 @@ namespace Jalranor.SecretarySystem.Services
                 curRodeo.SecretaryMemberNumber = ApplicationState.MemberNumber.GetValueOrDefault();
                 // The secretary's name comes from the member master row for the current user in
                 // the Pro organization. With no match, an empty name is stored.
-                var secMember = uow.MemberMasters.AsNoTracking().FirstOrDefault(sec => sec.MemberNumber == ApplicationState.MemberNumber && sec.OrganizationId == OrganizationIds.Pro);
+                var secMember = uow.MemberMasters.AsNoTracking().FirstOrDefault(sec => sec.MemberNumber == ApplicationState.MemberNumber && sec.OrganizationId == OrganizationIds.JALRANOR);
                 curRodeo.SecretaryName = secMember != null ? $"{secMember.FirstName} {secMember.LastName}" : string.Empty;
 
                 await uow.SaveChangesAsync();
@@ -1541,7 +1541,7 @@ namespace Jalranor.SecretarySystem.Services
             return await UnitOfWork.RodeoStockContractorEventConfiguration.Where(e =>
                                         e.RodeoStockContractor.RodeoId == rodeoId &&
                                         e.RodeoStockContractor.ZensavanId == 0 &&
-                                        e.EventConfiguration.Event.EventType == OutputType.WPCA)
+                                        e.EventConfiguration.Event.OrganizationId == OrganizationIds.WPCA)
                 .Select(e => e.RodeoStockContractor.Contractor.LegacyContractorId).Distinct().ToListAsync();
         }
 

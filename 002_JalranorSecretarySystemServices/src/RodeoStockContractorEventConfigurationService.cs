@@ -7,8 +7,8 @@ namespace Jalranor.SecretarySystem.Services
     using System.Data.Entity;
     using System.Linq.Expressions;
     using Common;
-    using Common.Data.Contracts;
-    using Common.Enum;
+    using Jalranor.Common.Data.Contracts;
+    using Jalranor.Common.Enum;
     using Contracts;
     using Data.Local.Entity;
     using Models;

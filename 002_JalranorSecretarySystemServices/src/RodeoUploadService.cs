@@ -33,7 +33,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<ServiceResponse> SetUploadComplete(int rodeoId, string message, CancellationToken token)
         {
-            LoggerService.Instance.Info(LogTaskType.DATAEXPORT,
+            LoggerService.Instance.Info(LogTaskType.Upload,
                 $"Setting Upload Complete message for rodeo: {rodeoId} Message: {message}");
 
             // Starts as success and is only turned into a failure by a non-success status or an

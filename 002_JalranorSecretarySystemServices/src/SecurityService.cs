@@ -92,8 +92,9 @@ namespace Jalranor.SecretarySystem.Services
             }
             else
             {
-                // Get the existing records from database (if any)
-                var resultFromDB = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.User);
+                // Get the existing records from database (if any): the encrypted accounts the
+                // offline file of the last online login holds.
+                var resultFromDB = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ContestantOnlineFile);
                 // A failed settings read is treated the same as no stored users, which leads to
                 // the first-time-online message below.
                 var usersEncrypted = resultFromDB.Success ? resultFromDB.Result : null;

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
+using Jalranor.SecretarySystem.Services.Contracts;
 using System;
 using System.ComponentModel;
 
@@ -10,7 +11,7 @@ namespace Jalranor.SecretarySystem.Services
     /// <summary>
     /// Base class for Services
     /// </summary>
-    public abstract class ServiceBase : IDisposable
+    public abstract class ServiceBase : IServiceBase
     {
         #region UnitOfWork        
 
@@ -37,6 +38,20 @@ namespace Jalranor.SecretarySystem.Services
                 
         ISecretarySystemUnitOfWork _unitOfWork;
         #endregion        
+
+        #region Logging
+
+        /// <summary>
+        /// The application logger, for the services that log through the base class.
+        /// </summary>
+        protected LoggerService Logger => LoggerService.Instance;
+
+        /// <summary>
+        /// The application logger under the shorter name some services use.
+        /// </summary>
+        protected LoggerService Log => LoggerService.Instance;
+
+        #endregion
 
         /// <summary>
         /// Get descripton of enum value

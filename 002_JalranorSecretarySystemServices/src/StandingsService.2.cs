@@ -138,7 +138,8 @@ namespace Jalranor.SecretarySystem.Services
 
         /// <summary>
         /// Expects rides already in ranking order, because no sorting happens here. A null
-        /// TotalTime ranks as 0, so untimed rides tie with each other.
+        /// TotalTime ranks as 0, so untimed rides tie with each other. Fills Place and the
+        /// standing place, ranking value and tie count.
         /// </summary>
         private void CalcPlaces(List<RideResult> rides, bool timedEvent)
         {
@@ -158,8 +159,16 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 ride.Place = place;
+                ride.StandingPlace = place;
+                ride.StandingPointScore = result;
                 c++;
                 lastResult = result;
+            }
+
+            // Each ride's tie count is the number of rides sharing its place.
+            foreach (var ride in rides)
+            {
+                ride.StandingTies = rides.Count(r => r.StandingPlace == ride.StandingPlace);
             }
         }
 

@@ -8,10 +8,8 @@ using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Formatting;
 using Jalranor.SecretarySystem.Services.Models;
 using Jalranor.SecretarySystem.Services.Reporting;
-using Jalranor.SecretarySystem.Services.Util;
 
 namespace Jalranor.SecretarySystem.Services
 {
@@ -36,10 +34,10 @@ namespace Jalranor.SecretarySystem.Services
                 return false;
             }
 
-            // Keeps only those given ids that have a flow whose child type is CompetitionEvent;
+            // Keeps only those given ids that have a flow whose child type is Destination;
             // ids without such a flow need no entries.
             var destinationCompIds = 
-                await UnitOfWork.CompetitionEventFlows.Where(f => competitionEventIds.Contains(f.CompetitionEventId) && f.ChildType == CompetitionEventFlowChildType.CompetitionEvent)
+                await UnitOfWork.CompetitionEventFlows.Where(f => competitionEventIds.Contains(f.CompetitionEventId) && f.ChildType == EventFlowChildType.Destination)
                     .Select(f => f.CompetitionEventId).Distinct().ToListAsync();
 
             List<int> destinationEntryIds;

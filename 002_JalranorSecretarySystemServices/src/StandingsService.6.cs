@@ -16,7 +16,7 @@ namespace Jalranor.SecretarySystem.Services
     /// <summary>
     /// A service providing functionality for the standing section of the secretary.
     /// </summary>
-    public class StandingsService : ServiceBase, IStandingsService
+    public partial class StandingsService : ServiceBase, IStandingsService
     {
         #region -- Public Methods --
 
@@ -30,8 +30,8 @@ namespace Jalranor.SecretarySystem.Services
         /// <param name="selectedGos">A list of Go numbers which represents the selected Gos for standings</param>
         /// <returns>The standings for the passed in event</returns>
         public async Task<List<StandingModel>> GetRodeoEventStandings(int rodeoId, List<EventIds> eventIds,
-            bool useMoneyInsteadOfScores, List<int> selectedBrackets, List<int> selectedCompetitionEventIds,
-            List<int> selectedGos, bool includeWorldStandings)
+            List<int> selectedBrackets, List<int> selectedGos, List<int> selectedCompetitionEventIds,
+            bool useMoneyInsteadOfScores = false, bool includeWorldStandings = false)
         {
             try
             {
@@ -40,8 +40,8 @@ namespace Jalranor.SecretarySystem.Services
 
                 // Both flags can be true when the events mix Roughstock and timed types; the score
                 // then takes priority in GoScoreOrTime and in the average.
-                var useScore = eventIds != null && eventIds.Count(x => x.GetEventType() == EventType.Roughstock) > 0;
-                var useTime = eventIds != null && eventIds.Count(x => x.GetEventType() == EventType.TimedEvent) > 0;
+                var useScore = eventIds != null && eventIds.Count(x => x.GetEventType() == EventType.Riding) > 0;
+                var useTime = eventIds != null && eventIds.Count(x => x.GetEventType() == EventType.Timed) > 0;
 
                 var showWinnings = useMoneyInsteadOfScores;
                 var useAverage = true;
@@ -209,12 +209,12 @@ namespace Jalranor.SecretarySystem.Services
                                         // The average adds Qualified rides only. For times, the
                                         // count skips rides with no positive time, but the sum
                                         // still includes them as zero.
-                                        standingsAverageScore = useAverage == false ? (decimal?)null : rideResultsForMember.Where(x => x.RideCodeId == RideCodeIds.Qualified).Sum(x => useScore ? x.TotalScore : x.TotalTime ?? 0);
-                                        numberOfAverageScores = useAverage == false ? 0 : rideResultsForMember.Count(x => x.RideCodeId == RideCodeIds.Qualified && (useTime == false || x.TotalTime > 0));
+                                        standingsAverageScore = useAverage == false ? (decimal?)null : rideResultsForMember.Where(x => x.RideCodeId == RideCodeIds.Competed).Sum(x => useScore ? x.TotalScore : x.TotalTime ?? 0);
+                                        numberOfAverageScores = useAverage == false ? 0 : rideResultsForMember.Count(x => x.RideCodeId == RideCodeIds.Competed && (useTime == false || x.TotalTime > 0));
                                     }
                                     else
                                     {
-                                        var rideResultsWithStockDogRemoved = rideResultsForMember.Where(x => x.RideCodeId == RideCodeIds.Qualified);
+                                        var rideResultsWithStockDogRemoved = rideResultsForMember.Where(x => x.RideCodeId == RideCodeIds.Competed);
                                         if (useTime == true)
                                         {
                                             rideResultsWithStockDogRemoved = rideResultsWithStockDogRemoved.Where(x => x.TotalTime != null && x.TotalTime > 0);
@@ -231,19 +231,19 @@ namespace Jalranor.SecretarySystem.Services
                                         }
                                         var betterRideResults = rideResultsWithStockDogRemoved.ToList() ?? new List<RideResult>();
                                         standingsAverageScore = betterRideResults.Sum(x => useScore ? x.TotalScore : x.TotalTime ?? 0);
-                                        numberOfAverageScores = betterRideResults.Count(x => x.RideCodeId == RideCodeIds.Qualified);
+                                        numberOfAverageScores = betterRideResults.Count(x => x.RideCodeId == RideCodeIds.Competed);
                                     }
                                 }
 
                                 if (includeAddedWinnings)
                                 {
-                                    // Added winnings are matched by OwnerId against the member
+                                    // Added winnings are matched by MemberId against the member
                                     // only, across the whole rodeo, not against the team.
-                                    var addedWinningsMemberSum = addedWinnings.Where(x => x.OwnerId == contEvent.MemberId)
+                                    var addedWinningsMemberSum = addedWinnings.Where(x => x.MemberId == contEvent.MemberId)
                                         .Sum(x => x.Amount);
                                     payoff = payoff + addedWinningsMemberSum;
                                 }
-                                var worldStandingMember = worldStandings.FirstOrDefault(x => x.Member.MemberId == contEvent.MemberId);
+                                var worldStandingMember = worldStandings.FirstOrDefault(x => x.MemberId == contEvent.MemberId);
                                 if (worldStandingMember != null)
                                 {
                                     worldPlace = worldStandingMember.Place;
@@ -343,7 +343,7 @@ namespace Jalranor.SecretarySystem.Services
                                 {
                                     // Dictionaries are keyed by Member instance. Add throws if the
                                     // same instance appears twice in a team.
-                                    rerides.Add(tm.Member, rideResults != null && rideResults.Count(x => x.MemberId == tm.Member.MemberId && x.RideCodeId == RideCodeIds.Rerode) > 0);
+                                    rerides.Add(tm.Member, rideResults != null && rideResults.Count(x => x.MemberId == tm.Member.MemberId && x.RideCodeId == RideCodeIds.Reride) > 0);
                                     // The ride code comes from the first matching ride in load
                                     // order, across all competition events, not the selected ones.
                                     rideCodes.Add(tm.Member, rideResults == null || !rideResults.Any(x => x.MemberId == tm.Member.MemberId) ? (RideCodeIds?)null : rideResults.FirstOrDefault(x => x.MemberId == tm.Member.MemberId)?.RideCodeId);

@@ -121,7 +121,7 @@ namespace Jalranor.SecretarySystem.Services
                 // every event in the batch. Events with no go type, result rounds, and short gos
                 // that are not part of the average all count as not qualifying.
                 if (!eventConfig.HasAverage
-                    || compEvt.GoType == GoType.None
+                    || compEvt.GoType == GoType.Unknown
                     || compEvt.GoType == GoType.ResultRd
                     || (compEvt.GoType == GoType.Short && !eventConfig.AverageIncludesShortGos))
                 {
@@ -156,7 +156,7 @@ namespace Jalranor.SecretarySystem.Services
             // Final rounds, and events whose payoff action is Re_calc, are handled on their own.
             // Any other event is grouped with every competition event that shares its rodeo, event
             // and go number, and also its bracket when useBrackets is set.
-            if (compEvt.GoType == GoType.FinalRd || eventConfig.PayoffActionEnum == PayoffAction.Re_calc)
+            if (compEvt.GoType == GoType.Final || eventConfig.PayoffActionEnum == PayoffAction.Re_calc)
             {
                 compEvts.Add(compEvt);
             }

@@ -8,7 +8,6 @@ namespace Jalranor.SecretarySystem.Services
     using System.Threading.Tasks;
 
     using Jalranor.Common.Comparers;
-    using Jalranor.Common.Consts;
     using Jalranor.Common.Data.Contracts;
     using Jalranor.Common.Enum;
     using Jalranor.Common.Logging;
@@ -411,7 +410,7 @@ namespace Jalranor.SecretarySystem.Services
                                 ContractorId = x.Stock.ContractorId.GetValueOrDefault(),
                                 Contractor = x.Stock.Contractor.GetModel(),
                                 AnimalTypeId = x.Stock.AnimalTypeId,
-                                DeliveryType = x.DeliveryType == DeliveryType.Undetermined
+                                DeliveryType = x.DeliveryType == DeliveryType.Unassigned
                                                    ? x.Stock.DeliveryType
                                                    : x.DeliveryType,
                                 Active = true,
@@ -704,7 +703,7 @@ namespace Jalranor.SecretarySystem.Services
                 // only count trues, not team events, team events show entry as added, not their history.
                 foreach (var e in entryEvents)
                 {
-                    EventIds[] trEvents = { EventIds.TeamRoping, EventIds.TeamRopingHeading, EventIds.TeamRopingHeeling };
+                    EventIds[] trEvents = { EventIds.TR, EventIds.TRHD, EventIds.TRHL };
                     // Team roping entries without a team are skipped. Any other entry is added
                     // unless one with the same stock and team is already held, but that duplicate
                     // check applies only when the current entry is itself a team roping event.
@@ -1207,7 +1206,7 @@ namespace Jalranor.SecretarySystem.Services
                     newItemModel.EventId = eventId;
                     // The delivery code text is converted to the enum through its description
                     // attribute.
-                    newItemModel.DeliveryType = model.DeliveryCode.GetEnumFromDescription<DeliveryType>();
+                    newItemModel.DeliveryType = EnumerateUtil.GetEnumFromDescription<DeliveryType>(model.DeliveryCode);
                     newItemModel.Name = model.StockName;
                     newItemModel.TagNumber = model.TagNumber;
                     uow.RodeoStock.Add(newItemModel);

@@ -7,9 +7,9 @@ namespace Jalranor.SecretarySystem.Services
     using System.Data.Entity;
     using System.Linq;
     using System.Threading.Tasks;
-    using Common.Enum;
-    using Common.Logging;
-    using Common.Logging.Models;
+    using Jalranor.Common.Enum;
+    using Jalranor.Common.Logging;
+    using Jalranor.Common.Logging.Models;
     using Contracts;
     using Data.Local.Entity;
 
@@ -28,7 +28,7 @@ namespace Jalranor.SecretarySystem.Services
         {
             if (excludeTR)
             {
-                return UnitOfWork.Teams.Where(t => t.RodeoId == rodeoId && t.TeamTypeId != TeamTypeIds.Rodeo)
+                return UnitOfWork.Teams.Where(t => t.RodeoId == rodeoId && t.TeamTypeId != TeamTypeIds.Event)
                                  .OrderBy(t => t.Name)
                                  .ToListAsync();
             }
@@ -105,7 +105,7 @@ namespace Jalranor.SecretarySystem.Services
             }
         }
 
-        public async Task UpdateTeamForMember(int rodeoId, int memberId, int teamId, TeamTypeIds teamType = TeamTypeIds.Rodeo)
+        public async Task UpdateTeamForMember(int rodeoId, int memberId, int teamId, TeamTypeIds teamType = TeamTypeIds.Event)
         {
             LoggerService.Instance.Audit($"Updating team for memberId {memberId}", null, rodeoId);
             var uow = UnitOfWork;
@@ -255,8 +255,8 @@ namespace Jalranor.SecretarySystem.Services
             var uow = UnitOfWork;
 
             var newTeam = uow.Teams.Create();
-            // The team type is always Rodeo here, whatever teamType is passed.
-            newTeam.TeamTypeId = TeamTypeIds.Rodeo;
+            // The team type is always Event here, whatever teamType is passed.
+            newTeam.TeamTypeId = TeamTypeIds.Event;
             newTeam.RodeoId = rodeoId;
             // Numbers run per rodeo from the current highest; with teams 1, 2 and 5 the new team
             // is 6 and named "Team 6". With no teams yet the max is null, so numbering starts at
@@ -295,7 +295,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task MarkTeamClientCreated(int rodeoId, Team team, string username)
         {
-            LoggerService.Instance.Log(LogLevel.Information, $"Marking Team {team.TeamId} as created via the UI.");
+            LoggerService.Instance.Log(LogLevel.Info, $"Marking Team {team.TeamId} as created via the UI.");
 
             var uow = UnitOfWork;
 
@@ -369,7 +369,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task RemoveTeamMember(int id)
         {
-            LoggerService.Instance.Log(LogLevel.Information, $"Removing Team Member {id}");
+            LoggerService.Instance.Log(LogLevel.Info, $"Removing Team Member {id}");
             var uow = UnitOfWork;
             // An id that matches no row is a silent no-op.
             var teamMember = uow.TeamMembers.FirstOrDefault(i => i.TeamMemberId == id);
@@ -385,7 +385,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task RemoveTeam(Team team)
         {
-            LoggerService.Instance.Log(LogLevel.Information, $"Removing Team {team.TeamId}");
+            LoggerService.Instance.Log(LogLevel.Info, $"Removing Team {team.TeamId}");
             var uow = UnitOfWork;
             // Looked up again by id so the entity removed is the one tracked by this UnitOfWork.
             var teamMember = uow.Teams.FirstOrDefault(t => t.TeamId == team.TeamId);
@@ -398,6 +398,68 @@ namespace Jalranor.SecretarySystem.Services
             uow.Teams.Remove(teamMember);
 
             await uow.SaveChangesAsync();
+        }
+
+        /// <inheritdoc />
+        public Team AreMembersTeammates(int rodeoId, int memberOne, int memberTwo)
+        {
+            var uow = UnitOfWork;
+            var teamIds = uow.TeamMembers.Where(m => m.MemberId == memberOne && m.Team.RodeoId == rodeoId)
+                             .Select(m => m.TeamId)
+                             .ToList();
+
+            // The first of memberOne's teams that memberTwo is also on.
+            var sharedTeamId = uow.TeamMembers.Where(m => m.MemberId == memberTwo && teamIds.Contains(m.TeamId))
+                                  .Select(m => (int?)m.TeamId)
+                                  .FirstOrDefault();
+
+            return sharedTeamId == null ? null : uow.Teams.FirstOrDefault(t => t.TeamId == sharedTeamId);
+        }
+
+        /// <inheritdoc />
+        public bool AllowUnlink(int rodeoId, Team team)
+        {
+            // Unlinking deletes the team's entries, so it is allowed only while none of them has a
+            // ride result.
+            var uow = UnitOfWork;
+            return !uow.Rides.Join(uow.EventEntries, rd => rd.EventEntryId, ee => ee.EventEntryId, (rd, ee) => ee)
+                       .Any(ee => ee.RodeoId == rodeoId && ee.TeamId == team.TeamId);
+        }
+
+        /// <inheritdoc />
+        public Task<List<Competition>> GetEventTeamCompetitions(int rodeoId, List<EventIds> events)
+        {
+            // The rodeo's performances that hold a competition event of the given events.
+            var uow = UnitOfWork;
+            return uow.Competitions.Where(c => c.RodeoId == rodeoId && uow.CompetitionEvents.Any(ce => ce.CompetitionId == c.CompetitionId && events.Contains(ce.EventId)))
+                      .OrderBy(c => c.SequenceNumber)
+                      .ToListAsync();
+        }
+
+        /// <inheritdoc />
+        public async Task<List<TeamMember>> GetTeamMembersForCompetition(int selectedCompetitionCompetitionId, List<EventIds> events)
+        {
+            var uow = UnitOfWork;
+            // The teams entered in the performance's competition events for the given events.
+            var teamIds = await uow.EventEntries.Where(e => e.TeamId != null
+                                                            && e.CompetitionEvent.CompetitionId == selectedCompetitionCompetitionId
+                                                            && events.Contains(e.CompetitionEvent.EventId))
+                                   .Select(e => e.TeamId.Value)
+                                   .Distinct()
+                                   .ToListAsync();
+
+            return await uow.TeamMembers.Include(t => t.Member).Include(t => t.Member.CardType)
+                            .Where(t => teamIds.Contains(t.TeamId) && events.Contains(t.EventId))
+                            .OrderBy(t => t.TeamId).ThenBy(t => t.SequenceNumber)
+                            .ToListAsync();
+        }
+
+        /// <inheritdoc />
+        public List<TradeHistory> GetTradesForContestant(int rodeoId, int memberId)
+        {
+            // Trades of the rodeo on either side of which the member stands.
+            return UnitOfWork.TradeHistories.Where(t => t.RodeoId == rodeoId && (t.SourceMemberId == memberId || t.DestinationMemberId == memberId))
+                             .ToList();
         }
 
         public async Task<Team> GetTeamWithMembers(List<int> memberIds, int rodeoid)

@@ -308,7 +308,7 @@ namespace Jalranor.SecretarySystem.Services
             // A Long Go trade between different go numbers is the only hard failure; every later
             // rule only adds a warning and leaves Success true.
             if (model == null || model.FirstEventEntry.GoNumber != model.SecondEventEntry.GoNumber
-                && model.FirstEventEntry.CompetitionEvent.GoType == GoType.Long)
+                && model.FirstEventEntry.CompetitionEvent.GoType == GoType.LongGo)
             {
                 response.Success = false;
                 response.Message = MessageLongGoTradeBetweenGos;
@@ -317,7 +317,7 @@ namespace Jalranor.SecretarySystem.Services
 
             if (model == null || (model.IsSecondOrGreaterGo
                                   && model.FirstEventEntry.CompetitionEvent.Competition.CompetitionType
-                                  == CompetitionType.Perf
+                                  == CompetitionType.Performance
                                   && model.SecondEventEntry.CompetitionEvent.Competition.CompetitionType
                                   == CompetitionType.Slack))
             {

@@ -8,20 +8,12 @@ using Newtonsoft.Json.Serialization;
 using Jalranor.Common;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Models;
-using Jalranor.Common.Models.Entity;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Enums;
-using Jalranor.SecretarySystem.Messages;
-using Jalranor.SecretarySystem.Services.Common.Data;
-using Jalranor.SecretarySystem.Services.Common.Util;
-using Jalranor.SecretarySystem.Services.Communications;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Download.Common;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Processing;
-using Jalranor.SecretarySystem.Services.Util;
 
 namespace Jalranor.SecretarySystem.Services
 {
@@ -33,7 +25,7 @@ namespace Jalranor.SecretarySystem.Services
             // DateTime.MinValue is treated as "no time" and stored as null rather than converted,
             // which keeps the matcher's null/MinValue folding consistent with this value.
             log.ActualLegacyDate = item.TurnoutTimeUTC == DateTime.MinValue ? (DateTime?)null : item.TurnoutTimeUTC.ToLocalTime();
-            log.ActionType = item.IsTurnoutRemoval ? TurnoutTradeProcessLogActionType.TurnoutRemove : TurnoutTradeProcessLogActionType.Turnout;
+            log.ActionType = item.IsTurnoutRemoval ? TurnoutTradeProcessLogActionType.TurnoutRemoval : TurnoutTradeProcessLogActionType.Turnout;
             log.Description = item.Description;
             log.EventId = item.EventId.ToEventId();
             log.IsTeamAction = false;
@@ -104,9 +96,9 @@ namespace Jalranor.SecretarySystem.Services
         {
             var log = new TurnoutTradeProcessLog();
             log.ActualLegacyDate = item.MoveTimeUTC == DateTime.MinValue ? (DateTime?)null : item.MoveTimeUTC.ToLocalTime();
-            log.ActionType = item.IsAdd ? TurnoutTradeProcessLogActionType.AddMove : 
-                item.IsDelete ? TurnoutTradeProcessLogActionType.DeleteMove
-            : item.IsUpdate ? TurnoutTradeProcessLogActionType.UpdateMove
+            log.ActionType = item.IsAdd ? TurnoutTradeProcessLogActionType.Add : 
+                item.IsDelete ? TurnoutTradeProcessLogActionType.Delete
+            : item.IsUpdate ? TurnoutTradeProcessLogActionType.Update
                 : TurnoutTradeProcessLogActionType.Move;
             log.Description = item.Description;
             log.EventId = item.EventId.ToEventId();
@@ -339,7 +331,7 @@ namespace Jalranor.SecretarySystem.Services
                 var baseEventDesc = nextItem.EventDescription.SafeTrim();
                 // Goat events use their own card type; every other event uses the
                 // contestant/member card type.
-                var baseCardTypeId = nextItem.EventId == EventIds.Goat ? CardTypeIds.Goat : CardTypeIds.ContestantOrMember;
+                var baseCardTypeId = nextItem.EventId == EventIds.GoatTying ? CardTypeIds.Goat : CardTypeIds.ContestantOrMember;
                 // Success starts true and is expected to be cleared by
                 // AddErrorMessageToProcessItem when any step reports a problem; the log section
                 // below reads the final value.

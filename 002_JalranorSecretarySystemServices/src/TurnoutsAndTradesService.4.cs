@@ -4,10 +4,8 @@ using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
-using Jalranor.Common.Services;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Processor.JobQueue;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -75,8 +73,8 @@ namespace Jalranor.SecretarySystem.Services
                 {
                     if (nextItem.MoveItem.MemberNumber > 0)
                     {
-                        var teamIds = FindTeamsForMember(nextItem.MoveItem.PersonId, nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, members, teamMembers);
-                        personTeamIds.Add(new Tuple<int, CardTypeIds, List<int>>(nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, teamIds ?? new List<int>()));
+                        var teamIds = FindTeamsForMember(nextItem.MoveItem.PersonId, nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, members, teamMembers);
+                        personTeamIds.Add(new Tuple<int, CardTypeIds, List<int>>(nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, teamIds ?? new List<int>()));
                     }
                     if (nextItem.RelatedPersonModels?.Any() == true)
                     {
@@ -89,7 +87,7 @@ namespace Jalranor.SecretarySystem.Services
                                 // the related contestant's. So the duplicate check above matches
                                 // only the mover's key, and each related contestant's teams are
                                 // still added.
-                                personTeamIds.Add(new Tuple<int, CardTypeIds, List<int>>(nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, teamIds ?? new List<int>()));
+                                personTeamIds.Add(new Tuple<int, CardTypeIds, List<int>>(nextItem.MoveItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, teamIds ?? new List<int>()));
                             }
                         }
                     }
@@ -145,7 +143,7 @@ namespace Jalranor.SecretarySystem.Services
                 // JALRANOR and Unsanctioned count as one card family. The item's own member is
                 // then not added twice when the related list holds them under the other of the two
                 // card types.
-                var jalranorCardTypeIds = new List<CardTypeIds>(new[] { CardTypeIds.JALRANOR, CardTypeIds.Unsanctioned });
+                var jalranorCardTypeIds = new List<CardTypeIds>(new[] { CardTypeIds.JALRANORCard, CardTypeIds.Unsanctioned });
                 var isJalranor = jalranorCardTypeIds.Contains(nextItem.MoveItem.MemberCardTypeId.GetValueOrDefault());
                 // The item's own member is handled here only if the related-person loop has not
                 // already looked them up or queued them.
@@ -155,19 +153,19 @@ namespace Jalranor.SecretarySystem.Services
                 {
                     var zensavanId = nextItem.MoveItem.PersonId;
                     var memberNumber = nextItem.MemberNumber;
-                    var foundMember = FindMember(zensavanId, memberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, members);
+                    var foundMember = FindMember(zensavanId, memberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, members);
                     if (foundMember == null)
                     {
                         var newPerson = new PersonModel
                         {
                             MemberNumber = nextItem.MoveItem.MemberNumber,
-                            CardTypeId = nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR,
+                            CardTypeId = nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard,
                             PublishName = nextItem.MoveItem.Name,
                             LastName = "",
                             FirstName = "",
                             MiddleName = "",
                             Nickname = "",
-                            OrganizationId = ((nextItem.MoveItem.MemberCardTypeId == CardTypeIds.JALRANOR) || (nextItem.MoveItem.MemberCardTypeId == CardTypeIds.Unsanctioned)) ? OrganizationIds.JALRANOR :
+                            OrganizationId = ((nextItem.MoveItem.MemberCardTypeId == CardTypeIds.JALRANORCard) || (nextItem.MoveItem.MemberCardTypeId == CardTypeIds.Unsanctioned)) ? OrganizationIds.JALRANOR :
                             ((nextItem.MoveItem.MemberCardTypeId == CardTypeIds.WPCA) || (nextItem.MoveItem.MemberCardTypeId == CardTypeIds.WPCAPermit)) ? OrganizationIds.WPCA :
                             (nextItem.MoveItem.MemberCardTypeId == CardTypeIds.RSS) ? OrganizationIds.RSS :
                             ((nextItem.MoveItem.MemberCardTypeId == CardTypeIds.Headstall) || (nextItem.MoveItem.MemberCardTypeId == CardTypeIds.HeadstallPermit)) ? OrganizationIds.Headstall : OrganizationIds.JALRANOR,
@@ -182,7 +180,7 @@ namespace Jalranor.SecretarySystem.Services
                         var newPerson = new PersonModel
                         {
                             MemberNumber = nextItem.MoveItem.MemberNumber,
-                            CardTypeId = nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR,
+                            CardTypeId = nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard,
                             ZensavanId = nextItem.MoveItem.PersonId,
                             PublishName = nextItem.MoveItem.Name
                         };
@@ -312,7 +310,7 @@ namespace Jalranor.SecretarySystem.Services
                                 };
                                 await ContestantEventService.Add(newContestantEvent);
                                 await CreateFees(rodeoId, member, actualAddEventId);
-                                Common.Logging.LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.TurnoutsAndTrades, $"Added Contestant {nextContestantNum} to  event {actualAddEventId}.", "TurnoutsAndTradesService", "ProcessAdd", newContestantEvent);
+                                Jalranor.Common.Logging.LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.TurnoutTradeProcessLog, $"Added Contestant {nextContestantNum} to  event {actualAddEventId}.", "TurnoutsAndTradesService", "ProcessAdd", newContestantEvent);
                             }
                             else
                             {
@@ -322,7 +320,7 @@ namespace Jalranor.SecretarySystem.Services
                         catch (Exception ex)
                         {
                             AddErrorMessageToProcessItem(nextItem, $"Skipped processing {nextItem.Description}, error creating Contestant Event record for Member #{nextItem.MemberNumber}: {ex.Message}");
-                            Common.Logging.LoggerService.Instance.Error(LogTaskType.Services, ex, "Error adding 'Contestant Event'", rodeoId, newContestantEvent);
+                            Jalranor.Common.Logging.LoggerService.Instance.Error(LogTaskType.Services, ex, "Error adding 'Contestant Event'", rodeoId, newContestantEvent);
                             return;
                         }
                         // Only a saved record, one with an ID, goes into the shared list, which
@@ -374,7 +372,7 @@ namespace Jalranor.SecretarySystem.Services
                         if (teamId == 0)
                         {
                             var emptyTeamMemberList = new List<TeamMember>();
-                            newTeam = await TeamService.CreateTeam(rodeoId, emptyTeamMemberList, TeamTypeIds.Breakaway);
+                            newTeam = await TeamService.CreateTeam(rodeoId, emptyTeamMemberList, TeamTypeIds.Event);
                             if (newTeam != null && newTeam.TeamId > 0)
                             {
                                 teamId = newTeam.TeamId;

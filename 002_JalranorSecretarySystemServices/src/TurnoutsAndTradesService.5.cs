@@ -60,7 +60,7 @@ namespace Jalranor.SecretarySystem.Services
                 return;
             }
             
-            var member = FindMember(nextItem.MoveItem.PersonId, nextItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, members);
+            var member = FindMember(nextItem.MoveItem.PersonId, nextItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, members);
             // A missing member is reported as a summary message and marked successful rather than
             // as an error, so the remaining items carry on.
             if (member == null){
@@ -77,7 +77,7 @@ namespace Jalranor.SecretarySystem.Services
             var findContestantEvent = contestantEvents?.FirstOrDefault(x => x.MemberId == member.MemberId && eventIds.Contains(x.EventId.Value));
 
             if (contestant != null){
-                findEventEntry = FindEventEntry(0,  contestant?.Contestant?.MemberId ?? 0, nextItem.EventId, nextItem.MoveItem.OriginalGoNumber, existingEventEntries: existingEventEntries, compEvents: compEvents);
+                findEventEntry = FindEventEntry(0,  contestant?.Contestant?.MemberId ?? 0, nextItem.EventId, nextItem.MoveItem.OriginalGoNumber, 0, existingEventEntries: existingEventEntries, compEvents: compEvents);
             }
             if (findEventEntry == null && findContestantEvent == null){
                 nextItem.ProcessedSummaryMessages.Add($"Skipped processing {nextItem.Description}, could not find Event Entry or Contestant Event record for Member #{nextItem.MemberNumber} Go {nextItem.MoveItem.OriginalGoNumber}, cannot remove from Event" );
@@ -93,7 +93,7 @@ namespace Jalranor.SecretarySystem.Services
                                                                 && x.MemberId == member.MemberId
                                                                 && eventIds.Contains(x.CompetitionEvent.EventId)
                                                                 && x.EventEntryId != findEventEntryId 
-                                                                && (x.TurnoutCodeId == null || (x.TurnoutCodeId != null && x.TurnoutCodeId == TurnoutCodeIds.None))).ToList();
+                                                                && (x.TurnoutCodeId == null || (x.TurnoutCodeId != null && x.TurnoutCodeId == TurnoutCodeIds.Unknown))).ToList();
             var otherEventEntries = findEventEntry != null
                 ? memberEventEntries.Where(x => x.EventEntryId != findEventEntry.EventEntryId).ToList()
                 : new List<EventEntry>();
@@ -139,7 +139,7 @@ namespace Jalranor.SecretarySystem.Services
             // reported, but the deletions above are not undone.
             if (otherEventEntries == null || !otherEventEntries.Any()){
                 try{
-                    if (await FeeMaintenanceService.RefundEventFees(new RefundEventFeesModel(){MemberId = member.MemberId, RodeoId = rodeoId, EventId = actualEventId, RefundFee = true, TurnoutCodeId = TurnoutCodeIds.None})){
+                    if (await FeeMaintenanceService.RefundEventFees(new RefundEventFeesModel(){MemberId = member.MemberId, RodeoId = rodeoId, EventId = actualEventId, RefundFee = true, TurnoutCodeId = TurnoutCodeIds.Unknown})){
                         nextItem.ProcessedSummaryMessages.Add($"Successfully removed Fees for Member #{member.MemberNumber} for {eventString}" );
                     }else{
                         AddErrorMessageToProcessItem(nextItem, $"Processed {nextItem.Description}, but could not Delete Fees for Member #{nextItem.MemberNumber} for {eventString}, please check their Fees");
@@ -167,8 +167,8 @@ namespace Jalranor.SecretarySystem.Services
                 if (existingEventEntries == null){
                     existingEventEntries = new List<EventEntry>();
                 }
-                var contestant = FindRodeoContestant(nextItem.MoveItem.PersonId, nextItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANOR, contestants, members);
-                var findEventEntry = FindEventEntry(0,  contestant?.Contestant?.MemberId ?? 0, nextItem.EventId, nextItem.MoveItem.OriginalGoNumber, compEvents: compEvents, existingEventEntries: existingEventEntries);
+                var contestant = FindRodeoContestant(nextItem.MoveItem.PersonId, nextItem.MemberNumber, nextItem.MoveItem.MemberCardTypeId ?? CardTypeIds.JALRANORCard, contestants, members);
+                var findEventEntry = FindEventEntry(0,  contestant?.Contestant?.MemberId ?? 0, nextItem.EventId, nextItem.MoveItem.OriginalGoNumber, 0, compEvents: compEvents, existingEventEntries: existingEventEntries);
                 // An entry with id 0 has not been saved and cannot be moved, so it is treated as
                 // not found.
                 if (findEventEntry == null || findEventEntry.EventEntryId == 0){

@@ -6,19 +6,15 @@ using System.Net.Http;
 using System.Data.Entity.Core.Objects;
 
 using Newtonsoft.Json;
-using ExcelLibrary.SpreadSheet;
 
 using Jalranor.Common;
 using Jalranor.Common.Models;
-using Jalranor.Common.Code.Excel;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Country_List;
 
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Services.Models;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Models.Dto.Response;
 
 namespace Jalranor.SecretarySystem.Services
 {

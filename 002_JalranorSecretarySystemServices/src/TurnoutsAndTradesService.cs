@@ -1,11 +1,7 @@
 using Caliburn.Micro;
 using Jalranor.Common.Data.Contracts;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Exceptions;
-using Jalranor.Common.ExtensionMethods;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Logging.Enums;
-using Jalranor.Common.Logging.Extensions;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
@@ -31,8 +27,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Formatting;
 using System.IO;
 using System.Xml.Serialization;
-using Jalranor.SecretarySystem.Services.Api;
-using Jalranor.Common.Models.Api;
 
 namespace Jalranor.SecretarySystem.Services
 {
@@ -107,7 +101,7 @@ namespace Jalranor.SecretarySystem.Services
             catch (Exception e)
             {
                 success = false;
-                LoggerService.Instance.Error(LogTaskType.DeleteTurnoutsViewLogs, e, "Error Deleting Turnouts Process Logs", rodeoId: rodeoId);
+                LoggerService.Instance.Error(LogTaskType.TurnoutTradeProcessLog, e, "Error Deleting Turnouts Process Logs", rodeoId: rodeoId);
             }
 
             return success;
@@ -145,9 +139,9 @@ namespace Jalranor.SecretarySystem.Services
             newItem.ActualLegacyDate = item.ActualLegacyDate;
             newItem.ActionType = item.ActionType;
             newItem.Description = item.Description;
-            // EventIds.NotSet is stored as null so the log row holds no event rather than a
+            // EventIds.Unknown is stored as null so the log row holds no event rather than a
             // placeholder value.
-            newItem.EventId = item.EventId == EventIds.NotSet ? null : item.EventId;
+            newItem.EventId = item.EventId == EventIds.Unknown ? null : item.EventId;
             newItem.IsTeamAction = item.IsTeamAction;
             newItem.Go = item.Go;
             newItem.PerfNumber = item.PerfNumber;

@@ -7,6 +7,7 @@ namespace Jalranor.SecretarySystem.Services
     using System.Linq;
     using System.Threading.Tasks;
 
+    using Caliburn.Micro;
     using Jalranor.Common.Enum;
     using Jalranor.Common.Util;
     using Jalranor.SecretarySystem.Data.Local.Contracts;
@@ -86,7 +87,7 @@ namespace Jalranor.SecretarySystem.Services
                 // memory.
                 members = await uow.Members.ToListAsync();
                 teamMembers = await uow.TeamMembers
-                    .Where(tm => tm.RodeoId == rodeoId)
+                    .Where(tm => tm.Team.RodeoId == rodeoId)
                     .ToListAsync();
             }
 
@@ -169,7 +170,7 @@ namespace Jalranor.SecretarySystem.Services
                     .Where(c => c.RodeoId == rodeoId)
                     .ToListAsync())
                 .Where(c => eventIds.Contains(c.EventId.GetValueOrDefault())
-                            || eventIds.Contains(EventIds.AllAroundChampionship));
+                            || eventIds.Contains(EventIds.AA));
 
             var query =
                 from c in scored
@@ -192,7 +193,7 @@ namespace Jalranor.SecretarySystem.Services
                         // Season earnings come from World standings; for a rodeo whose type is a
                         // World Standings Finals, the previous season's earnings are used, so a
                         // rodeo in season 12 reads season 11 standings.
-                        StandingTypeId = StandingTypeIds.World,
+                        StandingTypeId = StandingTypeIds.WorldStandings,
                         RodeoSeasonId = RodeoTypeExtensions.IsWorldStandingsFinals(r.RodeoTypeId)
                             ? r.RodeoSeasonId - 1
                             : r.RodeoSeasonId,
@@ -263,7 +264,7 @@ namespace Jalranor.SecretarySystem.Services
                 from w in wg.DefaultIfEmpty()
                 where c.RodeoId == rodeoId
                       && (c.EventId.HasValue && eventIds.Contains(c.EventId.Value)
-                          || eventIds.Contains(EventIds.AllAroundChampionship))
+                          || eventIds.Contains(EventIds.AA))
                 group new { c, rr, a, w } by new { c.RodeoId, c.MemberId, e.EventId } into g
                 select new WorldStandingModel
                 {
@@ -351,6 +352,175 @@ namespace Jalranor.SecretarySystem.Services
             standings.ForEach(a => a.Place = places[a.MemberId]);
 
             return standings.OrderBy(a => a.Place).ToList();
+        }
+
+        /// <summary>
+        /// The season standings of the events: the world standings stored for this rodeo, for its
+        /// season (the previous season for a World Standings Finals rodeo), best place first.
+        /// </summary>
+        /// <param name="eventIds">The eventIds<see cref="List{EventIds}"/></param>
+        /// <param name="rodeoId">The rodeoId<see cref="int"/></param>
+        /// <returns>The <see cref="List{PlacementModel}"/></returns>
+        public List<PlacementModel> GetSeasonStandings(List<EventIds> eventIds, int rodeoId)
+        {
+            using (var uow = this.CreateUnitOfWork())
+            {
+                var rodeo = uow.Rodeos.FirstOrDefault(r => r.RodeoId == rodeoId);
+                if (rodeo == null)
+                {
+                    return new List<PlacementModel>();
+                }
+
+                var seasonId = RodeoTypeExtensions.IsWorldStandingsFinals(rodeo.RodeoTypeId)
+                    ? rodeo.RodeoSeasonId - 1
+                    : rodeo.RodeoSeasonId;
+
+                return uow.Standings
+                    .Where(s => s.RodeoId == rodeoId
+                                && s.StandingTypeId == StandingTypeIds.WorldStandings
+                                && s.RodeoSeasonId == seasonId
+                                && eventIds.Contains(s.EventId))
+                    .OrderBy(s => s.Place)
+                    .ToList()
+                    .Select(s => new PlacementModel
+                    {
+                        MemberId = s.MemberId,
+                        IsFeatured = false,
+                        Place = s.Place,
+                        Position = s.Place,
+                        Winnings = s.Earnings,
+                        EventId = s.EventId
+                    })
+                    .ToList();
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// A unit of work of its own, which the caller disposes.
+        /// </summary>
+        private ISecretarySystemUnitOfWork CreateUnitOfWork()
+        {
+            return IoC.Get<ISecretarySystemUnitOfWork>();
+        }
+
+        /// <summary>
+        /// The money each member won on the rides of the rodeo (go payoff, day money and ground
+        /// money), per event. Only judges sheet 1 is read, so a ride is counted once.
+        /// </summary>
+        private async Task<List<PayoffInfo>> GetElectronicRideResults(int rodeoId, ISecretarySystemUnitOfWork uow)
+        {
+            var rides = await uow.Rides
+                .Where(r => r.RodeoId == rodeoId && r.JudgesSheetNumber == 1 && r.CompetitionEventId.HasValue)
+                .Select(r => new
+                {
+                    r.MemberId,
+                    r.CompetitionEvent.EventId,
+                    Money = (r.PayoffMoney ?? 0m) + (r.DayMoney ?? 0m) + (r.GroundMoney ?? 0m)
+                })
+                .ToListAsync();
+
+            return rides
+                .GroupBy(r => new { r.MemberId, r.EventId })
+                .Select(g => new PayoffInfo { MemberId = g.Key.MemberId, EventId = g.Key.EventId, PayoffMoney = g.Sum(r => r.Money) })
+                .ToList();
+        }
+
+        /// <summary>
+        /// The average (aggregate) money each member won at the rodeo, per event.
+        /// </summary>
+        private async Task<List<PayoffInfo>> GetAggregateResults(int rodeoId, ISecretarySystemUnitOfWork uow)
+        {
+            var aggregates = await uow.AggregateData
+                .Where(a => a.RodeoId == rodeoId)
+                .Select(a => new { a.MemberId, a.EventId, Money = a.PayoffMoney + (a.GroundMoney ?? 0m) })
+                .ToListAsync();
+
+            return aggregates
+                .GroupBy(a => new { a.MemberId, a.EventId })
+                .Select(g => new PayoffInfo { MemberId = g.Key.MemberId, EventId = g.Key.EventId, PayoffMoney = g.Sum(a => a.Money) })
+                .ToList();
+        }
+
+        /// <summary>
+        /// The winnings added to single members at the rodeo, per event. Appearance fees are paid
+        /// for coming, not won, so they count only when includeAppearanceFees is set.
+        /// </summary>
+        private async Task<List<PayoffInfo>> GetIndividualAddedWinnings(int rodeoId, bool includeAppearanceFees, ISecretarySystemUnitOfWork uow)
+        {
+            var added = await uow.AddedWinnings
+                .Where(w => w.RodeoId == rodeoId && w.MemberId.HasValue && w.EventId.HasValue
+                            && (includeAppearanceFees || w.AddedWinningsTypeId != AddedWinningsType.AppearanceFee))
+                .Select(w => new { MemberId = w.MemberId.Value, EventId = w.EventId.Value, w.Amount })
+                .ToListAsync();
+
+            return added
+                .GroupBy(w => new { w.MemberId, w.EventId })
+                .Select(g => new PayoffInfo { MemberId = g.Key.MemberId, EventId = g.Key.EventId, PayoffMoney = g.Sum(w => w.Amount) })
+                .ToList();
+        }
+
+        /// <summary>
+        /// One row per member and event at the rodeo: the season's world earnings in the event plus
+        /// the money won in it at this rodeo. The report form sums the rows per member and places
+        /// them.
+        /// </summary>
+        private async Task<List<WorldAllAroundData>> GetWorldAllAroundStandings(
+            int rodeoId,
+            bool whatIf,
+            bool includeIncompleteGos)
+        {
+            List<WorldStandingModel> winnings;
+            List<Standing> seasonStandings;
+            List<Data.Local.Entity.Member> members;
+            List<Event> events;
+
+            using (var uow = this.CreateUnitOfWork())
+            {
+                var rides = await this.GetElectronicRideResults(rodeoId, uow);
+                var aggregate = await this.GetAggregateResults(rodeoId, uow);
+                var addedWinnings = await this.GetIndividualAddedWinnings(rodeoId, false, uow);
+
+                // The top gun rows are the rodeo winnings per member and event, over every event.
+                winnings = await WorldStandingsService.GetTopGunStandings(
+                    rodeoId, new List<EventIds> { EventIds.AA }, uow, rides, aggregate, addedWinnings);
+
+                var rodeo = await uow.Rodeos.FirstOrDefaultAsync(r => r.RodeoId == rodeoId);
+                var seasonId = rodeo != null && RodeoTypeExtensions.IsWorldStandingsFinals(rodeo.RodeoTypeId)
+                    ? rodeo.RodeoSeasonId - 1
+                    : rodeo?.RodeoSeasonId ?? 0;
+                seasonStandings = await uow.Standings
+                    .Where(s => s.RodeoId == rodeoId && s.StandingTypeId == StandingTypeIds.WorldStandings && s.RodeoSeasonId == seasonId)
+                    .ToListAsync();
+                var memberIds = winnings.Select(w => w.MemberId).Distinct().ToList();
+                members = await uow.Members.Where(m => memberIds.Contains(m.MemberId)).ToListAsync();
+                events = await uow.Events.ToListAsync();
+            }
+
+            return (from w in winnings
+                    join m in members on w.MemberId equals m.MemberId
+                    join e in events on w.EventId equals e.EventId
+                    let season = seasonStandings.Where(s => s.MemberId == w.MemberId && s.EventId == w.EventId).Sum(s => s.Earnings)
+                    select new WorldAllAroundData
+                    {
+                        RodeoId = rodeoId,
+                        WhatIf = whatIf,
+                        MemberId = w.MemberId,
+                        ContestantNumber = w.ContestantNumber,
+                        ContestantName = m.GetName(),
+                        EventOrder = e.DisplayOrder,
+                        Events = e.Code,
+                        EventId = w.EventId,
+                        SeasonWinnings = season,
+                        RodeoWinnings = w.RodeoWinnings,
+                        TotalWinnings = season + w.RodeoWinnings
+                    })
+                .OrderBy(a => a.ContestantName)
+                .ThenBy(a => a.EventOrder)
+                .ToList();
         }
 
         #endregion

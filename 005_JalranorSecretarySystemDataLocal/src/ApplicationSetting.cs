@@ -72,5 +72,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		[DefaultValue( "false" )]
 		UseNfrPointsEntryLayout,                      //use nfr point layout or old layout.
 		ContestantOnlineFile,				// The offline file of the last online login: the encrypted accounts for offline login.
+		[DefaultValue( "" )]
+		IPAddress,							// Settings screen: the IP address entered
+		[DefaultValue( "" )]
+		Port,								// Settings screen: the port entered
+		[DefaultValue( "" )]
+		Username,							// Settings screen: the user name entered
+		[DefaultValue( "" )]
+		Password,							// Settings screen: the password entered
 	}
 }

@@ -21,7 +21,7 @@ namespace Jalranor.CentralWebApi.Stub
         /// The {dltype} of the program's TurnoutDownloader: its file holds the turnouts, trades and
         /// moves the turnout check counts.
         /// </summary>
-        private const string TurnoutTradeListType = "DownloadTurnoutTrialEntryPreview";
+        private const string TurnoutTradeListType = "TradeAndTurnoutList";
 
         private const string UrlDateFormat = "yyyy-MM-dd-HHmmss";
 

@@ -21,7 +21,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// </summary>
         Task<bool> ContestantAlreadyInGo(int competitionEventId, int memberId, int rodeoId, List<CompetitionEvent> competitionEvents = null, List<EventEntry> eventEntries = null);
 
-        Task<List<CompetitionEvent>> GetCompetitionsForEventAsync(int rodeoId, EventIds eventEntryId, int? bracketId);
+        Task<List<CompetitionEvent>> GetCompetitionsForEventAsync(int rodeoId, EventIds eventEntryId, int? bracketId = null);
 
         /// <summary>
         /// Synchronous; it works from the input model.
@@ -38,7 +38,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Short gos are added only when includeShortGos is set.
         /// </summary>
-        Task<List<CompetitionEvent>> GetByEventRodeo(int rodeoId, List<EventIds> eventIds, bool includeShortGos, bool includeCompetitions = false );
+        Task<List<CompetitionEvent>> GetByEventRodeo(int rodeoId, List<EventIds> eventIds, bool includeShortGos = true, bool includeCompetitions = false );
 
         Task<CompetitionEvent> GetCompetitionEvent(int competitionEventId);
 

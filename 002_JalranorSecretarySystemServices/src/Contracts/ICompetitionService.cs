@@ -79,7 +79,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Retrieves a list of competitions where the contestant hasn't competed completed
         /// </summary>
-        Task<List<CompetitionModel>> GetNonCompetedCompetitionsForContestant(int rodeoId, int memberId, List<EventIds> eventIds);
+        Task<List<Models.CompetitionModel>> GetNonCompetedCompetitionsForContestant(int rodeoId, int memberId, List<EventIds> eventIds);
 
         /// <summary>
         /// Deletes one flow row.

@@ -1,8 +1,6 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Models.FuturityProcessing;
-using Jalranor.SecretarySystem.Services.Models.TEStandings;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

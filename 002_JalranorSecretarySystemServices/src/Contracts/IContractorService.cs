@@ -25,7 +25,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
     /// <param name="rodeoId"></param>
     /// <param name="contractorTypes">A list of StockContractorTypeIds</param>
     /// <returns>A list of ContractorModels</returns>
-    ICollection<ContractorModel> GetListForRodeo(int rodeoId, List<StockContractorTypeIds> contractorTypes);
+    ICollection<ContractorModel> GetListForRodeo(int rodeoId, List<StockContractorTypeIds> contractorTypes = null);
 
     /// <summary>
     /// Get a list of contractors for a rodeo and filter by contractor type

@@ -21,9 +21,9 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// notTracked and baseRecordOnly control how the entity is loaded.
         /// </summary>
-        Task<EventEntry> Get(int eventEntryId, bool notTracked, bool baseRecordOnly);
+        Task<EventEntry> Get(int eventEntryId, bool notTracked = false, bool baseRecordOnly = false);
 
-        Task<List<EventEntry>> GetList(List<int> eventEntryIds, bool notTracked, bool baseRecordOnly);
+        Task<List<EventEntry>> GetList(List<int> eventEntryIds, bool notTracked = false, bool baseRecordOnly = false);
 
         Task<List<EventEntry>> GetByCompetitionEvent(List<CompetitionEvent> competitionEvents, bool includeMember = false);
 
@@ -103,7 +103,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Takes the caller's unit of work, so the reads run inside that caller's context.
         /// </summary>
-        Task<List<EventEntry>> GetRelatedByTeam(int rodeoId, int teamId, int competitionEventId, ISecretarySystemUnitOfWork uow);
+        Task<List<EventEntry>> GetRelatedByTeam(int rodeoId, int teamId, int competitionEventId, ISecretarySystemUnitOfWork uow = null);
 
         /// <summary>
         /// Synchronous, unlike the other team entry methods.
@@ -118,19 +118,19 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// Shifts entries after an insert; the ids in excludeEventEntryIds are left where they are,
         /// and increment picks the direction.
         /// </summary>
-        Task ReorderEntriesOnAdd(int rodeoId, int? competitionEventId, List<int> excludeEventEntryIds, int startCompetitionPosition, int startGoPosition, bool increment);
+        Task ReorderEntriesOnAdd(int rodeoId, int? competitionEventId, List<int> excludeEventEntryIds, int startCompetitionPosition, int startGoPosition, bool increment = true);
         Task ReorderEntries(int rodeoId, int? competitionEventId, bool updateGoPositions = true);
         /// <summary>
-        /// Returns the highest competition position and go position, to be used as starting values
+        /// Returns the highest go position and competition position, to be used as starting values
         /// for the reorder methods.
         /// </summary>
-        Task<(int startingCompetitionPosition, int startingGoPosition)> GetMaxPositions(CompetitionEvent compEvent);
+        Task<(int MaxGoPos, int MaxCompPos)> GetMaxPositions(CompetitionEvent compEvent);
         /// <summary>
         /// Takes both start and destination positions, so entries between the two can be moved by
         /// one place.
         /// </summary>
         Task ReorderEntriesAfterMove(int rodeoId, int? competitionEventId, int movingEventEntryId, int startingCompetitionPosition, int startingGoPosition, int destinationCompetitionPosition, int destinationGoPosition);
-        Task MoveToPosition(EventEntry eventEntry, int competitionEventId, int competitionPosition, int goPosition, bool updateOriginalPositions);
+        Task MoveToPosition(EventEntry eventEntry, int competitionEventId, int competitionPosition, int goPosition, bool updateOriginalPositions = false);
 
         Task UpdateSectionNumbersAsync(SectionListModel model);
 

@@ -14,7 +14,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
 
         Event Get(int activeEventId);
 
-        List<Event> GetList(List<EventIds> eventIds);
+        List<Event> GetList(List<EventIds> eventIds = null);
 
         /// <summary>
         /// Maps one event id to its child event ids.
@@ -24,7 +24,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Team roping events are left out unless includeTeamRoping is true.
         /// </summary>
-        List<Event> GetEventsForRodeo(int rodeoId, bool includeTeamRoping);
+        List<Event> GetEventsForRodeo(int rodeoId, bool includeTeamRoping = true);
 
         List<EventConfiguration> GetEventConfigurationForRodeo(int rodeoId);
     }

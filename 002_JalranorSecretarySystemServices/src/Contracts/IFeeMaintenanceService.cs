@@ -39,7 +39,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Reverses one fee and sets a new event and turnout code for it.
         /// </summary>
-        Task<bool> ReverseRefundEventFee(Fee fee, TurnoutCodeIds turnoutCodeId, EventIds newEventId);
+        Task<bool> ReverseRefundEventFee(Fee fee, TurnoutCodeIds turnoutCodeId = TurnoutCodeIds.Unknown, EventIds newEventId = EventIds.Unknown);
         Task<bool> RefundEventFees(RefundEventFeesModel model, List<FeeCodeIds> feeCodesToRefund);
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Card type and level default to NotDefined.
         /// </summary>
-        List<EventFeeConfiguration> GetAvailableFeesByEvents(int RodeoId, List<EventIds> EventIds, CardTypeIds CardTypeId = CardTypeIds.NotDefined, CardLevelIds CardLevelId = CardLevelIds.NotDefined);
+        List<EventFeeConfiguration> GetAvailableFeesByEvents(int RodeoId, List<EventIds> EventIds, CardTypeIds CardTypeId = CardTypeIds.Unknown, CardLevelIds CardLevelId = CardLevelIds.Unknown);
 
         Task UpdateProcomFeeAsync(int rodeoId, int memberId);
 

@@ -3,7 +3,6 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Models;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Jalranor.SecretarySystem.Services.Models.Export;
 
 namespace Jalranor.SecretarySystem.Services.Contracts
 {

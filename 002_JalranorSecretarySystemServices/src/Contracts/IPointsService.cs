@@ -18,6 +18,6 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="competitionEventIds">The event id.</param>
         /// <param name="memberId">The member id.</param>
         /// <returns>a list of points line items.</returns>
-        Task<List<PointsLineItemModel>> GetPoints(List<int> competitionEventIds, List<RodeoStock> stockList, int? memberId, bool readOnly);
+        Task<List<PointsLineItemModel>> GetPoints(List<int> competitionEventIds, List<RodeoStock> stockList, int? memberId = null, bool readOnly = false);
     }
 }

@@ -61,7 +61,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="competitionId">The competition identifier.</param>
         /// <param name="newTeamId">(TeamRoping) indicated new team and being called from personnel with wont event</param>
         /// <returns></returns>
-        Task Replace(Member originalMember, int competitionEventId, Member newMember, int rodeoId, int otherTeamMemberId, int competitionId, int? newTeamId);
+        Task Replace(Member originalMember, int competitionEventId, Member newMember, int rodeoId, int otherTeamMemberId, int competitionId, int? newTeamId = null);
 
         /// <summary>
         /// Finds the first replacement history record for the given member that has not been undone,
@@ -88,7 +88,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="rodeoId">The rodeo identifier.</param>
         /// <param name="uow">The unit of work.</param>
         /// <returns>The team created.</returns>
-        Task<TeamMember> CreateTeam(int memberId, EventIds eventId, int otherTeamMemberId, int rodeoId, ISecretarySystemUnitOfWork uow);
+        Task<TeamMember> CreateTeam(int memberId, EventIds eventId, int otherTeamMemberId, int rodeoId, ISecretarySystemUnitOfWork uow = null);
 
         /// <summary>
         /// Deletes the replacements from the passe dlist.

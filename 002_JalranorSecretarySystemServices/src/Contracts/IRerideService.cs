@@ -19,6 +19,11 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         Task<bool> Save();
 
         /// <summary>
+        /// Completes a reride step: writes the changes still pending in the unit of work.
+        /// </summary>
+        void Complete();
+
+        /// <summary>
         /// Deletes a specified instance of <see cref="RerideEntry"/>.
         /// </summary>
         /// <param name="rerideEntryId">Id of an entity to be deleted.</param>
@@ -127,7 +132,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="eventIds">Event identifiers.</param>
         /// <param name="includeTurnouts">if set to <c>true</c> [include turnouts].</param>
         /// <returns>List of <see cref="RerideEntry" />.</returns>
-        List<RerideEntry> GetReridesForCompetitionEvents(List<CompetitionEvent> competitionEvents, List<EventIds> eventIds, bool includeTurnouts);
+        List<RerideEntry> GetReridesForCompetitionEvents(List<CompetitionEvent> competitionEvents, List<EventIds> eventIds, bool includeTurnouts = false);
 
         /// <summary>
         /// Same lookup as the overload above, but it takes competition event ids, so callers do not

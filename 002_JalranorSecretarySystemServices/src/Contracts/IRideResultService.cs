@@ -101,7 +101,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// Returns rides for the listed contestants in the given events. When allRides is supplied,
         /// it can serve as the source of the rides in place of a fresh load.
         /// </summary>
-        Task<List<RideResult>> GetRidesForContestant(int rodeoId, List<int> contestantIds, List<EventIds> eventIds, bool onlyCompletedRides, List<int> stockIdsFilter, List<RideResult> allRides = null);
+        Task<List<RideResult>> GetRidesForContestant(int rodeoId, List<int> contestantIds, List<EventIds> eventIds, bool onlyCompletedRides = false, List<int> stockIdsFilter = null, List<RideResult> allRides = null);
 
         /// <summary>
         /// Gets the rides for stock.
@@ -128,7 +128,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <returns>
         /// List of rides.
         /// </returns>
-        Task<List<RideResult>> GetByCompetitionEvent(List<int> competitionEventIds, List<int> memberIds, bool readOnly);
+        Task<List<RideResult>> GetByCompetitionEvent(List<int> competitionEventIds, List<int> memberIds, bool readOnly = false);
 
         /// <summary>
         /// Gets rides for the given competition event and member and optionally filter by judges' sheets number.

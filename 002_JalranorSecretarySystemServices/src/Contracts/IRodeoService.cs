@@ -68,7 +68,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="downloadType">The download type.</param>
         /// <param name="rodeoInfo">Rodeo information.</param>
         /// <returns><c>true</c> if the download type is enabled; otherwise, <c>false</c>.</returns>
-        bool GetDownloadTypeEnabled(Common.Enum.DownloadType downloadType, Rodeo rodeoInfo);
+        bool GetDownloadTypeEnabled(Jalranor.Common.Enum.DownloadType downloadType, Rodeo rodeoInfo);
         /// <summary>
         /// Takes the rodeo id from the remote system, not the local rodeo id used by the other
         /// members.

@@ -28,8 +28,8 @@ namespace Jalranor.SecretarySystem.Services.Contracts
             List<int> selectedBrackets,
             List<int> selectedGos,
             List<int> selectedCompetitionEventIds,
-            bool useMoneyInsteadOfScores,
-            bool includeWorldStandings);
+            bool useMoneyInsteadOfScores = false,
+            bool includeWorldStandings = false);
 
         /// <summary>
         /// Gets the world standings.
@@ -126,6 +126,21 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="rodeoId">Rodeo id.</param>
         /// <returns>list.</returns>
         Task<List<RodeoAllAroundData>> CalcAllAround(int rodeoId, bool populateStandings, bool whatIf, int minEvents);
+
+        /// <summary>
+        /// Reports the rodeo's top money winners.
+        /// </summary>
+        /// <param name="rodeoId">Rodeo id.</param>
+        /// <param name="placeCount">How many places to report.</param>
+        /// <returns>list.</returns>
+        Task<List<TopGunData>> CalcTopGun(int rodeoId, int placeCount, bool whatIf);
+
+        /// <summary>
+        /// Gets the rodeo's financial figures.
+        /// </summary>
+        /// <param name="rodeoId">Rodeo id.</param>
+        /// <returns>The financial model.</returns>
+        Task<RodeoFinancialModel> GetEventRodeoFinancialModel(int rodeoId);
 
         /// <summary>
         /// Determines if there are any uncompleted go rounds for the specified competition events.

@@ -29,7 +29,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
 
         Task<ServiceResponse<Int32>> AddOrUpdateStock(StockModel stock);
 
-        Task<ServiceResponse<ICollection<StockModel>>> GetListForContractor(int contractorId, int? rodeoId, List<EventIds> eventIds);
+        Task<ServiceResponse<ICollection<StockModel>>> GetListForContractor(int contractorId, int? rodeoId, List<EventIds> eventIds = null);
 
         /// <summary>
         /// The two flags shape the list: one merges stock appearing in several events, the other

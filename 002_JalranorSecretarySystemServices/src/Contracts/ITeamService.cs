@@ -17,7 +17,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <param name="rodeoId">The identifier.</param>
         /// <param name="excludeTR"></param>
         /// <returns></returns>
-        Task<List<Team>> GetTeamsAsync(int rodeoId, bool excludeTR);
+        Task<List<Team>> GetTeamsAsync(int rodeoId, bool excludeTR = false);
 
         /// <summary>
         /// Members are loaded only when includeMembers is true, which keeps the default lookup
@@ -30,7 +30,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// <summary>
         /// Defaults to the regular competing team type when none is given.
         /// </summary>
-        Task UpdateTeamForMember(int rodeoId, int memberId, int teamId, TeamTypeIds teamType = TeamTypeIds.RegularCompeting);
+        Task UpdateTeamForMember(int rodeoId, int memberId, int teamId, TeamTypeIds teamType = TeamTypeIds.Event);
 
         Task<TeamMember> AddMemberToTeam(int rodeoId, TeamMember newTeamMember);
 
@@ -78,5 +78,10 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         Task<List<Competition>> GetEventTeamCompetitions(int rodeoId, List<EventIds> events);
         
         Task<List<TeamMember>> GetTeamMembersForCompetition(Int32 selectedCompetitionCompetitionId, List<EventIds> events);
+
+        /// <summary>
+        /// The rodeo's trades in which the member is the source or the destination.
+        /// </summary>
+        List<TradeHistory> GetTradesForContestant(int rodeoId, int memberId);
     }
 }

@@ -25,7 +25,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         /// Downloaded trades are validated with a flag of their own, so they can follow different
         /// rules.
         /// </summary>
-        Task<ServiceResponse> GetDataAndValidateTradeAsync(int memberId, CompetitionEvent competitionEvent, int secondEventEntryId, bool isDownloadedTradeFromProcom);
+        Task<ServiceResponse> GetDataAndValidateTradeAsync(int memberId, CompetitionEvent competitionEvent, int secondEventEntryId, bool isDownloadedTradeFromProcom = false);
         ServiceResponse ValidateTrade(TradeValidationModel model);
 
         TradeHistory GetTradeHistory(int rodeoId, int competitionId, int memberId, EventIds? eventId);

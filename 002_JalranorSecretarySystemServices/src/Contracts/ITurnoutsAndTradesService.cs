@@ -12,7 +12,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
     /// </summary>
     public interface ITurnoutsAndTradesService
     {
-        Task<List<TurnoutTradeProcessLog>> GetProcessLogsByRodeo(int rodeoId, bool noTracking);
+        Task<List<TurnoutTradeProcessLog>> GetProcessLogsByRodeo(int rodeoId, bool noTracking = false);
 
         /// <summary>
         /// baseRecordOnly limits the load to the log row itself; notTracked loads it outside change

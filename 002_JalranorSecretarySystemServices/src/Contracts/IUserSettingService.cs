@@ -1,7 +1,6 @@
 using System.Data.Entity;
 using System.Threading.Tasks;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Trace;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 

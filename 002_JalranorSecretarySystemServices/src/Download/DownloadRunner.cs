@@ -4,7 +4,6 @@ using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Services.Download.Common;
 using Jalranor.SecretarySystem.Services.Download.Downloaders;
 using Jalranor.SecretarySystem.Services.Download.Downloaders.Contracts;
-using Jalranor.SecretarySystem.Services.Download.Entity.Common;
 using System;
 
 using System.Collections;
@@ -21,7 +20,6 @@ using Jalranor.SecretarySystem.Services.Contracts;
 
 using System.Net.Http;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Download.Entity.Responses;
 
 namespace Jalranor.SecretarySystem.Services.Download
 {
@@ -91,7 +89,7 @@ namespace Jalranor.SecretarySystem.Services.Download
             // null list does not, even though it selects every downloader. A restore is never a
             // full download.
             bool isFullDownload = !isRestore &&
-                                  ((downloadTypes != null && !downloadTypes.Any()) || (downloadTypes != null && downloadTypes.Any(x => x == Jalranor.Common.Enum.DownloadType.FullDownload)));
+                                  ((downloadTypes != null && !downloadTypes.Any()) || (downloadTypes != null && downloadTypes.Any(x => x == Jalranor.Common.Enum.DownloadType.Full)));
 
             Items = new List<ProgressItem>
             {

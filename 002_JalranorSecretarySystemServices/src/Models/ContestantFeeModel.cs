@@ -96,8 +96,8 @@ namespace Jalranor.SecretarySystem.Services.Models
             {
                 foreach (var payment in Payments)
                 {
-                    FinancialItemType FinancialItemType = payment.PaymentType == PaymentType.Fee
-                        ? FinancialItemType.Card
+                    FinancialItemType FinancialItemType = payment.PaymentType == PaymentType.Payment
+                        ? FinancialItemType.Payment
                         : payment.PaymentType == PaymentType.PayPal
                             ? FinancialItemType.PayPal
                             : FinancialItemType.Adjustment;
@@ -136,7 +136,7 @@ namespace Jalranor.SecretarySystem.Services.Models
         {
             // Only mount and trailer fees carry the event id in their description, for example "SB
             // Mount".
-            if (fee.FeeCodeId != FeeCodeIds.Mount && fee.FeeCodeId != FeeCodeIds.TrailerBlock && fee.FeeCodeId != FeeCodeIds.TrailerDecal && fee.FeeCodeId != FeeCodeIds.TrailerBlockAndDecals)
+            if (fee.FeeCodeId != FeeCodeIds.MountMoney && fee.FeeCodeId != FeeCodeIds.TrailerBlock && fee.FeeCodeId != FeeCodeIds.TrailerDecal && fee.FeeCodeId != FeeCodeIds.TrailerBlockAndDecals)
             {
                 return fee.FeeCodeId.GetDescription();
             }

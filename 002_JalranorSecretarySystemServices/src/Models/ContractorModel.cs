@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Models {
     /// <summary>
     /// Only the ContractorOfRecord type counts as contractor of record.
     /// </summary>
-    public bool IsContractorOfRecord => this.ContractorType == StockContractorTypeIds.ContractorOfRecord;
+    public bool IsContractorOfRecord => this.ContractorType == StockContractorTypeIds.Primary;
     public int StockCount { get; set; }
     public bool IsOnZensavanRodeo { get; set; }
     /// <summary>

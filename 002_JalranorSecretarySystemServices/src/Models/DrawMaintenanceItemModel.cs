@@ -113,21 +113,21 @@ namespace Jalranor.SecretarySystem.Services.Models {
     /// True only when no turnout code is set and the ride is neither NoRide nor BareHand; either
     /// one counts as a turnout.
     /// </summary>
-    public bool HasNoTurnout => !((this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.NotSet)
+    public bool HasNoTurnout => !((this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.Unknown)
                      || (this.RideData != null
-                         && (this.RideData.RideCodeId == RideCodeIds.NoRide
+                         && (this.RideData.RideCodeId == RideCodeIds.NotRideNR
                              || this.RideData.RideCodeId == RideCodeIds.BareHand)));
 
     /// <summary>
     /// Turnouts set without AdjustsPayoff fall under HasTurnoutNotAffectsPayout.
     /// </summary>
-    public bool HasTurnoutAffectsPayout => this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.NotSet && this.Turnout.AdjustsPayoff;
+    public bool HasTurnoutAffectsPayout => this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.Unknown && this.Turnout.AdjustsPayoff;
     /// <summary>
     /// NoRide and BareHand rides are counted here, beside turnouts that leave the payoff unchanged.
     /// </summary>
-    public bool HasTurnoutNotAffectsPayout => (this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.NotSet && !this.Turnout.AdjustsPayoff)
+    public bool HasTurnoutNotAffectsPayout => (this.Turnout != null && this.Turnout.TurnoutCodeId != TurnoutCodeIds.Unknown && !this.Turnout.AdjustsPayoff)
                                              || (this.RideData != null
-                                                 && (this.RideData.RideCodeId == RideCodeIds.NoRide
+                                                 && (this.RideData.RideCodeId == RideCodeIds.NotRideNR
                                                      || this.RideData.RideCodeId == RideCodeIds.BareHand));
     /// <summary>
     /// A null StockId compares false, so both null and zero give false.
@@ -151,7 +151,7 @@ namespace Jalranor.SecretarySystem.Services.Models {
     /// list. The first entry supplies position and stock.
     /// </summary>
     public void FillObject(List<EventEntry> evtEntries, List<ContestantEvent> contestantEvents, ICollection<StockModel> stockList, List<RideResult> rides) {
-      this.EntryType = StockEntryType.Draw;
+      this.EntryType = StockEntryType.ContestantEntry;
       foreach (EventEntry entry in evtEntries) {
         this.ItemIds.Add(entry.EventEntryId);
       }
@@ -202,7 +202,7 @@ namespace Jalranor.SecretarySystem.Services.Models {
     /// be empty.
     /// </summary>
     public void FillObject(List<EventEntry> evtEntries, int index, ICollection<StockModel> stockList, List<RideResult> rides) {
-      this.EntryType = StockEntryType.Draw;
+      this.EntryType = StockEntryType.ContestantEntry;
       ContestantEvent ce = new ContestantEvent();
       ce.Member = new Member {FirstName = "Entry " + index, PublishName = "Entry " + index};
 
@@ -237,7 +237,7 @@ namespace Jalranor.SecretarySystem.Services.Models {
     /// </summary>
     public void FillObject(RerideEntry obj, ICollection<StockModel> stockList) {
       ContestantEvent ce = new ContestantEvent();
-      this.EntryType = StockEntryType.Reride;
+      this.EntryType = StockEntryType.RerideEntry;
       this.ItemIds.Add(obj.RerideEntryId);
       if (LegacyUtil.GetEventType(obj.CompetitionEvent.EventId) == EventType.Riding) {
         ce.Member = new Member {PublishName = "Reride: " + obj.RerideNumber};

@@ -28,7 +28,12 @@ namespace Jalranor.SecretarySystem.Services.Models
         /// <summary>
         /// Voided Payment
         /// </summary>
-        Voided
+        Voided,
+
+        /// <summary>
+        /// PayPal
+        /// </summary>
+        PayPal
     }
 
     /// <summary>

@@ -250,7 +250,7 @@ namespace Jalranor.SecretarySystem.Services.Models
                 if (EventEntries != null)
                 {
                     // A null turnout code and the None code both count as no turnout.
-                    return EventEntries.Any(x=> x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.None);
+                    return EventEntries.Any(x=> x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.Unknown);
                 }
                 return false;
             }
@@ -295,9 +295,9 @@ namespace Jalranor.SecretarySystem.Services.Models
                     // None, Clear, ReRide and Disqualified are excluded, so every other ride code,
                     // Injured included, sets this flag.
                     return Rides.Any(x => x.RideCodeId.HasValue &&
-                                          x.RideCodeId != RideCodeIds.None &&
-                                          x.RideCodeId != RideCodeIds.Clear &&
-                                          x.RideCodeId != RideCodeIds.ReRide &&
+                                          x.RideCodeId != RideCodeIds.Unknown &&
+                                          x.RideCodeId != RideCodeIds.Competed &&
+                                          x.RideCodeId != RideCodeIds.Reride &&
                                           x.RideCodeId != RideCodeIds.Disqualified);
                 }
                 return false;
@@ -310,7 +310,7 @@ namespace Jalranor.SecretarySystem.Services.Models
             {
                 if (Rides != null)
                 {
-                    return Rides.Any(x => x.RideCodeId == RideCodeIds.ReRide);
+                    return Rides.Any(x => x.RideCodeId == RideCodeIds.Reride);
                 }
                 return false;
             }
@@ -324,7 +324,7 @@ namespace Jalranor.SecretarySystem.Services.Models
                 {
                     // Picks from the ordered entries, so the turnout of the earliest member in
                     // team order is returned.
-                    return EventEntries?.FirstOrDefault(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.None)
+                    return EventEntries?.FirstOrDefault(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.Unknown)
                         ?.TurnoutData;
                 }
 
@@ -338,11 +338,11 @@ namespace Jalranor.SecretarySystem.Services.Models
             {
                 if(Rides != null)
                 {
-                    if (Rides.Any(x=>x.RideCodeId.HasValue && x.RideCodeId != RideCodeIds.None))
+                    if (Rides.Any(x=>x.RideCodeId.HasValue && x.RideCodeId != RideCodeIds.Unknown))
                     {
                         // First ride code other than None in team order; null when the RideCode
                         // navigation is not loaded.
-                        return Rides?.FirstOrDefault(x => x.RideCodeId.HasValue && x.RideCodeId != RideCodeIds.None)?.RideCode;
+                        return Rides?.FirstOrDefault(x => x.RideCodeId.HasValue && x.RideCodeId != RideCodeIds.Unknown)?.RideCode;
                     }
                 }
 
@@ -359,7 +359,7 @@ namespace Jalranor.SecretarySystem.Services.Models
                 {
                     // A null ride code is neither None nor ReRide, so a ride without a code still
                     // counts as having points.
-                    hasRidingPoints = Rides.Count(x => x.RideCodeId != RideCodeIds.None && x.RideCodeId != RideCodeIds.ReRide) > 0; 
+                    hasRidingPoints = Rides.Count(x => x.RideCodeId != RideCodeIds.Unknown && x.RideCodeId != RideCodeIds.Reride) > 0; 
                 }
 
                 return hasRidingPoints;
@@ -375,7 +375,7 @@ namespace Jalranor.SecretarySystem.Services.Models
                 // The turnout check runs only when no ride points were found.
                 if (!hasRidingPointsOrTurnout && EventEntries != null && EventEntries.Any())
                 {
-                    hasRidingPointsOrTurnout = EventEntries.Count(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.None) > 0;
+                    hasRidingPointsOrTurnout = EventEntries.Count(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.Unknown) > 0;
                 }
 
                 return hasRidingPointsOrTurnout;

@@ -303,7 +303,7 @@ namespace Jalranor.SecretarySystem.Services.Models
 				{
 					// Any set code other than none or the reride variants counts as a
 					// disqualifying code, injury included.
-					return RideCodes.Any(x => x.Value != null && x.Value != RideCodeIds.None && x.Value != RideCodeIds.Reride && x.Value != RideCodeIds.RerideOption && x.Value != RideCodeIds.RerideDeclined);
+					return RideCodes.Any(x => x.Value != null && x.Value != RideCodeIds.Unknown && x.Value != RideCodeIds.Reride && x.Value != RideCodeIds.RerideOption && x.Value != RideCodeIds.RerideDeclined);
 				}
 				return false;
 			}

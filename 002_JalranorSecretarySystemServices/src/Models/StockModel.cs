@@ -16,7 +16,7 @@ namespace Jalranor.SecretarySystem.Services.Models
         /// Builds a model from the stock record, its rodeo assignment, or both; either argument may
         /// be null, and the fields it would supply then keep their defaults.
         /// </summary>
-        public StockModel(Stock stock, RodeoStock rodeoStock)
+        public StockModel(Stock stock, RodeoStock rodeoStock = null)
         {
             if (stock != null)
             {

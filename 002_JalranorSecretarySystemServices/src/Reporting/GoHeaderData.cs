@@ -45,7 +45,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting
                 {
                     case EventType.Timed:
                         return "Time";
-                    case EventType.Score:
+                    case EventType.Riding:
                         return "Score";
                     default:
                         return "Unknown";

@@ -88,7 +88,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting
                 // Breakaway is checked before the event type, so it always prints its time with
                 // two decimals, while other timed events print one. For example, 3.456 prints as
                 // "3.46" rather than "3.5".
-                if (EventId == EventIds.Breakaway)
+                if (EventId == EventIds.LB)
                 {
                     return $"{TotalTime:N2}";
                 }
@@ -96,7 +96,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting
                 {
                     case EventType.Timed:
                         return $"{TotalTime:F1}";
-                    case EventType.Score:
+                    case EventType.Riding:
                         // A score keeps at most two decimals and drops trailing zeros, so 84.50
                         // prints as "84.5".
                         return $"{TotalScore:0.##}";

@@ -1301,7 +1301,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting
             {
                 // Team roping is checked before the event type and always shows time with two
                 // decimals and group separators, e.g. 5.3 becomes "5.30".
-                if (EventId == EventIds.TeamRoping)
+                if (EventId == EventIds.TR)
                 {
                     return $"{TotalTime:N2}";
                 }
@@ -1312,9 +1312,9 @@ namespace Jalranor.SecretarySystem.Services.Reporting
                 // every case.
                 switch (EventType)
                 {
-                    case EventType.Time:
+                    case EventType.Timed:
                         return $"{TotalTime:F1}";
-                    case EventType.Points:
+                    case EventType.Riding:
                         return $"{TotalScore:0.##}";
                     default:
                         return "";

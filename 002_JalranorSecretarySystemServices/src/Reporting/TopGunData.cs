@@ -46,5 +46,9 @@ namespace Jalranor.SecretarySystem.Services.Reporting
         public string HometownState { get; set; }
 
         public EventIds? EventId { get; set; }
+
+        public int EventOrder { get; set; }
+
+        public string EventCode { get; set; }
     }
 }

@@ -6,7 +6,7 @@ using System.Configuration;
 
 namespace Jalranor.SecretarySystem.Services.WebApi
 {
-    public class AccountWebApiClient : WebApiServiceBase, IAccountWebApiClient
+    public class AccountWebApiClient : WebApiServiceBase, IAccountWebApiClient, IHeartbeatWebApiClient
     {
         protected override string ServiceUrl => Settings.ScoreServiceUrl;
         protected string LoginUrl => ConfigurationManager.AppSettings["LoginUrl"];
@@ -51,6 +51,14 @@ namespace Jalranor.SecretarySystem.Services.WebApi
             var url = $"{ServiceUrl?.TrimEnd('/')}/{HeartbeatUrl}";
 
             return WebApiHelper.Get(url, false);
+        }
+
+        /// <summary>
+        /// The central office service is online when its heartbeat answers with success.
+        /// </summary>
+        public bool IsOnline()
+        {
+            return Heartbeat().Success;
         }
     }
 }

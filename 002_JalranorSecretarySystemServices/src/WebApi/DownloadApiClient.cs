@@ -52,7 +52,7 @@ namespace Jalranor.SecretarySystem.Services.WebApi
 
             // Pages start at 0 and are requested until a page comes back empty or fails. A failed
             // page ends the loop quietly and returns what was gathered, while other actions throw.
-            if (action == DownloadAction.Standings) //get paged data
+            if (action == DownloadAction.Standing) //get paged data
             {
                 var result = new List<T>();
                 var response = WebApiHelper.Get<List<T>>(url, true);

@@ -3,8 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Extensions.Compression.Client;
-using System.Net.Http.Extensions.Compression.Core.Compressors;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Xml;
@@ -415,7 +413,7 @@ namespace Jalranor.SecretarySystem.Services.WebApi
             {
                 // The plain client created above is replaced. The handler decompresses gzip or
                 // deflate replies, and both encodings are advertised below.
-                client = new HttpClient(new ClientCompressionHandler(new GZipCompressor(), new DeflateCompressor()));
+                client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate });
                 client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
                 client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
             }

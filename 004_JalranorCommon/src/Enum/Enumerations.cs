@@ -2858,7 +2858,22 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The event competition selection type bracket.
         /// </summary>
-        Bracket = 5
+        Bracket = 5,
+
+        /// <summary>
+        /// The whole selection (event, go, competition and section) was loaded at once.
+        /// </summary>
+        Page = 6,
+
+        /// <summary>
+        /// No selection changed.
+        /// </summary>
+        None = 7,
+
+        /// <summary>
+        /// The rodeo changed.
+        /// </summary>
+        Rodeo = 8
     }
 
     /// <summary>
@@ -3359,7 +3374,12 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Average.
         /// </summary>
-        Average = 7
+        Average = 7,
+
+        /// <summary>
+        /// Jackpot progressive reride.
+        /// </summary>
+        JackpotProgressiveReride = 8
     }
 
     /// <summary>
@@ -3516,7 +3536,25 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Early entry.
         /// </summary>
-        EarlyEntry = 25
+        EarlyEntry = 25,
+
+        /// <summary>
+        /// Trailer Block.
+        /// </summary>
+        [Description("Trailer Block")]
+        TrailerBlock = 26,
+
+        /// <summary>
+        /// Trailer Decal.
+        /// </summary>
+        [Description("Trailer Decal")]
+        TrailerDecal = 27,
+
+        /// <summary>
+        /// Trailer Block and Decals.
+        /// </summary>
+        [Description("Trailer Block and Decals")]
+        TrailerBlockAndDecals = 28
     }
 
     /// <summary>

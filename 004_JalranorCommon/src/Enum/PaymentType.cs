@@ -23,6 +23,16 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Reverse Refund.
         /// </summary>
-        ReverseRefund = 3
+        ReverseRefund = 3,
+
+        /// <summary>
+        /// PayPal.
+        /// </summary>
+        PayPal = 4,
+
+        /// <summary>
+        /// Associated With.
+        /// </summary>
+        AssociatedWith = 5
     }
 }

@@ -36,6 +36,9 @@ namespace Jalranor.Common.Enum
         ElectedToNotShow = 22,
         Scratched = 23,
         NotRideNR = 24,
-        NoDecision = 25
+        NoDecision = 25,
+        BareHand = 26,
+        RerideOption = 27,
+        RerideDeclined = 28
     }
 }

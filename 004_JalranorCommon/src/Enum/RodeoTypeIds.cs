@@ -56,6 +56,11 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// BoysRodeo.
         /// </summary>
-        BoysRodeo = 28
+        BoysRodeo = 28,
+
+        /// <summary>
+        /// CultureRodeo: its reports are e-mailed (the toolbar's Email Reports).
+        /// </summary>
+        CultureRodeo = 29
     }
 }

@@ -31,7 +31,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
 
         protected override DownloadAction DownloadAction => DownloadAction.Winnings;
-        protected override RestoreAction RestoreAction => RestoreAction.Winnings;
+        protected override RestoreAction RestoreAction => RestoreAction.AddedWinnings;
 
         /// <summary>
         /// Rodeos, members and events must be downloaded first, since the rodeo id and member

@@ -25,7 +25,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
 
         protected override DownloadAction DownloadAction => DownloadAction.All;
-        protected override RestoreAction RestoreAction => RestoreAction.ApplicationHistory;
+        protected override RestoreAction RestoreAction => RestoreAction.ApplicationSetting;
 
         /// <summary>
         /// Machine settings stay local to each computer and are never overwritten by a download.

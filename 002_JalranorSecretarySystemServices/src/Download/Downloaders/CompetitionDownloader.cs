@@ -24,7 +24,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.CompetitionDownload;
+        protected override DownloadAction DownloadAction => DownloadAction.Competition;
         protected override RestoreAction RestoreAction => RestoreAction.Competition;
 
 

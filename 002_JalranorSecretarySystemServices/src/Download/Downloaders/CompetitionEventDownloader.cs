@@ -73,7 +73,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             await base.FinalProcessing(destinationItems);
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEventDownload;
+        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEvent;
         protected override RestoreAction RestoreAction => RestoreAction.CompetitionEvent;
 
         protected override int GetPrimaryKey(CompetitionEvent item)

@@ -26,7 +26,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEventFlowDownload;
+        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEventFlow;
         protected override RestoreAction RestoreAction => RestoreAction.CompetitionEventFlow;
 
         protected override int GetPrimaryKey(CompetitionEventFlow item)

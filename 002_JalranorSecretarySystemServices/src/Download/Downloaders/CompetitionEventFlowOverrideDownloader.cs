@@ -4,8 +4,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
     using Jalranor.Common.Enum;
     using Jalranor.Common.Models;
     using Jalranor.Common.Util;
-    using Contracts;
-    using Contracts.WebApi;
+    using Jalranor.SecretarySystem.Services.Contracts;
+    using Jalranor.SecretarySystem.Services.Contracts.WebApi;
     using Data.Local.Contracts;
     using Data.Local.Entity;
     using Download.Common;
@@ -35,7 +35,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         #endregion
 
         #region Methods
-        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEventFlowOverrideData;
+        protected override DownloadAction DownloadAction => DownloadAction.CompetitionEventFlowOverride;
         protected override RestoreAction RestoreAction => RestoreAction.CompetitionEventFlowOverride;
         protected override int GetPrimaryKey(CompetitionEventFlowOverride item) => item.CompetitionEventFlowOverrideId;
 

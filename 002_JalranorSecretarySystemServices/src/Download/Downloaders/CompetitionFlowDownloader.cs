@@ -4,8 +4,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
     using Jalranor.Common.Enum;
     using Jalranor.Common.Models;
-    using Contracts;
-    using Contracts.WebApi;
+    using Jalranor.SecretarySystem.Services.Contracts;
+    using Jalranor.SecretarySystem.Services.Contracts.WebApi;
     using Data.Local.Contracts;
     using Data.Local.Entity;
     using Download.Common;
@@ -36,7 +36,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         #endregion
 
         #region Methods
-        protected override DownloadAction DownloadAction => DownloadAction.CompetitionFlowData;
+        protected override DownloadAction DownloadAction => DownloadAction.CompetitionFlow;
         protected override RestoreAction RestoreAction => RestoreAction.CompetitionFlow;
         protected override int GetPrimaryKey(CompetitionFlow item) => item.CompetitionFlowId;
 

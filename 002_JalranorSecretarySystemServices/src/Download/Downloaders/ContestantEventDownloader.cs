@@ -4,8 +4,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
     using Jalranor.Common.Enum;
     using Jalranor.Common.Models;
-    using Contracts;
-    using Contracts.WebApi;
+    using Jalranor.SecretarySystem.Services.Contracts;
+    using Jalranor.SecretarySystem.Services.Contracts.WebApi;
     using Data.Local.Contracts;
     using Data.Local.Entity;
     using Download.Common;
@@ -47,7 +47,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         /// <summary>
         /// Gets the <see cref="DownloadAction"/> for the downloader.
         /// </summary>
-        protected override DownloadAction DownloadAction => DownloadAction.ContestEventData;
+        protected override DownloadAction DownloadAction => DownloadAction.ContestantEvent;
 
         /// <summary>
         /// Gets the <see cref="RestoreAction"/> for the downloader.

@@ -1,6 +1,5 @@
 using Jalranor.Common.Enum;
 using Jalranor.Common.Models;
-using Jalranor.Common.Security.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -125,7 +124,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         public override bool AppliesTo(DownloadType type)
         {
             // Only an explicit personnel download runs this, not a full download.
-            return type == DownloadType.ContractPersonnel;
+            return type == DownloadType.PartialRodeoContractPersonnel;
         }
 
         #endregion

@@ -54,8 +54,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             }
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.StockContractor;
-        protected override RestoreAction RestoreAction => RestoreAction.StockContractor;
+        protected override DownloadAction DownloadAction => DownloadAction.Contractor;
+        protected override RestoreAction RestoreAction => RestoreAction.Contractor;
 
         #endregion
 

@@ -1,7 +1,6 @@
 using Jalranor.Common.Data;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Models;
-using Jalranor.Common.Security.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;

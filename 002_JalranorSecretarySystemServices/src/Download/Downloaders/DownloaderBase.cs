@@ -196,11 +196,11 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             {
                 if (beginTask)
                 {
-                    taskType = SecSysTaskType.BeginDataRestore;
+                    taskType = SecSysTaskType.RestoreStart;
                 }
                 else
                 {
-                    taskType = SecSysTaskType.FinishDataRestore;
+                    taskType = SecSysTaskType.RestoreEnd;
                 }
             }
             else
@@ -208,19 +208,19 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
                 if (isFull && beginTask)
                 {
-                    taskType = SecSysTaskType.BeginFullFileDownload;
+                    taskType = SecSysTaskType.DownloadStart;
                 }
                 if (isFull && !beginTask)
                 {
-                    taskType = SecSysTaskType.FinishFullFileDownload;
+                    taskType = SecSysTaskType.DownloadEnd;
                 }
                 if (!isFull && beginTask)
                 {
-                    taskType = SecSysTaskType.BeginPartialFileDownload;
+                    taskType = SecSysTaskType.PartialDownloadStart;
                 }
                 if (!isFull && !beginTask)
                 {
-                    taskType = SecSysTaskType.FinishPartialFileDownload;
+                    taskType = SecSysTaskType.PartialDownloadEnd;
                 }
             }
 
@@ -483,6 +483,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
         }
 
+        /// <summary>
+        /// Rodeo rows by default; a downloader whose rows are held once for all rodeos says so.
+        /// </summary>
+        protected virtual FinalProcessingTypes GetFinalProcessingType()
+        {
+            return FinalProcessingTypes.RodeoInstanceType;
+        }
+
         protected virtual async Task<DownloaderResult> Process(TSource source, TDestination destination)
         {
             return new DownloaderResult() { Success = true, DownloaderType = GetType().Name };
@@ -626,12 +634,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         public bool AppliesToRestore()
         {
-            return RestoreAction != RestoreAction.Invalid;
+            return RestoreAction != RestoreAction.NotApplicable;
         }
 
         public bool ResetOnBaseDownload()
         {
-            return DownloadAction == DownloadAction.Reset;
+            return DownloadAction == DownloadAction.ClearData;
         }
 
         public List<int> GetRestoreItemsToDeleteCriteria()

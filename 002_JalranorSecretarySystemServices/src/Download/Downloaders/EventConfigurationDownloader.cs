@@ -70,7 +70,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 				destination.ShootOutAmount = source.ShootOutAmount;
 				destination.PayoffActionEnum = source.PayoffActionEnum;
 				// Bull riding always defers no-ride payout; other events follow the source flag.
-				destination.NoRideDeferredPayout = source.EventId == ZensavanEventIds.Bull || source.NoRideDeferredPayout;
+				destination.NoRideDeferredPayout = source.EventId == ZensavanEventIds.BR || source.NoRideDeferredPayout;
 			}
 			catch (Exception ex)
 			{

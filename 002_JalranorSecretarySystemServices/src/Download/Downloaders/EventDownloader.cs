@@ -30,8 +30,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             };
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.EventData;
-        protected override RestoreAction RestoreAction => RestoreAction.Events;
+        protected override DownloadAction DownloadAction => DownloadAction.Event;
+        protected override RestoreAction RestoreAction => RestoreAction.Event;
 
         protected override int GetPrimaryKey(Event item)
         {

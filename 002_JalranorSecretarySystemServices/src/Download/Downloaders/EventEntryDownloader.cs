@@ -25,9 +25,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => Jalranor.Common.Enum.DownloadAction.RodeoEventEntry;
+        protected override DownloadAction DownloadAction => Jalranor.Common.Enum.DownloadAction.EventEntry;
 
-        protected override RestoreAction RestoreAction => Jalranor.Common.Enum.RestoreAction.RodeoEventEntry;
+        protected override RestoreAction RestoreAction => Jalranor.Common.Enum.RestoreAction.EventEntry;
 
         public List<Member> Members { get; set; }
         public List<Stock> Stock { get; set; }

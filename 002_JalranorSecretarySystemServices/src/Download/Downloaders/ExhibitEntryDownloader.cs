@@ -27,7 +27,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
     }
 
     protected override DownloadAction DownloadAction { get { return DownloadAction.BenchShow; } }
-    protected override RestoreAction RestoreAction { get { return RestoreAction.BenchShow; } }
+    protected override RestoreAction RestoreAction { get { return RestoreAction.ExhibitEntry; } }
 
     public override List<Type> GetDependencies()
     {

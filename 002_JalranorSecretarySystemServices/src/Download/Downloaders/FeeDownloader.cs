@@ -23,8 +23,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             this.DeleteBeforeDownload = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.SecretarySystemFee;
-        protected override RestoreAction RestoreAction => RestoreAction.SecretarySystemFee;
+        protected override DownloadAction DownloadAction => DownloadAction.Fee;
+        protected override RestoreAction RestoreAction => RestoreAction.Fee;
 
         public List<Member> Members { get; set; }
 

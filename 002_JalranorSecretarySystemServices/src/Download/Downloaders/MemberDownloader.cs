@@ -21,9 +21,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             DeleteRecords = false;
         }
-        protected override DownloadAction DownloadAction => DownloadAction.SecretarySystemMemberExport;
+        protected override DownloadAction DownloadAction => DownloadAction.Member;
 
-        protected override RestoreAction RestoreAction => RestoreAction.SecretarySystemMemberImport;
+        protected override RestoreAction RestoreAction => RestoreAction.Member;
 
         public List<ContractPersonnelType> ContractPersonnelTypes { get; set; }
 

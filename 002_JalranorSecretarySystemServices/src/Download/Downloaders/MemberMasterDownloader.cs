@@ -21,9 +21,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             DeleteRecords = false;
         }
-        protected override DownloadAction DownloadAction => DownloadAction.SecretarySystemMemberMaster;
+        protected override DownloadAction DownloadAction => DownloadAction.MemberMaster;
 
-        protected override RestoreAction RestoreAction => RestoreAction.Undefined;
+        protected override RestoreAction RestoreAction => RestoreAction.Unknown;
 
         public List<ContractPersonnelType> ContractPersonnelTypes { get; set; }
 
@@ -71,7 +71,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 // stores Unknown as the state.
                 if (source.HometownStateId == StateIds.Unknown)
                 {
-                    source.HometownStateId = StateIds.NewMexico;
+                    source.HometownStateId = StateIds.New_Mexico;
                 }
                 // Any exception from the copy marks this record as failed with a prefixed message
                 // instead of stopping the whole download.

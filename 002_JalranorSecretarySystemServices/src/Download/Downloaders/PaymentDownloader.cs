@@ -1,5 +1,4 @@
 using Jalranor.Common.Enum;
-using Jalranor.Common.Extensions;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
@@ -9,7 +8,6 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using Jalranor.SecretarySystem.Services.Download.Common;
-using Jalranor.SecretarySystem.Services.Download.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -227,7 +225,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             var evtString = ripCosts[1];
             var fcInt = 0;
             var eventInt = 0;
-            var zensavanEvtId = ZensavanEventIds.None;
+            var zensavanEvtId = ZensavanEventIds.Unknown;
             if (!string.IsNullOrEmpty(fcString))
             {
                // The first part keeps the minus sign of the whole value, so negating it gives a

@@ -31,8 +31,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         /// ever matched, updated or deleted.
         /// </summary>
         protected override bool IsPreviewOnly => true;
-        protected override DownloadAction DownloadAction => DownloadAction.DownloadPlacementTradeListPreview;
-        protected override RestoreAction RestoreAction => RestoreAction.None;
+        protected override DownloadAction DownloadAction => DownloadAction.PlacementTradeList;
+        protected override RestoreAction RestoreAction => RestoreAction.NotApplicable;
 
         public override List<Type> GetDependencies()
         {
@@ -59,7 +59,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         public override bool AppliesTo(DownloadType type)
         {
-            return type == DownloadType.PlacementTradeListPreview;
+            return type == DownloadType.PartialPlacementTradeList;
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             {
                 // A failure here is logged and marks only this record as failed rather than
                 // stopping the run.
-                LoggerService.Instance.Error(LogTaskType.DataDownload, ex, "Error processing Replacement Contestants");
+                LoggerService.Instance.Error(LogTaskType.Download, ex, "Error processing Replacement Contestants");
                 result.Success = false;
                 result.ErrorMessage = GetType().Name + ": " + ex.Message;
             }

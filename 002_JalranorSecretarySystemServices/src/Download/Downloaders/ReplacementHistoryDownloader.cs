@@ -32,7 +32,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
 
         protected override DownloadAction DownloadAction => DownloadAction.ReplacementHistories;
-        protected override RestoreAction RestoreAction => RestoreAction.ReplacementHistories;
+        protected override RestoreAction RestoreAction => RestoreAction.ReplacementHistory;
 
         public override List<Type> GetDependencies()
         {

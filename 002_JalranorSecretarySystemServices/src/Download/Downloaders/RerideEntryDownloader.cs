@@ -11,7 +11,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Jalranor.SecretarySystem.Services.ProgressUpdates;
 
 namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 {

@@ -11,8 +11,6 @@ using System.Threading.Tasks;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using Jalranor.SecretarySystem.Services.Download.Common;
-using Jalranor.SecretarySystem.Services.Notifications;
-using Jalranor.SecretarySystem.Services.ProgressUpdates;
 
 namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 {

@@ -98,7 +98,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 				destination.RodeoStateId = (StateIds)source.RodeoStateId;
 				// First throws when no local state row matches, which turns the whole record into
 				// a failed result.
-				destination.RodeoState = UnitOfWork.States.First(s => s.StateId == (int?)source.RodeoStateId);
+				destination.RodeoState = UnitOfWork.States.First(s => s.StateId == (StateIds?)source.RodeoStateId);
 				destination.UseTagNumber = source.UseTagNumber;
 
 				// When a local phone already exists, the destination phone is left as it is.

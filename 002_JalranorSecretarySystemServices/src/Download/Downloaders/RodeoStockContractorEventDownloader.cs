@@ -26,7 +26,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         protected override DownloadAction DownloadAction => DownloadAction.RodeoStockContractorEventDataDownload;
 
-        protected override RestoreAction RestoreAction => RestoreAction.RestoreRodeoStockContractorEventData;
+        protected override RestoreAction RestoreAction => RestoreAction.RodeoStockContractorEventConfiguration;
 
         public override List<System.Type> GetDependencies()
         {

@@ -32,9 +32,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             };
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.RodeoTypesDownload;
+        protected override DownloadAction DownloadAction => DownloadAction.RodeoType;
 
-        protected override RestoreAction RestoreAction => RestoreAction.RestoreRodeoTypes;
+        protected override RestoreAction RestoreAction => RestoreAction.RodeoType;
 
         protected override int GetPrimaryKey(RodeoType item)
         {
@@ -109,13 +109,13 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
 
         /// <summary>
-        /// Prefers the source item equal to the rodeo's current type; with no type or None it falls
+        /// Prefers the source item equal to the rodeo's current type; with no type or Unknown it falls
         /// back to the first source item. For example, a rodeo with no type and sources [A, B] gets
         /// A.
         /// </summary>
         public static RodeoTypeModel SelectRodeoType(RodeoTypeIds? rodeoTypeId, IEnumerable<RodeoTypeModel> sourceItems)
         {
-            return rodeoTypeId != null && rodeoTypeId != RodeoTypeIds.None
+            return rodeoTypeId != null && rodeoTypeId != RodeoTypeIds.Unknown
                 ? sourceItems?.FirstOrDefault(x => x.RodeoTypeId == rodeoTypeId)
                 : sourceItems?.FirstOrDefault();
         }

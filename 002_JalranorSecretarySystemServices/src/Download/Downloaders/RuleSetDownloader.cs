@@ -3,6 +3,7 @@ using Jalranor.Common.Models;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -18,8 +19,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
     /// </summary>
     public class RuleSetDownloader : DownloaderBase<RuleSetModel, RuleSet>
     {
-        public RuleSetDownloader(ISecretarySystemUnitOfWork unitOfWork, IDownloadApiClient downloadApiClient) 
-            : base(unitOfWork, downloadApiClient)
+        public RuleSetDownloader(ISecretarySystemUnitOfWork unitOfWork, IDownloadApiClient downloadApiClient, ILogWebApiClient logWebApiClient) 
+            : base(unitOfWork, downloadApiClient, logWebApiClient)
         {
             // Rule sets are kept even when the download no longer lists them, since other rodeos
             // may still point at them.

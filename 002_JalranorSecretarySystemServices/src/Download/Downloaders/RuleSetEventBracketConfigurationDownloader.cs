@@ -2,6 +2,7 @@ using Jalranor.Common.Models;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -17,8 +18,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
     /// </summary>
     public class RuleSetEventBracketConfigurationDownloader : DownloaderBase<RuleSetEventBracketConfigurationModel, RuleSetEventBracketConfiguration>
     {
-        public RuleSetEventBracketConfigurationDownloader(ISecretarySystemUnitOfWork unitOfWork, IDownloadApiClient downloadApiClient) 
-            : base(unitOfWork, downloadApiClient)
+        public RuleSetEventBracketConfigurationDownloader(ISecretarySystemUnitOfWork unitOfWork, IDownloadApiClient downloadApiClient, ILogWebApiClient logWebApiClient) 
+            : base(unitOfWork, downloadApiClient, logWebApiClient)
         {
             DeleteRecords = true;
         }

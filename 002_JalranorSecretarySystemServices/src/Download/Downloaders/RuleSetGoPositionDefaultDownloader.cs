@@ -3,6 +3,7 @@ using Jalranor.Common.Models;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -23,8 +24,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         /// </summary>
         /// <param name="unitOfWork">The unit of work parameter.</param>
         /// <param name="downloadApiClient">The <see cref="IDownloadApiClient"/> to use when downloading.</param>
+        /// <param name="logWebApiClient">The <see cref="ILogWebApiClient"/> the download's task log goes to.</param>
         public RuleSetGoPositionDefaultDownloader(ISecretarySystemUnitOfWork unitOfWork,
-            IDownloadApiClient downloadApiClient) : base(unitOfWork, downloadApiClient)
+            IDownloadApiClient downloadApiClient, ILogWebApiClient logWebApiClient) : base(unitOfWork, downloadApiClient, logWebApiClient)
         {
             // Enables removal of local records that are no longer present in the source; the
             // delete criteria below fall back to this flag.

@@ -24,9 +24,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.RuleSetPayoffMastersDataDownload;
+        protected override DownloadAction DownloadAction => DownloadAction.RuleSetPayoffMaster;
 
-        protected override RestoreAction RestoreAction => RestoreAction.RestoreRuleSetPayoffMasters;
+        protected override RestoreAction RestoreAction => RestoreAction.RuleSetPayoffMaster;
 
         protected override int GetPrimaryKey(RodeoTypePayoffMaster item)
         {

@@ -125,11 +125,11 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 var ruleSet = RodeoRuleSet ?? RuleSets?.FirstOrDefault(x => x.RodeoTypeId == RodeoTypeIds.RopeagainstTimeSingle);
                 destination.RodeoTypeId = ruleSet != null
                     ? ruleSet.RodeoTypeId
-                    : RodeoTypeIds.None;
+                    : RodeoTypeIds.Unknown;
 
                 // A row still left with no rule set is reported as failed instead of being saved
                 // without one.
-                if (destination.RodeoTypeId is RodeoTypeIds.None)
+                if (destination.RodeoTypeId is RodeoTypeIds.Unknown)
                 {
                     retval.Success = false;
                     retval.ErrorMessage = $"{nameof(RuleSetPayoffMasterOverrideDownloader)}: RodeoType is null";

@@ -29,8 +29,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.RuleSetPayoffPercentages;
-        protected override RestoreAction RestoreAction => RestoreAction.RuleSetPayoffPercentageOverrides;
+        protected override DownloadAction DownloadAction => DownloadAction.RuleSetPayoffPercentageOverride;
+        protected override RestoreAction RestoreAction => RestoreAction.RuleSetPayoffPercentageOverride;
 
         public override List<Type> GetDependencies()
         {

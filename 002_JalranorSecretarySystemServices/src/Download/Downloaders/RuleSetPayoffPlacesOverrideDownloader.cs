@@ -123,14 +123,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 {
                     destination.RodeoId = destinationRodeoId.Value;
                 }
-                // Falls back from the rodeo's own type to the RODEO entry in RodeoTypes, then to
-                // UNKNOWN when neither exists.
+                // Falls back from the rodeo's own type to the Standard entry in RodeoTypes, then to
+                // Unknown when neither exists.
                 destination.RodeoTypeId = RodeoRodeoType?.RodeoTypeId ??
-                    RodeoTypes?.FirstOrDefault(x => x.RodeoTypeId == RodeoTypeIds.RODEO)?.RodeoTypeId ?? RodeoTypeIds.UNKNOWN;
+                    RodeoTypes?.FirstOrDefault(x => x.RodeoTypeId == RodeoTypeIds.Standard)?.RodeoTypeId ?? RodeoTypeIds.Unknown;
 
-                // An UNKNOWN type fails the item and returns early, so the row is not stamped as
+                // An Unknown type fails the item and returns early, so the row is not stamped as
                 // valid.
-                if (destination.RodeoTypeId == RodeoTypeIds.UNKNOWN)
+                if (destination.RodeoTypeId == RodeoTypeIds.Unknown)
                 {
                     retval.Success = false;
                     retval.ErrorMessage = $"RuleSetPayoffPercentageOverrideDownloader: RodeoType is null";

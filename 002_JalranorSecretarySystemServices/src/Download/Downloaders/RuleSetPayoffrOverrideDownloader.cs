@@ -27,7 +27,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
         
         protected override DownloadAction DownloadAction => DownloadAction.RulesetPayoffOverride; 
-        protected override RestoreAction RestoreAction => RestoreAction.RuleSetPayoffrOverride; 
+        protected override RestoreAction RestoreAction => RestoreAction.RulesetPayoffOverride; 
 
         public override List<Type> GetDependencies()
         {

@@ -31,7 +31,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.Standings;
+        protected override DownloadAction DownloadAction => DownloadAction.Standing;
         protected override RestoreAction RestoreAction => RestoreAction.Standing;
 
         public override List<Type> GetDependencies()

@@ -49,9 +49,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.GetRodeoStock;
+        protected override DownloadAction DownloadAction => DownloadAction.Stock;
 
-        protected override RestoreAction RestoreAction => RestoreAction.RestoreRodeoStock;
+        protected override RestoreAction RestoreAction => RestoreAction.Stock;
         /// <summary>
         /// Loads the lookup lists lazily on first use. An empty result is retried on every call,
         /// since emptiness and "not loaded" look the same.
@@ -193,7 +193,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
             if (source.EventId == ZensavanEventIds.MarketBeef)
             {
-                return s => s.ZensavanId == zensavanId && s.Brand == brand && s.AnimalTypeId == AnimalType.Cattle;
+                return s => s.ZensavanId == zensavanId && s.Brand == brand && s.AnimalTypeId == AnimalTypeIds.Cattle;
             }
             else if (zensavanId < 0 && !string.IsNullOrWhiteSpace(identifier) && identifier != "-")
             {
@@ -259,7 +259,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         protected override void AddItemToRepository(RodeoStock item)
         {
             // Rows for the blank event are never stored.
-            if (item.EventId != EventIds.Blank)
+            if (item.EventId != EventIds.Unknown)
             {
                 UnitOfWork.RodeoStock.Add(item);
             }

@@ -29,9 +29,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.DownloadTeam;
+        protected override DownloadAction DownloadAction => DownloadAction.Team;
 
-        protected override RestoreAction RestoreAction => RestoreAction.RestoreTeam;
+        protected override RestoreAction RestoreAction => RestoreAction.Team;
 
         public override List<Type> GetDependencies()
         {

@@ -37,7 +37,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             DeleteRecords = true;
         }
 
-        protected override DownloadAction DownloadAction => DownloadAction.DownloadTeamMember;
+        protected override DownloadAction DownloadAction => DownloadAction.TeamMember;
 
         protected override RestoreAction RestoreAction => RestoreAction.RestoreTeamMember;
 

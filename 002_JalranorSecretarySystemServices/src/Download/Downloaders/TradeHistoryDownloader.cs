@@ -35,7 +35,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         protected override RestoreAction RestoreAction
         {
-            get { return RestoreAction.RestoreTradeHistory; }
+            get { return RestoreAction.TradeHistory; }
         }
 
         /// <summary>

@@ -32,12 +32,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             // None means this downloader fetches nothing in a regular download; it only acts
             // through the RestoreTurnoutCodes restore action.
-            get { return DownloadAction.None; }
+            get { return DownloadAction.NotApplicable; }
         }
 
         protected override RestoreAction RestoreAction
         {
-            get { return RestoreAction.RestoreTurnoutCodes; }
+            get { return RestoreAction.TurnoutCode; }
         }
 
         /// <summary>

@@ -30,12 +30,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         protected override DownloadAction DownloadAction
         {
-            get { return DownloadAction.DownloadTurnoutTrialEntryPreview; }
+            get { return DownloadAction.TradeAndTurnoutList; }
         }
 
         protected override RestoreAction RestoreAction
         {
-            get { return RestoreAction.None; }
+            get { return RestoreAction.NotApplicable; }
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         public override bool AppliesTo(DownloadType type)
         {
             // Runs only for the turnout preview, never as part of a full rodeo download.
-            return type == DownloadType.TurnoutPreview;
+            return type == DownloadType.PartialTurnoutsAndTrades;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         protected override DownloadAction DownloadAction => DownloadAction.UserSettingsSnapshots; 
 
-        protected override RestoreAction RestoreAction => RestoreAction.UserSettingsSnapshots; 
+        protected override RestoreAction RestoreAction => RestoreAction.UserSetting; 
 
         public override List<Type> GetDependencies()
         {

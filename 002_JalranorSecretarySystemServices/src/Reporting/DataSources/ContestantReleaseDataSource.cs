@@ -4,10 +4,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
     using System.Collections;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using Abstractions;
     using Caliburn.Micro;
     using Contracts;
-    using Data.Local.Abstractions;
     using Data.Local.Contracts;
     using Data.Local.Entity;
 

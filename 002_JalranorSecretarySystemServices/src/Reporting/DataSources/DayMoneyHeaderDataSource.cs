@@ -9,8 +9,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
     using Data.Local.Entity;
 
-    using Common;
-    using Common.Enum;
+    using Jalranor.Common;
+    using Jalranor.Common.Enum;
 
     #endregion
 

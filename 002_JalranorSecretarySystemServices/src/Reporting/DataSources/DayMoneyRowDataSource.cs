@@ -7,8 +7,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Common;
-    using Common.Enum;
+    using Jalranor.Common;
+    using Jalranor.Common.Enum;
 
     using Data.Local.Entity;
 

@@ -1,9 +1,7 @@
 using Jalranor.Common.Enum;
-using Jalranor.Common.Extension;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Reporting.Contracts;
 using System;
 using System.Collections;
 using System.Collections.Generic;

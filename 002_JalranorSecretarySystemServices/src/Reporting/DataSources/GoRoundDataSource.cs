@@ -23,10 +23,10 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Report report)
         {
             // Parameters values
-            int rodeoId = report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
+            int rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
             // This dereferences the parameter without a null check, so @RodeoId and
             // @EventSelectionId must be present.
-            EventSelectionIds? eventSelectionId = report.Parameters.FirstOrDefault(p => p.Name == "@EventSelectionId").Value;
+            EventSelectionIds? eventSelectionId = (EventSelectionIds?)report.Parameters.FirstOrDefault(p => p.Name == "@EventSelectionId").Value;
 
             // When the parameter is absent, the go number is 0. If it is present, its Value is
             // cast to int.
@@ -43,7 +43,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                                       (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowWorldEarnings")?.Value;
             bool showAllBracketPayouts = report.Parameters.FirstOrDefault(p => p.Name == "@ShowAllBracketPayouts") == null ||
                                      (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowAllBracketPayouts")?.Value;
-            int competitionId = report.Parameters.FirstOrDefault(p => p.Name == "@CompetitionId")?.Value ?? 0;
+            int competitionId = (int?)report.Parameters.FirstOrDefault(p => p.Name == "@CompetitionId")?.Value ?? 0;
 
             IGoRoundService goRoundService = IoC.Get<IGoRoundService>();
             // The last two flags are hard-wired: one to true, the other to the
@@ -101,13 +101,19 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                 .GroupBy(g => g.TeamId)
                 .OrderBy(team => team.Min(g => g.ContestantNumber))
                 .SelectMany(team =>
-                    team.OrderBy(g => g.EventId != EventIds.TeamRopingHeader)
+                    team.OrderBy(g => g.EventId != EventIds.TRHD)
                         .ThenBy(g => g.EventId))
                 .ToList();
         }
 
         public async Task Initialize(Report report, int activeRodeoId)
         {
+            // The report's rodeo parameter is set to the active rodeo, so later data requests for
+            // this report (a re-run or an export) read that rodeo.
+            foreach (var parameter in report.Parameters.Where(p => p.Name == "@RodeoId"))
+            {
+                parameter.Value = activeRodeoId;
+            }
         }
     }
 }

@@ -5,7 +5,6 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Data.Local.Entity.Extensions;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Extensions;
-using Jalranor.SecretarySystem.Services.Models.Custom;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -12,7 +13,7 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 {
     /// <summary>
-    /// One receipt row per payment detail of the requested payment.
+    /// One receipt row for the requested payment.
     /// </summary>
     public class PaymentReceiptDataSource : IDataSource
     {
@@ -21,26 +22,32 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Report report)
         {
             var uow = IoC.Get<ISecretarySystemUnitOfWork>();
-            // First throws when @PaymentId is absent, so this report cannot run without it.
-            var paymentId = (int)report.Parameters.First(p => p.Name == "@PaymentId").Value;
+            // First throws when @PaymentId is absent, so this report cannot run without it. The
+            // fee screen hands the id over as the parameter's default text.
+            var paymentId = Convert.ToInt32(report.Parameters.First(p => p.Name == "@PaymentId").Value);
 
-            var query = from pd in uow.PaymentDetails
-                        where pd.PaymentId == paymentId
-                        group pd by pd into pdg
-                        select new PaymentReceiptData
-                        {
-                            // Payments with no member print an empty name instead of following the
-                            // null Member navigation.
-                            MemberName = !pdg.Key.Payment.MemberId.HasValue ? string.Empty : pdg.Key.Payment.Member.SortableName,
-                            InvoiceNumber = pdg.Key.Payment.InvoiceId,
-                            RodeoName = pdg.Key.Payment.Rodeo.RodeoName,
-                            PaymentTypeName = EnumExtensions.GetDescription((MethodOfPaymentIds)Enum.Parse(typeof(MethodOfPaymentIds), pdg.Key.Payment.PaymentType.ToString())),
-                            MemberId = pdg.Key.Payment.MemberId,
-                            RodeoId = pdg.Key.Payment.RodeoId,
-                            Invoice = pdg.Key.Payment.Invoice.ToString(),
-                            Date = pdg.Key.Payment.Date.ToString(),
-                            Comment = pdg.Key.Payment.Comment
-                        };
+            var payment = uow.Payments.Include(p => p.Member).FirstOrDefault(p => p.PaymentId == paymentId);
+            var query = new List<PaymentReceiptData>();
+            if (payment != null)
+            {
+                // The back number and events entered are the contestant's for the payment's rodeo.
+                var contestantEvents = uow.ContestantEvents.Include(ce => ce.Event)
+                    .Where(ce => ce.RodeoId == payment.RodeoId && ce.MemberId == payment.MemberId)
+                    .ToList();
+                query.Add(new PaymentReceiptData
+                {
+                    ContestantName = payment.Member?.GetName() ?? string.Empty,
+                    BackNumber = contestantEvents.Select(ce => ce.ContestantNumber).FirstOrDefault(),
+                    EventsEntered = string.Join(", ", contestantEvents.OrderBy(ce => ce.Event?.DisplayOrder).Select(ce => ce.Event?.Code).Distinct()),
+                    // The amount tendered is the payment's amount; what is kept is that less the
+                    // cash handed back.
+                    TenderedAmount = payment.Amount,
+                    CashBack = payment.CashBack,
+                    PaymentAmount = payment.Amount - payment.CashBack,
+                    PayMethod = payment.PaymentMethod,
+                    Comments = payment.Comment
+                });
+            }
 
             // Comments are hidden unless @DisplayComment is present and true.
             var showComment = report.Parameters.FirstOrDefault(p => p.Name == "@DisplayComment") != null && (bool)report.Parameters.FirstOrDefault(p => p.Name == "@DisplayComment")?.Value;
@@ -51,8 +58,13 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             {
                 foreach (var item in result)
                 {
-                    item.Comment = string.Empty;
+                    item.Comments = string.Empty;
                 }
+            }
+
+            foreach (var item in result)
+            {
+                item.DisplayComment = showComment;
             }
 
             return result;

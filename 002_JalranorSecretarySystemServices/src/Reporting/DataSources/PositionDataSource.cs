@@ -28,9 +28,10 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Report report)
         {
 
-            // The casts to int? need each parameter value to be null or a boxed int.
+            // The casts need each parameter value to be null or a boxed int; the report screen hands
+            // the event selection over as an EventSelectionIds.
             int? rodeoId = (int?)report.Parameters.First(p => p.Name == "@RodeoId").Value;
-            int? eventSelectionId = (int?)report.Parameters.First(p => p.Name == "@EventSelectionId").Value;
+            int? eventSelectionId = (int?)(EventSelectionIds?)report.Parameters.First(p => p.Name == "@EventSelectionId").Value;
             int? goNumber = (int?)report.Parameters.First(p => p.Name == "@GoNumber").Value;
             int? competitionId = (int?)report.Parameters.FirstOrDefault(p => p.Name == "@CompetitionId")?.Value;
 

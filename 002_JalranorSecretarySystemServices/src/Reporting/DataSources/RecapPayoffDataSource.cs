@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
-using Jalranor.SecretarySystem.Server.Data.Local.Entity.Extended;
 using Jalranor.SecretarySystem.Services.Contracts;
 
 namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
@@ -24,7 +23,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Data.Local.Entity.Report report)
         {
             // This throws if the report has no "@RodeoId" parameter; a null value becomes 0.
-            var rodeoId = report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value ?? 0;
+            var rodeoId = (int)(report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value ?? 0);
 
 
             var context = IoC.Get<ISecretarySystemUnitOfWork>();
@@ -135,7 +134,12 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
         public async Task Initialize(Data.Local.Entity.Report report, int activeRodeoId)
         {
-            
+            // The report's rodeo parameter is set to the active rodeo, so later data requests for
+            // this report (a re-run or an export) read that rodeo.
+            foreach (var parameter in report.Parameters.Where(p => p.Name == "@RodeoId"))
+            {
+                parameter.Value = activeRodeoId;
+            }
         }
     }
 }

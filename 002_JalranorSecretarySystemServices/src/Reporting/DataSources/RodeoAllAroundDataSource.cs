@@ -39,7 +39,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
             // A rodeo with no type makes Value throw; boys rodeos never pass allRidesComplete and
             // use depth 1 instead of 2.
-            if (rodeoType.Value != Common.Enum.RodeoTypeIds.BoysRodeo)
+            if (rodeoType.Value != Jalranor.Common.Enum.RodeoTypeIds.BoysRodeo)
             {
                 allaround = await standingsService.CalcAllAround(rodeoId, allRidesComplete, whatIf, 2); // calc all the way back to source.
             }

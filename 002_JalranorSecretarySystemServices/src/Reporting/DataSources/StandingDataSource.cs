@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
-using Jalranor.SecretarySystem.Data.Local.DAO;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Models;
 using System;
@@ -137,7 +136,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                 var sd = new StandingData {
                     ContestantNumberString = string.Join("\r\n", sm.ContestantEvents.Select(x => x.ContestantNumber.ToString())),
                     MemberName = string.Join("\r\n", sm.OrderedTeamMembers.Select(x => x.Member.GetName())),
-                    HomeTown = string.Join("\r\n", sm.OrderedTeamMembers.Select(x => FormatAddress(x.Member.HometownCity, x.Member.HometownStateId ?? Common.Enum.StateIds.TX) ?? "")),
+                    HomeTown = string.Join("\r\n", sm.OrderedTeamMembers.Select(x => FormatAddress(x.Member.HometownCity, x.Member.HometownStateId ?? Jalranor.Common.Enum.StateIds.Texas) ?? "")),
                     EventName = eventSelectionId.GetDescription(),
                     ShowAggregate = showAggregate.Value,
                     GoNumber = goNumber ?? 1,

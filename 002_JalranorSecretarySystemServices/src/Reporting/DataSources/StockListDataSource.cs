@@ -20,13 +20,21 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
         public async Task<IEnumerable> GetData(Report report)
         {
-            var orderBy = (string)report.Parameters.FirstOrDefault(p => p.Name == "@Order").Value;
-            var showInactive = (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowInactive").Value;
-            var showStockRankings = (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowStockRankings").Value;
+            // The stock list report is stored with @RodeoId, @OrderBy and @EventSelections.
+            var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
+            var orderBy = (string)report.Parameters.FirstOrDefault(p => p.Name == "@OrderBy").Value;
+            var eventSelectionIds = ((object[])report.Parameters.FirstOrDefault(p => p.Name == "@EventSelections").Value).Cast<Jalranor.Common.Enum.EventSelectionIds>().ToArray();
 
-            var stockList = await DataService.GetStockListData(showInactive, showStockRankings);
+            var stockList = await DataService.GetStockListData(rodeoId, eventSelectionIds);
 
-            return GetSortOrder(stockList, orderBy);
+            // Line numbers follow the chosen order.
+            var sorted = GetSortOrder(stockList, orderBy);
+            for (var i = 0; i < sorted.Count; i++)
+            {
+                sorted[i].LineNumber = i + 1;
+            }
+
+            return sorted;
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         private class RideData
         {
             public Int32 StockId { get; set; }
-            public Common.Enum.EventIds EventId { get; set; }
+            public Jalranor.Common.Enum.EventIds EventId { get; set; }
             public string CompetitionDescription { get; set; }
             public string GoNumber { get; set; }
             public Int32? GoPosition { get; set; }
@@ -192,7 +192,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         private class StockData
         {
             public Int32 RodeoId { get; set; }
-            public Common.Enum.EventIds EventId { get; set; }
+            public Jalranor.Common.Enum.EventIds EventId { get; set; }
             public Int32 EventOrder { get; set; }
             public string EventName { get; set; }
             public string EventType { get; set; }

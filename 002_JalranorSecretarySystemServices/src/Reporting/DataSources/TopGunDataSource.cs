@@ -42,8 +42,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                 .Select(eventEntry => new
                 {
                     MemberId = eventEntry.MemberId,
-                    EventOrder = eventEntry.CompetitionEvent.Event.EventOrder,
-                    EventCode = eventEntry.CompetitionEvent.Event.EventCode,
+                    EventOrder = eventEntry.CompetitionEvent.Event.DisplayOrder,
+                    EventCode = eventEntry.CompetitionEvent.Event.Code,
                     EventId = eventEntry.CompetitionEvent.Event.EventId
                 })
                 .ToList()

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class AddedWinningsUploader : UploaderBase
     {
-        public AddedWinningsUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.AddedWinningsUpload)
+        public AddedWinningsUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.AddedWinnings)
         {
         }
 

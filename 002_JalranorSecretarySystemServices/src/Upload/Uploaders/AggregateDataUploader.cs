@@ -32,7 +32,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
 
             // Partial uploads skip this check, so a rodeo with no aggregate rows fails validation
             // only when uploadType is FullUpload.
-            if (uploadType == UploadType.FullUpload && !await GetData(rodeoId).AnyAsync())
+            if (uploadType == UploadType.Upload && !await GetData(rodeoId).AnyAsync())
             {
                 result.AddError("Rodeo is missing aggregate data.");
             }

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class ApplicationLogUploader : UploaderBase
     {
-        public ApplicationLogUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.ApplicationLogUpload)
+        public ApplicationLogUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.ApplicationLog)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class ApplicationSettingUploader : UploaderBase
     {
-        public ApplicationSettingUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.ApplicationSettingsUpload)
+        public ApplicationSettingUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.ApplicationSetting)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class CompetitionEventFlowUploader : UploaderBase
     {
-        public CompetitionEventFlowUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.CompetitionEventFlowUpload)
+        public CompetitionEventFlowUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.CompetitionEventFlow)
         {
         }
 

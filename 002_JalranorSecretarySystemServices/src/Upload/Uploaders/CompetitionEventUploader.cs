@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Helpers;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System.Data.Entity;
 using Jalranor.SecretarySystem.Services.Models;
@@ -19,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class CompetitionEventUploader : UploaderBase
     {
-        public CompetitionEventUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.CompetitionEventUpload)
+        public CompetitionEventUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.CompetitionEvent)
         {
         }
 

@@ -20,7 +20,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class EventEntryUploader : UploaderBase
     {
         public EventEntryUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.EventEntryUpload)
+            : base(unitOfWork, uploadApiClient, UploadAction.EventEntry)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class EventFeeConfigurationUploader : UploaderBase
     {
         public EventFeeConfigurationUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.EventFeeConfigUpload)
+            : base(unitOfWork, uploadApiClient, UploadAction.EventFeeConfiguration)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class EventMoneyConfigurationUploader : UploaderBase
     {
         public EventMoneyConfigurationUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.EventMoneyConfigUpload)
+            : base(unitOfWork, uploadApiClient, UploadAction.EventMoneyConfiguration)
         {
         }
 

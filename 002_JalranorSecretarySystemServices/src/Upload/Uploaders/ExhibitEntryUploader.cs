@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class ExhibitEntryUploader : UploaderBase
     {
         public ExhibitEntryUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.ExhibitEntryUpload)
+            : base(unitOfWork, uploadApiClient, UploadAction.ExhibitEntry)
         {
         }
 

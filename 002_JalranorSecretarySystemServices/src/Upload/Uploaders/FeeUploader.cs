@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class FeeUploader : UploaderBase
     {
         public FeeUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.FeeUpload)
+            : base(unitOfWork, uploadApiClient, UploadAction.Fee)
         {
         }
 

@@ -1,6 +1,5 @@
 using Jalranor.Common.Enum;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
-using Jalranor.SecretarySystem.Services.Contracts.WebApi.Response;
+using Jalranor.SecretarySystem.Services.Models;
 
 
 namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
@@ -23,7 +22,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RerideHistoryUploader : UploaderBase
     {
         public RerideHistoryUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Reride_History)
+            : base(unitOfWork, uploadApiClient, UploadAction.RerideHistory)
         {
         }
 

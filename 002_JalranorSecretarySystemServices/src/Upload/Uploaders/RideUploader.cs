@@ -1,7 +1,7 @@
 using System.Data.Entity;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 
 namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
 {
@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RideUploader : UploaderBase
     {
         public RideUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Ride)
+            : base(unitOfWork, uploadApiClient, UploadAction.RideResult)
         {
         }
 

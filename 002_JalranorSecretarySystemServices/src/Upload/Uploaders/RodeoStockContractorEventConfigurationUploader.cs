@@ -1,7 +1,7 @@
 using System.Data.Entity;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RodeoStockContractorEventConfigurationUploader : UploaderBase
     {
         public RodeoStockContractorEventConfigurationUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Rodeo_Stock_Contractor_Event_Configuration)
+            : base(unitOfWork, uploadApiClient, UploadAction.RodeoStockContractorEventConfiguration)
         {
         }
 

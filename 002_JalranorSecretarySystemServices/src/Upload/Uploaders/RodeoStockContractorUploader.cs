@@ -1,7 +1,7 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System.Data.Entity;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RodeoStockContractorUploader : UploaderBase
     {
         public RodeoStockContractorUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Rodeo_Stock_Contractor)
+            : base(unitOfWork, uploadApiClient, UploadAction.RodeoStockContractor)
         {
         }
 

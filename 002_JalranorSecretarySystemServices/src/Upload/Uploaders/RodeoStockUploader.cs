@@ -1,6 +1,6 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Data.Entity;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RodeoStockUploader : UploaderBase
     {
         public RodeoStockUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Rodeo_Stock)
+            : base(unitOfWork, uploadApiClient, UploadAction.RodeoStock)
         {
         }
 

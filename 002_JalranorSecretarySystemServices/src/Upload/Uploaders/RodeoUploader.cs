@@ -1,6 +1,6 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Data.Entity;
 using System.Collections;
 using System.Collections.Generic;

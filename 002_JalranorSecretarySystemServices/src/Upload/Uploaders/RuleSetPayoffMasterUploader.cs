@@ -1,7 +1,7 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using System.Data.Entity;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -18,7 +18,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RuleSetPayoffMasterUploader : UploaderBase
     {
         public RuleSetPayoffMasterUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Rule_Set_Payoff_Master)
+            : base(unitOfWork, uploadApiClient, UploadAction.RuleSetPayoffMaster)
         {
         }
 

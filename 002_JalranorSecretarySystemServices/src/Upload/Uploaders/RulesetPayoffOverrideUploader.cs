@@ -1,6 +1,6 @@
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
-using Jalranor.SecretarySystem.Services.Models.WebApi.Request;
+using Jalranor.SecretarySystem.Services.Models;
 using System.Data.Entity;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     public class RulesetPayoffOverrideUploader : UploaderBase
     {
         public RulesetPayoffOverrideUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient)
-            : base(unitOfWork, uploadApiClient, UploadAction.Ruleset_Payoff_Override)
+            : base(unitOfWork, uploadApiClient, UploadAction.RulesetPayoffOverride)
         {
         }
 

@@ -17,7 +17,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
     /// </summary>
     public class StandingUploader : UploaderBase
     {
-        public StandingUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.Standings)
+        public StandingUploader(ISecretarySystemUnitOfWork unitOfWork, IUploadApiClient uploadApiClient) : base(unitOfWork, uploadApiClient, UploadAction.Standing)
         {
         }
 

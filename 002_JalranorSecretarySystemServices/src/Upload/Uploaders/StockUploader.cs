@@ -71,7 +71,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
                 
                 if (item.AnimalTypeId == AnimalTypeIds.Horse ||
                     item.AnimalTypeId == AnimalTypeIds.Bull ||
-                    item.AnimalTypeId == AnimalTypeIds.Undefined)
+                    item.AnimalTypeId == AnimalTypeIds.Unknown)
                 {
                     // This value is the same for every item. A missing rodeo yields the type's
                     // default value.

@@ -1,6 +1,5 @@
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Structures;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;

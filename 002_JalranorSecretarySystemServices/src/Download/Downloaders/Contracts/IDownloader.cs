@@ -2,16 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Jalranor.Common.Configuration;
 using Jalranor.Common.Enum;
-using Jalranor.Common.IO;
 using Jalranor.Common.Logging;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Common;
 using Jalranor.SecretarySystem.Services.Download.Common;
-using Jalranor.SecretarySystem.Services.Download.Downloaders.LocalEntity;
 
 namespace Jalranor.SecretarySystem.Services.Download.Downloaders.Contracts
 {

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Caliburn.Micro;
+using Jalranor.Common.Enum;
+using Jalranor.Common.Models;
+using Jalranor.SecretarySystem.Data;
+using Jalranor.SecretarySystem.Services;
+using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Download;
+using Jalranor.SecretarySystem.Services.WebApi;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// Download and restore of a rodeo, as RodeoDownloadViewModel runs them: the rodeo list from
+    /// RodeoService.GetDownloadList, then DownloadRunner.RunAsync (Download All: no types chosen) or
+    /// RunRestoreAsync, against the central web API stand-in, into the SQLite stand-in database.
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class RodeoDownloadTests
+    {
+        [Fact]
+        public async System.Threading.Tasks.Task DownloadAll_SavesTheRodeoItsContestantsAndTheirEntries()
+        {
+            const int rodeoId = 9001;
+            var container = SignIn();
+            var seasonId = CurrentSeasonId();
+            WriteRodeo("rodeos.json", "download", rodeoId, seasonId);
+
+            var list = await container.GetInstance<IRodeoService>().GetDownloadList(4242, true, seasonId, CancellationToken.None);
+
+            Assert.True(list.Success, list.Message);
+            var listed = Assert.Single(list.Result);
+            Assert.Equal(rodeoId, listed.ZensavanRodeoId);
+
+            var startDate = container.GetInstance<IApplicationSettingService>().GetRodeoDownloadDate(rodeoId);
+            var result = await container.GetInstance<IDownloadRunner>().RunAsync(rodeoId, startDate, new List<DownloadType>());
+
+            Assert.True(result.Success, result.ErrorMessage);
+            AssertRodeoRows(rodeoId, result.RodeoId);
+            Assert.NotEqual(DateTime.MinValue, container.GetInstance<IApplicationSettingService>().GetRodeoDownloadDate(rodeoId));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Restore_SavesTheRodeoFromTheRestoreLists()
+        {
+            const int rodeoId = 9002;
+            var container = SignIn();
+            var seasonId = CurrentSeasonId();
+            WriteRodeo("restore-rodeos.json", "restore", rodeoId, seasonId);
+
+            var list = await container.GetInstance<IRodeoService>().GetDownloadList(4242, false, seasonId, CancellationToken.None);
+
+            Assert.True(list.Success, list.Message);
+            Assert.Equal(rodeoId, Assert.Single(list.Result).ZensavanRodeoId);
+
+            var result = await container.GetInstance<IDownloadRunner>().RunRestoreAsync(rodeoId);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            AssertRodeoRows(rodeoId, result.RodeoId);
+        }
+
+        /// <summary>
+        /// A fresh database, the services, and the secretary logged in as LoginViewModel.DoLogin does.
+        /// </summary>
+        private static SimpleContainer SignIn()
+        {
+            TestDatabase.CreateFresh();
+            CentralWebApi.WriteUsers();
+            var container = AppServices.Create();
+            ApplicationState.IsNetworkConnected = true;
+
+            var response = container.GetInstance<ISecurityService>().Login(CentralWebApi.UserName, CentralWebApi.Secure(CentralWebApi.Password));
+            Assert.True(response.Success, response.Message);
+            WebApiHelper.SecurityToken = response.Result.AccessToken;
+            ApplicationState.CurrentUser = response.Result;
+            return container;
+        }
+
+        private static int CurrentSeasonId()
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                return unitOfWork.RodeoSeasons.OrderByDescending(s => s.SeasonYear).First().RodeoSeasonId;
+            }
+        }
+
+        /// <summary>
+        /// The rodeo in a rodeo list, and its members, competition, competition event and two
+        /// entries as the per-type download or restore lists.
+        /// </summary>
+        private static void WriteRodeo(string listFile, string kind, int rodeoId, int seasonId)
+        {
+            var rodeo = new RodeoModel
+            {
+                ZensavanId = rodeoId,
+                Name = "Test Rodeo " + rodeoId,
+                Number = rodeoId,
+                RodeoSeasonId = seasonId,
+                StartDate = new DateTime(2024, 7, 4),
+                EndDate = new DateTime(2024, 7, 6),
+                RodeoCity = "Amarillo",
+                RodeoStateId = StateIds.Texas,
+                CountryId = CountryIds.United_States,
+                CircuitId = CircuitIds.Montana,
+                OrganizationId = OrganizationIds.JALRANOR,
+                RodeoType = RodeoTypeIds.Standard
+            };
+            CentralWebApi.Write(listFile, new[] { rodeo });
+
+            var folder = $"rodeos/{rodeoId}/{kind}/";
+            CentralWebApi.Write(folder + "Rodeo.json", new[] { rodeo });
+            CentralWebApi.Write(folder + "Member.json", new[]
+            {
+                new PersonModel { ZensavanId = rodeoId * 10 + 1, MemberNumber = 1001, FirstName = "Ada", LastName = "Reed", HometownStateId = StateIds.Texas, Active = true },
+                new PersonModel { ZensavanId = rodeoId * 10 + 2, MemberNumber = 1002, FirstName = "Bo", LastName = "Lane", HometownStateId = StateIds.Oklahoma, Active = true }
+            });
+            CentralWebApi.Write(folder + "Competition.json", new[]
+            {
+                new CompetitionModel { ZensavanId = rodeoId * 10 + 3, CompetitionType = CompetitionType.Performance, SequenceNumber = 1, CompetitionNumber = "1", StartDate = new DateTime(2024, 7, 4, 19, 0, 0) }
+            });
+            CentralWebApi.Write(folder + "CompetitionEvent.json", new[]
+            {
+                new CompetitionEventModel { ZensavanId = rodeoId * 10 + 4, CompetitionId = rodeoId * 10 + 3, GoNumber = 1, GoType = GoType.LongGo, EventId = EventIds.BB, SectionNumber = 1 }
+            });
+            CentralWebApi.Write(folder + "EventEntry.json", new[]
+            {
+                new EventEntryModel { ZensavanId = rodeoId * 10 + 5, CompetitionEventId = rodeoId * 10 + 4, PersonId = rodeoId * 10 + 1, GoPosition = 1, CompetitionPosition = 1 },
+                new EventEntryModel { ZensavanId = rodeoId * 10 + 6, CompetitionEventId = rodeoId * 10 + 4, PersonId = rodeoId * 10 + 2, GoPosition = 2, CompetitionPosition = 2 }
+            });
+        }
+
+        private static void AssertRodeoRows(int zensavanRodeoId, int localRodeoId)
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Single(r => r.ZensavanRodeoId == zensavanRodeoId);
+                Assert.Equal(rodeo.RodeoId, localRodeoId);
+                Assert.Equal("Test Rodeo " + zensavanRodeoId, rodeo.Name);
+
+                var entries = unitOfWork.EventEntries.Where(e => e.RodeoId == rodeo.RodeoId)
+                    .OrderBy(e => e.GoPosition)
+                    .Select(e => new { e.Member.LastName, e.Member.RodeoId, e.CompetitionEvent.EventId, e.CompetitionEvent.Competition.CompetitionNumber })
+                    .ToList();
+                Assert.Equal(new[] { "Reed", "Lane" }, entries.Select(e => e.LastName));
+                Assert.All(entries, e =>
+                {
+                    Assert.Equal(rodeo.RodeoId, e.RodeoId);
+                    Assert.Equal(EventIds.BB, e.EventId);
+                    Assert.Equal("1", e.CompetitionNumber);
+                });
+            }
+        }
+    }
+}
