@@ -61,8 +61,9 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // The filter keeps only entries of the same member in the same rodeo, event and
                 // GoNumber, skipping excludedCompEvtIds. If there are several, the first from an
-                // unordered query is taken.
-                previousEvent = (await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                // unordered query is taken. One unit of work serves both sides of the join.
+                var uow = UnitOfWork;
+                previousEvent = (await uow.EventEntries.Join(uow.CompetitionEvents,
                     ee => ee.CompetitionEventId,
                     ce => ce.CompetitionEventId,
                     (ee, ce) => new { ee, ce }).Where(x => x.ee.MemberId == memberId && x.ce.GoNumber == competitionEvent.GoNumber && x.ee.RodeoId == competitionEvent.RodeoId && x.ce.EventId == competitionEvent.EventId && !excludedCompEvtIds.Contains((int)x.ee.CompetitionEventId))

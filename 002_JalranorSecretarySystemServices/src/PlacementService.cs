@@ -578,10 +578,11 @@ public class PlacementService : ServiceBase, IPlacementService
         }
 
         // An override without a flow id targets every competition event in its destination bracket
-        // for the source's event.
-        return await UnitOfWork.CompetitionEvents.Include(c => c.Event)
+        // for the source's event. One unit of work serves the query and its subquery.
+        var unitOfWork = UnitOfWork;
+        return await unitOfWork.CompetitionEvents.Include(c => c.Event)
             .Where(ce => ce.BracketId == flowPlacement.DestinationBracketId && ce.RodeoId == flowPlacement.RodeoId
-                                                                            && ce.EventId == UnitOfWork.CompetitionEvents.Where(ce2 => ce2.CompetitionEventId == competitionEventId).Select(ce2 => ce2.EventId).FirstOrDefault())
+                                                                            && ce.EventId == unitOfWork.CompetitionEvents.Where(ce2 => ce2.CompetitionEventId == competitionEventId).Select(ce2 => ce2.EventId).FirstOrDefault())
             .ToListAsync();
     }
 

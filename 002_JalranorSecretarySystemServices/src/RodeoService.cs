@@ -1325,7 +1325,7 @@ namespace Jalranor.SecretarySystem.Services
             return retval;
         }
 
-        public string GetRodeoCompleteText(int rodeoId, List<int> competitionEventIds)
+        public string GetRodeoCompleteText(int rodeoId, List<int> competitionEventIds = null)
         {
             string retval = string.Empty;
             // Returns an empty string when nothing is missing. Otherwise it returns one header

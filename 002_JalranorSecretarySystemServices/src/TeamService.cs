@@ -355,8 +355,10 @@ namespace Jalranor.SecretarySystem.Services
                 return;
             }
 
-            var rosterTeam = UnitOfWork.Teams.Where(t => t.TeamId == oldTeamId).FirstOrDefault();
-            var subTeam = UnitOfWork.Teams.Where(t => t.TeamId == newTeamId).FirstOrDefault();
+            // Both teams are read from, and saved through, one unit of work.
+            var uow = UnitOfWork;
+            var rosterTeam = uow.Teams.Where(t => t.TeamId == oldTeamId).FirstOrDefault();
+            var subTeam = uow.Teams.Where(t => t.TeamId == newTeamId).FirstOrDefault();
 
             // The link is stored both ways: the old roster team points to its substitute, and the
             // substitute points back to its parent.
@@ -364,7 +366,7 @@ namespace Jalranor.SecretarySystem.Services
             subTeam.ParentTeamId = oldTeamId;
 
 
-            await UnitOfWork.SaveChangesAsync();
+            await uow.SaveChangesAsync();
         }
 
         public async Task RemoveTeamMember(int id)

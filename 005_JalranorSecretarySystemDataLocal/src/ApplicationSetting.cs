@@ -80,5 +80,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		Username,							// Settings screen: the user name entered
 		[DefaultValue( "" )]
 		Password,							// Settings screen: the password entered
+		NFR_Reports_From_Email,
+		PrintLegendPath
 	}
 }

@@ -78,6 +78,14 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 		/// <summary>
 		/// ScoreboardUpdateData.
 		/// </summary>
-		ScoreboardUpdateData = 23
+		ScoreboardUpdateData = 23,
+		JudgesSheetNoteText = 24,
+		PointsMaintenanceRenumberEntriesPostRun = 25,
+		ResetPosAfterDrawHeeling = 26,
+		ResetPosAfterDrawBreakaway = 27,
+		ResetPosAfterDrawPerf = 28,
+		ResetPosAfterDrawHeading = 29,
+		ResetPosAfterDrawSteer = 30,
+		ShowAdvanced = 31
 	};
 }

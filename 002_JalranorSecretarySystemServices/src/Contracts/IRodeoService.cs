@@ -86,7 +86,7 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         Task<ServiceResponse<int>> RemovePersonnelFromRodeo(ContractPersonnel personnel, int rodeoId);
         Task<bool> HasFinalsAsync(int rodeoId);
         Task<ContractPersonnel> GetExistingBlankPersonnelItem(int savePersonnelRodeoId, ContractPersonnelTypeIds savePersonnelContractPersonnelTypeId);
-        string GetRodeoCompleteText(int rodeoId, List<int> competitionEventIds);
+        string GetRodeoCompleteText(int rodeoId, List<int> competitionEventIds = null);
         /// <summary>
         /// A null list of competition event ids means the check is not narrowed to particular
         /// competition events.

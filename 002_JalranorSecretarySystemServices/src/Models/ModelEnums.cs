@@ -33,7 +33,22 @@ namespace Jalranor.SecretarySystem.Services.Models
         /// <summary>
         /// PayPal
         /// </summary>
-        PayPal
+        PayPal,
+
+        /// <summary>
+        /// Ticket
+        /// </summary>
+        Ticket,
+
+        /// <summary>
+        /// Sale of goods
+        /// </summary>
+        SaleOfGoods,
+
+        /// <summary>
+        /// Converted fee
+        /// </summary>
+        ConvertedFee
     }
 
     /// <summary>

@@ -76,6 +76,26 @@ namespace Jalranor.SecretarySystem.Services.Models
         public string IsSR { get { return GetEventCodeForEventList("SR"); } }
         public int? TeamId { get; set; }
 
+        /// <summary>
+        /// A shallow copy of the row, as Member.Copy makes one: the same Contestant, lists and
+        /// values; with skipLetters the string properties are left unset.
+        /// </summary>
+        public RodeoContestantModel Copy(bool skipLetters)
+        {
+            var retval = new RodeoContestantModel { RodeoId = RodeoId };
+            foreach (var property in typeof(RodeoContestantModel).GetProperties().Where(p => p.CanRead && p.CanWrite))
+            {
+                if (skipLetters && property.PropertyType == typeof(string))
+                {
+                    continue;
+                }
+
+                property.SetValue(retval, property.GetValue(this));
+            }
+
+            return retval;
+        }
+
         public override string ToString()
         {
             // The contestant parts are empty when Contestant is null.

@@ -42,7 +42,8 @@ namespace Jalranor.Common.Enum
         /// Miscellaneous.
         /// </summary>
         [Description("Miscellaneous")]
-        Miscellaneous = 2
+        Miscellaneous = 2,
+        Markup = 3
     }
 
     /// <summary>
@@ -84,7 +85,11 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Cattle (market beef).
         /// </summary>
-        Cattle = 6
+        Cattle = 6,
+        Mixed = 7,
+        Bison = 8,
+        Goat = 9,
+        Other = 10
     }
 
     /// <summary>
@@ -220,7 +225,8 @@ namespace Jalranor.Common.Enum
         /// Top Team Stats.
         /// </summary>
         [Description("Top Team Stats")]
-        TopTeamStats = 13
+        TopTeamStats = 13,
+        Bottom = 14
     }
 
     /// <summary>
@@ -286,7 +292,9 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Permanent Individual Judge.
         /// </summary>
-        PermanentIndividualJudge = 11
+        PermanentIndividualJudge = 11,
+        NonMemberNonQualifying = 12,
+        NonMemberQualifying = 13
     }
 
     /// <summary>
@@ -487,7 +495,10 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Team purchase.
         /// </summary>
-        TeamPurchase = 32
+        TeamPurchase = 32,
+        PBRMember = 33,
+        PBRContractPerformer = 34,
+        PermittedPerformer = 35
     }
 
     /// <summary>
@@ -632,7 +643,8 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Extended performance.
         /// </summary>
-        ExtendedPerformance = 7
+        ExtendedPerformance = 7,
+        Meadow = 8
     }
 
     /// <summary>
@@ -779,7 +791,9 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// BackupJudge.
         /// </summary>
-        BackupJudge = 25
+        BackupJudge = 25,
+        JudgeTie = 26,
+        Mailman = 27
     }
 
     /// <summary>
@@ -2086,7 +2100,10 @@ namespace Jalranor.Common.Enum
         /// The either.
         /// </summary>
         [Description("E")]
-        Either = 3
+        Either = 3,
+        Dropped = 4,
+        Gathered = 5,
+        Gate = 6
     }
 
     /// <summary>
@@ -2628,7 +2645,10 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// WorldFinals.
         /// </summary>
-        WorldFinals = 121
+        WorldFinals = 121,
+        PartialDownload = 122,
+        DownloadWithdrawalsContestants = 123,
+        DownloadWithdrawalsEntries = 124
     }
 
     /// <summary>
@@ -2899,7 +2919,9 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The through.
         /// </summary>
-        Through = 3
+        Through = 3,
+        Inserted = 4,
+        Chained = 5
     }
 
     /// <summary>
@@ -3192,7 +3214,32 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Notes (no event row is seeded for it).
         /// </summary>
-        Notes = 49
+        Notes = 49,
+
+        /// <summary>
+        /// EventTeamRoping.
+        /// </summary>
+        EventTeamRoping = 50,
+
+        /// <summary>
+        /// Event2VTeamRoping.
+        /// </summary>
+        Event2VTeamRoping = 51,
+
+        /// <summary>
+        /// EventTabTeamRoping.
+        /// </summary>
+        EventTabTeamRoping = 52,
+        ModifiedTallyHighPointWinners = 53,
+        ModifiedTallyMoneyWon = 54,
+        FlagRacing = 55,
+        DateChange = 56,
+        Exhibition = 57,
+        Test = 58,
+        Riding = 59,
+        Rough_Stock = 60,
+        Wild_Cow_Milking = 61,
+        Tiedown_and_Gup = 62
     }
 
     /// <summary>
@@ -3554,7 +3601,9 @@ namespace Jalranor.Common.Enum
         /// Trailer Block and Decals.
         /// </summary>
         [Description("Trailer Block and Decals")]
-        TrailerBlockAndDecals = 28
+        TrailerBlockAndDecals = 28,
+        EventTeam = 29,
+        EventTeamNonMember = 30
     }
 
     /// <summary>
@@ -3594,6 +3643,7 @@ namespace Jalranor.Common.Enum
         /// </summary>
         [Description("No Finals")]
         N = 4,
+        Slack = 5
     }
 
     /// <summary>
@@ -3734,7 +3784,12 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Final showdown go.
         /// </summary>
-        FinalShowdown = 23
+        FinalShowdown = 23,
+        Advanced = 24,
+        SecondaryGo = 25,
+        TieBreaker4Head = 26,
+        TieBreakerOther = 27,
+        WinnerOnlyServesMedium = 28
     }
 
     /// <summary>
@@ -3763,7 +3818,8 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The end of the go.
         /// </summary>
-        EndOfGo = 3
+        EndOfGo = 3,
+        First = 4
     }
 
     /// <summary>
@@ -3930,6 +3986,7 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// RMCPRA.
         /// </summary>
-        RMCPRA = 10
+        RMCPRA = 10,
+        PBR = 11
     }
 }

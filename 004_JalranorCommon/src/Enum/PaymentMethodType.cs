@@ -45,6 +45,10 @@ namespace Jalranor.Common.Enum
 
         [Display(Name = "Cash Only (Ctrl-B)")]
         [Description("Cash Only")]
-        CashOnly = 6
+        CashOnly = 6,
+        Credit = 7,
+        PayPal = 8,
+        Tickets = 9,
+        ConvertedFeeWithPrefill = 10
     }
 }

@@ -32,6 +32,7 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Cash only is accepted for this fee
         /// </summary>
-        CashOnly = 4
+        CashOnly = 4,
+        FfaCombo = 5
     }
 }

@@ -23,6 +23,8 @@ namespace Jalranor.Common.Enum
         [Description("Improperly tipped")] ImproperlyTipped = 10,
         [Description("Judge awarded")] JudgeAwarded = 11,
         [Description("Backed Out")] BackedOut = 12,
-        [Description("Not Applicable")] NotApplicable = 13
+        [Description("Not Applicable")] NotApplicable = 13,
+        OfficialRecorderError = 14,
+        RerideNotTaken = 15
     }
 }

@@ -39,6 +39,12 @@ namespace Jalranor.Common.Enum
         NoDecision = 25,
         BareHand = 26,
         RerideOption = 27,
-        RerideDeclined = 28
+        RerideDeclined = 28,
+        FF = 29,
+        CR = 30,
+        Atg = 31,
+        RollingStock = 32,
+        RollingStockReride = 33,
+        VillainousWreck = 34
     }
 }

@@ -61,6 +61,10 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// CultureRodeo: its reports are e-mailed (the toolbar's Email Reports).
         /// </summary>
-        CultureRodeo = 29
+        CultureRodeo = 29,
+        HighPointWildHorseRace = 30,
+        PendletonWestern = 31,
+        BarrelsAndPoles = 32,
+        Xc = 33
     }
 }

@@ -12,6 +12,7 @@ namespace Jalranor.Common.Enum
         /// </summary>
         ContestantEntry = 0,
         RerideEntry = 1,
-        ExhibitEntry = 2
+        ExhibitEntry = 2,
+        ExtraRide = 3
     }
 }

@@ -38,6 +38,11 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Hotshot.
         /// </summary>
-        Hotshot = 6
+        Hotshot = 6,
+        Default = 7,
+        Relay = 8,
+        NitroIndividual = 9,
+        Special = 10,
+        CrossFire = 11
     }
 }

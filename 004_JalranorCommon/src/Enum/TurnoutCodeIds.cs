@@ -79,6 +79,9 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// Exempt.
         /// </summary>
-        Exempt = 15
+        Exempt = 15,
+        Cancelled = 16,
+        Hold = 17,
+        NotSung = 18
     }
 }

@@ -13,6 +13,10 @@ namespace Jalranor.Common.Models
             Attachments = new List<EmailAttachmentModel>();
         }
 
+        /// <summary>
+        /// The sender's address; the server's own when blank.
+        /// </summary>
+        public string From { get; set; }
         public string Subject { get; set; }
         public string Message { get; set; }
         public List<EmailRecipientModel> Recipients { get; set; }

@@ -44,6 +44,8 @@ namespace Jalranor.Common.Logging.Models
         /// <summary>
         /// Rodeos.
         /// </summary>
-        Rodeos = 28
+        Rodeos = 28,
+        FINANCIALCONFIGURATION = 29,
+        Software = 30
     }
 }
