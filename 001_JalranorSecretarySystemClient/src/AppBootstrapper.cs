@@ -265,10 +265,10 @@ namespace Jalranor.SecretarySystem.Client
             var ha = SystemParameters.PrimaryScreenHeight;
 
             // A missing or unparsable setting becomes 0, and decimals are truncated toward zero,
-            // so "1024.7" gives 1024. The main window's size is read from the SplashWidth and
-            // SplashHeight settings.
-            int w = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.SplashWidth).Result) ?? 0.0m);
-            int h = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.SplashHeight).Result) ?? 0.0m);
+            // so "1024.7" gives 1024. The main window's size is read from the WindowWidth and
+            // WindowHeight settings, which the shell saves when it closes.
+            int w = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.WindowWidth).Result) ?? 0.0m);
+            int h = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.WindowHeight).Result) ?? 0.0m);
 
             // The size is clamped to the primary screen, so a saved width of 2500 on a 1920-wide
             // screen becomes 1920.
@@ -288,8 +288,8 @@ namespace Jalranor.SecretarySystem.Client
                 }
             }
 
-            int x = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.WindowLeft).Result) ?? 0.0m);
-            int y = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.WindowTop).Result) ?? 0.0m);
+            int x = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.Left).Result) ?? 0.0m);
+            int y = (int)(IntegerUtil.ParseNullableDec(settingsService.GetApplicationSetting(ApplicationSettingType.Top).Result) ?? 0.0m);
 
             // Both coordinates being -1 means "center on the primary screen". For example, with a
             // width of 1920 and w = 1200, x = (1920 - 1200) / 2 = 360. The int cast applies to the

@@ -249,7 +249,7 @@ namespace Jalranor.SecretarySystem.Services
 
             // An existing replacement row for this member and rodeo is returned unchanged, so a
             // second call does not insert a duplicate.
-            var replacement = uow.ReplacementContestants.Where(p => p.MemberId == model.MemberId && p.RodeoId == model.RodeoId).FirstOrDefault();
+            var replacement = uow.ReplacementContestants.Where(p => p.MemberId == model.MemberId && p.RodeoId == rodeoId).FirstOrDefault();
             if (replacement != null)
             {
                 return replacement; // already added
@@ -457,7 +457,7 @@ namespace Jalranor.SecretarySystem.Services
             // is carried over.
             var newMember = CopyPersonToMember(personModel, new Member(), contractPersonnelTypes, rodeoId);
 
-            UnitOfWork.Members.Add(newMember);
+            uow.Members.Add(newMember);
 
             await uow.SaveChangesAsync();
             return newMember;

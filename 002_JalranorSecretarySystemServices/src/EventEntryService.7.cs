@@ -17,13 +17,14 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<List<int>> GetEventsCompletedThatShouldntBeById(int rodeoId, List<int> compEvtIds)
         {
             var eventList = new List<int>();
+            var uow = UnitOfWork;
 
             foreach (var ceId in compEvtIds)
             {
                 // The join is on OriginalCompetitionEventId, so AllRidesComplete is checked on the
                 // event the entry came from, not on ceId. Each id in the result is that original
                 // event's id, repeated once per moved entry.
-                eventList.AddRange(await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                eventList.AddRange(await uow.EventEntries.Join(uow.CompetitionEvents,
                     ee => ee.OriginalCompetitionEventId,
                     ce => ce.CompetitionEventId,
                     (ee, ce) => new {ee, ce}).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true)
@@ -39,10 +40,11 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<List<int>> GetQualifiedEventsCompletedThatShouldntBeById(int rodeoId, List<int> compEvtIds)
         {
             var eventList = new List<int>();
+            var uow = UnitOfWork;
 
             foreach (var ceId in compEvtIds)
             {
-                eventList.AddRange(await UnitOfWork.EventEntries.Join(UnitOfWork.CompetitionEvents,
+                eventList.AddRange(await uow.EventEntries.Join(uow.CompetitionEvents,
                     ee => ee.OriginalCompetitionEventId,
                     ce => ce.CompetitionEventId,
                     (ee, ce) => new { ee, ce }).Where(x => x.ee.RodeoId == rodeoId && x.ee.OriginalCompetitionEventId != ceId && x.ee.CompetitionEventId == ceId && x.ce.AllRidesComplete == true && ((int)x.ce.EventId != 8 && (int)x.ce.EventId != 9 && (int)x.ce.EventId != 10))

@@ -242,6 +242,7 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 var entries = await UnitOfWork.EventEntries
+                    .Include(e => e.Member.CardType)
                     .Where(e => e.RodeoId == rodeoId
                                 && competitionEventIds.Contains(e.CompetitionEventId ?? 0))
                     .OrderBy(e => e.CompetitionPosition)
@@ -344,7 +345,7 @@ namespace Jalranor.SecretarySystem.Services
                 // present, so they can duplicate existing positions.
                 for (int i = 1; i <= entriesToCreate; i++)
                 {
-                    var eventEntry = UnitOfWork.EventEntries.Create();
+                    var eventEntry = uow.EventEntries.Create();
                     eventEntry.CompetitionEventId = competitionEventId;
                     eventEntry.CompetitionPosition = i;
                     eventEntry.GoPosition = i;

@@ -56,16 +56,16 @@ namespace Jalranor.SecretarySystem.Services
         }
 
         /// <summary>
-        /// Handles the rule that Team Roping, Tie Down Roping and Steer Roping all map to
-        /// Tie Down Roping & Steer Roping. Anything else is just returned as is.
+        /// Handles the rule that Team Roping, its headers and its heelers all map to the headers
+        /// and heelers. Anything else is just returned as is.
         /// </summary>
         public List<EventIds> GetMappedChildEvents(EventIds eventId)
         {
-            // All three roping events give the same two child events, so Team Roping never appears
-            // in its own result.
-            if (eventId == EventIds.TR || eventId == EventIds.TD || eventId == EventIds.SR)
+            // Team roping, its headers and its heelers all give the headers and heelers (each side's
+            // partner side), so Team Roping never appears in its own result.
+            if (eventId == EventIds.TR || eventId == EventIds.TRHD || eventId == EventIds.TRHL)
             {
-                return new List<EventIds> { EventIds.TD, EventIds.SR};
+                return new List<EventIds> { EventIds.TRHD, EventIds.TRHL};
             }
             else
             {

@@ -35,8 +35,9 @@ namespace Jalranor.SecretarySystem.Services
             // would be split into two on send.
             entity.Recipients = string.Join(",", message.Recipients.Select(r => r.EmailAddress).ToArray());
 
-            UnitOfWork.EmailMessages.Add(entity);
-            await ((IUnitOfWork)UnitOfWork).SaveChangesAsync(default(CancellationToken));
+            var uow = UnitOfWork;
+            uow.EmailMessages.Add(entity);
+            await ((IUnitOfWork)uow).SaveChangesAsync(default(CancellationToken));
 
             SendQueuedEmails();
         }
@@ -53,10 +54,11 @@ namespace Jalranor.SecretarySystem.Services
             if (!NetworkInterface.GetIsNetworkAvailable()) return;
 
             var lockObject = new object();
+            var uow = UnitOfWork;
 
             // Reads the whole queue, so each pass also retries every message that failed or was
             // skipped earlier.
-            foreach (var email in await UnitOfWork.EmailMessages.ToListAsync())
+            foreach (var email in await uow.EmailMessages.ToListAsync())
             {
                 try
                 {
@@ -69,8 +71,8 @@ namespace Jalranor.SecretarySystem.Services
                     NotificationApiClient.PostSendEmailMessage(model);
                     lock (lockObject)
                     {
-                        UnitOfWork.EmailMessages.Remove(email);
-                        ((IUnitOfWork)UnitOfWork).SaveChanges();
+                        uow.EmailMessages.Remove(email);
+                        ((IUnitOfWork)uow).SaveChanges();
                     }
                 }
                 catch (Exception ex)

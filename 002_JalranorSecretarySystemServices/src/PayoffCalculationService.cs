@@ -209,8 +209,9 @@ namespace Jalranor.SecretarySystem.Services
                                 maxGo = events.Select(x => x.GoNumber).Max();
                             }
 
-                            List<RideResult> rideResults = (from rr in UnitOfWork.Rides
-                                                            join ce in UnitOfWork.CompetitionEvents on rr.CompetitionEventId equals (int?)ce.CompetitionEventId
+                            var uow = UnitOfWork;
+                            List<RideResult> rideResults = (from rr in uow.Rides
+                                                            join ce in uow.CompetitionEvents on rr.CompetitionEventId equals (int?)ce.CompetitionEventId
                                                             where rr.RodeoId == model.RodeoId &&
                                                                   ce.RodeoId == rr.RodeoId &&
                                                                   ce.EventId == model.EventId &&

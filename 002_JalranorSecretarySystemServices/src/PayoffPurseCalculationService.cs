@@ -45,8 +45,9 @@ namespace Jalranor.SecretarySystem.Services
             // Self-join on EventSelectionID returns every event that shares a selection with
             // eventId, including eventId itself, so linked events are priced as one purse. If
             // eventId has no selection link the list is empty.
-            var eventIds = UnitOfWork.EventSelectionLinks.Join(
-                      UnitOfWork.EventSelectionLinks,
+            var uow = UnitOfWork;
+            var eventIds = uow.EventSelectionLinks.Join(
+                      uow.EventSelectionLinks,
                       esl1 => esl1.EventSelectionID,
                       esl2 => esl2.EventSelectionID,
                       (esl1, esl2) => new { esl1, esl2 })

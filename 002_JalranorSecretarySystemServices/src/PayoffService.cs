@@ -115,14 +115,15 @@ namespace Jalranor.SecretarySystem.Services {
 			}
 
 			// Blocks on Result instead of awaiting, so this method stays synchronous and its
-			// callers must not depend on it yielding. A goCount of 0 widens the go range to rows
-			// covering 1 through 999.
+			// callers must not depend on it yielding. A rule is the one with the record's own go
+			// range, so rules of the same place count for other gos (e.g. gos 1-999 and 2-999)
+			// stay apart.
 			var ruleSetPayoffPlacesOverride = uow.RuleSetPayoffPlacesOverride.
 				FirstOrDefaultAsync(e => e.EventId == payoffPlaces.EventId
 				&& e.RodeoTypeId == payoffPlaces.RodeoTypeId
 				&& e.HasFinals == payoffPlaces.HasFinals
-				&& e.LowerGo <= (goCount ==0 ? 1 :goCount)
-				&& e.UpperGo >= (goCount ==0 ? 999 :goCount)
+				&& e.LowerGo == payoffPlaces.LowerGo
+				&& e.UpperGo == payoffPlaces.UpperGo
 				&& e.NumberPlaces == payoffPlaces.NumberPlaces
 				&& e.RodeoId == rodeoId).Result;
 
@@ -134,8 +135,8 @@ namespace Jalranor.SecretarySystem.Services {
 				FirstOrDefaultAsync(e => e.EventId == payoffPlaces.EventId
 				&& e.RodeoTypeId == payoffPlaces.RodeoTypeId
 				&& e.HasFinals == payoffPlaces.HasFinals
-				&& e.LowerGo <= (goCount ==0 ? 1 :goCount)
-				&& e.UpperGo >= (goCount ==0 ? 999 :goCount)
+				&& e.LowerGo == payoffPlaces.LowerGo
+				&& e.UpperGo == payoffPlaces.UpperGo
 				&& e.NumberPlaces == payoffPlaces.NumberPlaces).Result;
 
 			// The copy keeps the default's own go and money bounds; when no default exists the
@@ -369,16 +370,16 @@ namespace Jalranor.SecretarySystem.Services {
 					var tmppp = GetPayoffPlaces(payoffOverride, goCount, rodeoId, rodeoTypeId);
 
 					if (tmppp != null) {
-						// A key above zero means GetPayoffPlaces found an existing rodeo row; only
-						// its money bounds are replaced. A key of zero means a fresh copy, which
-						// is added as is, so the passed money values are not applied to it.
+						// A key above zero means GetPayoffPlaces found an existing rodeo row; a key
+						// of zero means a fresh copy, which is added. Either way only the money
+						// bounds are taken from the passed record.
 						if (tmppp.RuleSetPayoffPlacesId > 0) {
 							tmppp = await uow.RuleSetPayoffPlacesOverride.Where(x => x.RuleSetPayoffPlacesId == tmppp.RuleSetPayoffPlacesId).FirstOrDefaultAsync();
-							tmppp.LowerMoney = payoffOverride.LowerMoney;
-							tmppp.UpperMoney = payoffOverride.UpperMoney;
 						} else {
 							uow.RuleSetPayoffPlacesOverride.Add(tmppp);
 						}
+						tmppp.LowerMoney = payoffOverride.LowerMoney;
+						tmppp.UpperMoney = payoffOverride.UpperMoney;
 						// Saved once per record, so a failure partway leaves earlier records
 						// stored.
 						uow.SaveChanges();

@@ -40,7 +40,8 @@ namespace Jalranor.SecretarySystem.Services
 
                 // Entries are ordered by draw position here so that each team's first entry in
                 // draw order starts its group.
-                var eventEntries = UnitOfWork
+                var uow = UnitOfWork;
+                var eventEntries = uow
                     .EventEntries
                     .Include(x => x.Rodeo)
                     .Include(x => x.CompetitionEvent)
@@ -67,7 +68,7 @@ namespace Jalranor.SecretarySystem.Services
                     : new List<int>();
 
                 var teamMembers = teamIds != null && teamIds.Any()
-                    ? UnitOfWork
+                    ? uow
                         .TeamMembers
                         .Include(x => x.Member)
                         .Where(x => teamIds.Contains(x.TeamId))
@@ -77,7 +78,7 @@ namespace Jalranor.SecretarySystem.Services
 
                 // This stays an unexecuted query, so it runs against the database each time it is
                 // enumerated.
-                var eventConfigurations = UnitOfWork
+                var eventConfigurations = uow
                     .EventConfigurations
                     .Where(x => x.RodeoId == rodeoId
                             && eventIds.Contains(x.EventId));
@@ -90,7 +91,7 @@ namespace Jalranor.SecretarySystem.Services
                     teamMembers = new List<TeamMember>();
                 }
 
-                var contestants = UnitOfWork
+                var contestants = uow
                     .ContestantEvents
                     .Include(x => x.Event)
                     .Include(x => x.Member)
@@ -100,7 +101,7 @@ namespace Jalranor.SecretarySystem.Services
                     .AsNoTrackingIf(readOnly)
                     .ToList() ?? new List<ContestantEvent>();
 
-                var rideResults = UnitOfWork
+                var rideResults = uow
                     .Rides
                     .Include(x => x.RideCode)
                     .Include(x => x.Member)
@@ -174,8 +175,8 @@ namespace Jalranor.SecretarySystem.Services
 
                         // Reride history is read per entry from the database, covering only the
                         // current entry and only rerides that were not declined.
-                        var memberRerideHistory = (from e in UnitOfWork.EventEntries
-                                                   join rh in UnitOfWork.RerideHistories
+                        var memberRerideHistory = (from e in uow.EventEntries
+                                                   join rh in uow.RerideHistories
                                                    on e.EventEntryId equals rh.EventEntryId
                                                    where e.EventEntryId == eventEntry.EventEntryId && findMemberIds.Contains(e.MemberId ?? 0) && rh.WasDeclined == false
                                                    select rh).Distinct()

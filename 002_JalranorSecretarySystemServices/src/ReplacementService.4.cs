@@ -18,13 +18,14 @@ namespace Jalranor.SecretarySystem.Services
         {
             var EventIds = new List<Jalranor.Common.Enum.EventIds>();
             var notSameEventIds = new List<Jalranor.Common.Enum.EventIds>();
+            var uow = this.UnitOfWork;
 
             if (EventId.HasValue)
             {
                 // Takes the first event selection group that contains EventId and keeps every
                 // event ID in it; FirstOrDefault returns null when no group contains EventId, so
                 // the Select would then throw.
-                EventIds = this.UnitOfWork.EventSelectionLinks.GroupBy(esl => esl.EventSelectionID).Where(g => g.Any(esl => esl.EventID == EventId)).FirstOrDefault().Select(g => g.EventID).ToList();
+                EventIds = uow.EventSelectionLinks.GroupBy(esl => esl.EventSelectionID).Where(g => g.Any(esl => esl.EventID == EventId)).FirstOrDefault().Select(g => g.EventID).ToList();
             }
 
             var contestantEvents = new List<ContestantEvent>();
@@ -34,7 +35,7 @@ namespace Jalranor.SecretarySystem.Services
                 // With rides, only entrants of this rodeo outside the selected events are taken;
                 // an empty EventIds (no EventId given) takes every entrant of the rodeo, the
                 // original member included.
-                contestantEvents.AddRange(await this.UnitOfWork.ContestantEvents
+                contestantEvents.AddRange(await uow.ContestantEvents
                                         .Include(ce => ce.Member)
                                         .Include(ce => ce.Member.CardType)
                                         .Include(ce => ce.Event)
@@ -48,7 +49,7 @@ namespace Jalranor.SecretarySystem.Services
                 // events are never offered here even when the group holds them.
                 notSameEventIds = EventIds.Where(m => !(m == Jalranor.Common.Enum.EventIds.GoatTying || m == Jalranor.Common.Enum.EventIds.TD)).ToList();
 
-                var res1 = this.UnitOfWork.ContestantEvents
+                var res1 = uow.ContestantEvents
                                    .Include(ce => ce.Member)
                                    .Include(ce => ce.Member.CardType)
                                    .Include(ce => ce.Event)
@@ -58,7 +59,7 @@ namespace Jalranor.SecretarySystem.Services
                 // Left join on member and rodeo; rows with no match have a null TeamMember, which
                 // keeps only entrants who are not on a team at this rodeo.
                 var teamMemberLeft = from ce in res1
-                                     join tm in this.UnitOfWork.TeamMembers
+                                     join tm in uow.TeamMembers
                                                             .Include(tm => tm.Team)
                                              on new { MemberId = ce.MemberId, RodeoId = ce.RodeoId } equals new { MemberId = tm.MemberId, RodeoId = tm.Team.RodeoId.Value } into teamMember
                                      from tm in teamMember.DefaultIfEmpty()
@@ -71,12 +72,12 @@ namespace Jalranor.SecretarySystem.Services
 
             if (showReplacements)
             {
-                var replacement = this.UnitOfWork.ReplacementContestants
+                var replacement = uow.ReplacementContestants
                             .Include(rco => rco.Member)
                             .Where(rco => rco.RodeoId == rodeoId);
 
                 var joined = from rco in replacement
-                             join m in this.UnitOfWork.Members
+                             join m in uow.Members
                                  on rco.MemberId equals m.MemberId
                              select new { Member = m };
 
@@ -101,13 +102,13 @@ namespace Jalranor.SecretarySystem.Services
 
             // When EventId is null, EventIds is empty and all entries of the rodeo pass this
             // filter.
-            var er = from ee in this.UnitOfWork.EventEntries.Include(ee => ee.EventTeam)
+            var er = from ee in uow.EventEntries.Include(ee => ee.EventTeam)
                                                             .Include(ee => ee.CompetitionEvent)
                      where ee.RodeoId == rodeoId && ee.MemberId != originalMemberId && (EventIds.Count < 1 || EventIds.Contains((ee.CompetitionEvent.EventId)))
                      select ee;
 
             var joined2 = from er2 in er
-                          join ce in this.UnitOfWork.ContestantEvents
+                          join ce in uow.ContestantEvents
                               on er2.MemberId equals ce.MemberId
                           select new { ContestantEvent = ce, EventEntry = er2 };
             var cer = joined2
@@ -135,7 +136,7 @@ namespace Jalranor.SecretarySystem.Services
                 // This is the same list, not a copy; the adds below extend the result itself.
                 List <ContestantEvent> ids = contestantEvents;
                 var memberIds = ids.Select(m => m.MemberId);
-                var trIds = await this.UnitOfWork.ContestantEvents
+                var trIds = await uow.ContestantEvents
                     .Where(ce => ce.RodeoId == rodeoId && (ce.EventId == Jalranor.Common.Enum.EventIds.TD || ce.EventId == Jalranor.Common.Enum.EventIds.GoatTying))
                     .Select(ce => ce.MemberId).ToListAsync();
 
@@ -145,7 +146,7 @@ namespace Jalranor.SecretarySystem.Services
 
                 // Adds the remaining organization 1 entrants of other events; a member with
                 // several such events is added once per event.
-                var wr = from ce in this.UnitOfWork.ContestantEvents.Include(ce => ce.Member)
+                var wr = from ce in uow.ContestantEvents.Include(ce => ce.Member)
                          where ce.RodeoId == rodeoId &&
                                ce.EventId != Jalranor.Common.Enum.EventIds.TD &&
                                ce.EventId != Jalranor.Common.Enum.EventIds.GoatTying &&

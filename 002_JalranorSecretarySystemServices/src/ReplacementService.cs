@@ -96,7 +96,7 @@ namespace Jalranor.SecretarySystem.Services
             List<TradeHistory> availibleTrades;
             List<int> membersInTrades;
 
-            using (var uow = UnitOfWork)
+            var uow = UnitOfWork;
             {
                 // Gold and Silver members may have no contestant entry in this rodeo; other levels
                 // must have an entry whose event matches, so for them the event filters below act

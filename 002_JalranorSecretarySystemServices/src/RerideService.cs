@@ -48,15 +48,16 @@ namespace Jalranor.SecretarySystem.Services
         {
             if (competitionEventIds != null && competitionEventIds.Any())
             {
-                // Ordering by RerideNumber before DistinctBy keeps, for each stock, the entry with
+                // Ordering by RerideNumber before the grouping keeps, for each stock, the entry with
                 // the lowest reride number; later entries for the same stock are dropped.
-                // DistinctBy runs in memory after the query.
+                // The grouping runs in memory after the query.
                 return UnitOfWork.RerideEntries
                                  .Include(t => t.CompetitionEvent)
                                  .Include(t => t.CompetitionEvent.Event)
                                  .Where(re => competitionEventIds.Contains(re.CompetitionEventId ?? 0))
                                  .OrderBy(re => re.RerideNumber)
-                                 .DistinctBy(r => r.StockId)
+                                 .AsEnumerable()
+                                 .GroupBy(r => r.StockId).Select(g => g.First())
                                  .ToList();
             }
             return null;

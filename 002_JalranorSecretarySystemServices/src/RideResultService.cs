@@ -43,13 +43,14 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task RemoveScore(int eventEntryId)
         {           
-            var query = GetScoresQuery(eventEntryId);
+            var uow = UnitOfWork;
+            var query = GetScoresQuery(eventEntryId, uow);
             Logger.Audit("Removing scores", query);
 
             // RemoveRange with a query loads the matching rides first and then deletes them one by
             // one on save.
-            UnitOfWork.Rides.RemoveRange(query);
-            await UnitOfWork.SaveChangesAsync();
+            uow.Rides.RemoveRange(query);
+            await uow.SaveChangesAsync();
         }
 
         public RideResult Get(int id, bool notTracked)
@@ -75,11 +76,12 @@ namespace Jalranor.SecretarySystem.Services
 
                 // Reloaded by id so removal works even when the passed rides are detached; ids
                 // missing from the database are ignored.
-                var dbResults = UnitOfWork.Rides.Where(x => rideIDs.Contains(x.RideResultId)).ToList();
+                var uow = UnitOfWork;
+                var dbResults = uow.Rides.Where(x => rideIDs.Contains(x.RideResultId)).ToList();
                 if (dbResults.Any())
                 {
-                    UnitOfWork.Rides.RemoveRange(dbResults);
-                    await UnitOfWork.SaveChangesAsync();
+                    uow.Rides.RemoveRange(dbResults);
+                    await uow.SaveChangesAsync();
                 }
             }
             // Always true, including for null or empty input.
@@ -241,8 +243,9 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<List<RideResult>> GetByTeam(int teamId)
         {
-            return await UnitOfWork.Rides                    
-                    .Join(UnitOfWork.EventEntries, rd => rd.EventEntryId, ee => ee.EventEntryId, (rd, ee) => new { rd, ee })
+            var uow = UnitOfWork;
+            return await uow.Rides                    
+                    .Join(uow.EventEntries, rd => rd.EventEntryId, ee => ee.EventEntryId, (rd, ee) => new { rd, ee })
                     .Where(oo => oo.ee.TeamId == teamId)
                     .Select(oo => oo.rd)
                     .ToListAsync();
@@ -442,9 +445,9 @@ namespace Jalranor.SecretarySystem.Services
             return UnitOfWork.GetModifiedOrAddedEntities();
         }
 
-        private IQueryable<RideResult> GetScoresQuery(int eventEntryId)
+        private IQueryable<RideResult> GetScoresQuery(int eventEntryId, ISecretarySystemUnitOfWork uow = null)
         {
-            return UnitOfWork.Rides.Where(r => r.EventEntryId == eventEntryId);
+            return (uow ?? UnitOfWork).Rides.Where(r => r.EventEntryId == eventEntryId);
         }
 
         public Task SavePayoffs(List<RideResultPayoffModel> payoffs)

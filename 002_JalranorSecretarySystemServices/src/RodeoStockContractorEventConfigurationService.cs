@@ -38,17 +38,19 @@ namespace Jalranor.SecretarySystem.Services
                 return;
             }
 
+            var uow = UnitOfWork;
+
             // Distinct pairs of event and stock contractor from the stock used in this rodeo.
             // ContractorId is nullable, so a pair can carry no contractor.
-            var contractorEvents = await UnitOfWork.RodeoStock.Include(s => s.Stock).Where(x => x.RodeoId == rodeoId).Select(
+            var contractorEvents = await uow.RodeoStock.Include(s => s.Stock).Where(x => x.RodeoId == rodeoId).Select(
                 s => new { s.EventId, s.Stock.ContractorId }).Distinct().ToListAsync();
 
             var rodeoStockContractors =
-                await UnitOfWork.RodeoStockContractorEventConfiguration.Include(c => c.EventConfiguration)
+                await uow.RodeoStockContractorEventConfiguration.Include(c => c.EventConfiguration)
                     .Include(c => c.RodeoStockContractor).Where(c => c.EventConfiguration.RodeoId == rodeoId)
                     .ToListAsync();
-            var evtConfigs = await UnitOfWork.EventConfigurations.Where(c => c.RodeoId == rodeoId).ToListAsync();
-            var rsContractors = await UnitOfWork.RodeoStockContractors.Where(c => c.RodeoId == rodeoId).ToListAsync();
+            var evtConfigs = await uow.EventConfigurations.Where(c => c.RodeoId == rodeoId).ToListAsync();
+            var rsContractors = await uow.RodeoStockContractors.Where(c => c.RodeoId == rodeoId).ToListAsync();
             var rsContractorIds = rsContractors.Where(x => x.ContractorTypeId == StockContractorTypeIds.Primary).Select(x => x.ContractorId).ToList();
             if (rsContractorIds.Any())
             {
@@ -81,7 +83,7 @@ namespace Jalranor.SecretarySystem.Services
                           || id.EventId != c.EventConfiguration.EventId)).ToList();
             if (missingRodeoStockContractorConfigurations != null && missingRodeoStockContractorConfigurations.Any())
             {
-                UnitOfWork.RodeoStockContractorEventConfiguration.RemoveRange(missingRodeoStockContractorConfigurations);
+                uow.RodeoStockContractorEventConfiguration.RemoveRange(missingRodeoStockContractorConfigurations);
             }
 
             foreach (var contractorEvent in contractorEvents)
@@ -111,7 +113,7 @@ namespace Jalranor.SecretarySystem.Services
                                     EventConfigurationId = evtConfig.EventConfigurationId,
                                     RodeoStockContractorId = rsContractor.RodeoStockContractorId
                                 };
-                                UnitOfWork.RodeoStockContractorEventConfiguration.Add(add);
+                                uow.RodeoStockContractorEventConfiguration.Add(add);
                             }
                         }
                     }
@@ -119,7 +121,7 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // Removals and additions are saved together in one call.
-            await UnitOfWork.SaveChangesAsync();
+            await uow.SaveChangesAsync();
         }
     }
 }

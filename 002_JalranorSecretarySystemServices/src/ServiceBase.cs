@@ -22,11 +22,11 @@ namespace Jalranor.SecretarySystem.Services
         {
             get
             {
-                // Without an assigned unit, every get resolves a fresh one from the container and
-                // does not store it, so Dispose never releases those instances.
+                // Without an assigned unit, the first get resolves one from the container and keeps
+                // it, so a service's reads, changes and Save work on one unit that Dispose releases.
                 if (_unitOfWork == null)
                 {
-                    return IoC.Get<ISecretarySystemUnitOfWork>();
+                    _unitOfWork = IoC.Get<ISecretarySystemUnitOfWork>();
                 }
                 return _unitOfWork;
             }

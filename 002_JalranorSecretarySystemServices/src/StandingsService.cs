@@ -183,12 +183,13 @@ namespace Jalranor.SecretarySystem.Services
         /// <returns></returns>
         public async Task<List<AggregateData>> CalcRodeoEventAggregate(int rodeoId, List<EventIds> eventIds, bool saveData = true)
         {
+            var uow = UnitOfWork;
             // If any required set is missing, an empty list is returned and nothing is cleared or
             // saved.
-            if (UnitOfWork?.AggregateData == null ||
-                UnitOfWork?.Rides == null ||
-                UnitOfWork?.CompetitionEvents == null ||
-                UnitOfWork?.EventEntries == null)
+            if (uow?.AggregateData == null ||
+                uow?.Rides == null ||
+                uow?.CompetitionEvents == null ||
+                uow?.EventEntries == null)
             {
                 return new List<AggregateData>();
             }
@@ -205,8 +206,8 @@ namespace Jalranor.SecretarySystem.Services
             // loop fast. DetectChanges is called by hand before SaveChanges, and auto-detect is
             // turned back on once each event has been processed. If the method returns early or
             // throws, auto-detect stays off.
-            if (UnitOfWork.Configuration != null)
-                UnitOfWork.Configuration.AutoDetectChangesEnabled = false;
+            if (uow.Configuration != null)
+                uow.Configuration.AutoDetectChangesEnabled = false;
 
             foreach (var id in eventIds)
             {
@@ -258,7 +259,7 @@ namespace Jalranor.SecretarySystem.Services
                         LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - GetByCompetitionEvent completed in {stepStopwatch.ElapsedMilliseconds}ms, EventEntryCount={eventEntries.Count}", rodeoId);
 
                         stepStopwatch.Restart();
-                        var rideResults = await UnitOfWork.Rides
+                        var rideResults = await uow.Rides
                             .Where(r => eventEntryIds.Contains((int)r.EventEntryId))
                             .AsNoTracking()
                             .ToListAsync();
@@ -267,7 +268,7 @@ namespace Jalranor.SecretarySystem.Services
                         if (saveData)
                         {
                             stepStopwatch.Restart();
-                            var existingAggregateCount = await UnitOfWork.AggregateData.CountAsync(x => x.RodeoId == rodeoId && x.EventId == id);
+                            var existingAggregateCount = await uow.AggregateData.CountAsync(x => x.RodeoId == rodeoId && x.EventId == id);
                             LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - Clearing started, RodeoId={rodeoId}, EventId={id}, ExistingAggregateRecordCount={existingAggregateCount}", rodeoId);
                             // The old aggregate rows for this rodeo and event are deleted before
                             // the new totals are built. The new rows are only written later by
@@ -283,7 +284,7 @@ namespace Jalranor.SecretarySystem.Services
                         // in one call. Each ride then checks eligibility from memory instead of
                         // running one query per ride.
                         var eligibilityCache = await AggDataService.LoadEligibilityCache(
-                            UnitOfWork,
+                            uow,
                             new List<int> { rodeoId },
                             rideResults.Select(r => r.MemberId).Distinct().ToList(),
                             competitionEvents.Select(c => c.EventId).Distinct().ToList());
@@ -351,13 +352,13 @@ namespace Jalranor.SecretarySystem.Services
                         // DetectChanges must run by hand here because AutoDetectChangesEnabled is
                         // off. Without it, SaveChanges might not pick up the clear done through
                         // the aggregate service.
-                        if (UnitOfWork.ChangeTracker != null)
-                            UnitOfWork.ChangeTracker.DetectChanges();
-                        await ((IUnitOfWork)UnitOfWork).SaveChangesAsync();
+                        if (uow.ChangeTracker != null)
+                            uow.ChangeTracker.DetectChanges();
+                        await ((IUnitOfWork)uow).SaveChangesAsync();
                         LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - SaveChanges completed in {stepStopwatch.ElapsedMilliseconds}ms", rodeoId);
 
-                        if (UnitOfWork.Configuration != null)
-                            UnitOfWork.Configuration.AutoDetectChangesEnabled = true;
+                        if (uow.Configuration != null)
+                            uow.Configuration.AutoDetectChangesEnabled = true;
 
                         stepStopwatch.Restart();
                         var aggResults = CalcAggPlaces(aggDatas.Values.ToList(), timedEvent);

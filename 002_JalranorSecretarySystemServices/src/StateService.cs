@@ -15,10 +15,11 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<List<State>> GetForRodeo(int rodeoId)
         {
+                var uow = UnitOfWork;
                 // The states are not joined to the rodeo, so this yields every state once per
                 // rodeo row with this id, and an empty list when no rodeo matches.
-                return await (from r in UnitOfWork.Rodeos
-                              from s in UnitOfWork.States
+                return await (from r in uow.Rodeos
+                              from s in uow.States
                               where r.RodeoId == rodeoId
                               select s).ToListAsync();
         }

@@ -46,6 +46,7 @@ namespace Jalranor.SecretarySystem.Services
 
                 var teamIds = UnitOfWork.TeamMembers.Where(m => m.MemberId == memberId && m.Team.RodeoId == rodeoId)
                                         .Select(m => m.TeamId)
+                                        .Distinct()
                                         .ToList();
                 // Exactly one team means it is the member's team with no need to follow
                 // replacements.
@@ -324,7 +325,7 @@ namespace Jalranor.SecretarySystem.Services
 
             // An unknown id yields a new team; a new entity has TeamId 0, which is the test below
             // for adding it.
-            var existingTeam = uow.Teams.SingleOrDefault(t => t.TeamId == team.TeamId) ?? UnitOfWork.Teams.Create();
+            var existingTeam = uow.Teams.SingleOrDefault(t => t.TeamId == team.TeamId) ?? uow.Teams.Create();
 
             existingTeam.Name = team.Name;
             // Only a new team gets rodeo and type; an existing team keeps them and only its name

@@ -94,7 +94,8 @@ namespace Jalranor.SecretarySystem.Services
                     return serviceResponse;
                 }
 
-                var userSetting = UnitOfWork.UserSettings
+                var uow = UnitOfWork;
+                var userSetting = uow.UserSettings
                      .FirstOrDefault(x => x.Key == setting.ToString() && x.UserName == ApplicationState.UserName);
 
                 if (userSetting != null)
@@ -110,7 +111,7 @@ namespace Jalranor.SecretarySystem.Services
                         UserName = ApplicationState.UserName
                     };
 
-                    UnitOfWork.UserSettings.Add(userSetting);
+                    uow.UserSettings.Add(userSetting);
                 }
 
                 // When the current user is "Guest", this lookup finds the same row as the lookup
@@ -118,7 +119,7 @@ namespace Jalranor.SecretarySystem.Services
                 // Guest row may be added.
                 if (userSetting.UserName == "Guest")
                 {
-                    var guestUserSetting = UnitOfWork.UserSettings
+                    var guestUserSetting = uow.UserSettings
                         .FirstOrDefault(x => x.Key == setting.ToString() && x.UserName == "Guest");
 
                     //Check if setting exist then update it
@@ -135,11 +136,11 @@ namespace Jalranor.SecretarySystem.Services
                             Value = value,
                             UserName = "Guest"
                         };
-                        UnitOfWork.UserSettings.Add(guestUserSetting);
+                        uow.UserSettings.Add(guestUserSetting);
                     }
                 }
 
-                UnitOfWork.SaveChanges();
+                uow.SaveChanges();
 
                 // Returns the value saved for the current user. A null value is stored as null.
                 serviceResponse.Result = userSetting.Value;
@@ -190,12 +191,13 @@ namespace Jalranor.SecretarySystem.Services
             // Matches on the key alone, not the user name, so it removes the first row for this
             // setting from any user. Missing rows are ignored, and it still reports success.
             // Exceptions are not caught here.
-            var userSetting = UnitOfWork.UserSettings.Where(x => x.Key == setting.ToString()).FirstOrDefault();
+            var uow = UnitOfWork;
+            var userSetting = uow.UserSettings.Where(x => x.Key == setting.ToString()).FirstOrDefault();
 
             if (userSetting != null)
             {
-                UnitOfWork.UserSettings.Remove(userSetting);
-                UnitOfWork.SaveChanges();
+                uow.UserSettings.Remove(userSetting);
+                uow.SaveChanges();
             }
 
             return serviceResponse;

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.ViewModels;
-using Jalranor.SecretarySystem.Client.ViewModels.Contracts;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Windows.Interactivity;
 using DataGrid = System.Windows.Controls.DataGrid;
 using Key = System.Windows.Input.Key;
 using CheckBox = System.Windows.Controls.CheckBox;
-using IdentityCheckCheckInViewModel = Jalranor.SecretarySystem.Client.ViewModels.IdentityCheck.CheckInViewModel;
 
 namespace Jalranor.SecretarySystem.Client.Behaviors
 {

@@ -31,7 +31,7 @@ namespace Jalranor.SecretarySystem.Client.Converters
                     return Visibility.Collapsed;
                 }
 
-                var eventPenaltyType = EventPenaltyTypeIds.False;
+                var eventPenaltyType = EventPenaltyTypeIds.Unknown;
                 var eventObj = values[0] as List<EventIds>;
                 var penaltyTypes = values[1] as List<PenaltyTypeModel>;
 

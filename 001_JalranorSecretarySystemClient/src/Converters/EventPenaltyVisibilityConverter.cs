@@ -21,7 +21,7 @@ namespace Jalranor.SecretarySystem.Client.Converters
             try
             {
                 var penaltyTypes = value as List<PenaltyTypeModel>;
-                var eventPenaltyType = EventPenaltyTypeIds.False;
+                var eventPenaltyType = EventPenaltyTypeIds.Unknown;
 
                 // A missing or unparsable parameter, or an empty list, gives Collapsed.
                 if (penaltyTypes != null && penaltyTypes.Any() && parameter != null && Enum.TryParse(parameter.ToString().SafeTrim(), out eventPenaltyType))

@@ -26,13 +26,13 @@ namespace Jalranor.SecretarySystem.Client.Converters
                 var valueList = ((List<EventIds>)value);
 
                 // An empty list has no non-Combined event, so it gives the fallback visibility.
-                return valueList.Count(x => x != EventIds.Combined) > 0 ? Visibility.Visible : noResultsVisibility;
+                return valueList.Count(x => x != EventIds.AA) > 0 ? Visibility.Visible : noResultsVisibility;
             }
 
             var valueAsEvent = value as Event;
             if (valueAsEvent != null)
             {
-                return valueAsEvent.EventId != EventIds.Combined ? Visibility.Visible : noResultsVisibility;
+                return valueAsEvent.EventId != EventIds.AA ? Visibility.Visible : noResultsVisibility;
             }
 
             // Null or any other type also gives the fallback visibility.

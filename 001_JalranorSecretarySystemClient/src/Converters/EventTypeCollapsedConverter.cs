@@ -22,7 +22,7 @@ namespace Jalranor.SecretarySystem.Client.Converters
                 var events = values != null && values.Length >= 1 && values[0] != null && values[0] != DependencyProperty.UnsetValue
                     ? values[0] as List<EventIds>
                     : null;
-                var eventType = EventType.False;
+                var eventType = EventType.Unknown;
 
                 EventType parameterType;
                 // With no parseable parameter, eventType stays False and the result is always
@@ -32,7 +32,7 @@ namespace Jalranor.SecretarySystem.Client.Converters
                     eventType = parameterType;
                 }
 
-                var result = (events != null && events.Any() && eventType != EventType.False && events.Count(x => LegacyUtil.GetEventType(x) == eventType) > 0);
+                var result = (events != null && events.Any() && eventType != EventType.Unknown && events.Count(x => LegacyUtil.GetEventType(x) == eventType) > 0);
 
                 var parentModelBase = values != null && values.Length >= 2 && values[1] != null && values[1] != DependencyProperty.UnsetValue
                     ? values[1] as SelectionModelBase<RideCodeIds>

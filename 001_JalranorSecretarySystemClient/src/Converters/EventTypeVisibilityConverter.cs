@@ -18,11 +18,11 @@ namespace Jalranor.SecretarySystem.Client.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var events = value as List<EventIds>;
-            EventType eventType=EventType.False;
+            EventType eventType=EventType.Unknown;
 
             if (events != null && parameter != null && Enum.TryParse(parameter.ToString().SafeTrim(), out eventType))
             {
-                return events != null && events.Any() && eventType!=EventType.False  && events.Count(x => LegacyUtil.GetEventType(x) == eventType) > 0 ? Visibility.Visible : Visibility.Hidden;
+                return events != null && events.Any() && eventType!=EventType.Unknown  && events.Count(x => LegacyUtil.GetEventType(x) == eventType) > 0 ? Visibility.Visible : Visibility.Hidden;
             }
 
             return Visibility.Hidden;

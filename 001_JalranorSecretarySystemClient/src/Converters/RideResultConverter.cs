@@ -30,18 +30,18 @@ namespace Jalranor.SecretarySystem.Client.Converters
                 // produce text.
                 var rideResult = values[1] as RideResult ?? new RideResult();
 
-                if (eventEntry.TurnoutCodeId != null && eventEntry.TurnoutCodeId != TurnoutCodeIds.NotDefined)
+                if (eventEntry.TurnoutCodeId != null && eventEntry.TurnoutCodeId != TurnoutCodeIds.Unknown)
                 {
                     // Prefers the stored turnout code text and falls back to the enum description.
                     return string.Format("{0}", eventEntry.TurnoutData != null && !string.IsNullOrWhiteSpace(eventEntry.TurnoutData.Code) ? eventEntry.TurnoutData.Code.SafeTrim() : eventEntry.TurnoutCodeId.GetDescription());
                 }
-                else if (rideResult.RerideCodeId != null && rideResult.RerideCodeId != RerideCodeIds.False)
+                else if (rideResult.RerideCodeId != null && rideResult.RerideCodeId != RerideCodeIds.Unknown)
                 {
                     // Rerides are prefixed "RR: ", for example "RR: " followed by the reride
                     // description.
                     return string.Format("RR: {0}", rideResult.RerideCode != null && !string.IsNullOrWhiteSpace(rideResult.RerideCode.Description) ? rideResult.RerideCode.Description.SafeTrim() : rideResult.RerideCodeId.GetDescription());
                 }
-                else if (rideResult.RideCodeId != null && rideResult.RideCodeId != RideCodeIds.NotDefined)
+                else if (rideResult.RideCodeId != null && rideResult.RideCodeId != RideCodeIds.Unknown)
                 {
                     return string.Format("{0}", rideResult.RideCode != null ? rideResult.RideCode.Code.SafeTrim() : string.Empty);
                 }

@@ -33,7 +33,7 @@ namespace Jalranor.SecretarySystem.Client.Converters
 
                 // Only rides coded Ok get a score; any other code falls through to an empty
                 // string.
-                if (item != null && item.RideCodeId == RideCodeIds.Ok)
+                if (item != null && item.RideCodeId == RideCodeIds.Competed)
                 {
                     // Each penalty uses the first enabled entry of its type; a missing or disabled
                     // type counts as zero.

@@ -14,7 +14,7 @@ namespace Jalranor.SecretarySystem.Client.Helpers
         {
             // A missing service, a missing setting or text that is not a boolean all give false,
             // so the standard layout is the fallback.
-            return bool.TryParse(applicationSettingService?.CheckApplicationSetting(ApplicationSettingType.EnableNfrContestantEntryLayout), out var nfrLayout) && nfrLayout;
+            return bool.TryParse(applicationSettingService?.CheckApplicationSetting(ApplicationSettingType.UseNfrPointsEntryLayout), out var nfrLayout) && nfrLayout;
         }
 
         public static Type GetViewType(bool useNfrLayout)

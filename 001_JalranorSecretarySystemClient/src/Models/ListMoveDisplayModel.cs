@@ -56,7 +56,7 @@ namespace Jalranor.SecretarySystem.Client.Models
 			IsTeamMove = item.IsTeamMove;
 			OriginalMemberPersonId = item.PersonId;
             OriginalMemberNumber = item.MemberNumber;
-            OriginalMemberCardTypeId = item.MemberCardTypeId ?? Common.Enum.CardTypeIds.Member;
+            OriginalMemberCardTypeId = item.MemberCardTypeId ?? Common.Enum.CardTypeIds.JALRANORCard;
 			OriginalMemberName = originalName;
 			OriginalContestantNumber = item.ContestantNumber;
 			OriginalPartnerPersonId = item.PartnerPersonId;
@@ -64,7 +64,7 @@ namespace Jalranor.SecretarySystem.Client.Models
 			OriginalPartnerName = item.PartnerName;
             // The two card type fallbacks differ: member defaults to Member, partner defaults to
             // Permit.
-            OriginalPartnerCardTypeId = item.PartnerCardTypeId ?? Common.Enum.CardTypeIds.Permit;
+            OriginalPartnerCardTypeId = item.PartnerCardTypeId ?? Common.Enum.CardTypeIds.JALRANORPermit;
 			OriginalPartnerContestantNumber = item.PartnerContestantNumber; 
 			OriginalCompetitionPosition = item.OriginalCompetitionPosition;
 			OriginalGoNumber = item.OriginalGoNumber;

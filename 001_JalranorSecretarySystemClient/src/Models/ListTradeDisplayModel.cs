@@ -56,7 +56,7 @@ namespace Jalranor.SecretarySystem.Client.Models
 			OriginalPartnerPersonId = item.OriginalPartnerPersonId;
 			OriginalPartnerMemberNumber = item.OriginalPartnerMemberNumber;
 			OriginalPartnerName = item.OriginalPartnerName;
-			OriginalPartnerCardTypeId = item.OriginalPartnerCardTypeId ?? CardTypeIds.Couple;
+			OriginalPartnerCardTypeId = item.OriginalPartnerCardTypeId ?? CardTypeIds.Unknown;
 			OriginalPartnerContestantNumber = item.OriginalPartnerContestantNumber;
 			OriginalZensavanEventEntryId = item.OriginalEventEntryId;
 
@@ -76,7 +76,7 @@ namespace Jalranor.SecretarySystem.Client.Models
 			TradePartnerPersonId = item.TradePartnerPersonId;
 			TradePartnerMemberNumber = item.TradePartnerMemberNumber;
 			TradePartnerName = item.TradePartnerName;
-			TradePartnerCardTypeId = item.TradePartnerCardTypeId ?? CardTypeIds.Couple;
+			TradePartnerCardTypeId = item.TradePartnerCardTypeId ?? CardTypeIds.Unknown;
 			TradePartnerContestantNumber = item.TradePartnerContestantNumber;
 			TradeZensavanEventEntryId = item.TradeEventEntryId;
 

@@ -1,7 +1,6 @@
 using Jalranor.Common.Enum;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Services.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,23 +36,23 @@ namespace Jalranor.SecretarySystem.Client.Models
 			// An open couple entry is refiled under the partner-dance or formation event that
 			// lists this person, checked in that order; the item's own event id is changed too, so
 			// the caller's object is altered.
-			if (item.EventId.ToEventId() == EventIds.OpenCouple)
+			if (item.EventId.ToEventId() == EventIds.TR)
 			{
-				var qualifyingEvt = localCompetitionEventDescriptions.Where(c => c.EventId == EventIds.OpenPartnerDance && c.ZensavanPersonIds.Contains(item.PersonId));
+				var qualifyingEvt = localCompetitionEventDescriptions.Where(c => c.EventId == EventIds.TRHD && c.ZensavanPersonIds.Contains(item.PersonId));
 				if (qualifyingEvt != null && qualifyingEvt.Count() > 0)
 				{
-					EventId = EventIds.OpenPartnerDance;
+					EventId = EventIds.TRHD;
 					// The event description below is read with this updated id, so the refiled
 					// event's text is the one shown.
-					item.EventId = ZensavanEventIds.OpenCouple;
+					item.EventId = ZensavanEventIds.TR;
 				}
 				else
 				{
-					qualifyingEvt = localCompetitionEventDescriptions.Where(c => c.EventId == EventIds.OpenFormation && c.ZensavanPersonIds.Contains(item.PersonId));
+					qualifyingEvt = localCompetitionEventDescriptions.Where(c => c.EventId == EventIds.TRHL && c.ZensavanPersonIds.Contains(item.PersonId));
 					if (qualifyingEvt != null && qualifyingEvt.Count() > 0)
 					{
-						EventId = EventIds.OpenFormation;
-						item.EventId = ZensavanEventIds.OpenFormationDance;
+						EventId = EventIds.TRHL;
+						item.EventId = ZensavanEventIds.TRHL;
 					}
 				}
 			}
@@ -65,8 +64,8 @@ namespace Jalranor.SecretarySystem.Client.Models
 			// For open couple that was not refiled, either the partner-dance or the formation
 			// event may match on performance number.
 			string competitionEventDescription = localCompetitionEventDescriptions?.FirstOrDefault(x => 
-				((EventId != EventIds.OpenCouple && x.EventId == EventId) ||
-				(EventId == EventIds.OpenCouple && (x.EventId == EventIds.OpenPartnerDance || x.EventId == EventIds.OpenFormation))) 
+				((EventId != EventIds.TR && x.EventId == EventId) ||
+				(EventId == EventIds.TR && (x.EventId == EventIds.TRHD || x.EventId == EventIds.TRHL))) 
 				&& x.CompetitionNumber == item.PerfNumber)?.Description ?? string.Empty;
 
 			EventDescription = eventDescription;
@@ -76,10 +75,10 @@ namespace Jalranor.SecretarySystem.Client.Models
 			_newTurnoutId = item.NewTurnoutId;
 			// Plan values are mapped into three flags; any other plan value, or none, leaves all
 			// three false and the entry reads as a plain turnout.
-			_turningOutPartner = (item.PartnerPlanId == TurnoutPartnerPlanIds.TurnoutRequiredReplacementRequired ||
-				item.PartnerPlanId == TurnoutPartnerPlanIds.NotTurningOut || item.PartnerPlanId == TurnoutPartnerPlanIds.DecisionDeferred) ? true : false;
-			_replacingPartner = (item.PartnerPlanId == TurnoutPartnerPlanIds.DecisionMade ? true : false);
-			_teamStatusUndecided = (item.PartnerPlanId == TurnoutPartnerPlanIds.ReplacementRequired ? true : false);
+			_turningOutPartner = (item.PartnerPlanId == TurnoutPartnerPlanIds.TurnoutOutPartner ||
+				item.PartnerPlanId == TurnoutPartnerPlanIds.DrawingOutPartner || item.PartnerPlanId == TurnoutPartnerPlanIds.DoctorReleasingPartner) ? true : false;
+			_replacingPartner = (item.PartnerPlanId == TurnoutPartnerPlanIds.ReplacingMember ? true : false);
+			_teamStatusUndecided = (item.PartnerPlanId == TurnoutPartnerPlanIds.TeamStatusUndecided ? true : false);
 			_partnerPlanId = item.PartnerPlanId;
 			_partnerPlanDescription = item.PartnerPlanDescription;
 
@@ -97,7 +96,7 @@ namespace Jalranor.SecretarySystem.Client.Models
 			// Here the stored partner name wins and the dictionary name is only the fallback, the
 			// reverse of the member name above.
 			OriginalPartnerName = item.PartnerMemberName ?? partnerName;
-			OriginalPartnerCardTypeId = item.PartnerCardTypeId ?? CardTypeIds.Couple;
+			OriginalPartnerCardTypeId = item.PartnerCardTypeId ?? CardTypeIds.Unknown;
 			OriginalPartnerContestantNumber = item.PartnerContestantNumber ?? 0;
 			OriginalZensavanEventEntryId = item.EventEntryId;
 			OriginalGoNumber = item.GoNumber;
@@ -201,8 +200,8 @@ namespace Jalranor.SecretarySystem.Client.Models
 			// Matching by number or go round, not both, so a number match in one go and a go match
 			// in another are both candidates.
 			List<ListCompEventModel> perfDescriptions = localCompetitionEventDescriptions?.Where(x => 
-				((eventId != EventIds.OpenCouple && x.EventId == eventId) || (eventId == EventIds.OpenCouple && 
-				(x.EventId == EventIds.OpenPartnerDance || x.EventId == EventIds.OpenFormation))) && 
+				((eventId != EventIds.TR && x.EventId == eventId) || (eventId == EventIds.TR && 
+				(x.EventId == EventIds.TRHD || x.EventId == EventIds.TRHL))) && 
 				((competitionNumber > 0 && competitionNumber == x.CompetitionNumber) || x.GoNumber == goNumber)
 				)?.ToList();
 

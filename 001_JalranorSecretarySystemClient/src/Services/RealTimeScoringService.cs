@@ -19,7 +19,6 @@ using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using Jalranor.SecretarySystem.Services.Models;
 using Jalranor.SecretarySystem.Services.Reporting;
-using Jalranor.SecretarySystem.Services.Utility;
 
 namespace Jalranor.SecretarySystem.Client.Services
   {
@@ -193,7 +192,7 @@ namespace Jalranor.SecretarySystem.Client.Services
 
       // The dictionary is keyed by SyncId. The same id queued both as a ride and as an entry
       // removal would make ToDictionary throw.
-      var itemsToRemove = items.Where(i => !i.IsAdded).DistinctBy(p => new { p.SyncId, p.IsAdded, p.IsRideResult }).ToDictionary(i => i.SyncId, i => i.IsRideResult);
+      var itemsToRemove = Enumerable.DistinctBy(items.Where(i => !i.IsAdded), p => new { p.SyncId, p.IsAdded, p.IsRideResult }).ToDictionary(i => i.SyncId, i => i.IsRideResult);
 
       if (itemsToRemove != null && itemsToRemove.Count() > 0)
         {
@@ -405,7 +404,7 @@ namespace Jalranor.SecretarySystem.Client.Services
       
       // Special ride codes are sent as fixed places: FF as 99 and NT as 98. A missing place is
       // sent as 0.
-      var place = ride.RideCodeId == RideCodeIds.FF ? 99 : ride.RideCodeId == RideCodeIds.NT ? 98 : ride.Place ?? 0;
+      var place = ride.RideCodeId == RideCodeIds.FF ? 99 : ride.RideCodeId == RideCodeIds.NoScoreNoMoney ? 98 : ride.Place ?? 0;
 
 
       var model = new RodeoScoreModel
@@ -487,7 +486,7 @@ namespace Jalranor.SecretarySystem.Client.Services
       string value;
       // Time events carry the value in TotalScore and other events in TotalTime. The field chosen
       // below follows the same rule.
-      if (ride.CompetitionEvent.Event.EventType == EventType.Time)
+      if (ride.CompetitionEvent.Event.EventType == EventType.Timed)
         value = ride.TotalScore.ToString();
       else
         value = $"{ride.TotalTime}";
@@ -499,7 +498,7 @@ namespace Jalranor.SecretarySystem.Client.Services
       if (ride.EventEntry.TurnoutCodeId != null)
         value = ride.EventEntry.TurnoutData.Code;
       
-      if (ride.CompetitionEvent.Event.EventType == EventType.Time)
+      if (ride.CompetitionEvent.Event.EventType == EventType.Timed)
         model.TotalScore = value;
       else
         model.TotalTime = value;

@@ -1,14 +1,12 @@
 using Caliburn.Micro;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
-using Jalranor.Common.Sync.Events;
 using Jalranor.SecretarySystem.Client.Behaviors;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Services.Contracts;
 using Jalranor.SecretarySystem.Client.Views;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Data.Local.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
 using System;
@@ -53,7 +51,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public void SetUniversalFont()
         {
-            UniversalFontSize = ApplicationSettingService.CheckApplicationSetting(ApplicationSettingType.UniversalFontSize);
+            UniversalFontSize = ApplicationSettingService.CheckApplicationSetting(ApplicationSettingType.FontSize);
             FontScalingBehavior.UpdateFontScales(UniversalFontSize);
         }
 
@@ -82,7 +80,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             // The active rodeo is stored first so the next start can reopen it.
-            UserSettingService.SaveUserSetting(UserSettingType.StartUpRodeoId, StateManager.Instance.ActiveRodeoID);
+            UserSettingService.SaveUserSetting(UserSettingType.SelectedRodeoID, StateManager.Instance.ActiveRodeoID);
 
             var view = Views.First(i => i.Value is AppView).Value as AppView;
 
@@ -126,7 +124,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public void Handle(UpdateStoredPayoffDataModel message)
         {
             // An unknown event id calls the overload that takes only the rodeo id.
-            if (message.EventId == Common.Enum.EventIds.unknown)
+            if (message.EventId == Common.Enum.EventIds.Unknown)
             {
                 PayoffCalculationService.UpdateStoredPayoffDataAsync(message.RodeoId);
             }
@@ -166,7 +164,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // content the element is empty.
                     var element = String.IsNullOrEmpty(btn.Name) && btn.Content != null ? btn.Content.ToString() : btn.Name;
 
-                    LoggerService.Instance.Audit(taskType, "Button Clicked", parent, element);
+                    LoggerService.Instance.Audit(taskType, "Button Clicked", parent, element, null, null);
                 }
             }
         }
@@ -193,7 +191,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     }
                     var element = String.IsNullOrEmpty(txt.Name) ? "" : txt.Name;
 
-                    LoggerService.Instance.Audit(taskType, "Text Changed", parent, element, details: txt.Text);
+                    LoggerService.Instance.Audit(taskType, "Text Changed", parent, element, null, changedText: txt.Text);
                 }
 
                 // Runs for every routed event, including ones not from a TextBox.

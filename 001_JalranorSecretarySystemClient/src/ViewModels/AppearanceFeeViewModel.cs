@@ -210,7 +210,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // The match is on member id and the appearance fee type only, so the first
                 // matching row is used whatever its event.
                 var contestant = AddedWinnings.FirstOrDefault(x =>
-                    x.MemberId == SelectedItem.Contestant.MemberId && x.AddedWinningsTypeId == Common.Enum.AddedWinningsType.ApperanceFee);
+                    x.MemberId == SelectedItem.Contestant.MemberId && x.AddedWinningsTypeId == Common.Enum.AddedWinningsType.AppearanceFee);
                 SelectedAmount = contestant?.Amount ?? 0.00M;
             }
 
@@ -231,7 +231,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (SelectedItem != null)
             {
                 var contestant = AddedWinnings.FirstOrDefault(x =>
-                   x.MemberId == SelectedItem.Contestant.MemberId && x.AddedWinningsTypeId == Common.Enum.AddedWinningsType.ApperanceFee);
+                   x.MemberId == SelectedItem.Contestant.MemberId && x.AddedWinningsTypeId == Common.Enum.AddedWinningsType.AppearanceFee);
                 if (contestant != null)
                 {
                     contestant.Amount = amount;
@@ -241,7 +241,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // A new row takes the rodeo from ActiveRodeo rather than CurrentRodeo, and its
                     // event from the contestant's first event, so ContestantEventList must not be
                     // empty.
-                    contestant = new AddedWinnings { Amount = amount, AddedWinningsTypeId = Common.Enum.AddedWinningsType.ApperanceFee, RodeoId = ActiveRodeo.RodeoId, EventId = SelectedItem.ContestantEventList[0].EventId, MemberId = SelectedItem.Contestant.MemberId };
+                    contestant = new AddedWinnings { Amount = amount, AddedWinningsTypeId = Common.Enum.AddedWinningsType.AppearanceFee, RodeoId = ActiveRodeo.RodeoId, EventId = SelectedItem.ContestantEventList[0].EventId, MemberId = SelectedItem.Contestant.MemberId };
                     AddedWinnings.Add(contestant);
                 }
 

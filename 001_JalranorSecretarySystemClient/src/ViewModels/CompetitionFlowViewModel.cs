@@ -12,7 +12,6 @@ using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Dtos;
 using Jalranor.SecretarySystem.Services.Models;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
@@ -230,13 +229,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // Appended after the children load, so the parent's name never carries a child's
             // suffix. Long gos get no suffix.
-            if (HasBracket && i.Root.First().SourceGoType != GoType.Long)
+            if (HasBracket && i.Root.First().SourceGoType != GoType.LongGo)
                 BracketName = BracketName + " (" + i.Root.First().SourceGoType.GetDescription() + ")";
         }
 
         private static string GetCompetitionName(FlowTreeHierarchyModel i, bool groupLongGos)
         {
-            if (i.Root.First().SourceGoType == GoType.Long)
+            if (i.Root.First().SourceGoType == GoType.LongGo)
             {
                 if (groupLongGos)
                     return "Long Gos";
@@ -270,7 +269,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // merged by TeamId below.
             var entries = eventEntries.GroupBy(e => e.MemberId, c => c);
             var rideResults = await RideResultService.GetRidesForRodeo(ActiveRodeoID.Value);
-            var teamMembers = await TeamService.GetTeamMembersForRodeo(ActiveRodeoID.Value, TeamTypeIds.Member);
+            var teamMembers = await TeamService.GetTeamMembersForRodeo(ActiveRodeoID.Value, TeamTypeIds.Event);
 
             // Entries are ordered by CompetitionEventId, so First() below always gives the lowest
             // id.
@@ -283,7 +282,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 var memberIds = eventEntry.Select(e => e.MemberId ?? 0).ToList();
                 var eventIds = eventEntry.Select(e => e.CompetitionEvent.EventId).ToList();
                 // Only scored rides count toward score and payoff.
-                var rides = rideResults.Where(r => memberIds.Contains(r.MemberId) && eventIds.Contains(r.EventId) && r.RideCodeId == RideCodeIds.Scored && competitionEvents.Contains(r.CompetitionEventId)).ToList();
+                var rides = rideResults.Where(r => memberIds.Contains(r.MemberId) && eventIds.Contains(r.EventId) && r.RideCodeId == RideCodeIds.Competed && competitionEvents.Contains(r.CompetitionEventId)).ToList();
                 var teamId = standing?.Team?.TeamId;
 
                 if (teamId != null && teamId != 0)
@@ -307,7 +306,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         Payoff = rides.Sum(r => r.PayoffMoney),
                         TotalPayoff = standing?.TotalPayoff,
                         Place = standing?.Place,
-                        Score =  eventEntry.First().CompetitionEvent.Event.EventType == EventType.RodeoTimed ? 
+                        Score =  eventEntry.First().CompetitionEvent.Event.EventType == EventType.Timed ? 
                             rides.Min(r => {
                                 // A time of 0 is treated as 99 so a missing time never wins the
                                 // minimum. For times 0 and 8.5 the score is 8.5.
@@ -340,7 +339,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // missing average place becomes 999 so it sorts last.
                     model.Place = isAvg ? standing?.AveragePlace ?? 999 : standing?.Place;
                     model.Score = rides.Any()
-                        ? eventEntry.First().CompetitionEvent.Event.EventType == EventType.RodeoTimed
+                        ? eventEntry.First().CompetitionEvent.Event.EventType == EventType.Timed
                             ? rides.Min(r => {
                                 var noTime = 99;
                                 return r.TotalTime == 0 ? noTime : r.TotalTime;

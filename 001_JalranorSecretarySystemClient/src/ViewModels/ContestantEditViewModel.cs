@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Util.Extensions;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Validation;
@@ -187,7 +186,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     _hometownCity = _model.Contestant.HometownCity;
                     // Falls back to the state entity, then to the state id, then to Texas when the
                     // contestant has neither.
-                    _hometownState = _model.Contestant.HometownState ?? StateService.GetByStateId(_model.Contestant.HometownStateId ?? StateIds.TX);
+                    _hometownState = _model.Contestant.HometownState ?? StateService.GetByStateId(_model.Contestant.HometownStateId ?? StateIds.Texas);
                     // Takes the entity straight from the contestant, so the SelectedCircuit getter
                     // only fetches by id when this is null.
                     _selectedCircuit = _model.Contestant.Circuit;

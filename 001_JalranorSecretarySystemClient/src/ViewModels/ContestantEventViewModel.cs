@@ -1036,7 +1036,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             await this.TeamService.RemoveTeamMember(this.Contestant.Contestant.MemberId);
             LoggerService.Instance.Log(
-                LogLevel.Information,
+                LogLevel.Info,
                 LogTaskType.Software,
                 $"Removed memmber {this.Contestant.Contestant.MemberId} from team {team.TeamId}.",
                 "ContestantEventView",
@@ -1044,7 +1044,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 team);
             await this.TeamService.RemoveTeamMember(this.SelectedPartner.Member.MemberId);
             LoggerService.Instance.Log(
-                LogLevel.Information,
+                LogLevel.Info,
                 LogTaskType.Software,
                 $"Removed partner memmber {this.SelectedPartner.Member.MemberId} from team {team.TeamId}.",
                 "ContestantEventView",
@@ -1053,7 +1053,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // The team's entries for this rodeo are deleted before the team row itself.
             await this.EventEntryService.DeleteEventEntriesForTeam(this.ActiveRodeoId, team.TeamId);
             LoggerService.Instance.Log(
-                LogLevel.Information,
+                LogLevel.Info,
                 LogTaskType.Software,
                 $"Removed event entries that matched team {team.TeamId} and rodeo {this.ActiveRodeoId}.",
                 "ContestantEventView",
@@ -1062,7 +1062,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // The team row is removed last, after the members and entries that reference it.
             await this.TeamService.RemoveTeam(team);
             LoggerService.Instance.Log(
-                LogLevel.Information,
+                LogLevel.Info,
                 LogTaskType.Software,
                 $"Removed team {team.TeamId}.",
                 "ContestantEventView",
@@ -1353,7 +1353,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             await this.AddFees(entry);
 
             LoggerService.Instance.Log(
-                LogLevel.Information,
+                LogLevel.Info,
                 LogTaskType.Software,
                 $"Added Event Entry for CompetitionEvent {this.SelectedRodeoEvent.CompetitionEventId} and MemberId {this.MemberId}.",
                 "ContestantEventView",
@@ -1419,7 +1419,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     await this.AddFees(partner);
 
                     LoggerService.Instance.Log(
-                        LogLevel.Information,
+                        LogLevel.Info,
                         LogTaskType.Software,
                         $"Added Partner Event Entry for CompetitionEvent {this.SelectedRodeoEvent.CompetitionEventId} and MemberId {this.MemberId}.",
                         "ContestantEventView",
@@ -1657,7 +1657,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // The row is tracked so Cancel and ClearNew can delete it while the add is
                 // unfinished.
                 this.NewContestantEvents.Add(contestantEvent);
-                LoggerService.Instance.Log(LogLevel.Information, LogTaskType.Software, $"Added Contestant {contestantNumber} to  event {this.SelectedEvent.EventId}.", "ContestantEventView", "CreateContestantEvent", entity);
+                LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Software, $"Added Contestant {contestantNumber} to  event {this.SelectedEvent.EventId}.", "ContestantEventView", "CreateContestantEvent", entity);
             }
             catch (Exception exc)
             {
@@ -1700,7 +1700,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 this.AlertText = $"Contestant Event Added";
                 this.AlertTextStyle = "HeaderDetailSuccess";
 
-                LoggerService.Instance.Log(LogLevel.Information, LogTaskType.Software, $"Added Contestant {contestantNum} to  event {this.SelectedEvent.EventId}.", "ContestantEventView", "CreateContestantEvent", entity);
+                LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Software, $"Added Contestant {contestantNum} to  event {this.SelectedEvent.EventId}.", "ContestantEventView", "CreateContestantEvent", entity);
             }
             catch (Exception exc)
             {
@@ -1733,7 +1733,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             // A member with no card type is billed on the JALRANOR fee schedule.
-            var cardType = member.CardTypeId == Common.Enum.CardTypeIds.None ? Common.Enum.CardTypeIds.JALRANOR : member.CardTypeId;
+            var cardType = member.CardTypeId == Common.Enum.CardTypeIds.Unknown ? Common.Enum.CardTypeIds.JALRANORCard : member.CardTypeId;
             var cardTypeIds = new List<Common.Enum.CardTypeIds> { cardType };
             var cardLevelIds = new List<Common.Enum.CardLevelIds> { member.CardLevelId.Value };
             var fees = await this.EventFeeConfigurationService.GetAll(this.ActiveRodeoId, eventId, cardTypeIds, cardLevelIds);
@@ -1747,16 +1747,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             foreach (var fee in fees.Where(x => x.FeeCodeId != Common.Enum.FeeCodeIds.EventTeamNonMember))
             {
                 // Check for refunded entry fee and reverse
-                if (fee.FeeCodeId == Common.Enum.FeeCodeIds.EventEntry && userFees != null)
+                if (fee.FeeCodeId == Common.Enum.FeeCodeIds.Entry && userFees != null)
                 {
                     // Any existing entry fee of this contestant counts, matched on fee code alone.
                     // A refunded one is reinstated, and no second entry fee is added either way.
-                    var refundableFee = userFees.Fees.FirstOrDefault(f => f.FeeCodeId == Common.Enum.FeeCodeIds.EventEntry);
+                    var refundableFee = userFees.Fees.FirstOrDefault(f => f.FeeCodeId == Common.Enum.FeeCodeIds.Entry);
                     if (refundableFee != null)
                     {
                         if (refundableFee.Refunded)
                         {
-                            await this.FeeMaintenanceService.ReverseRefundEventFee(refundableFee, Common.Enum.TurnoutCodeIds.NONE, fee.EventId);
+                            await this.FeeMaintenanceService.ReverseRefundEventFee(refundableFee, Common.Enum.TurnoutCodeIds.Unknown, fee.EventId);
                         }
 
                         // Don't add another fee.
@@ -1968,7 +1968,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         await this.EventEntryService.UpdateEventEntry(eventEntry, this.ActiveRodeoId, updateStock);
 
                         LoggerService.Instance.Log(
-                            LogLevel.Warning,
+                            LogLevel.Warn,
                             $"Turned out contestant with memberId {this.SelectedEventEntry.OldMemberId} replaced by memberId {this.SelectedEventEntry.MemberId} for competitionEventID {eventEntry.CompetitionEventId}",
                             this.SelectedEventEntry,
                             this.ActiveRodeoId);
@@ -2040,7 +2040,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // Only go-round competition events are offered, ordered by competition start date and
             // then sequence number.
-            events = events.Where(x => x.GoType == Common.Enum.GoType.GoRound).OrderBy(x => x.Competition.StartDate).ThenBy(x => x.Competition.SequenceNumber).ToList();
+            events = events.Where(x => x.GoType == Common.Enum.GoType.LongGo).OrderBy(x => x.Competition.StartDate).ThenBy(x => x.Competition.SequenceNumber).ToList();
 
             if (!events.Any())
             {
@@ -2172,7 +2172,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // button is pressed.
                 this._selectedContestantEvent.Unofficial = this._unofficial;
                 await this.ContestantEventService.UpdateUnofficial(this._selectedContestantEvent);
-                LoggerService.Instance.Log(LogLevel.Information, $"Set Contestant {this._selectedContestantEvent.ContestantNumberName} to Unofficial", this.RodeoId);
+                LoggerService.Instance.Log(LogLevel.Info, $"Set Contestant {this._selectedContestantEvent.ContestantNumberName} to Unofficial", this.RodeoId);
                 this.ShowUpdateButton = false;
                 this.AlertText = $"Unofficial Save Successful.";
                 this.NotifyOfPropertyChange(() => this.CancelButtonText);
@@ -2193,7 +2193,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     await this.ContestantEventService.BatchDelete(this.NewContestantEvents);
                     var logText = $"Removed Contestants {string.Join(", ", this.NewContestantEvents.Select(c => c.ContestantNumber))} " +
                         $"from event {string.Join(", ", this.NewContestantEvents.Select(c => c.EventId))}.";
-                    LoggerService.Instance.Log(LogLevel.Information, LogTaskType.Software, logText, "ContestantEventView", logNote, this.NewContestantEvents);
+                    LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Software, logText, "ContestantEventView", logNote, this.NewContestantEvents);
 
                     // Delete the team is it was created automagically
                     var team = this.TeamService.GetTeamForMember(this.ActiveRodeoId, this.NewContestantEvents[0].MemberId);

@@ -474,8 +474,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         // The header always becomes Primary and the heeler always becomes Second,
                         // whichever of the two partners this entry belongs to. The entry's own
                         // member fills the role the teammate does not hold.
-                        cModel.Primary = c.EventId == EventIds.Header ? c.Member : e.Member;
-                        cModel.Second = c.EventId == EventIds.Heel ? c.Member : e.Member;
+                        cModel.Primary = c.EventId == EventIds.TRHD ? c.Member : e.Member;
+                        cModel.Second = c.EventId == EventIds.TRHL ? c.Member : e.Member;
                         // All entries tied to the team in this competition event are loaded
                         // together, so both partners move as one unit.
                         cModel.EventEntries = await EventEntryService.GetRelatedByTeam(ActiveRodeoID.Value, e.TeamId.Value, e.CompetitionEventId.Value);
@@ -667,7 +667,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // If the selected event is a Team Roping, we need to also collect the team mate.
                     TeamTypeIds type = TeamService.GetTeamType(ce.TeamId.Value);
 
-                    if (type == TeamTypeIds.TeamRoping)
+                    if (type == TeamTypeIds.Event)
                     {
                         // The teammate is the first team member whose MemberId differs from the
                         // entry's own member. This requires ce.MemberId to have a value.
@@ -689,7 +689,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // If the button label is 'Before Contestant', use the previous position, otherwise add at the first position
             if (BeforeText.Contains("Before"))
             {
-                return PerformHoldBack(HoldBackContestant.Previous);
+                return PerformHoldBack(HoldBackContestant.Before);
             }
 
             return PerformHoldBack(HoldBackContestant.First);
@@ -744,7 +744,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // position 1. Example: if the selected entry is at 4, Previous gives 4, Next gives 5
             // and First gives 1. Any shifting of the entries already in the performance is left to
             // EventEntryService.HoldBack.
-            int position = placement == HoldBackContestant.Previous ? SelectedEventEntry.CompetitionPosition : placement == HoldBackContestant.Next ? SelectedEventEntry.CompetitionPosition + 1 : 1;
+            int position = placement == HoldBackContestant.Before ? SelectedEventEntry.CompetitionPosition : placement == HoldBackContestant.After ? SelectedEventEntry.CompetitionPosition + 1 : 1;
 
             ContestantHoldBackModel model = SelectedContestantModel;
 
@@ -796,7 +796,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// </summary>
         public Task AddAfterContestant()
         {
-            return PerformHoldBack(HoldBackContestant.Next);
+            return PerformHoldBack(HoldBackContestant.After);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Extensions;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Properties;
-using Jalranor.SecretarySystem.Client.Services.Events;
 using Jalranor.SecretarySystem.Client.Views;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -24,6 +23,7 @@ using System.Windows.Input;
 using DataGrid = System.Windows.Controls.DataGrid;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using ScrollBar = System.Windows.Controls.Primitives.ScrollBar;
+using FocusManager = Jalranor.SecretarySystem.Client.Helpers.FocusManager;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
@@ -825,7 +825,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					{
 						// The go type is read from the first gathered competition event and not
 						// from the event in this pass.
-						if (selectedCompEvents.FirstOrDefault().GoType == GoType.RoundBased)
+						if (selectedCompEvents.FirstOrDefault().GoType == GoType.GoRounds)
 						{
 							var dayMoney = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, evt.EventId, cEvts);
 							dayMoney.CompetitionEventIds = cEvts;
@@ -942,14 +942,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				// A team roper still below the Hold turnout code in a roping event has to be
 				// turned out before being replaced.
 				if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null &&
-					(x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeader
-					|| x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeel) && x.TurnoutCodeId < TurnoutCodeIds.Hold))
+					(x.CompetitionEvent.Event.EventId == EventIds.TRHD
+					|| x.CompetitionEvent.Event.EventId == EventIds.TRHL) && x.TurnoutCodeId < TurnoutCodeIds.Hold))
 				{
 					ShowMessage("Team Roper being replaced must be turned out first.");
 					return;
 				}
 
-				var teamMembers = await TeamService.GetTeamMembersForMemberAndType(ActiveRodeoID.Value, SelectedMemberId.Value, TeamTypeIds.TeamRoping);
+				var teamMembers = await TeamService.GetTeamMembersForMemberAndType(ActiveRodeoID.Value, SelectedMemberId.Value, TeamTypeIds.Event);
 
 				var otherTeamMember = teamMembers.FirstOrDefault(t => t.MemberId != SelectedMemberId.Value);
 				if (otherTeamMember != null)
@@ -957,11 +957,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					// First() throws if the partner is missing from the loaded list or has no
 					// team-roping entry.
 					var roperRnd = cModels.First(c => c.Contestant.MemberId == otherTeamMember.MemberId)
-						.EventEntryData.First(x => x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeader ||
-						x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeel);
+						.EventEntryData.First(x => x.CompetitionEvent.Event.EventId == EventIds.TRHD ||
+						x.CompetitionEvent.Event.EventId == EventIds.TRHL);
 					// If the partner already has a turnout code above NotEntered, replacement is
 					// refused.
-					if (roperRnd.TurnoutCodeId > TurnoutCodeIds.NotEntered)
+					if (roperRnd.TurnoutCodeId > TurnoutCodeIds.Unknown)
 					{
 						ShowMessage("Team Roper partner cannot be turned out.");
 						return;
@@ -971,7 +971,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				// Only the header and heel event ids are used to look up rides, so HasRides shows
 				// whether roping runs exist.
 				var rides = await RideResultService.GetRidesForContestant(ActiveRodeoID.Value, new List<int>() { SelectedMemberId.Value },
-					SelectedItem.ContestantEventList.Select(e => e.EventId).Where(e => e == EventIds.TeamRopingHeader || e == EventIds.TeamRopingHeel).ToList(),
+					SelectedItem.ContestantEventList.Select(e => e.EventId).Where(e => e == EventIds.TRHD || e == EventIds.TRHL).ToList(),
 					true);
 
 				var vm = IoC.Get<ContestantReplacementViewModel>();
@@ -999,11 +999,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				{
 					if (SelectedMemberId != null)
 					{
-						if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null && (x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeader
-							|| x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeel)))
+						if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null && (x.CompetitionEvent.Event.EventId == EventIds.TRHD
+							|| x.CompetitionEvent.Event.EventId == EventIds.TRHL)))
 						{
-							if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null && (x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeader
-								|| x.CompetitionEvent.Event.EventId == EventIds.TeamRopingHeel) && x.TurnoutCodeId > TurnoutCodeIds.NotEntered))
+							if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null && (x.CompetitionEvent.Event.EventId == EventIds.TRHD
+								|| x.CompetitionEvent.Event.EventId == EventIds.TRHL) && x.TurnoutCodeId > TurnoutCodeIds.Unknown))
 							{
 								return true;
 							}

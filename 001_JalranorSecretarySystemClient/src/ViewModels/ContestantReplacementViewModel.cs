@@ -302,7 +302,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					//Now we ned to see if they have scored in all of their rides so far. If not, we need to make sure there is an event_entry record for
 					//any of their scores that need to me replaced. Scores need to reflect the person who actully scored that ride, even if the contestnat
 					//was later replaced on the last day. The back number used to score ride.
-					var event3And4Ids = _contestantEvents.Where(e => e.EventId == EventIds.Header || e.EventId == EventIds.Heel).Select(e => (EventIds)e.EventId).ToList();
+					var event3And4Ids = _contestantEvents.Where(e => e.EventId == EventIds.TRHD || e.EventId == EventIds.TRHL).Select(e => (EventIds)e.EventId).ToList();
 
 						// Only header and heel entries that are still unscored are re-entered, so
 						// rides already scored keep the back number of the person who actually
@@ -310,7 +310,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 						var unscoredEventEntries = await ReplacementService.GetUnscoredEventEntriesForContestantAsync(
 							Contestant.Contestant.MemberId, RodeoId);
 						var competitionEvents = unscoredEventEntries
-							.Where(x => x.EventId == EventIds.Header || x.EventId == EventIds.Heel)
+							.Where(x => x.EventId == EventIds.TRHD || x.EventId == EventIds.TRHL)
 							.Select(x => x.CompetitionEvent)
 							.ToList();
 						foreach(var compEvent in competitionEvents)
@@ -378,8 +378,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 		private async Task  SetNewTeam()
 		{
-			var team = await TeamService.GetTeamMembersForMemberAndType(ActiveRodeoId, Contestant.Contestant.MemberId, TeamTypeIds.Roping);
-			var header = team.Where(t => t.EventId == EventIds.Header).FirstOrDefault();
+			var team = await TeamService.GetTeamMembersForMemberAndType(ActiveRodeoId, Contestant.Contestant.MemberId, TeamTypeIds.Event);
+			var header = team.Where(t => t.EventId == EventIds.TRHD).FirstOrDefault();
 			if(!CanUndo)
 			{
 				if(header != null)
@@ -387,7 +387,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				else
 					CurrentHeader = null;
 			
-				var heeler = team.Where(t => t.EventId == EventIds.Heel).FirstOrDefault();
+				var heeler = team.Where(t => t.EventId == EventIds.TRHL).FirstOrDefault();
 				if(heeler != null)
 					CurrentHeeler = heeler.Member;
 				else
@@ -400,7 +400,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					_replacementHistory = await ReplacementService.GetReplacementHistory(ActiveRodeoId, MemberId, true);
 				// Events is a comma joined list of event names, so Contains matches on text, not
 				// on an exact event id.
-				if(Contestant.Events.Contains(EventIds.Heel.ToString()))
+				if(Contestant.Events.Contains(EventIds.TRHL.ToString()))
 				{
 					// In undo mode the partner shown is the Team2 member other than MemberId2;
 					// FirstOrDefault returning null throws on .Member.
@@ -422,7 +422,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				}
 				else
 				{
-					if(Contestant.Events.Contains(EventIds.Heel.ToString()))
+					if(Contestant.Events.Contains(EventIds.TRHL.ToString()))
 					{
 						NewHeader = CurrentHeader;
 						NewHeeler = SelectedContestant.Member;
@@ -441,7 +441,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			Contestants.Clear();
 			// The replaced member is treated as the header only when the current header is this
 			// member; any other case, including no header, searches heelers.
-			var eventId = CurrentHeader != null && CurrentHeader.MemberId == MemberId ? EventIds.Header : EventIds.Heel;
+			var eventId = CurrentHeader != null && CurrentHeader.MemberId == MemberId ? EventIds.TRHD : EventIds.TRHL;
 			var eligibleTeammateEntries = 
 				(await ReplacementService.GetAllEligibleTeammateEntries(ActiveRodeoId, HasRides, eventId, MemberId))
 				.Where(x => x.MemberId != MemberId)
@@ -486,7 +486,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 			_contestantEvents = await ContestantEventService.GetEventsForContestant(ActiveRodeoId, MemberId);
 
-			var contestantEvents = _contestantEvents.Where(t => t.EventId == EventIds.Header || t.EventId == EventIds.Heel);
+			var contestantEvents = _contestantEvents.Where(t => t.EventId == EventIds.TRHD || t.EventId == EventIds.TRHL);
 
 			// all competitions the contestant has not competed in, for the nat the contestant will be replacing
 			var competitions = await CompetitionService.GetNonCompetedCompetitionsForContestant(ActiveRodeoId, MemberId,
@@ -522,19 +522,19 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
 			_replacementHistory = await ReplacementService.GetReplacementHistory(ActiveRodeoId, Contestant.Contestant.MemberId);
 			if(_replacementHistory != null) {
-				var header = _replacementHistory.Team2.Members.Where(t => t.EventId == EventIds.Header).FirstOrDefault();
+				var header = _replacementHistory.Team2.Members.Where(t => t.EventId == EventIds.TRHD).FirstOrDefault();
 				if(header != null)
 					CurrentHeader = header.Member;
 				
-				var heeler = _replacementHistory.Team2.Members.Where(t => t.EventId == EventIds.Heel).FirstOrDefault();
+				var heeler = _replacementHistory.Team2.Members.Where(t => t.EventId == EventIds.TRHL).FirstOrDefault();
 				if(heeler != null)
 					CurrentHeeler = heeler.Member;
 
-				var newHeader = _replacementHistory.Team1.Members.Where(t => t.EventId == EventIds.Header).FirstOrDefault();
+				var newHeader = _replacementHistory.Team1.Members.Where(t => t.EventId == EventIds.TRHD).FirstOrDefault();
 				if(newHeader != null)
 					NewHeader = newHeader.Member;
 
-				var newHeeler = _replacementHistory.Team1.Members.Where(t => t.EventId == EventIds.Heel).FirstOrDefault();
+				var newHeeler = _replacementHistory.Team1.Members.Where(t => t.EventId == EventIds.TRHL).FirstOrDefault();
 				if(newHeeler != null)
 					NewHeeler = newHeeler.Member;
 

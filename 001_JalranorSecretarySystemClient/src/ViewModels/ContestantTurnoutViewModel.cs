@@ -404,7 +404,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             else if (!ShowInteractiveElements)
             {
-                await LoadTurnoutCodesAsync(EventIds.GoRound);
+                await LoadTurnoutCodesAsync(EventIds.Unknown);
             }
             else
             {
@@ -418,7 +418,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 var breakawayEvents = ContestantEvents
                     .Where(
                         entry =>
-                            (entry.EventId == EventIds.TeamRopingHeader || entry.EventId == EventIds.TeamRopingHeeler) &&
+                            (entry.EventId == EventIds.TRHD || entry.EventId == EventIds.TRHL) &&
                             !entry.HasCompeted);
 
                 // The partner warning shows only when the uncompeted team roping header/heeler

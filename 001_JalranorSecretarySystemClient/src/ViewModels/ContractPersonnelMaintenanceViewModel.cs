@@ -252,7 +252,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		public string MemberButtonText => (SelectedMember == null) ? "Select Member" : "Change Member";
 
 		public bool CanDoSave => !HasErrors && SelectedPersonnelType != null &&
-			SelectedPersonnelType.SelectionItem > ContractPersonnelTypeIds.None;
+			SelectedPersonnelType.SelectionItem > ContractPersonnelTypeIds.Unknown;
 
 		public string SaveTooltip
 		{
@@ -404,7 +404,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					{
 						if (isAdd
 							&& (savePersonnel.ContractPersonnelTypeId == ContractPersonnelTypeIds.PickupMen
-								|| savePersonnel.ContractPersonnelTypeId == ContractPersonnelTypeIds.Rodeo))
+								|| savePersonnel.ContractPersonnelTypeId == ContractPersonnelTypeIds.RodeoSecretary))
 						{
 							// A second PickupMen or Rodeo entry needs confirmation, but only when
 							// adding and when no blank slot was found. The false flag makes the
@@ -489,7 +489,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			}
 			catch (Exception ex)
 			{
-				LoggerService.Instance.Error(LogTaskType.DeleteContractPersonnel, ex,
+				LoggerService.Instance.Error(LogTaskType.RemovePersonnelFromRodeo, ex,
 					$"Error attempting to delete Contract Personnel: {ex.Message}", ActiveRodeoID.Value);
 				UpdateAlertTextError($"Error attempting to delete Contract Personnel: {ex.Message}");
 			}
@@ -553,8 +553,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			switch (SelectedPersonnelType.SelectionItem)
 			{
 				case ContractPersonnelTypeIds.Mailman:
-				case ContractPersonnelTypeIds.Timer:
-				case ContractPersonnelTypeIds.Pickup:
+				case ContractPersonnelTypeIds.Timers:
+				case ContractPersonnelTypeIds.PickupMen:
 					flag = true;
 					break;
 			}
@@ -610,9 +610,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		{
 			if (Personnel == null)
 			{
-				return ContractPersonnelTypeIds.Announcer;
+				return ContractPersonnelTypeIds.Announcers;
 			}
-			ContractPersonnelTypeIds type = ContractPersonnelTypeIds.None;
+			ContractPersonnelTypeIds type = ContractPersonnelTypeIds.Unknown;
 			int[] counts = CountPersonnelForTypes();
 			// Index 0 is skipped because it corresponds to None. The first type with no rows
 			// becomes the suggested type for a new entry, and Announcer is the fallback when every
@@ -625,16 +625,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					break;
 				}
 			}
-			if (type == ContractPersonnelTypeIds.None)
+			if (type == ContractPersonnelTypeIds.Unknown)
 			{
-				return ContractPersonnelTypeIds.Announcer;
+				return ContractPersonnelTypeIds.Announcers;
 			}
 			return type;
 		}
 
 		private static bool IsPersonnelTypeEnabled(ContractPersonnelTypeIds personnelType)
 		{
-			return (personnelType == ContractPersonnelTypeIds.None) ? false : true;
+			return (personnelType == ContractPersonnelTypeIds.Unknown) ? false : true;
 		}
 
 		private bool SetEditPersonnelFields(ContractPersonnel person, bool setAddModeIfNull, bool clearMessage)
@@ -751,11 +751,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				{
 					switch ((ContractPersonnelTypeIds)c)
 					{
-						case ContractPersonnelTypeIds.Announcer:
-						case ContractPersonnelTypeIds.JudgeRidingReigning:
+						case ContractPersonnelTypeIds.Announcers:
+						case ContractPersonnelTypeIds.Judges:
 						case ContractPersonnelTypeIds.JudgeTie:
-						case ContractPersonnelTypeIds.Timer:
-						case ContractPersonnelTypeIds.Pickup:
+						case ContractPersonnelTypeIds.Timers:
+						case ContractPersonnelTypeIds.PickupMen:
 							min = 2;
 							break;
 						default:

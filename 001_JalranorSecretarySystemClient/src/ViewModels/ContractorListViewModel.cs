@@ -266,16 +266,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 if (ContractorTypes != null && ContractorTypes.Count == 1)
                 {
                     return string.Format("{0}{1}", ContractorTypes[0].GetDescription(),
-                        ContractorTypes[0] == StockContractorTypeIds.Broncs
+                        ContractorTypes[0] == StockContractorTypeIds.Primary
                             ? string.Empty
-                            : ContractorTypes[0] == StockContractorTypeIds.Bullfighting
-                            || ContractorTypes[0] == StockContractorTypeIds.Bullfighting
+                            : ContractorTypes[0] == StockContractorTypeIds.Sub
+                            || ContractorTypes[0] == StockContractorTypeIds.Sub
                             ? "s"
                             : " Contractors");
                 }
 
                 if (ContractorTypes != null && ContractorTypes.Count > 0
-                    && ContractorTypes.Contains(StockContractorTypeIds.Bullfighting))
+                    && ContractorTypes.Contains(StockContractorTypeIds.Sub))
                 {
                     return "Sub Contractors";
                 }
@@ -499,7 +499,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // The message always names the Bullfighting description, even when the contractor was
             // added as Broncs.
             Message = string.Format("{0} added to {1}s", contractorModel.Contractor.Name.SafeTrim(),
-                StockContractorTypeIds.Bullfighting.GetDescription());
+                StockContractorTypeIds.Sub.GetDescription());
 
             // Unknown is published so every contractor list reloads, not only lists of one type.
             EventAggregator.Publish(new ContractorListChangedEvent(StockContractorTypeIds.Unknown));
@@ -646,7 +646,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             catch (Exception ex)
             {
-                LoggerService.Instance.Error(fullDelete ? LogTaskType.DeleteContractor : LogTaskType.RemoveContractor,
+                LoggerService.Instance.Error(fullDelete ? LogTaskType.DeleteContractorRecord : LogTaskType.RemoveContractorFromRodeo,
                     ex, string.Format("Error attempting to {0} Contractor: {1}", fullDelete ? "delete" : "remove", ex.Message), RodeoId);
                 Message = string.Format("Error {0} Contractor: {1}", fullDelete ? "deleting" : "removing", ex.Message);
             }
@@ -654,12 +654,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public async Task ContextMenuAddPrimary(object source)
         {
-            await AddAsContractorType(SelectedItem, StockContractorTypeIds.Broncs);
+            await AddAsContractorType(SelectedItem, StockContractorTypeIds.Primary);
         }
 
         public async Task ContextMenuAddSub(object source)
         {
-            await AddAsContractorType(SelectedItem, StockContractorTypeIds.Bullfighting);
+            await AddAsContractorType(SelectedItem, StockContractorTypeIds.Sub);
         }
 
         public async Task ContextMenuShowStock(object source)
@@ -713,13 +713,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Only a panel configured for exactly Broncs adds as primary; every other typed
                 // panel, including ones with several types, adds as Bullfighting (sub-contractor).
-                if (ContractorTypes.Count == 1 && ContractorTypes[0] == StockContractorTypeIds.Broncs)
+                if (ContractorTypes.Count == 1 && ContractorTypes[0] == StockContractorTypeIds.Primary)
                 {
-                    await AddAsContractorType(droppedItem, StockContractorTypeIds.Broncs);
+                    await AddAsContractorType(droppedItem, StockContractorTypeIds.Primary);
                 }
                 else
                 {
-                    await AddAsContractorType(droppedItem, StockContractorTypeIds.Bullfighting);
+                    await AddAsContractorType(droppedItem, StockContractorTypeIds.Sub);
                 }
             }
         }
@@ -760,9 +760,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             if (ContractorTypes != null && ContractorTypes.Count > 0
-                    && ContractorTypes.Contains(StockContractorTypeIds.Bullfighting))
+                    && ContractorTypes.Contains(StockContractorTypeIds.Sub))
             {
-                return StockContractorTypeIds.Bullfighting;
+                return StockContractorTypeIds.Sub;
             }
             
             return StockContractorTypeIds.Unknown;

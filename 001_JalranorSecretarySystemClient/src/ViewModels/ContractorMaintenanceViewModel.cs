@@ -108,10 +108,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                                                         true, false,
                                                                         stockService, 
                                                                         contractorService, windowManager);
-            PrimaryContractorsViewModel   = new ContractorListViewModel(new List<StockContractorTypeIds>() {StockContractorTypeIds.ProRodeo}, false, 1,
+            PrimaryContractorsViewModel   = new ContractorListViewModel(new List<StockContractorTypeIds>() {StockContractorTypeIds.Primary}, false, 1,
                                                                         true, false, 
                                                                         stockService, contractorService, windowManager);
-            SubContractorsViewModel       = new ContractorListViewModel(new List<StockContractorTypeIds>() {StockContractorTypeIds.TimedEvent, StockContractorTypeIds.Other, StockContractorTypeIds.AllStockContractorTypes}, false, 0,
+            SubContractorsViewModel       = new ContractorListViewModel(new List<StockContractorTypeIds>() {StockContractorTypeIds.Sub, StockContractorTypeIds.Co, StockContractorTypeIds.Unknown}, false, 0,
                                                                          true, false, 
                                                                          stockService, contractorService, windowManager);
         }
@@ -587,7 +587,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             ContractorTypes.Clear();
             SelectionModelBase<StockContractorTypeIds>
-                .GetListForEnum(StockContractorTypeIds.ProRodeo, IsStockContractorTypeEnabled, IsStockContractorTypeEnabled)
+                .GetListForEnum(StockContractorTypeIds.Primary, IsStockContractorTypeEnabled, IsStockContractorTypeEnabled)
                 .ForEach(x =>
                     {
                         ContractorTypes.Add(x);
@@ -595,7 +595,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     );
 
             SelectedContractorType = ContractorTypes
-                .FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.ProRodeo)
+                .FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Primary)
                 as SelectionModelBase<StockContractorTypeIds>;
         }
 
@@ -636,10 +636,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 DisplayText   = string.Empty,
                 IsEnabled     = true,
                 IsSelected    = true,
-                SelectionItem = StateIds.None
+                SelectionItem = StateIds.Unknown
             });
 
-            var stateList = await StateService.GetAll();
+            var stateList = await StateService.GetAll(null);
             if (stateList.Any())
             {
                 stateList
@@ -653,7 +653,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                           }).ToList().ForEach(States.Add);
             }
 
-            SelectedState = States.FirstOrDefault(x => x.SelectionItem == StateIds.None) as SelectionModelBase<StateIds>;
+            SelectedState = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown) as SelectionModelBase<StateIds>;
         }
 
         private async Task GetCountries()
@@ -676,7 +676,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // If the United States is not in the list, SelectedCountry stays null and StatesFilter
             // shows every state.
-            SelectedCountry = Countries.FirstOrDefault(c => c.SelectionItem == CountryIds.UnitedStatesOfAmerica) as SelectionModelBase<CountryIds>;
+            SelectedCountry = Countries.FirstOrDefault(c => c.SelectionItem == CountryIds.United_States) as SelectionModelBase<CountryIds>;
         }
 
         #endregion
@@ -689,9 +689,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             switch (item)
             {
-                case StockContractorTypeIds.ProRodeo:
-                case StockContractorTypeIds.Other:
-                case StockContractorTypeIds.TimedEvent:
+                case StockContractorTypeIds.Primary:
+                case StockContractorTypeIds.Co:
+                case StockContractorTypeIds.Sub:
                     enabled = true;
                     break;
             }
@@ -731,7 +731,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
                 else
                 {
-                    SelectedCountry = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int) CountryIds.UnitedStatesOfAmerica) as SelectionModelBase<CountryIds>;
+                    SelectedCountry = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int) CountryIds.United_States) as SelectionModelBase<CountryIds>;
                 }
                 SelectedState =
                     States.FirstOrDefault(x => x.SelectionItem == item.StateId) as SelectionModelBase<StateIds>;
@@ -751,9 +751,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 MemberNumber           = default(int?);
                 // A reset defaults the type to TimedEvent, while GetContractorTypes defaults it to
                 // ProRodeo on load.
-                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.TimedEvent) as SelectionModelBase<StockContractorTypeIds>;
-                SelectedCountry        = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int)CountryIds.UnitedStatesOfAmerica) as SelectionModelBase<CountryIds>;
-                SelectedState          = States.FirstOrDefault(x => x.SelectionItem == StateIds.None) as SelectionModelBase<StateIds>;
+                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Sub) as SelectionModelBase<StockContractorTypeIds>;
+                SelectedCountry        = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int)CountryIds.United_States) as SelectionModelBase<CountryIds>;
+                SelectedState          = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown) as SelectionModelBase<StateIds>;
                 if (setAddModeIfNull)
                 {
                     AddMode    = true;
@@ -791,7 +791,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             bool show = true;
             var model = obj as SelectionModelBase<StateIds>;
-            if (model.SelectionItem == StateIds.None)
+            if (model.SelectionItem == StateIds.Unknown)
             {
                 show = true;
             } else
@@ -850,7 +850,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // StatesFilter.
             _stateCollectionView = null;
             StateCollectionView.Refresh();
-            Handle(new ContractorListChangedEvent(StockContractorTypeIds.AllStockContractorTypes));
+            Handle(new ContractorListChangedEvent(StockContractorTypeIds.Unknown));
             return true;
         }
 
@@ -874,7 +874,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 events.Add(e.SelectionItem);
             }
 
-            bool allStockEvents = EventService.GetList(events).All(x => x.EventType != EventType.TimedEvents);
+            bool allStockEvents = EventService.GetList(events).All(x => x.EventType != EventType.Timed);
 
             Func<ContractorViewModel, bool> func = c => (c.Contractor.Initials.ToLower().SafeTrim() == contractor.Initials.ToLower().SafeTrim() &  allStockEvents);
 
@@ -953,11 +953,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     item.Initials      = Initials.SafeTrim();
                     item.City          = City.SafeTrim();
                     item.MemberNumber  = MemberNumber;
-                    item.StateId       = SelectedState?.SelectionItem ?? StateIds.None;
+                    item.StateId       = SelectedState?.SelectionItem ?? StateIds.Unknown;
                     // An explicit override wins. With no type selected the contractor is saved as
                     // AllStockContractorTypes, which puts it in neither the primary nor the sub
                     // list when Handle rebuilds them.
-                    item.ContractorType = contractorTypeOverride ?? ((SelectedContractorType == null) ? StockContractorTypeIds.AllStockContractorTypes : SelectedContractorType.SelectionItem);
+                    item.ContractorType = contractorTypeOverride ?? ((SelectedContractorType == null) ? StockContractorTypeIds.Unknown : SelectedContractorType.SelectionItem);
 
                     if (!MemberNumber.HasValue && AddMode)
                     {
@@ -1021,7 +1021,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.Instance.Error(LogTaskType.PreDownload, ex, $"Error attempting to {(AddMode ? "Save" : "Update")} Contractor: {ex.Message}", RodeoId, null);
+                    LoggerService.Instance.Error(LogTaskType.ContractorMaintenance, ex, $"Error attempting to {(AddMode ? "Save" : "Update")} Contractor: {ex.Message}", RodeoId, null);
                     AddMessage(MessageType.Error, $"Error attempting to {(AddMode ? "Save" : "Update")} Contractor: {ex.Message}");
                 }
             }
@@ -1067,7 +1067,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             dialog.Content  = vm;
             dialog.Title    = vm.Title;
             vm.SubTitle     = "Add Stock Contractor";
-            vm.ContractPersonnelTypeId = ContractPersonnelTypeIds.StockContractor;
+            vm.ContractPersonnelTypeId = ContractPersonnelTypeIds.Stock;
 
             // ShowDialog returns a nullable bool, so the lookup runs only on an explicit true with
             // a contestant chosen. The member is looked up among the rodeo's members first. If
@@ -1203,7 +1203,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             List<DownloadType> downloaders = new List<DownloadType> ();
             DownloadType downloader;
             // Parse is OK here
-            Enum.TryParse(DownloadType.StockAndTurnOuts.ToString(), out downloader);
+            Enum.TryParse(DownloadType.PartialStock.ToString(), out downloader);
             downloaders.Add(downloader);
 
             // Can't just await because we don't want to lock down the UI
@@ -1218,7 +1218,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                    var result = await DownloadRunner.RunAsync(ActiveRodeo.ZensavanRodeoId, DateTime.MinValue, downloaders);
                                    if (!result.Success)
                                    {
-                                       LoggerService.Instance.Log(LogLevel.Error, LogTaskType.LoadRodeo, $"Error calling service for downloading new Turnouts: {result.ErrorMessage.SafeTrim()}", "TurnoutsAndTradesListView", string.Empty, null, string.Empty, RodeoId);
+                                       LoggerService.Instance.Log(LogLevel.Error, LogTaskType.Download, $"Error calling service for downloading new Turnouts: {result.ErrorMessage.SafeTrim()}", "TurnoutsAndTradesListView", string.Empty, null, string.Empty, RodeoId);
                                        Message = result.ErrorMessage;
                                    }
                                }
@@ -1270,7 +1270,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 EditMode = false;
             }
             SetEditFields(null, true, false, clearMessage, false);
-            Handle(new ContractorListChangedEvent(StockContractorTypeIds.AllStockContractorTypes));
+            Handle(new ContractorListChangedEvent(StockContractorTypeIds.Unknown));
 
             return true;
         }
@@ -1314,7 +1314,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 Application.Current.Dispatcher.Invoke(()=>
                 {
-                    PrimaryContractorsViewModel.TakeData(list.Where(x => x.ContractorType == StockContractorTypeIds.ProRodeo).ToList());
+                    PrimaryContractorsViewModel.TakeData(list.Where(x => x.ContractorType == StockContractorTypeIds.Primary).ToList());
                     NotifyOfPropertyChange(() => PrimaryContractorsViewModel);
                 });
 
@@ -1323,7 +1323,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (SubContractorsViewModel != null)
             {
                 Application.Current.Dispatcher.Invoke(()=> {
-                    SubContractorsViewModel.TakeData(list.Where(x => x.ContractorType == StockContractorTypeIds.TimedEvent || x.ContractorType == StockContractorTypeIds.Other)
+                    SubContractorsViewModel.TakeData(list.Where(x => x.ContractorType == StockContractorTypeIds.Sub || x.ContractorType == StockContractorTypeIds.Co)
                                                                 .ToList());
                     NotifyOfPropertyChange(() => SubContractorsViewModel);
                 });
@@ -1340,7 +1340,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             // A contractor of type AllStockContractorTypes hides the stock section and leaves the
             // event checks as they were.
-            StockVisibility = contractor.ContractorType != StockContractorTypeIds.AllStockContractorTypes;
+            StockVisibility = contractor.ContractorType != StockContractorTypeIds.Unknown;
             if (StockVisibility)
             {
                 Events.ToList().ForEach(x => x.IsSelected = false);
@@ -1367,8 +1367,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// </summary>
         private void SetEventsEnabled(bool allowCheckChange, bool isOnZensavanRodeo)
         {
-            Events.ToList().ForEach(x => x.IsEnabled = LegacyUtil.GetEventType(x.SelectionItem) == EventType.StockEvents ? allowCheckChange && isOnZensavanRodeo : 
-                                                       (allowCheckChange || LegacyUtil.GetEventType(x.SelectionItem) == EventType.TimedEvents));
+            Events.ToList().ForEach(x => x.IsEnabled = LegacyUtil.GetEventType(x.SelectionItem) == EventType.Riding ? allowCheckChange && isOnZensavanRodeo : 
+                                                       (allowCheckChange || LegacyUtil.GetEventType(x.SelectionItem) == EventType.Timed));
         }
 
         /// <summary>

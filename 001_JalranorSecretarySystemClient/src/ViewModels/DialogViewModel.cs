@@ -572,7 +572,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // Unnamed buttons are described by their content text. When both are missing
                     // the description is null.
                     var buttonDescription = string.IsNullOrEmpty(button.Name) && button.Content != null ? button.Content.ToString() : button.Name;
-                    LoggerService.Instance.Audit(taskType, "Button Clicked", controlName, buttonDescription);
+                    LoggerService.Instance.Audit(taskType, "Button Clicked", controlName, buttonDescription, null, null);
                 }
             }
         }

@@ -1,16 +1,13 @@
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Extensions;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Properties;
-using Jalranor.SecretarySystem.Client.ViewModels.Headers;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Models.NonSecretarySystem.Entries;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -18,12 +15,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Jalranor.Common.Util.LegacyClasses;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Extensions.PerfMapping;
-using Jalranor.Common.Enum.PerfMapping;
 using Jalranor.Common.Logging.Models;
 using System.Data.Entity;
 using FocusManager = Jalranor.SecretarySystem.Client.Helpers.FocusManager;
@@ -428,7 +422,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 BuildStockList();
 
                 if (SelectedCompetitionEvents != null && SelectedCompetitionEvents.Count > 0)
-                    AddButtonText = LegacyUtil.GetEventType(SelectedCompetitionEvents[0].EventId) == EventType.Speed ? "Add Reride" : "Add Extra";
+                    AddButtonText = LegacyUtil.GetEventType(SelectedCompetitionEvents[0].EventId) == EventType.Timed ? "Add Reride" : "Add Extra";
                 else
                     AddButtonText = "Add Reride";
             }
@@ -583,7 +577,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 await LoadData(true);
 
-                if (message.Payload.ChangedSelection != EventCompetitionSelectionType.NONE &&
+                if (message.Payload.ChangedSelection != EventCompetitionSelectionType.None &&
                     (this.EventCompetitionSelection.SelectedCompetition != null))
                 {
                     NotifyOfPropertyChange(() => SelectedEventIds);
@@ -1107,7 +1101,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // call.
                     var response = await EventEntryService.SetStockIdForEntries(item.ItemIds, item.StockId);
 
-                    var jackpots = response.Where(r=>r.Result == StockEventResultType.StockInUse).ToList();
+                    var jackpots = response.Where(r=>r.Result == StockEventResultType.StockUsed).ToList();
                     if (jackpots.Any())
                     {
                         response = await EventEntryService.SetStockIdForEntries(jackpots.Select(r=>r.ItemId).ToList(), item.StockId, true);
@@ -1281,7 +1275,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var response = await DrawMaintenanceService.UpdateStockEventId(RodeoId, s);
 
             var existingRideIds = response.Where(r => r.Result == StockEventResultType.ExistingRide).Select(r => r.ItemId);
-            var stockUsedIds = response.Where(r => r.Result == StockEventResultType.StockInUse).Select(r=>r.ItemId);
+            var stockUsedIds = response.Where(r => r.Result == StockEventResultType.StockUsed).Select(r=>r.ItemId);
 
             var existingRides = ItemModels.Where(m => m.ItemIds.Any(id => existingRideIds.Contains(id))).ToList();
             var usedStock = ItemModels.Where(m => m.ItemIds.Any(id => stockUsedIds.Contains(id))).ToList();
@@ -1315,7 +1309,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             try
             {
-                LoggerService.Instance.Info(LogTaskType.Information, $"Adding {EntriesToCreate} Blank entries to rodeo", "", "", SelectedCompetitionEventIds, "");
+                LoggerService.Instance.Info(LogTaskType.DrawMaintenance, $"Adding {EntriesToCreate} Blank entries to rodeo", "", "", SelectedCompetitionEventIds, "");
                 await EventEntryService.CreateBlankEntries(EntriesToCreate, SelectedCompetitionEventIds, RodeoId);
             }
             catch(Exception ex)
@@ -1515,7 +1509,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // event is a finals go.
                     if (await StandingsService.AllRidesComplete(cEvts))
                     {
-                        if (SelectedCompetitionEvents.FirstOrDefault().GoType == GoType.Finals)
+                        if (SelectedCompetitionEvents.FirstOrDefault().GoType == GoType.Final)
                         {
                             var dayMoney =
                                 await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, evt,

@@ -40,14 +40,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
 
             // Load the Reports Email Settings, if any
-            var reportEmailSetting = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.NFR_Reports_Email).Result;
+            var reportEmailSetting = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.MediaToEmailAddress).Result;
 
            
             if (!string.IsNullOrEmpty(reportEmailSetting))
             {
                 // A setting whose value equals its own type name is taken as never set, so no list
                 // is built from it.
-                if (!reportEmailSetting.Equals(ApplicationSettingType.NFR_Reports_Email.ToString()))
+                if (!reportEmailSetting.Equals(ApplicationSettingType.MediaToEmailAddress.ToString()))
                 {
                     EmailList = new ObservableCollection<string>(reportEmailSetting.Split(','));
                 }

@@ -136,7 +136,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public void SearchBtn()
         {
             // reset filters
-            SelectedSeverity = LogLevel.DEBUG;
+            SelectedSeverity = LogLevel.Debug;
             StartDate = DateTime.Now.AddMonths(-1);
             EndDate = DateTime.Now;
         }

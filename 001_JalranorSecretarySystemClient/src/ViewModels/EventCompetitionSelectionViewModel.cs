@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Extensions;
 using Jalranor.Common.Models;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
@@ -14,6 +13,7 @@ using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
+using SectionModel = Jalranor.Common.Models.SectionModel;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {

@@ -206,7 +206,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             LoggerService.Instance.Info(
-                LogTaskType.Configuration, 
+                LogTaskType.RodeoConfig, 
                 "Start Event Configuration", 
                 ActiveRodeoID.Value
             );
@@ -248,7 +248,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Every go type is both listed and enabled, because IsGoTypeEnabled always returns
             // true.
             SelectionModelBase<GoType>.GetListForEnum(
-                GoType.Go,
+                GoType.LongGo,
                 goType => IsGoTypeEnabled(goType),
                 goType => IsGoTypeEnabled(goType)).ForEach(x => GoTypes.Add(x));
         }
@@ -357,7 +357,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // saving, whatever type was chosen in the grid; children then copy that type.
                     if (SelectedRodeoEvent.ShootOutRound != null && SelectedRodeoEvent.ShootOutRound == ce.PrimaryItem.GoNumber)
                     {
-                        ce.PrimaryItem.GoType = GoType.Shootout;
+                        ce.PrimaryItem.GoType = GoType.ShootOut;
                     }
 
                     // These flags are only ever set to true here, never cleared; a round type
@@ -367,7 +367,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         SelectedRodeoEvent.HasWildCard = true;
                     }
 
-                    if (ce.PrimaryItem.GoType == GoType.SemiFinal)
+                    if (ce.PrimaryItem.GoType == GoType.Semi)
                     {
                         SelectedRodeoEvent.HasSemiFinal = true;
                     }
@@ -408,10 +408,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
 
                 LoggerService.Instance.Info(
-                    LogTaskType.Configuration, 
+                    LogTaskType.RodeoConfig, 
                     "Updating Event Configuration", 
                     "EventConfigurationView",
-                    payload: SelectedRodeoEvent);
+                    string.Empty, SelectedRodeoEvent, string.Empty);
 
                 // Update Event Configs
                 foreach (var eventConfiguration in SelectedEventConfigurations)
@@ -488,7 +488,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 return;
 
             LoggerService.Instance.Info(
-                LogTaskType.Configuration, 
+                LogTaskType.RodeoConfig, 
                 "Creating CompetitionEvent record(s)", 
                 RodeoId,
                 SelectedRodeoEvent);

@@ -82,7 +82,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // A turnout code of NoTurnout counts as no turnout. The two flags below split the
                 // real codes by AdjustsPayoff, so at most one of them is true.
-                return Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.NoTurnout && Turnout.AdjustsPayoff;    
+                return Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.NoTurnOut && Turnout.AdjustsPayoff;    
             }
         }
 
@@ -90,7 +90,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             get
             {
-                return Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.NoTurnout && !Turnout.AdjustsPayoff;
+                return Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.NoTurnOut && !Turnout.AdjustsPayoff;
             }
         }
 
@@ -100,8 +100,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // True only when there is no real turnout and the ride code is neither Complete
                 // nor Atg. A missing RideData counts as not finished.
-                return (Turnout == null || Turnout.TurnoutCodeId == TurnoutCodeIds.NoTurnout)
-                       && RideData?.RideCodeId != RideCodeIds.Complete
+                return (Turnout == null || Turnout.TurnoutCodeId == TurnoutCodeIds.NoTurnOut)
+                       && RideData?.RideCodeId != RideCodeIds.Competed
                        && RideData?.RideCodeId != RideCodeIds.Atg;
             }
         }

@@ -430,7 +430,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // predecessors, so their contestants appear in thru-flow.
             var missingPredecessors = EventCompetitionSelection.CompetitionCollection
                 .Where(c => c.EventId == zensavanEventId && 
-                            c.GoType == GoType.Go && 
+                            c.GoType == GoType.LongGo && 
                             !existingCompetitionEventIds.Contains(c.CompetitionEventId))
                 .Select(c => c.CompetitionEventId.ToString())
                 .ToList();
@@ -610,7 +610,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     {
                         // Header and Heeler swap to the partner's event. Any other event maps to
                         // itself.
-                        int partnerEventId = SelectedNode.EventId == (int)EventIds.Header ? (int)EventIds.Heeler : (SelectedNode.EventId == (int)EventIds.Heeler ? (int)EventIds.Header : SelectedNode.EventId);
+                        int partnerEventId = SelectedNode.EventId == (int)EventIds.TRHD ? (int)EventIds.TRHL : (SelectedNode.EventId == (int)EventIds.TRHL ? (int)EventIds.TRHD : SelectedNode.EventId);
                         // The partner's target must match the destination's competition, section
                         // and Go.
                         var partnerTargetNode = Graph.Nodes.FirstOrDefault(n =>
@@ -632,7 +632,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             // hit it.
                             if (!partnerWarningAdded)
                             {
-                                successes.Add($"Note: Partners were not moved automatically because a matching {(SelectedNode.EventId == (int)EventIds.Header ? "Heeler" : "Header")} competition event was not found.");
+                                successes.Add($"Note: Partners were not moved automatically because a matching {(SelectedNode.EventId == (int)EventIds.TRHD ? "Heeler" : "Header")} competition event was not found.");
                                 partnerWarningAdded = true;
                             }
                         }
@@ -696,7 +696,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // Handle cross-event partner move (Header <-> Heeler)
                     if (contestant.IsTeamEvent && contestant.PartnerMemberId.HasValue && contestant.PartnerCompetitionEventId.HasValue)
                     {
-                        int partnerEventId = SelectedNode.EventId == (int)EventIds.Header ? (int)EventIds.Heeler : (SelectedNode.EventId == (int)EventIds.Heeler ? (int)EventIds.Header : SelectedNode.EventId);
+                        int partnerEventId = SelectedNode.EventId == (int)EventIds.TRHD ? (int)EventIds.TRHL : (SelectedNode.EventId == (int)EventIds.TRHL ? (int)EventIds.TRHD : SelectedNode.EventId);
                         var partnerTargetNode = Graph.Nodes.FirstOrDefault(n =>
                             n.EventId == partnerEventId && n.CompetitionId == targetNode.CompetitionId && n.SectionNumber == targetNode.SectionNumber && n.GoNumber == targetNode.GoNumber);
 
@@ -715,7 +715,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
                         else
                         {
-                            ShowMessage("Partner Move Warning", $"The partner could not be moved automatically because a matching {(SelectedNode.EventId == (int)EventIds.Header ? "Heeler" : "Header")} competition event was not found for the target selection.");
+                            ShowMessage("Partner Move Warning", $"The partner could not be moved automatically because a matching {(SelectedNode.EventId == (int)EventIds.TRHD ? "Heeler" : "Header")} competition event was not found for the target selection.");
                         }
                     }
 
@@ -842,11 +842,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             _isAllSectionsSelected = message.Payload.Section <= 0 && EventCompetitionSelection.ShowSection;
             InvalidateVisibleContestants();
 
-            if (message.Payload.ChangedSelection == EventCompetitionSelectionType.EventConfiguration ||
-                message.Payload.ChangedSelection == EventCompetitionSelectionType.RodeoChange ||
+            if (message.Payload.ChangedSelection == EventCompetitionSelectionType.Event ||
+                message.Payload.ChangedSelection == EventCompetitionSelectionType.Rodeo ||
                 message.Payload.ChangedSelection == EventCompetitionSelectionType.Section ||
-                message.Payload.ChangedSelection == EventCompetitionSelectionType.GoRound ||
-                message.Payload.ChangedSelection == EventCompetitionSelectionType.CompetitionEvent)
+                message.Payload.ChangedSelection == EventCompetitionSelectionType.Go ||
+                message.Payload.ChangedSelection == EventCompetitionSelectionType.Competition)
             {
                 // This debounces bursts of selection changes. Each new message cancels the pending
                 // refresh, so only the last one within 100 ms rebuilds the graph.

@@ -94,7 +94,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
         }
 
-        public bool IsGB => SelectedEventId == EventIds.TIMED_EVENTS__GOAT_TYING;
+        public bool IsGB => SelectedEventId == EventIds.GoatTying;
 
         public decimal EntryFeeAmount
         {
@@ -606,15 +606,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // Both lists come from the current group flags. The same lists are rebuilt in
                 // Save, so saving writes back to the group that was loaded.
                 var configurations = await EventFeeConfigurationService.GetAll(RodeoId, SelectedEventId, cardTypes, cardLevels);
-                EntryFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.ENTRY_FEE);
-                StockFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.STOCK_FEE);
-                GroundFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.GROUND_FEE);
-                FinalsFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.FINALS_FEE);
-                ProcomFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.PROCOM_FEE);
-                AdditionalCompetitionFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.ADDITIONAL_COMPETITION_FEE);
-                InsuranceFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.INSURANCE_FEE);
-                MountMoneyFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.MOUNT_MONEY);
-                DayMoneyFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.DAY_MONEY_FEE);
+                EntryFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.Entry);
+                StockFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.StockCharge);
+                GroundFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.GBGroundFee);
+                FinalsFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.Finals);
+                ProcomFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.Procom);
+                AdditionalCompetitionFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.AdditionalCompetition);
+                InsuranceFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.Insurance);
+                MountMoneyFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.MountMoney);
+                DayMoneyFeeConfiguration = GetConfiguration(configurations, FeeCodeIds.DayMoney);
 
                 // The configurations must be assigned before the amounts. Each amount setter
                 // writes into its configuration, and a null configuration would throw there.
@@ -734,7 +734,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             StockFeeAppToggle = StockFeeAppToggle
                         };
 
-                        if(model.FeeCodeId == FeeCodeIds.DAY_MONEY_FEE)
+                        if(model.FeeCodeId == FeeCodeIds.DayMoney)
                         {
                             // The day-money fee is written only when the event has performances.
                             // Otherwise an error message is added and the loop moves to the next
@@ -750,11 +750,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
 
                         
-                        if (model.FeeCodeId == FeeCodeIds.DAY_MONEY_FEE)
+                        if (model.FeeCodeId == FeeCodeIds.DayMoney)
                         {
                             //make sure event config has day money payout spots as 3 for all other events, and all applicable positions for event 8 (saddle bronc)
                             var eCon = await EventConfigurationService.GetEventConfigForRodeoEventAsync(RodeoId, SelectedEventId);
-                            if (SelectedEventId == EventIds.SADDLE_BRONC)
+                            if (SelectedEventId == EventIds.SB)
                             {
                                 eCon.DayMoneyPayoutPositions = 9999;
                             }
@@ -765,7 +765,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                             await EventConfigurationService.UpdateEventConfig(eCon);
 
-                            if (configuration.FeeCodeId == FeeCodeIds.DAY_MONEY_FEE)
+                            if (configuration.FeeCodeId == FeeCodeIds.DayMoney)
                             {
                                 alreadySavedDM = true;
                             }
@@ -808,7 +808,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private List<CardLevelIds> GetSelectedCardLevels()
         {
-            var permits = new List<CardLevelIds> { CardLevelIds.ProfessionalNonQualifying, CardLevelIds.ProfessionalQualifying };
+            var permits = new List<CardLevelIds> { CardLevelIds.FirstPermit, CardLevelIds.SecondPermit };
             var nonMembers = new List<CardLevelIds> { CardLevelIds.NonMemberNonQualifying, CardLevelIds.NonMemberQualifying };
 
             // The checks run in the order Permit, Regular, All, so the first checked group wins.
@@ -849,14 +849,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 switch (organization)
                 {
                     case OrganizationIds.JALRANOR:
-                        jalranorTypes.Add(CardTypeIds.JALRANORMember);
-                        nonMemberTypes.Add(CardTypeIds.JALRANORContractPerformer);
+                        jalranorTypes.Add(CardTypeIds.JALRANORCard);
+                        nonMemberTypes.Add(CardTypeIds.JALRANORPermit);
                         nonMemberTypes.Add(CardTypeIds.PermittedPerformer);
                         break;
 
                     case OrganizationIds.WPRA:
-                        jalranorTypes.Add(CardTypeIds.WPRAMember);
-                        nonMemberTypes.Add(CardTypeIds.WPRAContractPerformer);
+                        jalranorTypes.Add(CardTypeIds.WPRACard);
+                        nonMemberTypes.Add(CardTypeIds.WPRAPermit);
                         break;
 
                     case OrganizationIds.PBR:
@@ -865,8 +865,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         break;
 
                     case OrganizationIds.CPRA:
-                        jalranorTypes.Add(CardTypeIds.CPRAMember);
-                        nonMemberTypes.Add(CardTypeIds.CPRAContractPerformer);
+                        jalranorTypes.Add(CardTypeIds.CPRACard);
+                        nonMemberTypes.Add(CardTypeIds.CPRAPermit);
                         break;
                 }
             }

@@ -20,7 +20,6 @@ using System.Windows.Data;
 using System.Windows.Forms;
 using System.Drawing.Printing;
 using System.IO;
-using Jalranor.SecretarySystem.Client.ViewModels.Queries;
 using Microsoft.Reporting.WinForms;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -674,7 +673,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			// Only payment rows can be voided. Other rows are logged and ignored.
 			if (item.FinancialItemType != FinancialItemType.Payment)
 			{
-				LoggerService.Instance.Log(LogLevel.Warning,
+				LoggerService.Instance.Log(LogLevel.Warn,
 					String.Format("Attempted to Void a Payment multiple times. Item: {0}", item.Item.ToString()),
 					RodeoId);
 				return;
@@ -718,13 +717,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				return;
 			}
 
-			// Every enum value except the two skipped here goes to GetPaymentTypeEnabled, which
+			// Every enum value except the ones skipped here goes to GetPaymentTypeEnabled, which
 			// throws for any value its switch does not list.
 			foreach (PaymentMethodType paymentType in Enum.GetValues(typeof(PaymentMethodType)))
 			{
-				// Don't get the auction only types.
+				// Don't get the blank choice or the auction only types.
 				switch (paymentType)
 				{
+					case PaymentMethodType.None:
 					case PaymentMethodType.Tickets:
 					case PaymentMethodType.ConvertedFeeWithPrefill:
 						continue;
@@ -739,7 +739,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					DisplayText = GetEnumDisplay(paymentType)
 				};
 				PaymentMethodTypes.Add(type);
-				if (paymentType == PaymentMethodType.Check)
+				if (paymentType == PaymentMethodType.PersonalCheck)
 				{
 					// The check warning shows exactly when checks are not allowed for this
 					// contestant.
@@ -769,7 +769,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				// Checks are refused for prefixes starting with "n" or "p" and for the FfaCombo
 				// payment option. The other methods reach the same return with an empty list and
 				// no combo flag, so they are always enabled.
-				case PaymentMethodType.Check:
+				case PaymentMethodType.PersonalCheck:
 					checkList.AddRange(new[] { "n", "p" });
 					ffaCombo = contestant.PaymentOptionId == PaymentOptionIds.FfaCombo;
 					goto case PaymentMethodType.CashOnly;
@@ -778,6 +778,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				case PaymentMethodType.Cash:
 				case PaymentMethodType.Credit:
 				case PaymentMethodType.PayPal:
+				case PaymentMethodType.PrizeMoneyCheck:
+				case PaymentMethodType.OtherPaymentMethod:
+				case PaymentMethodType.PayAtJalranorOffice:
 					return !checkList.Contains(cardType) && !ffaCombo;
 
 				default:
@@ -890,7 +893,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		private void SetShowCheckNumber()
 		{
 			ShowCheckNumber = SelectedPaymentType != null &&
-							  SelectedPaymentType.Value == PaymentMethodType.Check;
+							  SelectedPaymentType.Value == PaymentMethodType.PersonalCheck;
 		}
 
 

@@ -421,7 +421,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                 {
                                     additionwinnings.Add(new AddedWinnings
                                     {
-                                        AddedWinningsTypeId = AddedWinningsType.APPEARANCEFEE,
+                                        AddedWinningsTypeId = AddedWinningsType.AppearanceFee,
                                         Amount = SelectedRodeoEvent.DefaultAppearanceFee,
                                         EventId = ec.Event.EventId,
                                         MemberId = contestant.Contestant.MemberId,

@@ -112,17 +112,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			// Each link list is narrowed to rounds of the first selected event type, so links to
 			// other events never show up as rows.
 			List<CompetitionEventFlow> srcCEFs = flow.CompetitionEventFlows.Where(c =>
-				c.ChildType == EventFlowChildType.SourceCompetitionEvent).ToList();
+				c.ChildType == EventFlowChildType.Source).ToList();
 			srcCEFs = srcCEFs.Where(s => s.CompetitionEvent.EventId == SelectedEventIds.First())
 				.ToList();
 
 			List<CompetitionEventFlow> destCEFs = flow.CompetitionEventFlows.Where(c =>
-				c.ChildType == EventFlowChildType.DestinationCompetitionEvent).ToList();
+				c.ChildType == EventFlowChildType.Destination).ToList();
 			destCEFs = destCEFs.Where(s => s.CompetitionEvent.EventId == SelectedEventIds.First())
 				.ToList();
 
 			List<CompetitionEventFlow> thruCEFs = flow.CompetitionEventFlows.Where(c =>
-				c.ChildType == EventFlowChildType.ThroughCompetitionEvent).ToList();
+				c.ChildType == EventFlowChildType.Through).ToList();
 			thruCEFs = thruCEFs.Where(s => s.CompetitionEvent.EventId == SelectedEventIds.First())
 				.ToList();
 
@@ -195,7 +195,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			var message = GetActionMessage(row, "deleted");
 			// The log entry is written before the delete call, so it is recorded even if the
 			// delete fails.
-			LoggerService.Instance.Info(LogTaskType.DeleteCompetitionFlowRecord, "Flow Configuration Deleted",
+			LoggerService.Instance.Info(LogTaskType.FlowConfiguration, "Flow Configuration Deleted",
 				row.GetModel(null, null, null, null));
 			await CompetitionService.DeleteCompetitionFlow(row.CompetitionFlowId);
 			// The list is reloaded after the delete so the removed row disappears.

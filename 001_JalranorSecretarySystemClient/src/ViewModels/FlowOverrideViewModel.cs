@@ -7,7 +7,6 @@ using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Notifications;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -118,7 +117,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // Logged before the delete call runs, so the log entry exists even if the delete then
             // fails.
-            LoggerService.Instance.Info(LogTaskType.EventSecretary, "Flow Override Deleted", row.GetModel());
+            LoggerService.Instance.Info(LogTaskType.FlowConfiguration, "Flow Override Deleted", row.GetModel());
 
             await CompetitionService.DeleteCompetitionEventFlowOverride(row.CompetitionEventFlowOverrideId);
 

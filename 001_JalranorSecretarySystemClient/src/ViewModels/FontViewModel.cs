@@ -94,17 +94,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// </summary>
         private async Task SaveFontSize(string size)
         {
-            await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.TEXT_EDIT_VIEW_LIST_COLLAPSED, size);
+            await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.FontSize, size);
         }
 
         /// <summary>
-        /// Sets the static AppViewModel.universalFontSize, which is shared by every view model
+        /// Sets the static AppViewModel.UniversalFontSize, which is shared by every view model
         /// reading it, from whatever value the setting holds now.
         /// </summary>
         public void setUniversalFont()
         {
             //get font size from settings and assign it to the application-wide font size used by the other viewmodels.
-            AppViewModel.universalFontSize = ApplicationSettingService.CheckApplicationSetting(ApplicationSettingType.TEXT_EDIT_VIEW_LIST_COLLAPSED);
+            AppViewModel.UniversalFontSize = ApplicationSettingService.CheckApplicationSetting(ApplicationSettingType.FontSize);
         }
 
 

@@ -913,10 +913,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     return;
                 }
 
-                IsTimedEvent = payload.Competition.Event.EventType == EventType.TimedEvent;
+                IsTimedEvent = payload.Competition.Event.EventType == EventType.Timed;
                 UseTagNumber = ActiveRodeo.UseTagNumber && !IsTimedEvent;
                 // Rerides are hidden only for the plural ropings event.
-                ShowRerides = payload.Competition.Event.EventId != EventIds.RopingsPlural;
+                ShowRerides = payload.Competition.Event.EventId != EventIds.TR;
 
                 IsBackToBack = payload.RodeoEvent.Events.FirstOrDefault()?.BackToBack ?? false;
 
@@ -1037,7 +1037,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             entry.StockBrand = string.IsNullOrEmpty(st.Brand) ? eventEntry.Stock.Brand : st.Brand;
                             // A Default delivery type on the rodeo stock defers to the delivery
                             // type of the underlying stock.
-                            entry.StockDeliveryType = st.DeliveryType == DeliveryType.Default
+                            entry.StockDeliveryType = st.DeliveryType == DeliveryType.Unassigned
                                 ? st.Stock.DeliveryType.ToString()
                                 : st.DeliveryType.ToString();
                         }
@@ -1225,7 +1225,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         new RerideEntrySummary
                         {
                             Brand = stock.FirstOrDefault(f => f.StockId == rr.StockId)?.Brand ?? (rr.Stock.Brand ?? string.Empty),
-                            DeliveryType = (stock.FirstOrDefault(f => f.StockId == rr.StockId)?.DeliveryType ?? DeliveryType.Default).ToString(),
+                            DeliveryType = (stock.FirstOrDefault(f => f.StockId == rr.StockId)?.DeliveryType ?? DeliveryType.Unassigned).ToString(),
                             RerideNumber = rr.RerideNumber,
                             StockName = stock.FirstOrDefault(f => f.StockId == rr.StockId)?.Name ?? (rr.Stock.Name ?? string.Empty),
                             ContractorName = rr.Stock.Contractor.Name,
@@ -1274,7 +1274,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             try
             {
-                LoggerService.Instance.Info(LogTaskType.CreateBlankEntries, $"Adding {EntriesToCreate} Blank entries to rodeo", "", "", SelectedCompetitionEventIds, "");
+                LoggerService.Instance.Info(LogTaskType.DrawMaintenance, $"Adding {EntriesToCreate} Blank entries to rodeo", "", "", SelectedCompetitionEventIds, "");
                 await EventEntryService.CreateBlankEntries(EntriesToCreate, SelectedCompetitionEventIds, ActiveRodeoID ?? 0);
             }
             catch (Exception e)

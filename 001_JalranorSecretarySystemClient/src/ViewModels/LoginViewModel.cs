@@ -112,12 +112,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public void ForgotPassword()
         {
-            Process.Start("https://association.example/User/PasswordReset.aspx");
+            Process.Start(new ProcessStartInfo("https://association.example/User/PasswordReset.aspx") { UseShellExecute = true });
         }
 
         public void ChangePassword()
         {
-            Process.Start("https://association.example/User/PasswordReset.aspx");
+            Process.Start(new ProcessStartInfo("https://association.example/User/PasswordReset.aspx") { UseShellExecute = true });
         }
 
         /// <summary>
@@ -164,13 +164,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             // A missing or failed setting reads as null here, while the non-nullable reads below
             // go through IntegerUtil.Parse.
-            StateManager.SelectedSectionNumber = await GetNullableIntSettingAsync(UserSettingType.SelectedSectionId);
-            StateManager.SelectedCompetitionId = await GetIntSettingAsync(UserSettingType.SelectedCompetionId);
-            StateManager.SelectedGoId = await GetIntSettingAsync(UserSettingType.SelectedGoId);
+            StateManager.SelectedSectionNumber = await GetNullableIntSettingAsync(UserSettingType.SelectedSectionNumber);
+            StateManager.SelectedCompetitionId = await GetIntSettingAsync(UserSettingType.SelectedCompetitionID);
+            StateManager.SelectedGoId = await GetIntSettingAsync(UserSettingType.SelectedGoID);
             // The stored integer is cast straight to the enum, so an unknown value passes through
             // unchecked.
             StateManager.SelectedEventId = (EventSelectionIds)await GetIntSettingAsync(UserSettingType.SelectedEventId);
-            var rodeo = await GetNullableIntSettingAsync(UserSettingType.LastOpenRodeoId);
+            var rodeo = await GetNullableIntSettingAsync(UserSettingType.SelectedRodeoID);
             // Zero and negative ids are treated the same as no rodeo, leaving the active rodeo as
             // it was.
             if (rodeo != null && rodeo > 0)

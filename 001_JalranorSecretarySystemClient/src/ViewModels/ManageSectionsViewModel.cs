@@ -8,7 +8,6 @@ using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
-using Jalranor.Common.Messages;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
@@ -17,6 +16,7 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
 using SectionModel = Jalranor.SecretarySystem.Client.Models.SectionModel;
+using StockModel = Jalranor.SecretarySystem.Services.Models.StockModel;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {

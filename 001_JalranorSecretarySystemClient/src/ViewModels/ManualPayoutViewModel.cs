@@ -146,7 +146,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 var events = EventCompetitionSelection.SelectedRodeoEvent.Events;
                 // The whole selection counts as team roping when any of its events is the header
                 // or heeler event.
-                bool isTeamRoping = events.Any(e => e.EventId == EventIds.TeamRopingHeader || e.EventId == EventIds.TeamRopingHeeler);
+                bool isTeamRoping = events.Any(e => e.EventId == EventIds.TRHD || e.EventId == EventIds.TRHL);
 
                 if (IsAverageMode)
                 {
@@ -161,7 +161,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                     if (isTeamRoping)
                     {
-                        var teamMembers = await _teamService.GetTeamMembersForRodeo(ActiveRodeoID.Value, TeamTypeIds.ArenaName);
+                        var teamMembers = await _teamService.GetTeamMembersForRodeo(ActiveRodeoID.Value, TeamTypeIds.Event);
                         var groups = allAggData.GroupBy(a => 
                         {
                             var tm = teamMembers.FirstOrDefault(x => x.MemberId == a.MemberId);
@@ -173,13 +173,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                         foreach (var g in groups)
                         {
-                            var header = g.FirstOrDefault(a => a.EventId == EventIds.TeamRopingHeader);
-                            var heel = g.FirstOrDefault(a => a.EventId == EventIds.TeamRopingHeeler);
+                            var header = g.FirstOrDefault(a => a.EventId == EventIds.TRHD);
+                            var heel = g.FirstOrDefault(a => a.EventId == EventIds.TRHL);
 
                             if (header != null || heel != null)
                             {
-                                var head = g.FirstOrDefault(a => a.EventId == EventIds.TeamRopingHeader);
-                                var hele = g.FirstOrDefault(a => a.EventId == EventIds.TeamRopingHeeler);
+                                var head = g.FirstOrDefault(a => a.EventId == EventIds.TRHD);
+                                var hele = g.FirstOrDefault(a => a.EventId == EventIds.TRHL);
 
                                 if (head != null && hele != null)
                                 {
@@ -188,9 +188,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     PayoutItems.Add(new PayoutItemModel
                                     {
                                         Id = head.AggregateDataId,
-                                        MemberId = head.PersonId,
+                                        MemberId = head.MemberId,
                                         PartnerId = hele.AggregateDataId,
-                                        PartnerMemberId = hele.PersonId,
+                                        PartnerMemberId = hele.MemberId,
                                         ContestantName = $"{(head.Member as MemberBase)?.GetNickname()}{Environment.NewLine}{(hele.Member as MemberBase)?.GetNickname()}",
                                         PayoffMoney = head.PayoffMoney,
                                         GroundMoney = head.GroundMoney ?? 0,
@@ -203,7 +203,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     PayoutItems.Add(new PayoutItemModel
                                     {
                                         Id = head.AggregateDataId,
-                                        MemberId = head.PersonId,
+                                        MemberId = head.MemberId,
                                         ContestantName = (head.Member as MemberBase)?.GetNickname() ?? "Unknown",
                                         PayoffMoney = head.PayoffMoney,
                                         GroundMoney = head.GroundMoney ?? 0,
@@ -216,7 +216,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     PayoutItems.Add(new PayoutItemModel
                                     {
                                         Id = hele.AggregateDataId,
-                                        MemberId = hele.PersonId,
+                                        MemberId = hele.MemberId,
                                         ContestantName = (hele.Member as MemberBase)?.GetNickname() ?? "Unknown",
                                         PayoffMoney = hele.PayoffMoney,
                                         GroundMoney = hele.GroundMoney ?? 0,
@@ -240,7 +240,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                 PayoffMoney = ag.PayoffMoney,
                                 GroundMoney = ag.GroundMoney ?? 0,
                                 IsAverage = true,
-                                MemberId = ag.PersonId,
+                                MemberId = ag.MemberId,
                                 Score = $"{ag.SummaryScore:F2}/{ag.NumberScores}"
                             });
                         }
@@ -280,9 +280,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         {
                             // Picks the partner event: heeler when the header is selected,
                             // otherwise header.
-                            var targetEvent = EventCompetitionSelection.SelectedCompetition.EventId == EventIds.TeamRopingHeader 
-                                ? EventIds.TeamRopingHeeler 
-                                : EventIds.TeamRopingHeader;
+                            var targetEvent = EventCompetitionSelection.SelectedCompetition.EventId == EventIds.TRHD 
+                                ? EventIds.TRHL 
+                                : EventIds.TRHD;
                                 
                             // First throws if the competition has no matching partner event; the
                             // catch below then logs it and leaves the list partly filled.
@@ -311,8 +311,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         
                         foreach (var g in teamGroups)
                         {
-                            var header = g.FirstOrDefault(x => x.EventId == EventIds.TeamRopingHeader);
-                            var heel = g.FirstOrDefault(x => x.EventId == EventIds.TeamRopingHeeler);
+                            var header = g.FirstOrDefault(x => x.EventId == EventIds.TRHD);
+                            var heel = g.FirstOrDefault(x => x.EventId == EventIds.TRHL);
 
                             // Only a group holding both a header and a heeler becomes one paired
                             // row. Any other group, such as a lone member or a team missing one
@@ -419,7 +419,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                 MemberId = item.MemberId,
                                 PayoffMoney = item.PayoffMoney,
                                 GroundMoney = item.GroundMoney,
-                                EventId = item.PartnerId.HasValue ? EventIds.TeamRopingHeader : eventConfigEntity.EventId
+                                EventId = item.PartnerId.HasValue ? EventIds.TRHD : eventConfigEntity.EventId
                             });
 
                             if (item.PartnerId.HasValue)
@@ -432,7 +432,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     MemberId = item.PartnerMemberId.Value,
                                     PayoffMoney = item.PayoffMoney,
                                     GroundMoney = item.GroundMoney,
-                                    EventId = EventIds.TeamRopingHeeler
+                                    EventId = EventIds.TRHL
                                 });
                             }
                         }

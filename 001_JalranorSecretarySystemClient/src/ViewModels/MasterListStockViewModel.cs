@@ -10,6 +10,9 @@ using Jalranor.SecretarySystem.Services.Contracts;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
+    // Services.X names the services assembly's namespace, not Client.Services.
+    using Services = Jalranor.SecretarySystem.Services;
+
 	public class MasterListStockViewModel : ViewModelBase, IDialogViewModel
 	{
 		List<MasterListStockItem> _stockList;
@@ -199,29 +202,29 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		/// An animal already on a primary or secondary list is switched with "Set to"; otherwise it
 		/// is added with "Add as".
 		/// </summary>
-		public string ContextAddPrimaryText => $"{(SourceListType == StockContractorTypeIds.Primary || SourceListType == StockContractorTypeIds.Secondary ? "Set to" : "Add as")} {StockContractorTypeIds.Primary.GetDescription()}";
-		public string ContextAddSubText => $"{(SourceListType == StockContractorTypeIds.Primary || SourceListType == StockContractorTypeIds.Secondary ? "Set to" : "Add as")} {StockContractorTypeIds.Secondary.GetDescription()}";
+		public string ContextAddPrimaryText => $"{(SourceListType == StockContractorTypeIds.Primary || SourceListType == StockContractorTypeIds.Sub ? "Set to" : "Add as")} {StockContractorTypeIds.Primary.GetDescription()}";
+		public string ContextAddSubText => $"{(SourceListType == StockContractorTypeIds.Primary || SourceListType == StockContractorTypeIds.Sub ? "Set to" : "Add as")} {StockContractorTypeIds.Sub.GetDescription()}";
 		public string ContextRemoveText => "Remove from Rodeo";
 		public string ContextFullDeleteText => "Delete";
 
-		public bool ContextShowStockVisible => SourceListType != StockContractorTypeIds.None;
-		public bool ContextRemoveVisible => SourceListType != StockContractorTypeIds.None;
-		public bool ContextFullDeleteVisible => SourceListType == StockContractorTypeIds.None;
+		public bool ContextShowStockVisible => SourceListType != StockContractorTypeIds.Unknown;
+		public bool ContextRemoveVisible => SourceListType != StockContractorTypeIds.Unknown;
+		public bool ContextFullDeleteVisible => SourceListType == StockContractorTypeIds.Unknown;
 
 		/// <summary>
 		/// A contractor can only be removed from the rodeo once none of its stock is left there.
 		/// </summary>
-		public bool CanContextRemove => SourceListType != StockContractorTypeIds.None && Contractor != null && Contractor.ContractorId > 0 && Contractor.StockCount == 0;
+		public bool CanContextRemove => SourceListType != StockContractorTypeIds.Unknown && Contractor != null && Contractor.ContractorId > 0 && Contractor.StockCount == 0;
 		/// <summary>
 		/// Full delete applies only to contractors that are not on either list for this rodeo.
 		/// </summary>
-		public bool CanContextFullDelete => SourceListType == StockContractorTypeIds.None && Contractor != null && Contractor.ContractorId > 0;
+		public bool CanContextFullDelete => SourceListType == StockContractorTypeIds.Unknown && Contractor != null && Contractor.ContractorId > 0;
 		public bool CanContextShowStock => Contractor != null && Contractor.ContractorId > 0 && Contractor.StockCount > 0;
 		/// <summary>
 		/// Adding as primary is not offered when the contractor already is primary; adding as sub
 		/// works the same way for secondary.
 		/// </summary>
 		public bool CanContextAddAsPrimary => Contractor != null && Contractor.ContractorId > 0 && SourceListType != StockContractorTypeIds.Primary;
-		public bool CanContextAddAsSub => Contractor != null && Contractor.ContractorId > 0 && SourceListType != StockContractorTypeIds.Secondary;
+		public bool CanContextAddAsSub => Contractor != null && Contractor.ContractorId > 0 && SourceListType != StockContractorTypeIds.Sub;
 	}
 }

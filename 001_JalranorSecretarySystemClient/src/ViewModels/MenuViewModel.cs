@@ -1,6 +1,5 @@
 using Jalranor.Common;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Interface;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
@@ -66,7 +65,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // This entry has no report file; ShowNestedReport recognises it by this exact
                     // title, so the two strings must stay in step. It is appended only when the
                     // list is freshly loaded, so the cache never holds it twice.
-                    _reports.Add(new Report() { Category = ReportCategory.Misc, Title = "Email Report Settings" });
+                    _reports.Add(new Report() { Category = ReportCategory.Email, Title = "Email Report Settings" });
                     previousRodeoType = ActiveRodeo.RodeoTypeId;
                 }
 
@@ -255,7 +254,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (IsLoggedInAndOnline)
             {
                 var vm = Caliburn.Micro.IoC.Get<RodeoUploadViewModel>();
-                vm.RodeoUploadType = UploadType.Score;
+                vm.RodeoUploadType = UploadType.Upload;
                 ChangeView(vm);
             }
             else

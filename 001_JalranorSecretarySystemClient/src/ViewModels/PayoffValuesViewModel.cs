@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Extensions;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.SecretarySystem.Client.Events;
@@ -287,7 +286,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // ActiveRodeo.RodeoTypeId and ActiveRodeoID.Value.
             if (ActiveRodeoID == 0 || ActiveRodeoID == null || ActiveRodeo == null)
                 await GetActiveRodeo();
-            LogTaskType logTasktype = LogTaskType.Retrieve;
+            LogTaskType logTasktype = LogTaskType.PayoutOverride;
             LoggerService.Instance.Info(logTasktype, "Retrieved Event Configuration",
               "PayoffValuesViewModel", "", "", "");
         }
@@ -346,7 +345,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // The places override also needs the event's go count, the rodeo and the rodeo
                     // type; a rodeo with no type is saved as Sanctioned.
                     PayoffService.SavePayoffPlaceOverride(RuleSetPayoffPlaces.ToList(),
-                        ec.GoCount, RodeoId, ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Sanctioned);
+                        ec.GoCount, RodeoId, ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard);
                 }
 
                 LoggerService.Instance.Info("Updated Payoff Values", null);
@@ -361,7 +360,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             // This is published even when the save threw, so listeners refresh stored payoff data
             // whether or not the update went through.
-            EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel(ActiveRodeo.RodeoId, EventIds.None));
+            EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel(ActiveRodeo.RodeoId, EventIds.Unknown));
         }
 
         /// <summary>
@@ -377,7 +376,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 if (MessageBox.Show("Are you sure you want to delete this item?", "Confirm Delete", MessageBoxButtons.YesNo) == DialogResult.No)
                     return;
 
-                LoggerService.Instance.Info(LogTaskType.Delete, "Payoff Place Override Deleted", row);
+                LoggerService.Instance.Info(LogTaskType.PayoutOverride, "Payoff Place Override Deleted", row);
 
                 await PayoffService.DeletePayoffPlaceOverride(row.RuleSetPayoffPlacesId);
                 AddMessage(MessageType.Success, "Payoff Place Override Deleted", "");
@@ -409,7 +408,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // UpdateButton copies them to the others.
                 EventIds mtvTemp = SelectedEventConfigurations[0].EventId;
                 RuleSetPayoffMasters = await PayoffService.GetAllPayoffMasterRecords(mtvTemp,
-                            ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Sanctioned, ActiveRodeoID.Value);
+                            ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value);
                 if (RuleSetPayoffMasters != null && RuleSetPayoffMasters.Count() > 0)
                 {
                     // Setting these runs UpdatePayoffMaster, so the first row becomes the one
@@ -420,7 +419,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
 
-            LogTaskType logTaskType = LogTaskType.Retrieve;
+            LogTaskType logTaskType = LogTaskType.PayoutOverride;
             LoggerService.Instance.Info(logTaskType, "Retrieved Payoff Master Data", "Payoff Values View Model", "", 
                 RulePayoffMaster, "");
         }
@@ -438,7 +437,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // the property notification.
                 RuleSetPayoffPlaces = new BindableCollection<RuleSetPayoffPlacesOverride>();
                 RuleSetPayoffPlaces.AddRange(await PayoffService.GetAllPayoffPlacesRecords(mtvTemp,
-                ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Sanctioned, ActiveRodeoID.Value));
+                ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value));
 
                 if (RuleSetPayoffPlaces != null && RuleSetPayoffPlaces.Count() > 0)
                 {
@@ -449,7 +448,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
             }
                         
-            LogTaskType logTaskType = LogTaskType.Retrieve;
+            LogTaskType logTaskType = LogTaskType.PayoutOverride;
             LoggerService.Instance.Info(logTaskType, "Retrieved Payoff Place Data", "Payoff Values View Model", "", 
                 RulePayoffPlace, "");
         }
@@ -476,7 +475,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 EventIds mtvTemp = SelectedEventConfigurations[0].EventId;
                 RuleSetPayoffPercentages = await PayoffService.GetAllPayoffPercentageRecords(mtvTemp,
-                            ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Sanctioned, ActiveRodeoID.Value);
+                            ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value);
 
                 if (RuleSetPayoffPercentages != null && RuleSetPayoffPercentages.Count() > 0)
                 {
@@ -487,7 +486,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
             }
 
-            LogTaskType logTaskType = LogTaskType.Retrieve;
+            LogTaskType logTaskType = LogTaskType.PayoutOverride;
             LoggerService.Instance.Info(logTaskType, "Retrieved Payoff Percentage Data", "Payoff Values View Model", "", 
                 RulePayoffPercentage, "");
         }

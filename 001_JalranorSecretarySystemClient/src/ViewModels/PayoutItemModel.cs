@@ -89,12 +89,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <summary>
         /// 有赔偿
         /// </summary>
-        public bool HasTurnoutAffectsPayout => Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.正常答题人 && Turnout.AdjustsPayoff;
+        public bool HasTurnoutAffectsPayout => Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.Unknown && Turnout.AdjustsPayoff;
 
         /// <summary>
         /// 有别扣
         /// </summary>
-        public bool HasTurnoutNotAffectsPayout => Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.正常答题人 && !Turnout.AdjustsPayoff;
+        public bool HasTurnoutNotAffectsPayout => Turnout != null && Turnout.TurnoutCodeId != TurnoutCodeIds.Unknown && !Turnout.AdjustsPayoff;
 
         /// <summary>
         /// 罚则

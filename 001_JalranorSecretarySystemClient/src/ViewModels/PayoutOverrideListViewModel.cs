@@ -10,9 +10,7 @@ using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Models;
-using Jalranor.SecretarySystem.Client.Util;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Helper;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
@@ -180,7 +178,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     if (string.IsNullOrEmpty(validText))
                     {
                         percentList = PayoutCollection.Where(x => x.OverridePayoutType == OverridePayoutType.Percentage && x.RulesetPayoffOverrideType == ot).Count();
-                        var dollarList = PayoutCollection.Where(x => x.OverridePayoutType == OverridePayoutType.DollarAmount && x.RulesetPayoffOverrideType == ot).Count();
+                        var dollarList = PayoutCollection.Where(x => x.OverridePayoutType == OverridePayoutType.Dollars && x.RulesetPayoffOverrideType == ot).Count();
 
                         if (percentList > 0 && dollarList > 0)
                         {
@@ -212,7 +210,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public async Task Delete(PayoutOverrideModel row)
         {
             var message = GetActionMessage(row, "deleted");
-            LoggerService.Instance.Info(LogTaskType.Save, "Payout Override Deleted", row.GetModel());
+            LoggerService.Instance.Info(LogTaskType.PayoutOverride, "Payout Override Deleted", row.GetModel());
 
             var eventConfigurationList = new List<EventIds>();
             foreach (var e in EventSelectionView.SelectedRodeoEvent.Events)
@@ -255,7 +253,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 return;
             }
 
-            LoggerService.Instance.Info(LogTaskType.Save, "Payout Override Updated or Added", model);
+            LoggerService.Instance.Info(LogTaskType.PayoutOverride, "Payout Override Updated or Added", model);
 
             var eventConfigurationList = new List<EventIds>();
             foreach (var eConfig in EventSelectionView.SelectedRodeoEvent.Events)
@@ -294,7 +292,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 RodeoId = (int)ActiveRodeoID,
                 EventId = firstEvent.EventId,
-                OverridePayoutType = OverridePayoutType.DollarAmount,
+                OverridePayoutType = OverridePayoutType.Dollars,
             };
 
             var payout = AddOrEdit(model);
@@ -323,7 +321,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private ServiceResponse<PayoutOverrideModel> AddOrEdit(PayoutOverrideModel model)
         {
-            if (SelectedEventId == EventIds.None)
+            if (SelectedEventId == EventIds.Unknown)
             {
                 AddMessage(MessageType.Error, "Need to select an event from dropdown.");
                 return null;
@@ -391,7 +389,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 AddMessage(MessageType.Success, "Payout overrides successfully saved to all events");
 
                 // Update all events to refresh results.
-                EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel((int)ActiveRodeoID, EventIds.None));
+                EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel((int)ActiveRodeoID, EventIds.Unknown));
             }
             else
             {

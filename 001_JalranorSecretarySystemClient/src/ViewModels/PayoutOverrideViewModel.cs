@@ -130,10 +130,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public bool DollarPayout
         {
-            get { return OverridePayoutType == OverridePayoutType.DollarAmount; }
+            get { return OverridePayoutType == OverridePayoutType.Dollars; }
             set
             {
-                if (_overridePayoutType == OverridePayoutType.DollarAmount && value)
+                if (_overridePayoutType == OverridePayoutType.Dollars && value)
                 {
                     CurrencySymbol = "$";
                     _dollarPayout = value;
@@ -144,7 +144,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     _dollarPayout = value;
                     if (value)
                     {
-                        OverridePayoutType = OverridePayoutType.DollarAmount;
+                        OverridePayoutType = OverridePayoutType.Dollars;
                         CurrencySymbol = "$";
                     }
                 }
@@ -171,7 +171,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             get
             {
-                var b = Model != null && Model.Place > 0 && Model.RulesetPayoffOverrideType != RodeoPayoffType.None;
+                var b = Model != null && Model.Place > 0 && Model.RulesetPayoffOverrideType != RodeoPayoffType.Unknown;
                 return b;
             }
         }

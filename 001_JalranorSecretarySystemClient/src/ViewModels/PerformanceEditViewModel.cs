@@ -259,20 +259,20 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // collections are left as they are.
             if (!IsEditMode)
             {
-                SetEnumCollection(AdvancementTypes, false, BracketAdvanceType.None);
-                SetEnumCollection(FillOrders, false, OrderOfFillType.None);
-                SetEnumCollection(PlacementTypes, false, PlacementType.None);
+                SetEnumCollection(AdvancementTypes, false, BracketAdvanceType.Unknown);
+                SetEnumCollection(FillOrders, false, OrderOfFillType.Unknown);
+                SetEnumCollection(PlacementTypes, false, PlacementType.Unknown);
                 // Final types show the enum name and description, for example "Slack-" followed by
                 // its description; the others show the description only.
-                SetEnumCollection(FinalTypes, true, FinalType.None);
+                SetEnumCollection(FinalTypes, true, FinalType.Unknown);
 
-                AdvancementType = BracketAdvanceType.Standard;
-                FillOrder = OrderOfFillType.Standard;
-                PlacementType = PlacementType.Standard;
+                AdvancementType = BracketAdvanceType.StandardTop;
+                FillOrder = OrderOfFillType.TopToBottom;
+                PlacementType = PlacementType.Place;
                 // The setters write into the model, so these defaults end up on the new
                 // competition unless the user changes them.
                 FinalType = FinalType.Slack;
-                GoType = GoType.Both;
+                GoType = GoType.RidingAndTimed;
             }
         }
 

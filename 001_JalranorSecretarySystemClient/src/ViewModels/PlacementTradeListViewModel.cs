@@ -24,9 +24,7 @@ using Jalranor.SecretarySystem.Services.Common;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Download;
 using Jalranor.SecretarySystem.Services.Download.Common;
-using Jalranor.SecretarySystem.Services.Download.DownloadModels.Models;
 using Jalranor.SecretarySystem.Services.Download.Events;
-using Jalranor.SecretarysSystem.Client.Util;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
@@ -1106,7 +1104,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Derives the verb from the operation name. "Download" becomes "Downloading" and
             // "Save" becomes "Saving" by dropping the trailing 'e'.
             Heading = $"{Operation().TrimEnd('e')}ing Trade List";
-            LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.UserAction, $"Going to download the latest Trade List information for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""} ZENSAVAN ID {ActiveRodeo?.ZensavanRodeoId ?? 0}.", "PlacementTradeListView", rodeoId: RodeoId);
+            LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.PlacementTradeList, $"Going to download the latest Trade List information for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""} ZENSAVAN ID {ActiveRodeo?.ZensavanRodeoId ?? 0}.", "PlacementTradeListView", string.Empty, null, rodeoId: RodeoId);
 
                 if (SelectedItems != null)
                 {
@@ -1131,7 +1129,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             result = await DownloadRunner.RunAsync(ActiveRodeo.ZensavanRodeoId, DateTime.MinValue, GetDownloaders());
                             if (!result.Success)
                             {
-                            LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.UserAction, $"Error calling service for downloading Trade List: {StringUtil.SafeTrim(result.ErrorMessage)}", "PlacementTradeListView", rodeoId: RodeoId);
+                            LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.PlacementTradeList, $"Error calling service for downloading Trade List: {StringUtil.SafeTrim(result.ErrorMessage)}", "PlacementTradeListView", string.Empty, null, rodeoId: RodeoId);
                             Message = result.ErrorMessage;
                         }
                     }, _cts.Token);
@@ -1224,7 +1222,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 if (result.Success && downloadCount > 0)
                 {
                     Message = $"Downloaded {downloadCount} Trade List entries";
-                    LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.UserAction, $"Showing Secretary Trade List.  {downloadCount} entries from server.", "PlacementTradeListView", rodeoId: RodeoId);
+                    LoggerService.Instance.Log(LogLevel.Debug, LogTaskType.PlacementTradeList, $"Showing Secretary Trade List.  {downloadCount} entries from server.", "PlacementTradeListView", string.Empty, null, rodeoId: RodeoId);
                 }
             }
             catch (Exception e)
@@ -1240,7 +1238,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             return new List<DownloadType>
             {
-                DownloadType.TurnoutsAndTrades
+                DownloadType.PartialPlacementTradeList
             };
         }
 

@@ -3,14 +3,10 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Jalranor.Common;
 using Jalranor.Common.Enum;
-using Jalranor.SecretarySystem.Client.Annotations;
 using Jalranor.SecretarySystem.Client.Events;
-using Jalranor.SecretarySystem.Client.Factories;
-using Jalranor.SecretarySystem.Client.Interfaces;
 using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Interfaces;
 using Jalranor.SecretarySystem.Services.Models;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels

@@ -20,7 +20,7 @@ using System.Data;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Enum;
-using Jalranor.SecretarySystem.Client.Report.PreviewControls;
+using FocusManager = Jalranor.SecretarySystem.Client.Helpers.FocusManager;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
@@ -102,7 +102,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     {
                         // Entries with the Wd turnout code are left unchanged. Every other
                         // non-null code counts as a clearable turnout.
-                        var turnouts = i.EventEntries.Where(x => x.TurnoutCodeId != null && x.TurnoutCodeId != TurnoutCodeIds.Wd).ToList();
+                        var turnouts = i.EventEntries.Where(x => x.TurnoutCodeId != null && x.TurnoutCodeId != TurnoutCodeIds.DrawOut).ToList();
                         if (turnouts.Any())
                         {
                             try

@@ -49,7 +49,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     // The same position is reselected, so this assumes the reload keeps the row
                     // count and order.
-                    SetSelectedItem(PointsList[val.Value], showSlackTime: false);
+                    SetSelectedItem(PointsList[val.Value], false);
                 }
                 // Need to refresh the ICollectionView which is bound to PointsList, in case something changed which would affect the sorting
                 CollectionViewSource.GetDefaultView(PointsList).Refresh();

@@ -12,7 +12,6 @@ using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Models;
-using Jalranor.SecretarySystem.Client.Models.Messages;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
@@ -60,7 +59,7 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
             rerideSelectionViewModel.CurrentStock = this.SelectedItem.FirstEventEntry.Stock;
             // A missing or None reride code on this screen maps to id 0. The dialog then gets the
             // reference code with id 0, or null if there is none.
-            rerideSelectionViewModel.DefaultSelectedRerideCode = this.RerideCodesReference.FirstOrDefault(x => (int)x.RerideCodeId == (this.SelectedRerideCode != null && this.SelectedRerideCode.SelectionItem != RerideCodeIds.None ? (int)this.SelectedRerideCode.SelectionItem : 0));
+            rerideSelectionViewModel.DefaultSelectedRerideCode = this.RerideCodesReference.FirstOrDefault(x => (int)x.RerideCodeId == (this.SelectedRerideCode != null && this.SelectedRerideCode.SelectionItem != RerideCodeIds.Unknown ? (int)this.SelectedRerideCode.SelectionItem : 0));
             DialogViewModel dialogViewModel = IoC.Get<DialogViewModel>();
             dialogViewModel.Content = rerideSelectionViewModel;
             dialogViewModel.Title = rerideSelectionViewModel.Title;
@@ -71,11 +70,11 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
             if (result.HasValue && result == true)
             {
                 RerideCode selectedRerideCode = rerideSelectionViewModel.SelectedRerideCode;
-                RerideEntry selectedRerideEntry = rerideSelectionViewModel.SelectedRerideEntry;
+                SecretarySystem.Services.Models.RerideEntryModel selectedRerideEntry = rerideSelectionViewModel.SelectedRerideEntry;
 
                 // A reride code is required only for rough stock events. Elsewhere a missing code
                 // is allowed and falls back to OfficialRecorderError below.
-                if ((selectedRerideCode == null || selectedRerideCode.RerideCodeId == RerideCodeIds.None) && this.ActiveEventSelection.EventSelection.IsRoughStockEvent)
+                if ((selectedRerideCode == null || selectedRerideCode.RerideCodeId == RerideCodeIds.Unknown) && this.ActiveEventSelection.EventSelection.IsRoughStockEvent)
                 {
                     this.Message = "Reride Code was not selected, reride save cancelled";
                     this.MessageTextStyle = "HeaderDetailDanger";
@@ -190,7 +189,7 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
 
                     // The backing field is set directly to skip the SelectedRideCode setter's side
                     // effects. Change notification is then raised by hand.
-                    this._selectedRideCode = this.RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.None);
+                    this._selectedRideCode = this.RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Unknown);
 
                     this.NotifyOfPropertyChange(() => this.SelectedRideCode);
                     this.SelectedTurnoutCode = null;
@@ -204,10 +203,10 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
                     // Read before ClearRideEditFields. The stock is freed from other entries only
                     // after all saves succeed.
                     var stockIdToRemoveFromOthers = selectedRerideEntry.Stock?.StockId ?? 0;
-                    this.ClearRideEditFields();
+                    this.ClearRideEditFields(true);
 
                     // save existing entry
-                    successfullySaved = await this.ActualSave(this.SelectedItem, updateSiblingEntries: true, performFullSave: false);
+                    successfullySaved = await this.ActualSave(this.SelectedItem, moveToNextRecord: false, refreshRecords: false);
 
                     if (correctedRerideHistoryEntries.Count > 0)
                     {
@@ -306,7 +305,7 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
                         // replace the item instances.
                         var selectedRecordIndex = this.SelectedItem == null ? (int?)null : this.PointsList.IndexOf(this.SelectedItem);
 
-                        await this.ActualLoadData(preserveSelectedItem: true);
+                        await this.ActualLoadData(true, true, false, false, true);
 
                         this.SetPointsLineItemModelResults(this.SelectedItem);
 
@@ -314,7 +313,7 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
                         // one row, lands back on the same row. For example, index 4 becomes 3, and
                         // DownArrowPressed selects 4 again.
                         var previousIndex = selectedRecordIndex == null ? (int?)null : selectedRecordIndex - 1;
-                        this.DownArrowPressed(previousIndex, reverseSortOrder: false);
+                        this.DownArrowPressed(previousIndex, false);
 
                         this.Message = "Reride information saved";
                         this.MessageTextStyle = "HeaderDetailSuccess";

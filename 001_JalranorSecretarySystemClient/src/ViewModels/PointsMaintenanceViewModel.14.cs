@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Jalranor.Common.Logging;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Util;
@@ -11,7 +12,6 @@ using Jalranor.SecretarySystem.Client.Views;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
-using Jalranor.SecretarySystem.Services.Interfaces;
 using Jalranor.SecretarySystem.Services.Models;
 using System;
 using System.Collections.Generic;
@@ -50,7 +50,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					// Reride stock is appended to the assigned stock, so points lines are built
 					// for both in a single call.
 					rodeoStocks.AddRange(await StockService.GetRerideStockByCompetitionEventAsync(selectedCompetitionEventIds));
-					var newPoints = await PointsService.GetPoints(selectedCompetitionEventIds, rodeoStocks, validatePointsResults: true);
+					var newPoints = await PointsService.GetPoints(selectedCompetitionEventIds, rodeoStocks);
 
 					// A null or empty result leaves PointsList empty, and the load still returns
 					// true.
@@ -99,7 +99,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				Message = $"Error loading Points: {StringUtil.SafeTrim(exception.Message)}";
 				MessageTextStyle = "HeaderDetailDanger";
 				// The log entry uses the RodeoId property, not the rodeoId parameter.
-				LoggerService.Instance.Log(LogLevel.ERROR, $"Error loading Points: {StringUtil.SafeTrim(exception.Message)}", RodeoId);
+				LoggerService.Instance.Log(LogLevel.Error, $"Error loading Points: {StringUtil.SafeTrim(exception.Message)}", RodeoId);
 				return await Task.FromResult(false);
 			}
 

@@ -6,7 +6,6 @@ using System.Windows;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Client.Enums;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
@@ -375,7 +374,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // The title is "Time" only when every selected event is a timed event. Any
                     // mix, or an empty selection, shows "Score" because the counts both come out
                     // zero.
-                    if (SelectedEventIds.Count(x => x.GetEventType() == EventType.Time) == SelectedEventIds.Count)
+                    if (SelectedEventIds.Count(x => x.GetEventType() == EventType.Timed) == SelectedEventIds.Count)
                     {
                         title = "Time";
                     }
@@ -406,7 +405,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     {
                         elementName = "Reride";
                     }
-                    else if (radioEventIds.Count(x => x.GetEventType() == EventType.Time) > 0)
+                    else if (radioEventIds.Count(x => x.GetEventType() == EventType.Timed) > 0)
                     {
                         elementName = "Time"; //only name of a binding source
                     }
@@ -474,7 +473,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // A full change refreshes ride codes, precision, averaging and penalties before
                 // the data reload, so the loaded rows use the new event settings.
-                if (message.Payload.ChangedSelection == EventCompetitionSelectionType.All)
+                if (message.Payload.ChangedSelection == EventCompetitionSelectionType.Page)
                 {
                     NotifyOfPropertyChange(() => ShowRerideButton);
                     NotifyOfPropertyChange(() => RemoveLabel);

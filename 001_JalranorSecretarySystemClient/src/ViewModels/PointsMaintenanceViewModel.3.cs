@@ -11,7 +11,6 @@ using FontAwesome.WPF;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Client.Adapters;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Models;
@@ -19,7 +18,6 @@ using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Utility;
 using Jalranor.Common.Logging;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
@@ -54,7 +52,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
           SelectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Turnout);
           SelectedTurnoutCode = TurnoutCodes.FirstOrDefault(x => x.SelectionItem == turnoutEventEntries[0].TurnoutCodeId);
-          SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.None);
+          SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.Unknown);
           // When a team has more than one member, its turnouts are managed through the Turnout
           // button. The ride code list is locked and the turnout list is hidden, so the turnout
           // cannot be changed from here.
@@ -101,7 +99,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
           // While a reride is being completed, the scheduled-reride lock is skipped so the fields
           // stay editable.
-          if (SelectedRerideCode != null && SelectedRerideCode.SelectionItem != RerideCodeIds.None && !CompletingReride)
+          if (SelectedRerideCode != null && SelectedRerideCode.SelectionItem != RerideCodeIds.Unknown && !CompletingReride)
           {
             Message = "Reride scheduled. Use the Reride button to adjust the Reride reason.";
             MessageTextStyle = "HeaderDetailSuccess";
@@ -176,7 +174,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             MessageTextStyle = "HeaderDetailDanger";
 
             LoggerService.Instance.Log(
-              LogLevel.ERROR,
+              LogLevel.Error,
               $"Error clearing score data: {StringUtil.SafeTrim(ex.Message)}",
               RodeoId);
 
@@ -198,7 +196,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
               MessageTextStyle = "HeaderDetailDanger";
 
               LoggerService.Instance.Log(
-                LogLevel.ERROR,
+                LogLevel.Error,
                 $"Error clearing reride history data: {StringUtil.SafeTrim(ex.Message)}",
                 RodeoId);
 
@@ -248,7 +246,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 MessageTextStyle = "HeaderDetailDanger";
 
                 LoggerService.Instance.Log(
-                  LogLevel.ERROR,
+                  LogLevel.Error,
                   $"Error clearing turnout data: {StringUtil.SafeTrim(ex.Message)}",
                   RodeoId);
 
@@ -323,7 +321,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         MessageTextStyle = "HeaderDetailDanger";
 
         LoggerService.Instance.Log(
-              LogLevel.ERROR,
+              LogLevel.Error,
               $"Error clearing score data: {StringUtil.SafeTrim(ex.Message)}",
               RodeoId);
 

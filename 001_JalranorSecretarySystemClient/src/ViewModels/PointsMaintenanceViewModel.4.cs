@@ -40,7 +40,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // lock out later saves.
                 if (_inSave)
                 {
-                    perfLogger.LogMessage("Save called while already in save operation", LogLevel.Warning);
+                    perfLogger.LogMessage("Save called while already in save operation", LogLevel.Warn);
                     return false;
                 }
 
@@ -69,14 +69,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         // give "85".
                         var totalScore = !OnlyEnterTotalScore ? (LeftRide + RightRide).ToString() : TotalScore.ToString();
 
-                        HandlePotentialPopup(totalScore);
+                        HandlePotentialPopup(totalScore, false);
 
                         // For rough stock, any positive total forces the ride code to Rode before
                         // ActualSave runs. This means the saved record carries Rode even if
                         // another code was selected.
                         if (ActiveEventSelection.EventSelection.IsRoughStockEvent && (!OnlyEnterTotalScore ? LeftRide + RightRide : TotalScore) > 0)
                         {
-                            SelectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Rode);
+                            SelectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Competed);
                         }
                     }
 
@@ -108,6 +108,149 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
         }
 
+
+        /// <summary>
+        /// Writes the entry fields to the line item's entries: a turnout sets the entries'
+        /// turnout codes (and removes their rides); otherwise each entry's ride result (made when
+        /// missing) takes the scores, time, penalties, stock and codes shown, a DQ/injury code
+        /// going to each member as chosen in turnoutInfo. Then payoffs are recalculated, real-time
+        /// scoring is told, and, as asked, the list is reloaded and the next row selected.
+        /// </summary>
+        private async Task<bool> ActualSave(PointsLineItemModel selectedItem, bool doingTurnout = false, bool doingReride = false,
+            bool doingDQInjury = false, bool moveToNextRecord = true, bool refreshRecords = true,
+            List<MemberEventModel> turnoutInfo = null, PerformanceLogger perfLogger = null)
+        {
+            if (selectedItem?.EventEntries == null || !selectedItem.EventEntries.Any())
+            {
+                Message = "Select a contestant before saving";
+                MessageTextStyle = "HeaderDetailDanger";
+                return false;
+            }
+
+            var position = PointsList?.IndexOf(selectedItem);
+            var entries = selectedItem.EventEntries.Where(e => e.CompetitionEventId.HasValue && e.MemberId.HasValue).ToList();
+            var competitionEventIds = entries.Select(e => e.CompetitionEventId.Value).Distinct().ToList();
+            var memberIds = entries.Select(e => e.MemberId.Value).Distinct().ToList();
+            var updatedEventEntryIds = new List<int>();
+            var removedRideIds = new List<int>();
+            var savedRideIds = new List<int>();
+
+            perfLogger?.StartStep("SaveResults");
+            if (doingTurnout)
+            {
+                var turnoutCode = TurnoutCodesReference?.FirstOrDefault(t => t.TurnoutCodeId == SelectedTurnoutCode?.SelectionItem);
+                var turnouts = turnoutInfo ?? entries.Select(e => new MemberEventModel
+                {
+                    Member = e.Member,
+                    Event = e.CompetitionEvent?.Event,
+                    CurrentTurnout = turnoutCode
+                }).ToList();
+                var dbEntries = await EventEntryService.GetByCompetitionEvent(competitionEventIds, memberIds, false, true);
+                removedRideIds = await SaveTurnout(selectedItem, turnouts, dbEntries, competitionEventIds, memberIds, updatedEventEntryIds);
+            }
+            else
+            {
+                var existingRides = await RideResultService.GetByCompetitionEvent(competitionEventIds, memberIds);
+                var newRides = new List<RideResult>();
+                var changedRides = new List<RideResult>();
+
+                foreach (var entry in entries)
+                {
+                    var ride = existingRides.FirstOrDefault(r => r.EventEntryId == entry.EventEntryId);
+                    if (ride == null)
+                    {
+                        ride = new RideResult
+                        {
+                            RodeoId = RodeoId,
+                            CompetitionEventId = entry.CompetitionEventId,
+                            EventEntryId = entry.EventEntryId,
+                            MemberId = entry.MemberId.Value,
+                            CompetitionPosition = entry.CompetitionPosition,
+                            JudgesSheetNumber = selectedItem.JudgesSheet
+                        };
+                        newRides.Add(ride);
+                    }
+                    else
+                    {
+                        changedRides.Add(ride);
+                    }
+
+                    if (OnlyEnterTotalScore)
+                    {
+                        ride.TotalScore = TotalScore ?? 0;
+                    }
+                    else
+                    {
+                        ride.LeftRide = LeftRide ?? 0;
+                        ride.LeftStock = LeftStock ?? 0;
+                        ride.LeftTotal = LeftTotal ?? 0;
+                        ride.RightRide = RightRide ?? 0;
+                        ride.RightStock = RightStock ?? 0;
+                        ride.RightTotal = RightTotal ?? 0;
+                        ride.TotalScore = TotalScore ?? 0;
+                    }
+
+                    ride.RideElapseTime = Time;
+                    ride.TotalTime = TotalTime;
+                    ride.BarrierPenalty = BarrierPenalty;
+                    ride.JerkDownPenalty = JerkDownPenalty;
+                    ride.FieldPenalty = FieldPenalty;
+                    ride.BarrelPenaltyCount = BarrelPenalties;
+                    ride.StockId = SelectedStockId ?? entry.StockId;
+                    ride.RideTimestamp = DateTime.Now;
+
+                    // A DQ or injury chosen per member goes to that member's ride only.
+                    var memberRideCode = doingDQInjury
+                        ? turnoutInfo?.FirstOrDefault(m => m.Member?.MemberId == entry.MemberId)?.CurrentRideCode?.RideCodeId
+                        : null;
+                    ride.RideCodeId = memberRideCode ?? SelectedRideCode?.SelectionItem;
+                    ride.RerideCodeId = SelectedRerideCode != null && SelectedRerideCode.SelectionItem != RerideCodeIds.Unknown
+                        ? SelectedRerideCode.SelectionItem
+                        : (RerideCodeIds?)null;
+                }
+
+                if (newRides.Any())
+                {
+                    await RideResultService.AddRides(newRides, true);
+                }
+
+                if (changedRides.Any())
+                {
+                    await RideResultService.UpdateRides(changedRides);
+                }
+
+                savedRideIds = newRides.Concat(changedRides).Select(r => r.RideResultId).ToList();
+                updatedEventEntryIds.AddRange(entries.Select(e => e.EventEntryId));
+
+                // A reride being completed is finished once its new ride is stored.
+                if (doingReride && CompletingReride)
+                {
+                    RerideService.Complete();
+                    CompletingReride = false;
+                }
+            }
+            perfLogger?.StopCurrentStep();
+
+            _hasDataChangedSinceLastAggregate = true;
+            await CalculatePayoffs(perfLogger);
+            await NotifyRealTimeScoring(updatedEventEntryIds, savedRideIds, removedRideIds);
+
+            if (refreshRecords)
+            {
+                perfLogger?.StartStep("Reload");
+                await ActualLoadData(true, true, false, false, true);
+                perfLogger?.StopCurrentStep();
+            }
+
+            if (moveToNextRecord && position.HasValue && position.Value >= 0)
+            {
+                DownArrowPressed(position, false);
+            }
+
+            Message = $"{(doingTurnout ? "Turnout" : "Result")} saved";
+            MessageTextStyle = "HeaderDetailSuccess";
+            return true;
+        }
     
         public async Task<bool> DeclineReride()
         {
@@ -127,7 +270,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // PointsList. The same index is then reselected in the new list, so a row at index
                 // 3 stays at index 3 after the reride is removed.
                 var saveCurrentPosition = SelectedItem == null ? (int?)null : PointsList.IndexOf(SelectedItem);
-                await ActualLoadData(returnAllEvents: true, showMessage: true, refreshEntryList: true, refreshCompetitionEvent: false, perfLogger: null);
+                await ActualLoadData(true, true, true, false, true);
 
                 // The reride workflow is completed only after the data has been reloaded from the
                 // declined state.
@@ -145,7 +288,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 NotifyOfPropertyChange(() => PointsList);
                 if (saveCurrentPosition.HasValue)
                 {
-                    SetSelectedItem(PointsList[saveCurrentPosition.Value]);
+                    SetSelectedItem(PointsList[saveCurrentPosition.Value], false);
                 }
 
                 // The default view is refreshed so that sorting and grouping bound to PointsList
@@ -185,7 +328,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // The backing field is assigned directly, so the SelectedRideCode setter is bypassed.
             // The change is announced below through NotifyOfPropertyChange.
-            _selectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Rode);
+            _selectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Competed);
             // The first stock in the distinct list is preselected. This is null when the list is
             // empty.
             SelectedStockId = SelectedItem.DistinctStockList.FirstOrDefault()?.StockId;
@@ -229,7 +372,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // A turnout needs an actual turnout code. Null and Nothing are both rejected.
             if (SelectedRideCode != null && SelectedRideCode.SelectionItem == RideCodeIds.Turnout)
             {
-                if (SelectedTurnoutCode == null || SelectedTurnoutCode.SelectionItem == TurnoutCodeIds.Nothing)
+                if (SelectedTurnoutCode == null || SelectedTurnoutCode.SelectionItem == TurnoutCodeIds.Unknown)
                 {
                     Message = "Please select a Turnout Code";
                     MessageTextStyle = "HeaderDetailDanger";
@@ -240,7 +383,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // A reride likewise needs a reride code other than Nothing.
             if (SelectedRideCode != null && SelectedRideCode.SelectionItem == RideCodeIds.Reride)
             {
-                if (SelectedRerideCode == null || SelectedRerideCode.SelectionItem == RerideCodeIds.Nothing)
+                if (SelectedRerideCode == null || SelectedRerideCode.SelectionItem == RerideCodeIds.Unknown)
                 {
                     Message = "Please select a Reride Code";
                     MessageTextStyle = "HeaderDetailDanger";
@@ -254,7 +397,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Roping is tested first. If any selected event is roping, only the roping rules
                 // apply, even when timed events are selected too.
-                if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Roping))
+                if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Timed))
                 {
                     if (ScoresAreEditable)
                     {
@@ -293,7 +436,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
                     }
                 }
-                else if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.TimedEvent))
+                else if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Timed))
                 {
                     if (ScoresAreEditable)
                     {
@@ -374,7 +517,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     // Any other event type stops the save with an exception. The message names the
                     // type of the first selected event.
-                    throw new Exception("Invalid event type selected: " + (SelectedEventIds != null && SelectedEventIds.Any() ? LegacyUtil.GetEventType(SelectedEventIds[0]).GetDescription() : EventType.DependentEvent.GetDescription()));
+                    throw new Exception("Invalid event type selected: " + (SelectedEventIds != null && SelectedEventIds.Any() ? LegacyUtil.GetEventType(SelectedEventIds[0]).GetDescription() : EventType.Unknown.GetDescription()));
                 }
             }
 
@@ -449,7 +592,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // Long go day money is computed only once every ride in the same-performance
                     // events is complete. The go type is taken from the first selected competition
                     // event.
-                    if (await StandingsService.AllRidesComplete(cEvts) && SelectedCompetitionEvents.FirstOrDefault().GoType == GoType.Long_Go)
+                    if (await StandingsService.AllRidesComplete(cEvts) && SelectedCompetitionEvents.FirstOrDefault().GoType == GoType.LongGo)
                     {
                         getDMStopwatch = Stopwatch.StartNew();
                         var dm = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, SelectedEventIds.First(), cEvts);
@@ -489,7 +632,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 perfLogger.StartStep("CalcRodeoEventAggregate");
                 // The cache is bypassed so that the aggregate reflects the placements just
                 // calculated.
-                await GetCachedRodeoEventAggregate(RodeoId, SelectedEventIds, ignoreCache: true);
+                _hasDataChangedSinceLastAggregate = true;
+                await GetCachedRodeoEventAggregate(RodeoId, SelectedEventIds);
                 perfLogger.StopCurrentStep();
             }
 

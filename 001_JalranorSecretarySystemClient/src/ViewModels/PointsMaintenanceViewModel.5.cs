@@ -7,8 +7,6 @@ using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
-using Jalranor.SecretarySystem.Services.DragDrop;
-using Jalranor.SecretarySystem.Services.Entity;
 using ToastNotifications.Messages;
 using System;
 using System.Collections;
@@ -29,12 +27,12 @@ using Caliburn.Micro;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.SecretarySystem.Client.Views;
-using Jalranor.SecretarySystem.Client.Models.Reports;
-using Jalranor.Common.Util.Excel;
-using Jalranor.Common.Logging.Models.Analytics;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
+    // Services.X names the services assembly's namespace, not Client.Services.
+    using Services = Jalranor.SecretarySystem.Services;
+
     public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMaintenanceViewModel>,
         IHandleWithTask<EventCompetitionChangedEvent>, IHandle<WarnOnNavigationEvent>
     {
@@ -159,7 +157,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         if ((int)(EventEntry.TurnoutCodeId ?? 0) != (int)(mem.CurrentTurnout?.TurnoutCodeId ?? 0))
                         {
                             if (mem.CurrentTurnout != null &&
-                                mem.CurrentTurnout.TurnoutCodeId != TurnoutCodeIds.Blank)
+                                mem.CurrentTurnout.TurnoutCodeId != TurnoutCodeIds.Unknown)
                             {
                                 await EventEntryService.Turnout(EventEntry.EventEntryId, mem.CurrentTurnout.TurnoutCodeId);
 
@@ -167,7 +165,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                 // members are matched against the database state that the turnout
                                 // just produced.
                                 findDBEventEntries = await EventEntryService.GetByCompetitionEvent(competitionEventIds,
-                                    teamMemberIds, withRides: false);
+                                    teamMemberIds, false, true);
                             }
                             else
                             {
@@ -200,7 +198,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             foreach (var mem in turnoutInfoList)
             {
                 if (mem.CurrentTurnout != null &&
-                    mem.CurrentTurnout.TurnoutCodeId != TurnoutCodeIds.Blank &&
+                    mem.CurrentTurnout.TurnoutCodeId != TurnoutCodeIds.Unknown &&
                     findDBRides != null && findDBRides.Any(x => x.MemberId == mem.Member.MemberId && x.CompetitionEvent.EventId == mem.Event.EventId))
                 {
                     rides.AddRange(findDBRides.Where(x => x.MemberId == mem.Member.MemberId &&
@@ -292,7 +290,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             // The task is not awaited; the empty continuation only drops its result, so exceptions
             // from Reride are not surfaced here.
-            Reride().ContinueWith(callback => { });
+            ActionShowRerideDialog().ContinueWith(callback => { });
         }
 
         public void ContextMenuTurnout(object source)
@@ -406,13 +404,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                 // Barrel racing replaces the second penalty slot; pole bending and flag racing, or
                 // tie-down roping, add one more field at the end.
-                if (selectedCompetitionEventId == Common.Enum.EventIds.BarrelRacing)
+                if (selectedCompetitionEventId == Common.Enum.EventIds.GB)
                     fields[1] = "BarrelPenalties";
 
                 if (selectedCompetitionEventId == Common.Enum.EventIds.PoleBending || selectedCompetitionEventId == Common.Enum.EventIds.FlagRacing)
                     fields = new List<string>(fields) { "FieldPenalty" }.ToArray();
 
-                if (selectedCompetitionEventId == Common.Enum.EventIds.TiedownRoping)
+                if (selectedCompetitionEventId == Common.Enum.EventIds.TD)
                     fields = new List<string>(fields) { "JerkDownPenalty" }.ToArray();
             }
 
@@ -442,13 +440,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 fields = new[] { "Time", "BarrierPenalty" };
 
-                if (selectedCompetitionEventId == Common.Enum.EventIds.BarrelRacing)
+                if (selectedCompetitionEventId == Common.Enum.EventIds.GB)
                     fields[1] = "BarrelPenalties";
 
                 if (selectedCompetitionEventId == Common.Enum.EventIds.PoleBending || selectedCompetitionEventId == Common.Enum.EventIds.FlagRacing)
                     fields = new List<string>(fields) { "FieldPenalty" }.ToArray();
 
-                if (selectedCompetitionEventId == Common.Enum.EventIds.TiedownRoping)
+                if (selectedCompetitionEventId == Common.Enum.EventIds.TD)
                     fields = new List<string>(fields) { "JerkDownPenalty" }.ToArray();
             }
 
@@ -506,7 +504,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Completed and at least one timed event configured.
             if (value.ParseDecimal() == 0.0m)
             {
-                if (SelectedRideCode.SelectionItem == Common.Enum.RideCodeIds.Completed)
+                if (SelectedRideCode.SelectionItem == Common.Enum.RideCodeIds.Competed)
                 {
                     if (SelectedEventConfigurations.Any(c => c.Event.EventType == Common.Enum.EventType.Timed))
                     {
@@ -521,7 +519,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         // codes, and NoTime otherwise.
                         vm.DefaultSelectedItem = filterAllExceptDQInj
                             ? RideCodesReference.FirstOrDefault(x => x.RideCodeId == Common.Enum.RideCodeIds.Injured)
-                            : RideCodesReference.FirstOrDefault(x => x.RideCodeId == Common.Enum.RideCodeIds.NoTime);
+                            : RideCodesReference.FirstOrDefault(x => x.RideCodeId == Common.Enum.RideCodeIds.NoScoreNoMoney);
                         vm.FilterAllExceptDQInj = filterAllExceptDQInj;
 
                         var diagVM = IoC.Get<DialogViewModel>();
@@ -583,7 +581,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 var saveCurrentPosition = SelectedItem == null ? (int?)null : PointsList.IndexOf(SelectedItem);
 
                 //Purpose is to reload the current PointsLineItem data
-                await ActualLoadData(true, true, true, false);
+                await ActualLoadData(true, true, true, false, true);
 
                 //Calls FocusManager.SetFocus
                 SetPointsLineItemModelResults(SelectedItem);

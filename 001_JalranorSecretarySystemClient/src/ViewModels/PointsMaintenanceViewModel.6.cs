@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using Jalranor.Common.Enum;
-using Jalranor.Common.Exceptions;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
@@ -65,7 +64,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // An entry that already has a turnout is preferred as the default member;
                     // otherwise the first entry is used. A coded ride found further down replaces
                     // this choice.
-                    var turnoutEntry = SelectedItem.EventEntries.FirstOrDefault(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.None)
+                    var turnoutEntry = SelectedItem.EventEntries.FirstOrDefault(x => x.TurnoutCodeId.HasValue && x.TurnoutCodeId != TurnoutCodeIds.Unknown)
                         ?? SelectedItem.FirstEventEntry;
                     if (turnoutEntry != null)
                     {
@@ -94,10 +93,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // the turnout entries above, because this block runs later. Without such a
                     // ride, the first ride is used.
                     var codedRide = SelectedItem.Rides.FirstOrDefault(x => x.RideCodeId.HasValue
-                        && x.RideCodeId != RideCodeIds.None
+                        && x.RideCodeId != RideCodeIds.Unknown
                         && x.RideCodeId != RideCodeIds.Competed
-                        && x.RideCodeId != RideCodeIds.ReRide
-                        && x.RideCodeId != RideCodeIds.NoTime)
+                        && x.RideCodeId != RideCodeIds.Reride
+                        && x.RideCodeId != RideCodeIds.NoScoreNoMoney)
                         ?? SelectedItem.FirstRide;
                     if (codedRide != null)
                     {
@@ -109,7 +108,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // one member, for example on team events.
                 rideCodeViewModel.ShowMemberSelection = rideCodeViewModel.MemberEventModelCollection.Count > 1;
                 rideCodeViewModel.DefaultSelectedItem = RideCodesReference.FirstOrDefault(x => x.RideCodeId ==
-                    (SelectedRideCode != null && SelectedRideCode.SelectionItem != RideCodeIds.None ? SelectedRideCode.SelectionItem : RideCodeIds.None));
+                    (SelectedRideCode != null && SelectedRideCode.SelectionItem != RideCodeIds.Unknown ? SelectedRideCode.SelectionItem : RideCodeIds.Unknown));
 
                 var viewModel = IoC.Get<DialogViewModel>();
                 viewModel.Content = rideCodeViewModel;
@@ -124,7 +123,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     {
                         // Confirming the dialog without choosing a code records None, which clears
                         // any existing ride code.
-                        var rc = rideCodeViewModel.SelectedItem ?? new RideCode { RideCodeId = RideCodeIds.None };
+                        var rc = rideCodeViewModel.SelectedItem ?? new RideCode { RideCodeId = RideCodeIds.Unknown };
                         this.SelectedRideCode = this.RideCodes.FirstOrDefault(x => x.SelectionItem == rc.RideCodeId);
                         // Turnout and re-ride codes are cleared so that only the chosen buckoff or
                         // disqualification code is saved with this record.
@@ -385,7 +384,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // with a penalty of 5 and 2 touches this adds 10. A null count adds nothing.
             return (FieldPenalty ? GetPenaltyAmount(EventPenaltyTypeIds.Field) : 0) + 
                 (BarrierPenalty ? GetPenaltyAmount(EventPenaltyTypeIds.Barrier) : 0) +
-                ((BarrelPenalties ?? 0) * GetPenaltyAmount(EventPenaltyTypeIds.BarrelTouched)) +
+                ((BarrelPenalties ?? 0) * GetPenaltyAmount(EventPenaltyTypeIds.Barrel)) +
                 (JerkDownPenalty ? GetPenaltyAmount(EventPenaltyTypeIds.JerkDown) : 0)
                 ;
         }
@@ -434,7 +433,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
 
                 // Null id lists become empty lists, so subscribers never receive null collections.
-                var recalcRequest = new RealTimeScoringRequestModel(RodeoId, SelectedEventIds)
+                var recalcRequest = new RealTimeScoringRequestModel(RodeoId, SelectedEventIds, null)
                 {
                     ChangedEventEntryIds = eventEntryIdsUpdated ?? new List<int>(),
                     ChangedRideResultIds = rideResultIdsUpdated ?? new List<int>(),
@@ -453,7 +452,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     try
                     {
                         EventAggregator.Publish(recalcEvent);
-                        LoggerService.Instance.Log(LogLevel.Trace, 
+                        LoggerService.Instance.Log(LogLevel.Debug, 
                             $"RTS notification sent - EventEntries: {string.Join(",", eventEntryIdsUpdated ?? new List<int>())}, " +
                             $"RideResults: {string.Join(",", rideResultIdsUpdated ?? new List<int>())}, " +
                             $"RemovedRides: {string.Join(",", rideResultIdsRemoved ?? new List<int>())}", rodeoId: RodeoId);
@@ -473,7 +472,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         private async Task<List<StandingModel>> GetStandings(int rodeoId, List<EventIds> eventIds, List<int> selectedBrackets, List<int> selectedGos, List<int> selectedCompetitionEventIds, 
-            bool useMoneyInsteadOfScores)
+            bool useMoneyInsteadOfScores = false)
         {
             var standingList = new List<StandingModel>();
             try

@@ -151,12 +151,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					// matching team member; a missing match throws rather than giving an empty
 					// name.
 					var member = plim.Team?.Members?.FirstOrDefault(x => x.MemberId == contEvent.MemberId).Member;
-					var contestantCompeted = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value == RideCodeIds.Qualified) > 0;
+					var contestantCompeted = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value == RideCodeIds.Competed) > 0;
 					// Any ride code other than Qualified, NoReride, Completed, NotRidden and
 					// Reride counts as a disqualification. NoReride is treated as an injury
 					// instead.
-					var hasDQRideCode = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value != RideCodeIds.Qualified && x.Value.Value != RideCodeIds.NoReride && x.Value.Value != RideCodeIds.Completed && x.Value.Value != RideCodeIds.NotRidden && x.Value.Value != RideCodeIds.Reride) > 0;
-					var hasInjury = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value == RideCodeIds.NoReride) > 0;
+					var hasDQRideCode = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value != RideCodeIds.Competed && x.Value.Value != RideCodeIds.RerideDeclined && x.Value.Value != RideCodeIds.Competed && x.Value.Value != RideCodeIds.NotRideNR && x.Value.Value != RideCodeIds.Reride) > 0;
+					var hasInjury = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value == RideCodeIds.RerideDeclined) > 0;
 					var hasReride = plim.RideCodes?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value.HasValue && x.Value.Value == RideCodeIds.Reride) > 0;
 					var hasTurnoutAffectsPayout = plim.Turnouts?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value != null && x.Value.TurnoutCodeId != TurnoutCodeIds.Unknown && x.Value.AdjustsPayoff) > 0;
 					var hasTurnoutNotAffectsPayout = plim.Turnouts?.Count(x => x.Key.MemberId == contEvent.MemberId && x.Value != null && x.Value.TurnoutCodeId != TurnoutCodeIds.Unknown && x.Value.AdjustsPayoff == false) > 0;

@@ -1,14 +1,10 @@
-using Jalranor.Common.Constants;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Client.Constants;
 using Jalranor.SecretarySystem.Client.Converters;
-using Jalranor.SecretarySystem.Client.Enum;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Client.Services;
-using Jalranor.SecretarySystem.Client.Util;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
@@ -51,26 +47,23 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             if (plim.ContestantEvents?.Any() == true)
             {
-                var members = plim.Team.Members.OrderBy(m => m.Member?.LastName ?? m.GuestLastName)
-                                 .ThenBy(m => m.Member?.FirstName ?? m.GuestFirstName).Select(m => m.MemberId).ToList();
+                var members = plim.Team.Members.OrderBy(m => m.Member?.LastName ?? string.Empty)
+                                 .ThenBy(m => m.Member?.FirstName ?? string.Empty).Select(m => m.MemberId).ToList();
 
-                // Contestants whose MemberId is not among the team members (or is null, mapped to
-                // 0) get IndexOf -1 and sort ahead of every listed member; members with equal
+                // Contestants whose MemberId is not among the team members get IndexOf -1 and sort ahead of every listed member; members with equal
                 // names keep their original order.
-                foreach (var contEvent in plim.ContestantEvents.OrderBy(ce => members.IndexOf(ce.MemberId ?? 0)))
+                foreach (var contEvent in plim.ContestantEvents.OrderBy(ce => members.IndexOf(ce.MemberId)))
                 {
                     // Find the entry and result for this
-                    var findEE = plim.EventEntries?.FirstOrDefault(e => e.MemberOrMemberId == contEvent.MemberId && e.EventRunCode == contEvent.EventRunCode && e.RunNumber == contEvent.RunNumber);
-                    // The ride result is matched on the entry's PerfIdNum, so without a matching
+                    var findEE = plim.EventEntries?.FirstOrDefault(e => e.MemberId == contEvent.MemberId && e.CompetitionEventId == contEvent.CompetitionEventId);
+                    // The ride result is matched on the entry's EventEntryId, so without a matching
                     // event entry there is never a ride result and every status flag below is
                     // false.
                     var findER = plim.Rides != null && findEE != null
                         ? plim.Rides.FirstOrDefault(
-                            e => e.ContestantNumber == contEvent.ContestantNumber && e.EventId == contEvent.EventId
-                                                                                  && e.EventRunCode
-                                                                                  == contEvent.EventRunCode
-                                                                                  && e.RunNumber == contEvent.RunNumber
-                                                                                  && e.PerfIdNum == findEE.PerfIdNum)
+                            e => e.MemberId == contEvent.MemberId && e.EventId == contEvent.EventId
+                                                                  && e.CompetitionEventId == contEvent.CompetitionEventId
+                                                                  && e.EventEntryId == findEE.EventEntryId)
                         : null;
                     var entry = findEE;
                     // Reset for each contestant so a code found for an earlier contestant is not
@@ -87,22 +80,22 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     var hasCompeted = findER != null && findER.HasCompeted();
                     // Any of these five ride codes marks the result as disqualified for display
                     // styling.
-                    var hasDq = findER != null && (findER.RideCodeId == RideCodeIds.MissedTime
-                                                   || findER.RideCodeId == RideCodeIds.ZeroTime
+                    var hasDq = findER != null && (findER.RideCodeId == RideCodeIds.NoScoreNoMoney
+                                                   || findER.RideCodeId == RideCodeIds.NoScoreNoMoney
                                                    || findER.RideCodeId == RideCodeIds.VillainousWreck
-                                                   || findER.RideCodeId == RideCodeIds.FallOff
+                                                   || findER.RideCodeId == RideCodeIds.BuckedOff
                                                    || findER.RideCodeId == RideCodeIds.Disqualified);
-                    var hasInjury = findER != null && findER.RideCodeId == RideCodeIds.Injury;
+                    var hasInjury = findER != null && findER.RideCodeId == RideCodeIds.Injured;
                     var hasReride = findER != null && findER.RideCodeId == RideCodeIds.Reride;
                     // The None code never counts as a turnout; the remaining codes fall into
                     // exactly one of the two flags, depending on AdjustsPayoff.
-                    var hasTurnoutAffectsPayout = turnoutCode != null && turnoutCode.TurnoutCodeId != TurnoutCodeIds.None && turnoutCode.AdjustsPayoff;
-                    var hasTurnoutNotAffectsPayout = turnoutCode != null && turnoutCode.TurnoutCodeId != TurnoutCodeIds.None && !turnoutCode.AdjustsPayoff;
-                    // Only an open reride (ToDate == null) counts; when several are open, the one
-                    // with the earliest FromDate supplies the stock.
+                    var hasTurnoutAffectsPayout = turnoutCode != null && turnoutCode.TurnoutCodeId != TurnoutCodeIds.Unknown && turnoutCode.AdjustsPayoff;
+                    var hasTurnoutNotAffectsPayout = turnoutCode != null && turnoutCode.TurnoutCodeId != TurnoutCodeIds.Unknown && !turnoutCode.AdjustsPayoff;
+                    // Only a reride that was not declined counts; when there are several, the one
+                    // with the earliest RerideTime supplies the stock.
                     var rerideHistory =
-                        plim.RerideHistories.Any(r => r.ToDate == null)
-                            ? plim.RerideHistories.OrderBy(r => r.FromDate).First(r => r.ToDate == null)
+                        plim.RerideHistories.Any(r => !r.WasDeclined)
+                            ? plim.RerideHistories.OrderBy(r => r.RerideTime).First(r => !r.WasDeclined)
                             : null;
                     var stock = rerideHistory != null ? rerideHistory.Stock : plim.FirstEventEntry?.Stock;
 
@@ -210,13 +203,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                              SelectionItem = x.TurnoutCodeId, 
                              DisplayText = x.Code, 
                              IsEnabled = true, 
-                             IsSelected = x.TurnoutCodeId == TurnoutCodeIds.None
+                             IsSelected = x.TurnoutCodeId == TurnoutCodeIds.Unknown
                          }).ToList();
                 TurnoutCodes.AddRange(availableTurnoutCodes);
             }
             // Runs even when the service is null, in which case the list is empty and the
             // selection becomes null.
-            SelectedTurnoutCode = TurnoutCodes.FirstOrDefault(x => x.SelectionItem == TurnoutCodeIds.None);
+            SelectedTurnoutCode = TurnoutCodes.FirstOrDefault(x => x.SelectionItem == TurnoutCodeIds.Unknown);
         }
 
         /// <summary>
@@ -225,7 +218,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <param name="score">The score</param>
         /// <param name="isTotal">True if it is a total score</param>
         /// <returns>True if valid</returns>
-        private bool CheckValidScore(decimal? score, bool isTotal)
+        private bool CheckValidScore(decimal? score, bool isTotal = false)
         {
             // Scores equal to the limit pass: a total of 100 or a single score of 25 is valid,
             // 100.01 or 25.01 is not. A null score compares false and passes.
@@ -259,7 +252,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <param name="score">The time</param>
         /// <param name="isTotal">True if it is a total time (including penalties)</param>
         /// <returns>True if valid</returns>
-        private bool CheckValidTime(decimal? score, bool isTotal)
+        private bool CheckValidTime(decimal? score, bool isTotal = false)
         {
             // The limit is exclusive: 99.99 passes and 100.00 fails, which matches the "99.99"
             // wording of the messages. A null time passes.
@@ -335,11 +328,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                              DisplayText = x.Description, 
                              IsEnabled = true, 
                              IsSelected =
-                                 x.RerideCodeId == RerideCodeIds.None
+                                 x.RerideCodeId == RerideCodeIds.Unknown
                          }).ToList();
                 RerideCodes.AddRange(availableRerideCodes);
             }
-            SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.None);
+            SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.Unknown);
         }
 
         #endregion
@@ -452,7 +445,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // None), which is the next contestant still to score.
                 var item = PointsList.FirstOrDefault(x => !x.HasTurnout &&
                                                        (x.FirstRideCode == null ||
-                                                        x.FirstRideCode.RideCodeId == RideCodeIds.None));
+                                                        x.FirstRideCode.RideCodeId == RideCodeIds.Unknown));
                 if (item == null)
                 {
                     SelectedItem = null;
@@ -493,8 +486,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (clearDropdowns)
             {
                 SelectedRideCode = RideCodes.FirstOrDefault(x => x.SelectionItem == RideCodeIds.Competed);
-                SelectedTurnoutCode = TurnoutCodes.FirstOrDefault(x => x.SelectionItem == TurnoutCodeIds.None);
-                SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.None);
+                SelectedTurnoutCode = TurnoutCodes.FirstOrDefault(x => x.SelectionItem == TurnoutCodeIds.Unknown);
+                SelectedRerideCode = RerideCodes.FirstOrDefault(x => x.SelectionItem == RerideCodeIds.Unknown);
                 SelectedStockId = null;
             }
         }

@@ -4,7 +4,6 @@ using Jalranor.Common.Enum;
 using System;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Jalranor.SecretarySystem.Client.Preferences;
 using System.Linq;
 using Jalranor.SecretarySystem.Client.Models;
 using System.Collections.ObjectModel;
@@ -12,8 +11,6 @@ using System.Data;
 using Jalranor.SecretarySystem.Client.Services;
 using System.Windows.Data;
 using System.ComponentModel;
-using Jalranor.Common.Extension;
-using Jalranor.SecretarySystem.Client.Messages;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Services.Models;
 using Jalranor.SecretarySystem.Data.Local.Entity;
@@ -22,7 +19,6 @@ using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.Common.Util;
 using DataTable = System.Data.DataTable;
 using Jalranor.SecretarySystem.Client.Events;
-using Jalranor.Common.Managers;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
@@ -81,19 +77,19 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Existing selections are kept only when the task reports true and the entry's first
             // ride is a reride. Otherwise the ride code is reset to the entry's own and the reride
             // and turnout choices are cleared. Reading x.Result blocks until the task completes.
-            if (!(x.Result && SelectedItem.FirstRide != null && SelectedItem.FirstRide.RideCodeId == RideCodeIds.JALRANOR_RERIDE))
+            if (!(x.Result && SelectedItem.FirstRide != null && SelectedItem.FirstRide.RideCodeId == RideCodeIds.Reride))
             {
                 // With no item or first ride this looks up None. If the list has no matching code,
                 // the result is null.
-                SelectedRideCode = RideCodes.FirstOrDefault(y => y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.None));
+                SelectedRideCode = RideCodes.FirstOrDefault(y => y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.Unknown));
                 SelectedRerideCode = null;
                 SelectedTurnoutCode = null;
             }
 
             // Each sub-list is shown only for its matching ride code. With no ride code selected,
             // both stay hidden.
-            TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.TURN_OUT;
-            RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.JALRANOR_RERIDE;
+            TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Turnout;
+            RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Reride;
             // The turnout choice is cleared on both paths, including when the reride selections
             // were kept.
             SelectedTurnoutCode = null;
@@ -106,7 +102,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private bool MatchesCurrentRideCode(SelectionModelBase<RideCodeIds> y)
         {
-            return y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.None);
+            return y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.Unknown);
         }
 
         private bool MatchesFirstRideCode(

@@ -10,14 +10,12 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Client.Commands;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Client.Properties;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.SecretarySystem.Services.Helpers;
 using Jalranor.SecretarySystem.Services.Models;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
@@ -185,16 +183,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             GetRideCodes();
             GetRerideCodes();
             GetTurnoutCodes();
-            GetPenaltyTypes();
+            GetPenaltyTypes(SelectedEventIds);
             // Clearing the selection before the message and averages are set leaves the edit
             // fields in their empty state for the first render.
-            SetSelectedItem(null);
+            SetSelectedItem(null, true);
             Message = string.Empty;
             PopulateComputeAverageFromEvent();
 
             // A null setting leaves the export path as an empty string, so later code can rely on
             // _exportPath never being null. The non-null case blocks on the task's Result.
-            var exportPath = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ExportPath);
+            var exportPath = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ScoreboardExportPath);
             if (exportPath != null)
             {
                 _exportPath = exportPath.Result;
@@ -229,7 +227,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // edit fields are repopulated from the new row.
                 CompletingReride = false;
                 Message = string.Empty;
-                PopulateEditFields();
+                PopulateEditFields(false);
             }
         }
         public StandingModel SelectedStandingItem
@@ -309,22 +307,22 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // Choosing BuckOff on a row whose first ride is not already BuckOff starts the
                 // reride flow first. Picking BuckOff again on a row that already has it skips
                 // straight to the visibility updates.
-                if (SelectedItem != null && _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckOff && (SelectedItem.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckOff))
+                if (SelectedItem != null && _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckedOff && (SelectedItem.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckedOff))
                 {
-                    Reride().ContinueWith(x =>
+                    ActionShowRerideDialog().ContinueWith(x =>
                                               {
                                                   // If the reride was declined, or did not leave the
                                                   // first ride as BuckOff, the ride code is put back
                                                   // to the first ride's code, or Good when there is
                                                   // none. The reride and turnout picks are cleared in
                                                   // that case.
-                                                  if (!x.Result || SelectedItem.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckOff)
+                                                  if (!x.Result || SelectedItem.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckedOff)
                                                   {
                                                       // Assigning SelectedRideCode here re-enters this
                                                       // setter. It does not loop, because it either sets
                                                       // the row's own BuckOff, which fails the guard
                                                       // above, or sets a non-BuckOff code.
-                                                      SelectedRideCode = RideCodes.FirstOrDefault(y => y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.Good));
+                                                      SelectedRideCode = RideCodes.FirstOrDefault(y => y.SelectionItem == (SelectedItem?.FirstRide?.RideCodeId ?? RideCodeIds.Competed));
                                                       SelectedRerideCode = null;
                                                       SelectedTurnoutCode = null;
                                                   }
@@ -333,8 +331,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                                   // and may run off the UI thread. It repeats the same
                                                   // visibility and editability updates as the
                                                   // synchronous path below.
-                                                  TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Score;
-                                                  RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckOff;
+                                                  TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Turnout;
+                                                  RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckedOff;
                                                   SelectedTurnoutCode = null;
                                                   NotifyOfPropertyChange(() => ScoresAreEditable);
                                                   NotifyOfPropertyChange(() => StockScoresAreEditable);
@@ -345,8 +343,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                 // The turnout list shows only for the Score code and the reride list only for
                 // BuckOff. Any ride-code change clears the chosen turnout.
-                TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Score;
-                RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckOff;
+                TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Turnout;
+                RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckedOff;
                 SelectedTurnoutCode = null;
                 NotifyOfPropertyChange(() => ScoresAreEditable);
                 NotifyOfPropertyChange(() => StockScoresAreEditable);
@@ -362,13 +360,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// </summary>
         public bool TotalScoreEditable => ScoresAreEditable;
 
-        public bool ScoresAreEditable { get { return SelectedRideCode != null && SelectedRideCode.SelectionItem == RideCodeIds.Good; } }
+        public bool ScoresAreEditable { get { return SelectedRideCode != null && SelectedRideCode.SelectionItem == RideCodeIds.Competed; } }
         public bool StockScoresAreEditable
         {
             // Score never allows stock scores. Any other code defers to its reference entry's
             // StockCanGetScore. A code missing from the reference falls back to a default RideCode
             // instead of returning null.
-            get { return SelectedRideCode != null && SelectedRideCode.SelectionItem != RideCodeIds.Score && (RideCodesReference.FirstOrDefault(x => x.RideCodeId == SelectedRideCode.SelectionItem) ?? new RideCode()).StockCanGetScore; }
+            get { return SelectedRideCode != null && SelectedRideCode.SelectionItem != RideCodeIds.Turnout && (RideCodesReference.FirstOrDefault(x => x.RideCodeId == SelectedRideCode.SelectionItem) ?? new RideCode()).StockCanGetScore; }
         }
         
         public bool PointsDataHasTeams
@@ -505,7 +503,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // The label reads "Score" when any selected event is a Score event, otherwise
                 // "Time". The underscore marks the WPF access key.
-                return SelectedEventIds != null && SelectedEventIds.Count(x => LegacyUtil.GetEventType(x) == EventType.Score) > 0 ? "Re_move Score" : "Re_move Time";
+                return SelectedEventIds != null && SelectedEventIds.Count(x => LegacyUtil.GetEventType(x) == EventType.Riding) > 0 ? "Re_move Score" : "Re_move Time";
             }
         }
 
@@ -533,7 +531,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 if (ActiveRodeo.RodeoType.RodeoTypeId != RodeoTypeIds.HighPointWildHorseRace)
                     _onlyEnterTotalScore = false; // ONLY available on Wild Horse race
 
-                UserSettingService.SaveUserSetting(UserSettingType.TotalRideScoringEnabled, _onlyEnterTotalScore.ToString());
+                UserSettingService.SaveUserSetting(UserSettingType.OnlyEnterTotalScore, _onlyEnterTotalScore.ToString());
                 NotifyOfPropertyChange("OnlyEnterTotalScore");
                 NotifyOfPropertyChange(() => ShowLeftRightScores);
                 NotifyOfPropertyChange(() => TotalScoreEditable);
@@ -552,7 +550,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// The total-score checkbox needs both a HighPointWildHorseRace rodeo and at least one
         /// Score event among the selected events.
         /// </summary>
-        public bool ShowTotalScoreCheckbox => (ActiveRodeo.RodeoType?.RodeoTypeId == RodeoTypeIds.HighPointWildHorseRace && SelectedEventIds != null && SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Score));
+        public bool ShowTotalScoreCheckbox => (ActiveRodeo.RodeoType?.RodeoTypeId == RodeoTypeIds.HighPointWildHorseRace && SelectedEventIds != null && SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Riding));
 
         public bool ShowTurnoutButton => ActiveRodeo.RodeoType?.RodeoTypeId != RodeoTypeIds.HighPointWildHorseRace;
 

@@ -296,7 +296,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
         }
 
         private void CheckUncheck(CheckBox itemSource) {
-            Parameters.Where(x => x.ParameterType == ReportParameterType.MultiValueParameter).ToList()
+            Parameters.Where(x => x.ParameterType == ReportParameterType.CheckBox).ToList()
                 .ForEach(r => {
                     // Only the multi-value parameter whose choices contain the clicked checkbox's
                     // data item is updated; the outer break stops after the first match.
@@ -409,7 +409,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                         // Default keywords such as "today" are resolved first; a null default
                         // keeps the value already on the parameter.
                         parameter.Value = GetDefaultValue(parameter.DefaultValue) ?? parameter.Value;
-                        if (parameter.Name == "@CheckFromUserSetting" && parameter.ParameterType == ReportParameterType.SingleValueParameter) {
+                        if (parameter.Name == "@CheckFromUserSetting" && parameter.ParameterType == ReportParameterType.Hidden) {
                             eventSelectionIds = (EventSelectionIds)Enum.Parse(typeof(EventSelectionIds), parameter.DefaultValue);
                         }
                         if (parameter.ChoiceValues != null) {
@@ -453,27 +453,27 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                         // A single-value "@EventSelectionId" marks a report that needs an event
                         // picked; it shows the event picker and defers running until an event is
                         // selected.
-                        if (parameter.Name == "@EventSelectionId" && parameter.ParameterType == ReportParameterType.SingleValueParameter) {
+                        if (parameter.Name == "@EventSelectionId" && parameter.ParameterType == ReportParameterType.Hidden) {
                             prefixesEventCircuitCodesValue = true;
                         }
 
-                        if (parameter.Name == "@HideCompetition" && parameter.ParameterType == ReportParameterType.SingleValueParameter) {
+                        if (parameter.Name == "@HideCompetition" && parameter.ParameterType == ReportParameterType.Hidden) {
                             EventCompetitionSelection.HideCompetitions = true;
                         }
 
-                        if (parameter.Name == "@HideGo" && parameter.ParameterType == ReportParameterType.SingleValueParameter) {
+                        if (parameter.Name == "@HideGo" && parameter.ParameterType == ReportParameterType.Hidden) {
                             EventCompetitionSelection.HideGos = true;
                         }
 
                         // Only visible (non single-value) parameters get tab stops, numbered from
                         // 2 in name order, e.g. three such parameters take 2, 3 and 4.
-                        if (parameter.ParameterType != ReportParameterType.SingleValueParameter) {
+                        if (parameter.ParameterType != ReportParameterType.Hidden) {
                             parameter.TabIndex = TabIndex++;
                             parameter.IsTabStop = true;
                         }
 
                     }
-                    var firstComboBox = Parameters.FirstOrDefault(x => x.ParameterType != ReportParameterType.SingleValueParameter);
+                    var firstComboBox = Parameters.FirstOrDefault(x => x.ParameterType != ReportParameterType.Hidden);
                     // Focus goes to the first visible parameter's control, named by its type
                     // description plus "Parameter"; if no such control is found the container
                     // takes focus instead.
@@ -598,7 +598,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
 
             if(Report.Title == "Performance Placement Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
-                    var l = new List<EventIds> { EventIds.BarrelRacing, EventIds.SaddleBroncRiding, EventIds.BullRiding, EventIds.TieDown, EventIds.HeelerRopingEvent, EventIds.HeaderRopingEvent };
+                    var l = new List<EventIds> { EventIds.GB, EventIds.SB, EventIds.BR, EventIds.TD, EventIds.TRHL, EventIds.TRHD };
                     // Only the first selected competition event picks the layout; FirstOrDefault
                     // returns null on an empty selection, so reading EventId then throws rather
                     // than falling back to the vertical layout.
@@ -616,7 +616,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             }
             else if (Report.Title == "Points Entry Report") {
                 if (EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
-                    var l = new List<EventIds> { EventIds.BarrelRacing, EventIds.SaddleBroncRiding, EventIds.BullRiding};
+                    var l = new List<EventIds> { EventIds.GB, EventIds.SB, EventIds.BR};
                     EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
                     if (l.Contains(name)) {
                         Report.Name = "RoughstockPointsEntryReport.rdlc";
@@ -631,7 +631,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             }
             else if(Report.Title == "NFR Go-Round Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
-                    var l = new List<EventIds> { EventIds.TieDown, EventIds.HeelerRopingEvent, EventIds.HeaderRopingEvent };
+                    var l = new List<EventIds> { EventIds.TD, EventIds.TRHL, EventIds.TRHD };
                     EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
                     if(l.Contains(name)) {
                         Report.Name = "NfrGoRoundReportTeamRoping.rdlc";
@@ -646,7 +646,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             }
             else if(Report.Title == "NFR Printer Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
-                    var l = new List<EventIds> { EventIds.TieDown, EventIds.HeelerRopingEvent, EventIds.HeaderRopingEvent };
+                    var l = new List<EventIds> { EventIds.TD, EventIds.TRHL, EventIds.TRHD };
                     EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
                     if(l.Contains(name)) {
                         Report.Name = "NfrGoRoundReportTeamRoping.rdlc";
@@ -672,7 +672,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 }
 
                 foreach (ReportParameter parameter in Report.Parameters) {
-                    if (parameter.ParameterType == ReportParameterType.SingleValueParameter) {
+                    if (parameter.ParameterType == ReportParameterType.Hidden) {
                         if (parameter.Name == "@RodeoId") {
                             parameter.Value = ActiveRodeoID;
                         }
@@ -686,7 +686,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                             parameter.Value = EventCompetitionSelection?.SelectedCompetition?.CompetitionId;
                         }
                     }
-                    else if (parameter.ParameterType == ReportParameterType.ChoiceValueParameter) {
+                    else if (parameter.ParameterType == ReportParameterType.Radio) {
                         // The choice types are generic ParameterValue lists, so Selected and Value
                         // are read by reflection; when several choices are selected, the last one
                         // in list order wins.
@@ -697,7 +697,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                             }
                         }
                     }
-                    else if (parameter.ParameterType == ReportParameterType.MultiValueParameter) {
+                    else if (parameter.ParameterType == ReportParameterType.CheckBox) {
                         IEnumerable choices = parameter.Choices;
                         var values = new ArrayList();
                         var hasAll = false;
@@ -727,7 +727,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                         // selected), 3, 7 give {3, 7}.
                         parameter.Value = values.ToArray();
                     }
-                    else if (parameter.ParameterType == ReportParameterType.StandingsSelection) {
+                    else if (parameter.ParameterType == ReportParameterType.StandingsReport) {
                         parameter.SelectedChoices = StandingsType.ToString();
                     }
                 }
@@ -872,10 +872,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // settings are read synchronously with .Result.
                 var file = ((Microsoft.Reporting.WinForms.Report)ReportViewer.LocalReport).Render("PDF");
                 var message = new EmailMessageModel {
-                    SmtpHost = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ParticipantSmtpHost).Result,
-                    Port = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ParticipantSmtpPort).Result,
-                    Username = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ParticipantSmtpUsername).Result,
-                    Password = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ParticipantSmtpPassword).Result,
+                    SmtpHost = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.EmailSMTPHost).Result,
+                    Port = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.EmailPort).Result,
+                    Username = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.EmailUsername).Result,
+                    Password = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.EmailPassword).Result,
                     Recipients = content.EmailList.Select(e =>
                         new EmailRecipientModel {
                             EmailAddress = e

@@ -7,8 +7,6 @@ using System.Windows.Data;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
-using Jalranor.SecretarySystem.Client.Components.Behaviors;
-using Jalranor.SecretarySystem.Client.Utilities;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Extensions;
@@ -393,7 +391,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             ContractorId = rerideEntry.Stock?.ContractorId ?? 0,
                             Contractor = rerideEntry.Stock != null ? rerideEntry.Stock.Contractor.GetModel() : new ContractorModel(),
                             AnimalTypeId = rerideEntry.Stock?.AnimalTypeId ?? AnimalTypeIds.Unknown,
-                            DeliveryType = rerideEntry.Stock?.DeliveryType ?? Common.Enum.DeliveryType.Unknown
+                            DeliveryType = rerideEntry.Stock?.DeliveryType ?? Common.Enum.DeliveryType.Unassigned
                         }
                     });
                 }

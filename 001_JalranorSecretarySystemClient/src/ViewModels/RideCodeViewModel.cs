@@ -326,7 +326,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 RideCodeCollection.Filter = new Predicate<object>(FilterRideCodes);
 
                 //Set the Default
-                if (DefaultSelectedItem != null && DefaultSelectedItem.RideCodeId != RideCodeIds.NotSet)
+                if (DefaultSelectedItem != null && DefaultSelectedItem.RideCodeId != RideCodeIds.Unknown)
                 {
                     SelectedItem = RideCodeCollection.SourceCollection.Cast<RideCode>().FirstOrDefault(x => x.RideCodeId == DefaultSelectedItem.RideCodeId);
                     // The three focus calls run in this order: the list first, then the selected
@@ -364,12 +364,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // one of the hide flags.
                 returnValue = (!rideCode.EventId.HasValue || SelectedEventIds.Contains(rideCode.EventId.HasValue ? rideCode.EventId.GetValueOrDefault() : 0))
                     &&
-                    (rideCode.EventType == EventType.BothEvents
+                    (rideCode.EventType == EventType.AllEvents
                     || eventTypes.Contains(rideCode.EventType))
 
-                    && !(rideCode.RideCodeId == RideCodeIds.Completed && HideCompetedRideCode)
+                    && !(rideCode.RideCodeId == RideCodeIds.Competed && HideCompetedRideCode)
                     && !(rideCode.RideCodeId == RideCodeIds.Turnout && HideTurnoutCode)
-                    && !(rideCode.RideCodeId == RideCodeIds.DBReride && HideReRideCode);
+                    && !(rideCode.RideCodeId == RideCodeIds.Reride && HideReRideCode);
             }
 
             return returnValue;

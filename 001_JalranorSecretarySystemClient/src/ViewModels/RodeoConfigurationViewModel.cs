@@ -187,7 +187,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			{
 				PerformancePreference = ActiveRodeo.PerformancePreference;
 
-				LoggerService.Instance.Info(LogTaskType.Load, "Load Rodeo Configuration", ActiveRodeoID.Value, null);
+				LoggerService.Instance.Info(LogTaskType.RodeoConfig, "Load Rodeo Configuration", ActiveRodeoID.Value, null);
 
 				if (RodeoTypes != null && RodeoTypes.Any() && ActiveRodeo != null)
 				{
@@ -207,18 +207,18 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				}
 			}
 
-			ScoreboardExportPath = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.FloatScoreboardExportPath).Result;
+			ScoreboardExportPath = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ScoreboardExportPath).Result;
 			// The settings service returns the setting's own name when nothing has been saved yet;
 			// that placeholder is shown as an empty box instead.
-			if (ScoreboardExportPath.Equals(ApplicationSettingType.FloatScoreboardExportPath.ToString()))
+			if (ScoreboardExportPath.Equals(ApplicationSettingType.ScoreboardExportPath.ToString()))
 			{
 				ScoreboardExportPath = string.Empty;
 			}
 
-			MediaToEmailAddress = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.MediaReportEmailAddress).Result;
+			MediaToEmailAddress = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.MediaToEmailAddress).Result;
 			// Same placeholder rule as the export path: a result equal to the setting name means
 			// no address has been stored.
-			if (MediaToEmailAddress.Equals(ApplicationSettingType.MediaReportEmailAddress.ToString()))
+			if (MediaToEmailAddress.Equals(ApplicationSettingType.MediaToEmailAddress.ToString()))
 			{
 				MediaToEmailAddress = string.Empty;
 			}
@@ -257,8 +257,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			ActiveRodeo.UseWorldStandings = UseWorldStandings;
 			ActiveRodeo.CalcWhatIfMoney = CalcWhatIfMoney;
 
-			await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.FloatScoreboardExportPath, ScoreboardExportPath);
-			await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.MediaReportEmailAddress, MediaToEmailAddress);
+			await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.ScoreboardExportPath, ScoreboardExportPath);
+			await ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.MediaToEmailAddress, MediaToEmailAddress);
 
 			UserSettingService.SaveUserSetting(UserSettingType.UseRealTimeScoring, UseRealTimeScoring.ToString());
 
@@ -270,7 +270,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			EventAggregator.PublishOnUIThread(new RodeoConfigurationChangedEvent());
 
 			var result = response.Success ? "Rodeo Config Update Success" : $"Rodeo Config Update Error: {response.Message}";
-			LoggerService.Instance.Info(LogTaskType.Load, result, ActiveRodeoID.Value, ActiveRodeo);
+			LoggerService.Instance.Info(LogTaskType.RodeoConfig, result, ActiveRodeoID.Value, ActiveRodeo);
 
 
 			GoHome();

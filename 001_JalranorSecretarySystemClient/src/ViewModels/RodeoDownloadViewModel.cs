@@ -6,10 +6,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
     using Events;
     using FontAwesome.WPF;
     using Helpers;
-    using Services;
-    using Services.Contracts;
-    using Services.Download;
-    using Services.Download.Common;
+    using Jalranor.SecretarySystem.Services;
+    using Jalranor.SecretarySystem.Services.Contracts;
+    using Jalranor.SecretarySystem.Services.Download;
+    using Jalranor.SecretarySystem.Services.Download.Common;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -83,7 +83,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             this.BlockNavigation = payload.BlockNavigation;
         }
 
-        private void DownloadRunnerProgressChangedHandler(object sender, Services.Download.Events.ProgressEventArgs e) {
+        private void DownloadRunnerProgressChangedHandler(object sender, Jalranor.SecretarySystem.Services.Download.Events.ProgressEventArgs e) {
             this.Message = e.Message;
         }
 
@@ -235,7 +235,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     this.GetDownloadTypes(false);
                 }
 
-                this.SelectedMainDownloadType = this.MainDownloadTypes.Where(x => x.SelectionItem == DownloadType.DownloadAll).FirstOrDefault();
+                this.SelectedMainDownloadType = this.MainDownloadTypes.Where(x => x.SelectionItem == DownloadType.All).FirstOrDefault();
                 this.DownloadTypes.ToList()
                     .ForEach(x => {
                         x.IsSelected = false;
@@ -387,7 +387,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             get {
                 // Partial parts can be chosen only on a non-restore download of a rodeo that
                 // already exists locally, and only when the main choice is not Download All.
-                return !this.RestoreMode && this.DownloadOptionsEnabled && this.SelectedMainDownloadType != null && this.SelectedMainDownloadType.SelectionItem != Common.Enum.DownloadType.DownloadAll && this.SelectedRodeo != null && this.SelectedRodeo.ExistsLocally;
+                return !this.RestoreMode && this.DownloadOptionsEnabled && this.SelectedMainDownloadType != null && this.SelectedMainDownloadType.SelectionItem != Common.Enum.DownloadType.All && this.SelectedRodeo != null && this.SelectedRodeo.ExistsLocally;
             }
         }
 
@@ -555,7 +555,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             this.RodeoComplete = true;
         }
 
-        public void GetDownloadProgress(Services.ProgressSummary summary) {
+        public void GetDownloadProgress(Jalranor.SecretarySystem.Services.ProgressSummary summary) {
             this.Message = summary.CurrentStepDescription + System.Environment.NewLine + this.Message;
         }
 
@@ -582,7 +582,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // declines, nothing is changed and InProgress stays false.
                 if (this.SelectedRodeo.ExistsLocally &&
                     // if default option is selected, ask question
-                    (this.SelectedMainDownloadType == this._mainDownloadTypes.Where(x => x.SelectionItem == DownloadType.DownloadAll).FirstOrDefault()) &&
+                    (this.SelectedMainDownloadType == this._mainDownloadTypes.Where(x => x.SelectionItem == DownloadType.All).FirstOrDefault()) &&
                     !this.AskYesNoQuestion("Download Rodeo", string.Format("{0} has already been downloaded. Overwrite previous download?", (object)this.SelectedRodeo.Name))) {
                     this.AddMessage(ViewModelBase.MessageType.Warning, "Download canceled", "");
                     return;
@@ -610,7 +610,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // Stock contractor ids are posted before the download only for a plain
                     // download that includes the NewStock part. A restore never takes this branch,
                     // and the returned ids are not used afterwards.
-                    if (!this.RestoreMode && downloaders.Contains(DownloadType.NewStock)) {
+                    if (!this.RestoreMode && downloaders.Contains(DownloadType.PartialStock)) {
                         var stockContractorIds = await this.RodeoService.GetNewStockContractorIds(this.SelectedRodeo.RodeoId);
                         var mapIds = await RodeoService.PostStockContractorIds(this.SelectedRodeo.ZensavanRodeoId, stockContractorIds, ApplicationState.UserName);
                     }
@@ -676,7 +676,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // current rodeo setting, the RodeoChangedEvent and the secretary prompt are
                     // all skipped.
                     if (result.RodeoId != 0) { 
-                        var saveSettingResult = this.UserSettingService.SaveUserSetting(UserSettingType.CurrentRodeo, result.RodeoId.ToString());
+                        var saveSettingResult = this.UserSettingService.SaveUserSetting(UserSettingType.SelectedRodeoID, result.RodeoId.ToString());
                         if (!saveSettingResult.Success) {
                             this.Message = "Could not select current rodeo.";
                         }
@@ -760,9 +760,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 _mainDownloadTypes.Clear();
 
                 _mainDownloadTypes.Add(new Models.DownloadTypeModel {
-                    SelectionItem = DownloadType.DownloadAll,
+                    SelectionItem = DownloadType.All,
                     IsEnabled = true,
-                    DisplayText = GetEnumDescription(DownloadType.DownloadAll),
+                    DisplayText = GetEnumDescription(DownloadType.All),
                     IsSelected = true
                 });
                 _mainDownloadTypes.Add(new Models.DownloadTypeModel {
@@ -774,7 +774,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // The backing field is set directly, so no change notification is raised here. The
                 // SelectedRodeo setter assigns this value again through the property, which does
                 // notify.
-                _selectedMainDownloadType = _mainDownloadTypes.Where(x => x.SelectionItem == DownloadType.DownloadAll).FirstOrDefault();
+                _selectedMainDownloadType = _mainDownloadTypes.Where(x => x.SelectionItem == DownloadType.All).FirstOrDefault();
             }
             else {
                 _downloadTypes.Clear();
@@ -782,7 +782,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // two withdrawal types. Whether each part is enabled depends on the rodeo selected
                 // when the list is built.
                 foreach (DownloadType downloadType in Enum.GetValues(typeof(DownloadType))) {
-                    if (downloadType != DownloadType.DownloadAll &&
+                    if (downloadType != DownloadType.All &&
                         downloadType != DownloadType.PartialDownload &&
                         downloadType != DownloadType.DownloadWithdrawalsContestants &&
                         downloadType != DownloadType.DownloadWithdrawalsEntries

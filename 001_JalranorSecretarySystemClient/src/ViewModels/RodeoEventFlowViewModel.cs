@@ -387,7 +387,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // event per CompetitionId, so a competition with several events adds a single row.
                 var newCompetitions = existingCompetitions
                     .Where(c => c.EventId == selectedEvents.First()
-                                && c.GoType == GoType.Performance
+                                && c.GoType == GoType.LongGo
                                 && !existingCompetitionEventIds.Contains(c.CompetitionEventId))
                     .GroupBy(c => c.CompetitionId)
                     .Select(g => g.First())

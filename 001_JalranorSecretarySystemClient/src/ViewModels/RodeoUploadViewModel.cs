@@ -24,6 +24,7 @@ using Jalranor.SecretarySystem.Services.Upload;
 using Jalranor.SecretarySystem.Services.Upload.Contracts;
 using Jalranor.SecretarySystem.Services.Upload.Events;
 using Jalranor.SecretarySystem.Services.WebApi;
+using Settings = Jalranor.SecretarySystem.Client.Properties.Settings;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {
@@ -316,7 +317,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     LoggerService.Instance.Audit("Previous archive was within the 5 minute window so no new archive will happen.");
                     // A skipped archive is still recorded as an Archive task in the server log.
-                    await new LogWebApiClient().PostSecSysLog(zensavanRodeoId, SecSysTaskType.Archive, ApplicationState.CurrentUser.UserName);
+                    await new LogWebApiClient().PostSecSysLog(zensavanRodeoId, SecSysTaskType.ArchiveEnd, ApplicationState.CurrentUser.UserName);
                 }
                 else
                 {

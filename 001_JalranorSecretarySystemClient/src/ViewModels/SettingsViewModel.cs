@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 
 using Jalranor.SecretarySystem.Client.Helpers;
-using Jalranor.SecretarySystem.Client.Interfaces;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -218,7 +217,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             // than "True" or "False" (case and surrounding spaces ignored).
             ShowPrintDialogBox =
                 Convert.ToBoolean(this.ApplicationSettingService
-                                      .GetApplicationSetting(ApplicationSettingType.ShowPrintDialogBox).Result);
+                                      .GetApplicationSetting(ApplicationSettingType.ShowPrintDialog).Result);
             this.UseNfrPointsEntryLayout = PointsEntryLayout.UseNfrLayout(this.ApplicationSettingService);
             await GetResetDBText();
         }
@@ -229,7 +228,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             // The first Result comes from the awaited call. The second reads the value held by the
             // returned setting object.
             ResetWarningText =
-                "Last DB Reset: " + (await UserSettingService.GetUserSetting(UserSettingType.DbLastReset, "system"))
+                "Last DB Reset: " + (await UserSettingService.GetUserSetting(UserSettingType.ResetDBDate, "system"))
                                                              .Result;
                 // This must run after the text is built, so unticking ResetDatabase restores the
                 // full "Last DB Reset: ..." line.
@@ -283,7 +282,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             await this.ApplicationSettingService.SaveApplicationSetting(ApplicationSettingType.UseNfrPointsEntryLayout, this.UseNfrPointsEntryLayout.ToString());
             // A reset removes only the stored last-reset entry; it is not awaited here.
             if (this.ResetDatabase) {
-                UserSettingService.DeleteUserSetting(UserSettingType.DbLastReset);
+                UserSettingService.DeleteUserSetting(UserSettingType.ResetDBDate);
             }
 
             this.EventAggregator.Publish(new Events.PopupCloseEvent(true));

@@ -4,13 +4,8 @@ using System.Linq;
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using Jalranor.Common.Enum;
-using Jalranor.SecretarySystem.Client.Handler;
-using Jalranor.SecretarySystem.Client.Messages;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Helpers;
-using Jalranor.SecretarySystem.Services.ServiceLogic;
-using SendTabbedMessage = Jalranor.SecretarySystem.Client.Messages.SendTabbedMessage;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels
 {

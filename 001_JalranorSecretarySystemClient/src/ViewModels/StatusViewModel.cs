@@ -11,7 +11,6 @@ using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
-using Jalranor.Common.Extensions;
 using Jalranor.Common.Logging.Models;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Caliburn.Micro;
@@ -281,6 +280,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		}
 		private void procomUpdateTimer_Tick(object sender, EventArgs e)
 		{
+			CheckForProcomUpdates();
 		}
 		private async void CheckForProcomUpdates()
 		{
@@ -391,7 +391,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			if(newUpdates != originalNewUpdates && newUpdates)
 			{
 				// if procom updates available changes to true, add log entry 
-				LoggerService.Instance.Log(LogLevel.Information, LogTaskType.Update, $"Updated status on screen to indicate there are new Turnouts available for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""}.", "StatusView", "", null, "", this.RodeoId);
+				LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeNotifications, $"Updated status on screen to indicate there are new Turnouts available for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""}.", "StatusView", "", null, "", this.RodeoId);
 			}
 		}
 		#endregion

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Jalranor.Common.Config;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
@@ -7,13 +6,14 @@ using Jalranor.Common.Models;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
-using Jalranor.SecretarySystem.Client.Messages;
 using Jalranor.SecretarySystem.Client.Models;
 using Jalranor.SecretarySystem.Client.Validation;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
+// The stock the services hand out, not the web API's model of the same name in Common.Models.
+using StockModel = Jalranor.SecretarySystem.Services.Models.StockModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -36,7 +36,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         private IContractorService ContractorService { get; }
         private IWindowManager WindowManager { get; set; }
 
-        List<EventIds> roughStockIds = new List<EventIds>() { EventIds.Goat, EventIds.Bullriding, EventIds.Roping };
+        List<EventIds> roughStockIds = new List<EventIds>() { EventIds.GoatTying, EventIds.BR, EventIds.TRHL };
 
         private string _message;
         private ModifyMode _modMode;
@@ -725,7 +725,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             // An Unset event never counts as a duplicate.
-            if (stock.EventId == EventIds.Unset)
+            if (stock.EventId == EventIds.Unknown)
             {
                 return false;
             }
@@ -751,10 +751,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             // SelectedEventIds never returns null, so the animal type is taken from the first
             // selected event, or default when none is selected.
-            var eventTypeList = SelectedEventIds?.Select(x => x.GetAnimalTypeFromEventId()).ToList() ?? new List<AnimalTypeIds> { AnimalTypeIds.None };
+            var eventTypeList = SelectedEventIds?.Select(x => x.GetAnimalTypeFromEventId()).ToList() ?? new List<AnimalTypeIds> { AnimalTypeIds.Unknown };
             if (eventTypeList == null)
             {
-                return AnimalTypeIds.None;
+                return AnimalTypeIds.Unknown;
             }
             return eventTypeList.FirstOrDefault();
         }
@@ -762,7 +762,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         private void GetEvents()
         {
             Events.Clear();
-            SelectionModelBase<EventIds>.GetListForEnum(EventIds.Bullriding, IsEventEnabled, IsEventEnabled).ForEach(x => Events.Add(x));
+            SelectionModelBase<EventIds>.GetListForEnum(EventIds.BR, IsEventEnabled, IsEventEnabled).ForEach(x => Events.Add(x));
         }
 
         private void GetContractors()
@@ -787,25 +787,25 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         private void GetDeliveryTypes()
         {
             DeliveryTypes.Clear();
-            SelectionModelBase<DeliveryType>.GetListForEnum(DeliveryType.I, IsDeliveryTypeEnabled, IsDeliveryTypeEnabled).ForEach(x => DeliveryTypes.Add(x));
+            SelectionModelBase<DeliveryType>.GetListForEnum(DeliveryType.Unassigned, IsDeliveryTypeEnabled, IsDeliveryTypeEnabled).ForEach(x => DeliveryTypes.Add(x));
 
-            SelectedDeliveryType = DeliveryTypes.FirstOrDefault(x => x.SelectionItem == DeliveryType.I);
+            SelectedDeliveryType = DeliveryTypes.FirstOrDefault(x => x.SelectionItem == DeliveryType.Unassigned);
         }
 
         private void GetAnimalTypes()
         {
             AnimalTypes.Clear();
-            SelectionModelBase<AnimalTypeIds>.GetListForEnum(AnimalTypeIds.Unset, IsAnimalTypeEnabled, IsAnimalTypeEnabled).ForEach(x => AnimalTypes.Add(x));
+            SelectionModelBase<AnimalTypeIds>.GetListForEnum(AnimalTypeIds.Unknown, IsAnimalTypeEnabled, IsAnimalTypeEnabled).ForEach(x => AnimalTypes.Add(x));
 
-            SelectedAnimalType = AnimalTypes.FirstOrDefault(x => x.SelectionItem == AnimalTypeIds.Unset);
+            SelectedAnimalType = AnimalTypes.FirstOrDefault(x => x.SelectionItem == AnimalTypeIds.Unknown);
         }
 
         private void GetInspectedStatuses()
         {
             InspectedStatusTypes.Clear();
-            SelectionModelBase<StockInspectedStatus>.GetListForEnum(StockInspectedStatus.Uninspected, IsInspectedStatusEnabled, IsInspectedStatusEnabled).ForEach(x => InspectedStatusTypes.Add(x));
+            SelectionModelBase<StockInspectedStatus>.GetListForEnum(StockInspectedStatus.NotInspected, IsInspectedStatusEnabled, IsInspectedStatusEnabled).ForEach(x => InspectedStatusTypes.Add(x));
 
-            SelectedInspectedStatus = InspectedStatusTypes.FirstOrDefault(x => x.SelectionItem == StockInspectedStatus.Uninspected);
+            SelectedInspectedStatus = InspectedStatusTypes.FirstOrDefault(x => x.SelectionItem == StockInspectedStatus.NotInspected);
         }
 
         /// <summary>
@@ -817,13 +817,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             return eventTypes.Any() ?
                 eventTypes.FirstOrDefault() switch
                 {
-                    EventIds.HeelingA => UserSettingType.ResetPosAfterDrawHeeling,
-                    EventIds.Calf => UserSettingType.ResetPosAfterDrawHeeling,
-                    EventIds.BarrelRacing => UserSettingType.ResetPosAfterDrawHeeling,
+                    EventIds.TRHL => UserSettingType.ResetPosAfterDrawHeeling,
+                    EventIds.Calves => UserSettingType.ResetPosAfterDrawHeeling,
+                    EventIds.GB => UserSettingType.ResetPosAfterDrawHeeling,
                     EventIds.Steer => UserSettingType.ResetPosAfterDrawSteer,
-                    EventIds.HeadingA => UserSettingType.ResetPosAfterDrawHeading,
-                    EventIds.HeadingHeeling => UserSettingType.ResetPosAfterDrawBreakaway,
-                    EventIds.Breakaway => UserSettingType.ResetPosAfterDrawBreakaway,
+                    EventIds.TRHD => UserSettingType.ResetPosAfterDrawHeading,
+                    EventIds.TR => UserSettingType.ResetPosAfterDrawBreakaway,
+                    EventIds.LB => UserSettingType.ResetPosAfterDrawBreakaway,
                     _ => UserSettingType.ResetPosAfterDrawPerf
                 }
                 : UserSettingType.ResetPosAfterDrawPerf;
@@ -834,17 +834,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var enabled = false;
             switch (eventType)
             {
-                case EventIds.Bullriding:
-                case EventIds.HeadingA:
-                case EventIds.Roping:
+                case EventIds.BR:
+                case EventIds.TRHD:
+                case EventIds.TRHL:
                 case EventIds.Steer:
-                case EventIds.Goat:
-                case EventIds.BarrelRacing:
+                case EventIds.GoatTying:
+                case EventIds.GB:
                     enabled = true;
                     break;
 
-                case EventIds.HeadingHeeling:
-                case EventIds.Breakaway:
+                case EventIds.TR:
+                case EventIds.LB:
                     enabled = false;
                     break;
             }
@@ -857,10 +857,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var enabled = false;
             switch (deliveryType)
             {
-                case DeliveryType.I:
-                case DeliveryType.R:
-                case DeliveryType.C:
-                case DeliveryType.O:
+                case DeliveryType.Unassigned:
+                case DeliveryType.Right:
+                case DeliveryType.Either:
+                case DeliveryType.Left:
                     enabled = true;
                     break;
             }
@@ -873,10 +873,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var enabled = false;
             switch (animalType)
             {
-                case AnimalTypeIds.Unset:
+                case AnimalTypeIds.Unknown:
                 case AnimalTypeIds.Bull:
                 case AnimalTypeIds.Horse:
-                case AnimalTypeIds.Cow:
+                case AnimalTypeIds.Cattle:
                 case AnimalTypeIds.Goat:
                     enabled = true;
                     break;
@@ -955,8 +955,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     SelectedContractor = null;
                 }
-                SelectedDeliveryType = DeliveryTypes.FirstOrDefault(x => x.SelectionItem == DeliveryType.I);
-                SelectedInspectedStatus = InspectedStatusTypes.FirstOrDefault(x => x.SelectionItem == StockInspectedStatus.Uninspected);
+                SelectedDeliveryType = DeliveryTypes.FirstOrDefault(x => x.SelectionItem == DeliveryType.Unassigned);
+                SelectedInspectedStatus = InspectedStatusTypes.FirstOrDefault(x => x.SelectionItem == StockInspectedStatus.NotInspected);
                 if (setAddModeIfNull)
                 {
                     ActiveModificationMode = ModifyMode.Add;
@@ -1231,7 +1231,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     return;
                 }
 
-                List<EventIds> eventIds = SelectedEventIds == null ? new List<EventIds> { EventIds.Unset } : SelectedEventIds.ToList();
+                List<EventIds> eventIds = SelectedEventIds == null ? new List<EventIds> { EventIds.Unknown } : SelectedEventIds.ToList();
                 bool addButFoundInDB = false;
                 Stock addButFoundInDBStock = null;
                 if (update == false)
@@ -1362,7 +1362,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             catch (Exception exc)
             {
-                LoggerService.Instance.Error(LogTaskType.Data, exc, $"Error attempting to {indicativeMode} stock: {ActiveRodeoID.Value}", null);
+                LoggerService.Instance.Error(LogTaskType.StockMaintenance, exc, $"Error attempting to {indicativeMode} stock: {ActiveRodeoID.Value}", null);
                 ShowMessage("Error", $"Error attempting to {indicativeMode} stock: {exc.Message}");
             }
         }
@@ -1440,7 +1440,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // The first selected event is used for AddOrUpdateStock, and saveData.EventIds is used
             // for LinkToRodeoEvent. With several events selected, the two differ.
-            var eventId = SelectedEventIds?.FirstOrDefault() ?? EventIds.Unset;
+            var eventId = SelectedEventIds?.FirstOrDefault() ?? EventIds.Unknown;
             var response = ExecuteTaskSynchronously<ServiceResponse<int>>(StockService.AddOrUpdateStock(saveData.Stock, eventId));
 
             if (response.Success && SelectedEventIds != null && SelectedEventIds.Any())
@@ -1559,7 +1559,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             catch (Exception ex)
             {
-                LoggerService.Instance.Error(LogTaskType.Data, ex, $"Error adding master list stock: {ex.Message}", ActiveRodeoID.Value);
+                LoggerService.Instance.Error(LogTaskType.StockMaintenance, ex, $"Error adding master list stock: {ex.Message}", ActiveRodeoID.Value);
                 ShowMessage("Error", $"Error adding master list stock: {ex.Message}");
             }
         }
@@ -1655,7 +1655,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 return;
             }
 
-            var response = await StockService.UnlinkFromRodeoEvent(stock, ActiveRodeoID.Value, SelectedEventIds ?? new List<EventIds> { EventIds.Unset });
+            var response = await StockService.UnlinkFromRodeoEvent(stock, ActiveRodeoID.Value, SelectedEventIds ?? new List<EventIds> { EventIds.Unknown });
             // For timed events the stock-table row is deleted whether or not the unlink succeeded.
             if (IsTimedEvent)
             {
@@ -1698,7 +1698,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             catch (Exception exc)
             {
-                LoggerService.Instance.Error(LogTaskType.Data, exc, $"Error attempting to delete stock: {exc.Message}", ActiveRodeoID.Value);
+                LoggerService.Instance.Error(LogTaskType.StockMaintenance, exc, $"Error attempting to delete stock: {exc.Message}", ActiveRodeoID.Value);
 
                 ShowMessage("Error", $"Error attempting to delete stock: {exc.Message}");
             }
@@ -1732,7 +1732,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 ReportId = vm.Report.ReportId,
                 Name = "@CheckFromUserSetting",
                 Title = "Check From User Setting",
-                ParameterType = ReportParameterType.String,
+                ParameterType = ReportParameterType.Text,
                 DefaultValue = EventCompetitionSelection.SelectedRodeoEvent.EventSelection.EventSelectionID.ToString()
             });
 
@@ -1823,7 +1823,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Calf is taken out of the list of events to load, so a Calf selection alone loads
                 // no stock.
-                var eventIdsToLoad = SelectedEventIds.Where(x => x != EventIds.Calf).ToList();
+                var eventIdsToLoad = SelectedEventIds.Where(x => x != EventIds.Calves).ToList();
             
                 response = await StockService.GetListForRodeo(ActiveRodeoID.Value, eventIdsToLoad, true, ShowAllStock);
             }

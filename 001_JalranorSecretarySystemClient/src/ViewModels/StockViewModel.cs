@@ -275,7 +275,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 case DeliveryType.Dropped:
                 case DeliveryType.Gathered:
                 case DeliveryType.Gate:
-                case DeliveryType.Unknown:
+                case DeliveryType.Unassigned:
                 {
                     status = true;
                     break;
@@ -298,7 +298,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             switch (animalType)
             {
                 case AnimalTypeIds.Bison:
-                case AnimalTypeIds.Cow:
+                case AnimalTypeIds.Cattle:
                 case AnimalTypeIds.Horse:
                 case AnimalTypeIds.Mixed:
                 case AnimalTypeIds.Other:
@@ -351,7 +351,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             this.RodeoId = stock?.RodeoId ?? 0;
 
             this.Stock = stock;
-            this.EventId = stock?.EventId ?? EventIds.None;
+            this.EventId = stock?.EventId ?? EventIds.Unknown;
             // A stored type that is not enabled, or a null stock, keeps the current selection.
             // After a fresh list load that is the default Mixed. A value missing from the list
             // selects null.
@@ -385,7 +385,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                                              Name = string.Empty,
                                                              City = string.Empty,
                                                              Initials = string.Empty,
-                                                             ContractorType = StockContractorTypeIds.Stock,
+                                                             ContractorType = StockContractorTypeIds.Unknown,
                                                              LegacyContractorID = 0,
                                                              StateId = StateIds.Idaho
                                                          }

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
-using Jalranor.Common.Custom.Extensions;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Properties;
 using Jalranor.SecretarySystem.Client.Services;
-using Jalranor.SecretarySystem.Client.Utilities;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -234,7 +232,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // Logs with _rodeoId as fixed in the constructor, not a rodeo found by GetActiveRodeo
             // above.
-            LoggerService.Instance.Info(LogTaskType.StartTeamConfiguration, $"Start Team Configuration", _rodeoId);
+            LoggerService.Instance.Info(LogTaskType.TeamConfig, $"Start Team Configuration", _rodeoId);
         }
 
         public void EditTeamName()
@@ -407,7 +405,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     // A change of go forces the event back to team roping. First throws if the
                     // collection has no team roping entry.
-                    EventCompetitionSelection.SelectedRodeoEvent = EventCompetitionSelection.EventCollection.First(c => c.EventSelection.EventSelectionID == EventSelectionIds.TeamRoping);
+                    EventCompetitionSelection.SelectedRodeoEvent = EventCompetitionSelection.EventCollection.First(c => c.EventSelection.EventSelectionID == EventSelectionIds.TR);
                     await LoadPerformances();
                 }
             }

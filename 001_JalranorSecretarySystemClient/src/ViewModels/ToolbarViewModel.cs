@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
-using Jalranor.SecretarySystem.Client.Errors;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.ViewModels;
 using Jalranor.SecretarySystem.Services;
@@ -33,12 +32,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Returns false when no rodeo is active, so the email reports option is shown only
                 // for an active culture rodeo.
-                if (Services.ApplicationState.ActiveRodeo == null)
+                if (ApplicationState.ActiveRodeo == null)
                 {
                     return false;
                 }
 
-                return (Services.ApplicationState.ActiveRodeo.RodeoTypeId == RodeoTypeIds.CultureRodeo);
+                return (ApplicationState.ActiveRodeo.RodeoTypeId == RodeoTypeIds.CultureRodeo);
             }
         }
 
@@ -95,6 +94,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public void Handle(UserChangedEvent message)
         {
             NotifyOfPropertyChange(() => NavPossible);
+            NotifyOfPropertyChange(() => ShowEmailReports);
+        }
+
+        /// <summary>
+        /// The e-mail reports button follows the type of the newly active rodeo.
+        /// </summary>
+        public override void Handle(RodeoChangedEvent message)
+        {
+            base.Handle(message);
+            NotifyOfPropertyChange(() => ShowEmailReports);
         }
 
         #endregion

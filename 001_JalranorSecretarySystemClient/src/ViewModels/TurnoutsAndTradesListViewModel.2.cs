@@ -4,15 +4,10 @@ using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
-using Jalranor.Common.Rest.Client.Configuration;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Models;
-using Jalranor.SecretarySystem.Client.Util;
 using Jalranor.SecretarySystem.Data.Local.Entity;
-using Jalranor.SecretarySystem.Services.Interfaces;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.Models.ServiceModels;
-using Jalranor.SecretarySystem.Services.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -102,7 +97,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			// Update UI
 			Message = "";
 			Heading = String.Format("Applying Selected Turnouts to local database...", Operation().TrimEnd('e'));
-			LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew,
+			LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog,
 				String.Format("Going to apply {0} selected turnouts to local database.", SelectedCount),
 				"TurnoutsAndTradesListView", "", null, "", RodeoId);
 
@@ -195,8 +190,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				// gets no entries to match against.
 				List<EventEntry> currentEventEntries = await EventEntryService.GetByCompetitionEvent(competitionEventIds);	// We require this to check for existing Event Entries (in the case of multirides, we want the original with a time, etc.)
 				List<Member> existingMembers = await ContestantService.GetMembersByMemberNumber(RodeoId, memberNumbers);
-				IEnumerable<Contestant> existingContestants = ContestantService.GetContestantsAtRodeo(ActiveRodeo);
-				List<TeamMember> teamMembers = await TeamService.GetTeamMembersForRodeo(ActiveRodeo.RodeoId, TeamTypeIds.TeamRoping);
+				List<RodeoContestantModel> existingContestants = ContestantService.GetContestantsAtRodeo(ActiveRodeo);
+				List<TeamMember> teamMembers = await TeamService.GetTeamMembersForRodeo(ActiveRodeo.RodeoId, TeamTypeIds.Event);
 
 				List<int> memberIds = existingMembers?.Select(x => x.MemberId).ToList();
 				// With no matching members this stays an empty list, and the contestant event and
@@ -215,7 +210,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					currentOperationNumber++;
 					string operationMessage = String.Format("Processing {0}", GetProcessingTurnoutOrTradeMessage(nextItem));
 					Message = String.Format("Operation {0} of {1}{2}{3}", currentOperationNumber, numberOfOperations, newline, operationMessage);
-					LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew,
+					LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog,
 						String.Format("Processing {0}, Operation {1} of {2}.", GetProcessingTurnoutOrTradeMessage(nextItem), currentOperationNumber, numberOfOperations),
 						"TurnoutsAndTradesListView", "", null, "", RodeoId);
 
@@ -239,7 +234,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 					// The service reports through the service model, and the outcome is copied
 					// back onto the display item below.
-					TurnoutTradeServiceModel serviceModel = GetTurnoutListServiceModelFromDisplayModel(nextItem);
+					TurnoutListServiceModel serviceModel = GetTurnoutListServiceModelFromDisplayModel(nextItem);
 					await TurnoutsAndTradesService.ProcessTurnoutOrTradeOrMove(ActiveRodeo.RodeoId, serviceModel, operationMessage,
 						currentEventEntries, competitionEvents, existingContestants, existingMembers, teamMembers, allEvents, existingContestantEvents, existingRideResults, turnoutTradeProcessLogs);
 
@@ -247,8 +242,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					if (serviceModel.ProcessedErrorMessages?.Any() == true) nextItem.ProcessedErrorMessages.AddRange(serviceModel.ProcessedErrorMessages);
 					if (serviceModel.ProcessedSummaryMessages?.Any() == true) nextItem.ProcessedSummaryMessages.AddRange(serviceModel.ProcessedSummaryMessages);
 
-					if (serviceModel.ProcessedSuccess) LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew, "Processing successful", "TurnoutsAndTradesListView", "", null, "", RodeoId);
-					else LoggerService.Instance.Log(LogLevel.Error, LogTaskType.AddNew, "Processing not successful due to error" + String.Format("{0}.", serviceModel.ProcessedErrorMessages?.Any() == true ? String.Join(", ", serviceModel.ProcessedErrorMessages) : "Unknown Error"), "TurnoutsAndTradesListView", "", serviceModel.ProcessedErrorMessages, "", RodeoId);
+					if (serviceModel.ProcessedSuccess) LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog, "Processing successful", "TurnoutsAndTradesListView", "", null, "", RodeoId);
+					else LoggerService.Instance.Log(LogLevel.Error, LogTaskType.TurnoutTradeProcessLog, "Processing not successful due to error" + String.Format("{0}.", serviceModel.ProcessedErrorMessages?.Any() == true ? String.Join(", ", serviceModel.ProcessedErrorMessages) : "Unknown Error"), "TurnoutsAndTradesListView", "", serviceModel.ProcessedErrorMessages, "", RodeoId);
 
 					// Update the Log Entry list locally to optimize for speed
 					nextItem.AssociatedLogEntry = serviceModel.AssociatedLogEntry;
@@ -289,7 +284,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				if (recalcEventIds.Any())
 				{
 					Message = "Processing Completed, Payoffs will be recalculated...";
-					LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew,
+					LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog,
 						String.Format("Going to do a recalc of the payouts for {0}.", string.Join(", ", recalcEventIds.Select(x => LegacyUtil.GetEventCode(x)).ToList())),
 						"TurnoutsAndTradesListView", "", null, "", RodeoId);
 
@@ -338,7 +333,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				// The last processed date is saved only when the run finished without an
 				// exception.
 				await ApplicationSettingService.SaveRodeoLastTurnoutTradesProcessedDate(SelectedRodeo.RodeoId);
-				LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew, String.Format("Completed processing selected Turnouts.  {0} operations completed, {1} successful, {2} errors.", numberOfOperations, successCount, errCount), "TurnoutsAndTradesListView", "", null, "", RodeoId);
+				LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog, String.Format("Completed processing selected Turnouts.  {0} operations completed, {1} successful, {2} errors.", numberOfOperations, successCount, errCount), "TurnoutsAndTradesListView", "", null, "", RodeoId);
 			}
 			else
 			{
@@ -352,7 +347,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				DetailedResults = Heading + String.Format("{0}{1}{2}", newline, newline, Message);
 				Message = "Click the View Results button to see the Detailed Results";
 
-				LoggerService.Instance.Log(LogLevel.Info, LogTaskType.AddNew, String.Format("Processing of {0} Turnout operations halted due to Exception on operation #{1}: {2} successful, {3} errors.", numberOfOperations, currentOperationNumber, successCount, errCount), "TurnoutsAndTradesListView", "", null, "", RodeoId);
+				LoggerService.Instance.Log(LogLevel.Info, LogTaskType.TurnoutTradeProcessLog, String.Format("Processing of {0} Turnout operations halted due to Exception on operation #{1}: {2} successful, {3} errors.", numberOfOperations, currentOperationNumber, successCount, errCount), "TurnoutsAndTradesListView", "", null, "", RodeoId);
 			}
 			// Results are flagged on both paths so the View Results button always shows the latest
 			// run.

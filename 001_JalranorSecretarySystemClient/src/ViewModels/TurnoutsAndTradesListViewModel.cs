@@ -13,17 +13,11 @@ using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Models;
-using Jalranor.SecretarySystem.Client.Util;
-using Jalranor.SecretarySystem.Data.Enum;
 using Jalranor.SecretarySystem.Data.Local;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
-using Jalranor.SecretarySystem.Services.Contestants;
-using Jalranor.SecretarySystem.Services.CreditCard;
 using Jalranor.SecretarySystem.Services.Download.Common;
-using Jalranor.SecretarySystem.Services.Judging;
 using Jalranor.SecretarySystem.Services.Models;
-using Jalranor.SecretarySystem.Services.TurnoutsAndTrades;
 
 namespace Jalranor.SecretarySystem.Client.ViewModels {
     public partial class TurnoutsAndTradesListViewModel : ViewModelBase {
@@ -54,7 +48,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // "Update" becomes "Updating" in the heading.
                 Heading = $"{Operation().TrimEnd(new[] { 'e' })}ing Turnout List";
 
-                LoggerService.Instance.Log(LogLevel.Information, LogTaskType.DOWNLOAD, $"Going to download the latest turnout information for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""} ZENSAVAN ID {ActiveRodeo?.ZensavanRodeoId ?? 0}.", gui: "TurnoutsAndTradesListView", rodeoId: RodeoId);
+                LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Download, $"Going to download the latest turnout information for Rodeo #{ActiveRodeo?.Number ?? 0} - {ActiveRodeo?.Name ?? ""} ZENSAVAN ID {ActiveRodeo?.ZensavanRodeoId ?? 0}.", "TurnoutsAndTradesListView", string.Empty, null, rodeoId: RodeoId);
 
                 // Captured on the UI thread before the background task starts, so the downloader
                 // settings read a value that cannot change during the run.
@@ -72,22 +66,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // cancellation token only stops the task if it is cancelled before the task
                     // starts.
                     await Task.Run(async () => {
-                        StoreTurnouts storeTurnouts = new StoreTurnouts { RodeoId = RodeoId };
-                        
-                        // set up download manager
-                        List<IDownloader> downloaders = new List<IDownloader> {
-                            new TurnoutsTradesDownloader(storeTurnouts, _personService)
-                        };
-
-                        DownloadManager downloadManager = new DownloadManager(new DownloadRunnerSettings{ LastDownloadedRodeoId = LastDownloadedRodeoId }, downloaders);
-
-                        result = await downloadManager.StartAsync();
+                        // The download runner's turnout downloader fetches the list; it stores
+                        // nothing and returns the list as its download data.
+                        result = await DownloadRunner.RunAsync(LastDownloadedRodeoId, DateTime.MinValue, new List<DownloadType> { DownloadType.PartialTurnoutsAndTrades });
                     }, _cts.Token);
                 } catch (Exception ex) {
                     // Message is overwritten a few lines below, so this error text is only visible
                     // briefly. The log entry is where it is kept.
                     Message = $"{ex.Message}\r\n{ex.InnerException?.Message ?? ""}";
-                    LoggerService.Instance.Log(LogLevel.Critical, ex,
+                    LoggerService.Instance.Log(LogLevel.Fatal, ex,
                         $"Error calling service for downloading new Turnouts: {StringUtil.SafeTrim(ex.Message)}\r\n{ex.InnerException?.Message ?? ""}", rodeoId: RodeoId);
                 }
 
@@ -157,7 +144,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
 
                     // get competition event list for display
                     List<ListCompEventModel> eventList = new List<ListCompEventModel>();
-                    List<CompetitionEvent> compEvents = await CompetitionEventService.GetByEventRodeo(RodeoId, events.Select(x => x.EventId).ToList(), true, includeArchived: true);
+                    List<CompetitionEvent> compEvents = await CompetitionEventService.GetByEventRodeo(RodeoId, events.Select(x => x.EventId).ToList(), true, includeCompetitions: true);
                     // Substituting an empty list lets the next block skip compEvents instead of
                     // throwing on null.
                     compEvents = compEvents ?? new List<CompetitionEvent>();
@@ -331,7 +318,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     } catch (Exception ex) {
                         Message = $"Could not save turnout date.";
 
-                        LoggerService.Instance.Log(LogLevel.Critical, ex,
+                        LoggerService.Instance.Log(LogLevel.Fatal, ex,
                             $"Error saving the turnout date: {StringUtil.SafeTrim(ex.Message)}\r\n{ex.InnerException?.Message ?? ""}", rodeoId: RodeoId);
                     }
 
@@ -366,16 +353,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                             Message = $"There are no new items to display since the last server refresh";
                         }
 
-                        LoggerService.Instance.Log(LogLevel.Information, LogTaskType.DOWNLOAD, $"Showing Secretary Turnout list.  No new items from server, showing {unProcessedCnt} unprocessed items.", gui: "TurnoutsAndTradesListView", rodeoId: RodeoId);
+                        LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Download, $"Showing Secretary Turnout list.  No new items from server, showing {unProcessedCnt} unprocessed items.", "TurnoutsAndTradesListView", string.Empty, null, rodeoId: RodeoId);
                     } else {
                         Message = $"There are {newItemCnt} new items since the last server refresh";
 
-                        LoggerService.Instance.Log(LogLevel.Information, LogTaskType.DOWNLOAD, $"Showing Secretary Turnout list.  {newItemCnt} new items from server, there are {unProcessedCnt} unprocessed items.", gui: "TurnoutsAndTradesListView", rodeoId: RodeoId);
+                        LoggerService.Instance.Log(LogLevel.Info, LogTaskType.Download, $"Showing Secretary Turnout list.  {newItemCnt} new items from server, there are {unProcessedCnt} unprocessed items.", "TurnoutsAndTradesListView", string.Empty, null, rodeoId: RodeoId);
                     }
                 }
             } catch (Exception ex) {
                 Heading = $"Error: {ex.Message}";
-                LoggerService.Instance.Log(LogLevel.Critical, ex,
+                LoggerService.Instance.Log(LogLevel.Fatal, ex,
                     $"Error calling service or displaying results for downloading new Turnouts: {StringUtil.SafeTrim(ex.Message)}\r\n{ex.InnerException?.Message ?? ""}", rodeoId: RodeoId);
             }
 

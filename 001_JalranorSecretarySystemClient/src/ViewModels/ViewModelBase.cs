@@ -16,7 +16,6 @@ using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Client.Events;
 using Jalranor.SecretarySystem.Client.Helpers;
 using Jalranor.SecretarySystem.Client.Models;
-using Jalranor.SecretarySystem.Client.UserControls.ToastMessages;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -1133,7 +1132,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (rodeoId == null ||
                 rodeoId <= 0)
             {
-                var settingResponse = await UserSettingService.GetUserSetting(UserSettingType.CurrentRodeoId);
+                var settingResponse = await UserSettingService.GetUserSetting(UserSettingType.SelectedRodeoID);
                 if (settingResponse.Success &&
                     !string.IsNullOrEmpty(settingResponse.Result))
                 {
@@ -1150,7 +1149,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // so it is not tried again.
                 if (ActiveRodeo == null)
                 {
-                    UserSettingService.SaveUserSetting(UserSettingType.CurrentRodeoId, 0.ToString());
+                    UserSettingService.SaveUserSetting(UserSettingType.SelectedRodeoID, 0.ToString());
                 }
             }
             else
@@ -1282,8 +1281,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             Title = pos >= 0 ? Title.Substring(0, pos) : Title;
         }
 
+        /// <summary>
+        /// Closes the screen: a dialog's window closes, a conducted screen leaves its conductor.
+        /// </summary>
         protected void Close()
         {
+            TryClose();
         }
     }
 }

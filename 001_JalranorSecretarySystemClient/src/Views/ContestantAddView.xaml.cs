@@ -4,7 +4,6 @@ namespace Jalranor.SecretarySystem.Client.Views
   using System.Windows.Input;
 
   using Jalranor.SecretarySystem.Client.Extensions;
-  using Jalranor.SecretarySystem.Client.Utility;
   using Jalranor.SecretarySystem.Client.ViewModels;
 
   public partial class ContestantAddView

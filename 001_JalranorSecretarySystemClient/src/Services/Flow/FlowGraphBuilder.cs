@@ -82,9 +82,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                 eventIds,
                 allCompEvents.Select(x => x.BracketId ?? 0).ToList(),
                 allCompEvents.Select(x => x.GoNumber).ToList(),
-                allCompEvents.Select(x => x.CompetitionEventId).ToList(),
-                isHaveData: false, 
-                isHaveOpenData: true);
+                allCompEvents.Select(x => x.CompetitionEventId).ToList());
 
             // Build standings lookup by MemberId for quick access
             var standingsByMember = standings
@@ -136,10 +134,10 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                                 Position = e.CompetitionPosition,
                                 IsAdvancing = false,
                                 IsEliminated = false,
-                                IsTimedEvent = eventType == EventType.TimedEvent,
+                                IsTimedEvent = eventType == EventType.Timed,
                                 HasScore = e.RideResults != null && e.RideResults.Any(),
-                                HasTurnoutAffectsPayout = e.TurnoutData != null && e.TurnoutCodeId != TurnoutCodeIds.None && e.TurnoutData.AdjustsPayoff,
-                                HasTurnoutNotAffectsPayout = e.TurnoutData != null && e.TurnoutCodeId != TurnoutCodeIds.None && !e.TurnoutData.AdjustsPayoff
+                                HasTurnoutAffectsPayout = e.TurnoutData != null && e.TurnoutCodeId != TurnoutCodeIds.Unknown && e.TurnoutData.AdjustsPayoff,
+                                HasTurnoutNotAffectsPayout = e.TurnoutData != null && e.TurnoutCodeId != TurnoutCodeIds.Unknown && !e.TurnoutData.AdjustsPayoff
                             };
 
                             // Populate team partner data
@@ -162,7 +160,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                                     var partnerName = partnerEntry.Member?.GetName() ?? "Unknown";
 
                                     // Check if this is breakaway roping (EventId = 4)
-                                    if (ce.EventId == EventIds.BreakawayRoping)
+                                    if (ce.EventId == EventIds.LB)
                                     {
                                         // In breakaway roping the partner's name comes first. In
                                         // other team events the contestant's name comes first.
@@ -182,7 +180,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                                     // Whether the turnout adjusts payoff decides which of the two
                                     // flags is set. Each partner's turnout can set a different
                                     // flag, so both may end up true.
-                                    if (partnerEntry.TurnoutData != null && partnerEntry.TurnoutCodeId != TurnoutCodeIds.None)
+                                    if (partnerEntry.TurnoutData != null && partnerEntry.TurnoutCodeId != TurnoutCodeIds.Unknown)
                                     {
                                         if (partnerEntry.TurnoutData.AdjustsPayoff)
                                             summary.HasTurnoutAffectsPayout = true;
@@ -193,7 +191,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                             }
 
                             // Populate Score from this event-specific go
-                            if (eventType == EventType.TimedEvent)
+                            if (eventType == EventType.Timed)
                             {
                                 summary.Score = e.RideResults?
                                     .Where(r => r.TotalTime.HasValue && r.TotalTime.Value > 0)
@@ -240,7 +238,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                             var memberRides = ridesByMember[summary.MemberId].ToList();
                             if (memberRides.Any())
                             {
-                                if (eventType == EventType.TimedEvent)
+                                if (eventType == EventType.Timed)
                                 {
                                     // Only positive times count, and the lowest one is the best.
                                     // This uses rides across the whole event, not just this go.
@@ -262,7 +260,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                             {
                                 // With no rides, use the same sentinel as the score fields: -1 for
                                 // timed events and 0 for scored events.
-                                summary.TopScoreSortValue = eventType == EventType.TimedEvent ? -1m : 0m;
+                                summary.TopScoreSortValue = eventType == EventType.Timed ? -1m : 0m;
                             }
 
                             // Populate WorldStanding from preloaded world standings
@@ -341,7 +339,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                     {
                         var sourceCEFs = flow.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Source).ToList();
                         var downstreamCEFs = flow.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Destination).ToList();
-                        var thruCEFs = flow.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Thru).ToList();
+                        var thruCEFs = flow.CompetitionEventFlows.Where(f => f.ChildType == EventFlowChildType.Through).ToList();
                         
                         // Get unique bracket IDs for the source, downstream, and thru competition events
                         var sourceBracketIds = allCompEvents.Where(ce => sourceCEFs.Any(s => s.CompetitionEventId == ce.CompetitionEventId)).Select(ce => ce.BracketId).Distinct().ToList();

@@ -199,7 +199,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
             // The matching flow is the one where this step is a child. Its parent steps are the
             // sources of advancement.
             var flow = (await _competitionService.CompetitionFlowsForRodeo(rodeoId, (int)ce.EventId))
-                       .FirstOrDefault(f => f.CompetitionEventFlows.Any(cef => cef.CompetitionEventId == competitionEventId && cef.ChildType == EventFlowChildType.Child));
+                       .FirstOrDefault(f => f.CompetitionEventFlows.Any(cef => cef.CompetitionEventId == competitionEventId && cef.ChildType == EventFlowChildType.Destination));
 
             if (flow == null)
             {
@@ -212,7 +212,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
             if (flow.AdvanceTopN > 0)
                 sb.AppendLine($"Target: Top {flow.AdvanceTopN}");
 
-            var sourceCEIds = flow.CompetitionEventFlows.Where(cef => cef.ChildType == EventFlowChildType.Parent).Select(s => s.CompetitionEventId).ToList();
+            var sourceCEIds = flow.CompetitionEventFlows.Where(cef => cef.ChildType == EventFlowChildType.Source).Select(s => s.CompetitionEventId).ToList();
 
             sb.AppendLine("\nStandings in previous steps:");
             foreach (var srcId in sourceCEIds)

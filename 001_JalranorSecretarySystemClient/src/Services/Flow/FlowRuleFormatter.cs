@@ -15,14 +15,14 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
             // Bottom shares the Top wording, so both read as "Top N".
             switch (rule.AdvancementType)
             {
-                case BracketAdvanceType.Top:
+                case BracketAdvanceType.StandardTop:
                 case BracketAdvanceType.Bottom:
                     description.Append($"Top {rule.AdvanceTopN}");
                     break;
-                case BracketAdvanceType.ByValue:
+                case BracketAdvanceType.WinningsExceed:
                     description.Append($"Value > {rule.AdvanceValue}");
                     break;
-                case BracketAdvanceType.None:
+                case BracketAdvanceType.Unknown:
                     description.Append("No Advancement");
                     // None returns early, so placement and fill order are never appended to it.
                     return description.ToString();
@@ -34,12 +34,12 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
 
             // The None values of placement and fill order are omitted. A ByValue rule with both
             // set reads like "Value > 70 by X (Order: Y)".
-            if (rule.PlacementType != PlacementType.None)
+            if (rule.PlacementType != PlacementType.Unknown)
             {
                 description.Append($" by {rule.PlacementType.GetDescription()}");
             }
 
-            if (rule.FillOrder != OrderOfFillType.None)
+            if (rule.FillOrder != OrderOfFillType.Unknown)
             {
                 description.Append($" (Order: {rule.FillOrder.GetDescription()})");
             }

@@ -14,7 +14,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
         /// recalculating placements in the source and overriding in the target
         /// </summary>
         Task<ServiceResponse> MoveContestants(int rodeoId, List<int> memberIds,
-            int sourceCompetitionEventId, int targetCompetitionEventId, int? teamId);
+            int sourceCompetitionEventId, int targetCompetitionEventId, int? teamId = null);
 
         /// <summary>
         /// Get a detailed explanation of how a contestant's placement was determined

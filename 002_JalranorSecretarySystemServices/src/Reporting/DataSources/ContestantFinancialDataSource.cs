@@ -22,12 +22,9 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             }
         }
 
-        /// <summary>
-        /// This overload always returns null; only the report-only overload builds data.
-        /// </summary>
         public async Task<IEnumerable> GetData(Report report, ServiceBase service)
         {
-            return null;
+            return await GetData(report);
         }
 
         public async Task<IEnumerable> GetData(Report report)

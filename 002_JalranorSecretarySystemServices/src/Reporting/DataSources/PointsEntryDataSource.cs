@@ -36,122 +36,88 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             // A missing @EventSelectionId fails this non-nullable cast.
             var eventSelectionId = (EventSelectionIds)report.Parameters.FirstOrDefault(p => p.Name == "@EventSelectionId")?.Value;
             var goNumber = (int?)report.Parameters.FirstOrDefault(p => p.Name == "@GoNumber")?.Value ?? 0;
-            var whatIf = report.Parameters.FirstOrDefault(p => p.Name == "@WhatIf") != null && (bool)report.Parameters.FirstOrDefault(p => p.Name == "@WhatIf")?.Value;
-            var showAllContestants = report.Parameters.FirstOrDefault(p => p.Name == "@ShowAllContestants") == null || (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowAllContestants")?.Value;
             var uow = IoC.Get<ISecretarySystemUnitOfWork>();
 
-            // Read before building the query, so the flag becomes a constant inside the SQL rather
-            // than a per-row lookup.
+            // When the rodeo uses tag numbers, the animal is shown by its tag number.
             var useTagNumberSetting = await GetUseTagNumberSettingAsync(rodeoId);
 
-            var stockQuery = from se in uow.StockEntries
-                             where se.RodeoId == rodeoId
-                             select new
-                             {
-                                 se.StockEntryId,
-                                 se.Stock.Brand,
-                                 se.Stock.StockName,
-                                 ContestantNumber = useTagNumberSetting ? se.StockNumberProvided : se.ContestantNumber,
-                                 se.TurnoutCode,
-                                 DeliveryType = se.SecondContestant == null
-                                                    ? se.Stock.DeliveryTypeId
-                                                    : DeliveryType.Team,
-                                 TurnoutColor = se.StockColor
-                             };
+            var eventIds = await uow.EventSelectionLinks
+                .Where(l => l.EventSelectionID == eventSelectionId)
+                .Select(l => l.EventID)
+                .ToListAsync();
+            var entries = await uow.EventEntries.AsNoTracking()
+                .Include(e => e.CompetitionEvent.Event)
+                .Include(e => e.CompetitionEvent.Competition)
+                .Include(e => e.Member)
+                .Include(e => e.Stock.Contractor)
+                .Include(e => e.TurnoutData)
+                .Where(e => e.RodeoId == rodeoId && e.MemberId != null &&
+                            eventIds.Contains(e.CompetitionEvent.EventId) &&
+                            (goNumber == 0 || e.CompetitionEvent.GoNumber == goNumber) &&
+                            (competitionId == 0 || e.CompetitionEvent.CompetitionId == competitionId))
+                .ToListAsync();
+            var entryIds = entries.Select(e => e.EventEntryId).ToList();
+            var rides = await uow.Rides.AsNoTracking().Where(r => entryIds.Contains(r.EventEntryId.Value)).ToListAsync();
+            var contestantEvents = await uow.ContestantEvents.AsNoTracking().Where(ce => ce.RodeoId == rodeoId).ToListAsync();
+            var rodeoStock = await uow.RodeoStock.AsNoTracking().Where(s => s.RodeoId == rodeoId).ToListAsync();
 
-            var uowMembers = from sm in uow.StockMemberships
-                             select new
-                             {
-                                 sm.StockEntryId,
-                                 Name = sm.Member.SortableName != null && sm.Member.SortableName != string.Empty ? sm.Member.SortableName : sm.Member.ResultsName != null && sm.Member.ResultsName != string.Empty ? sm.Member.ResultsName : sm.Member.FirstName + "," + sm.Member.LastName
-                             };
-
-            var members = from sm in uowMembers
-                          group sm by sm.StockEntryId
-                              into x
-                          select new
-                          {
-                              StockEntryId = x.Key,
-                              Inverted = x.Select(s => s.Name).Aggregate((current, next) => current + " & " + next)
-                          };
-
-            var entryEvents = from ee in uow.EntryEvents
-                              where ee.StockEntry.RodeoId == rodeoId
-                                    &&
-                                    (!ee.MoneyWonRowUpdatedById.HasValue || ee.MoneyWonRowUpdatedById == ee.RodeoId ||
-                                     whatIf)
-                                    &&
-                                    (ee.StockEntry.RodeoId == rodeoId) &&
-                                    (eventSelectionId == EventSelectionIds.None || eventSelectionId == EventSelectionIds.AllAround || ee.EventId == (int)eventSelectionId) &&
-                                    ((int)ee.EventOutcome == (int)EventEntryResult.Scratched) == false &&
-                                    (String.IsNullOrEmpty(ee.ContestantNumber2) || String.IsNullOrEmpty(ee.ContestantNumber2.Trim()))
-                              select new
-                              {
-                                  ee.StockEntryId,
-                                  Name = ee.EntrantMember.FirstName + " " + ee.EntrantMember.LastName,
-                                  InvertedName = ee.EntrantMember.SortableName != null && ee.EntrantMember.SortableName != string.Empty ? ee.EntrantMember.SortableName :
-                                    ee.EntrantMember.ResultsName != null && ee.EntrantMember.ResultsName != string.Empty ? ee.EntrantMember.ResultsName :
-                                    ee.EntrantMember.FirstName + "," + ee.EntrantMember.LastName,
-                                  Abbreviation = ee.Event.EventAbbreviation
-                              };
-
-            // Latest go-round row per member, by highest GoRoundId, limited to rounds up to
-            // goNumber when one is set.
-            var goRoundData = uow.GoRounds.Where(x => x.RodeoId == rodeoId && (competitionId == 0 || x.CompetitionId == competitionId) && (goNumber == 0 || x.GoNumber <= goNumber)).GroupBy(g => g.MemberId).Select(gnx => gnx.OrderByDescending(g => g.GoRoundId).FirstOrDefault());
-
-            // Same filter, but latest row per stock entry, used for turnout and brand overrides.
-            var goStockData = uow.GoRounds.Where(x => x.RodeoId == rodeoId && (competitionId == 0 || x.CompetitionId == competitionId) && (goNumber == 0 || x.GoNumber <= goNumber)).GroupBy(g => g.StockEntryId).Select(gnx => gnx.OrderByDescending(g => g.GoRoundId).FirstOrDefault());
-
-            var finishData =
-                from m in uow.FinishRoundResults
-                where
-                    m.RodeoId == rodeoId &&
-                    (m.FinishRounds.EventId == (int)eventSelectionId ||
-                     eventSelectionId == EventSelectionIds.None ||
-                     eventSelectionId == EventSelectionIds.AverageValue || eventSelectionId == EventSelectionIds.StockReining)
-                select m;
-
-            // Non-short-circuit & so both the rodeo's points flag and ShowAllContestants must be
-            // true.
-            var acaUsePointSystem = uow.Rodeos.Any(r => r.RodeoId == rodeoId && r.UsePointsSystem == true) & showAllContestants;
-
-            var query =
-                from se in uowMembers
-                from s in stockQuery.Where(s => s.StockEntryId == se.StockEntryId).DefaultIfEmpty()
-                from m in members.Where(m => se.StockEntryId == m.StockEntryId).DefaultIfEmpty()
-                from ee in entryEvents.Where(ee => se.StockEntryId == ee.StockEntryId).DefaultIfEmpty()
-                from g in goRoundData.Where(g => ee.StockEntryId == g.StockEntryId).DefaultIfEmpty()
-                from f in finishData.Where(f => ee.StockEntryId == f.StockEntryId).DefaultIfEmpty()
-                from st in goStockData.Where(st => s.StockEntryId == st.StockEntryId).DefaultIfEmpty()
-                where g.MemberId != null && g.MemberId != 0
-                select new PointsEntryData
+            // One row per entry in draw order, with the marks, times and penalties of its latest
+            // ride entered so far.
+            var data = entries
+                .OrderBy(e => e.CompetitionEvent.Event.DisplayOrder)
+                .ThenBy(e => e.CompetitionEvent.Competition.SequenceNumber)
+                .ThenBy(e => e.CompetitionEvent.GoNumber)
+                .ThenBy(e => e.CompetitionEvent.SectionNumber)
+                .ThenBy(e => e.CompetitionPosition)
+                .Select(e =>
                 {
-                    MemberId = g.MemberId,
-                    AAPoints = g == null && f == null ? (int?)null : f == null ? g.GoTimeHundredths : f.AAPoints,
-                    AARank = g == null && f == null ? (int?)null : f == null ? g.AARank : f.AARank,
-                    Go1 = g.Go1,
-                    Go2 = g.Go2,
-                    Go3 = g.Go3,
-                    Go4 = g.Go4,
-                    Go5 = g.Go5,
-                    AAveragePoints = g == null ? (int?)null : g.AAveragePoints,
-                    AAverageRank = g == null ? (int?)null : g.AAveragePoints == 0 && g.GoTimeHundredths == 0 ? (int?)null : g.AAverageRank,
-                    PercentileRank = g == null ? (int?)null : g.AAveragePoints == 0 && g.GoTimeHundredths == 0 ? (int?)null : g.PercentileRank,
-                    PercentilePoints = g == null ? (int)EventSelectionIds.Percentile == (int)eventSelectionId ? 0 : (int?)null : g.PercentilePoints,
-                    PercentileEquiRank = g == null ? (int?)null : g.AAveragePoints == 0 && g.GoTimeHundredths == 0 ? (int?)null : g.PercentileEquiRank,
-                    AAverageTravel = g == null ? (int?)null : g.AAveragePoints == 0 && g.GoTimeHundredths == 0 ? (int?)null : g.AAverageTravel,
-                    AvgValue = g == null ? (int)EventSelectionIds.AverageValue == (int)eventSelectionId ? 0 : (int?)null : g.AvgValue,
-                    EventAbbreviation = ee.Abbreviation,
-                    ContestantName = g == null ? m == null ? se.Name : m.Inverted : g.Member.SortableName,
-                    ContestantNumber = g == null ? ee.StockEntryId.ToString() : g.StockEntryId.ToString(),
-                    TurnoutCode = st == null ? s.TurnoutCode : st.AddedMoney == null ? s.TurnoutCode : st.AddedMoney.StockEntry.TurnoutCode,
-                    TurnoutColor = st == null ? s.TurnoutColor : st.AddedMoney == null ? s.TurnoutColor : st.AddedMoney.StockEntry.StockColor,
-                    Brand = st != null && st.AddedMoney != null && st.AddedMoney.StockEntry != null ? st.AddedMoney.StockEntry.Stock.Brand : s == null ? string.Empty : s.Brand,
-                    AcaUsePointSystem = acaUsePointSystem
-                };
+                    var ride = rides.Where(r => r.EventEntryId == e.EventEntryId).OrderByDescending(r => r.RideResultId).FirstOrDefault();
+                    var rs = rodeoStock.FirstOrDefault(s => s.StockId == e.StockId && s.EventId == e.CompetitionEvent.EventId);
+                    return new PointsEntryData
+                    {
+                        EventName = e.CompetitionEvent.Event.Description,
+                        EventOrder = e.CompetitionEvent.Event.DisplayOrder,
+                        EventType = e.CompetitionEvent.Event.EventType.ToString(),
+                        Performance = e.CompetitionEvent.Competition?.Description,
+                        GoNumber = e.CompetitionEvent.GoNumber.ToString(),
+                        CompetitionPosition = e.CompetitionPosition,
+                        Section = e.CompetitionEvent.SectionNumber,
+                        Position = e.CompetitionPosition.ToString(),
+                        MemberId = e.MemberId.Value,
+                        ContestantName = e.Member.GetInvertedName(),
+                        ContestantNumber = contestantEvents
+                            .Where(ce => ce.MemberId == e.MemberId && ce.EventId == e.CompetitionEvent.EventId)
+                            .Select(ce => ce.ContestantNumber.ToString())
+                            .FirstOrDefault(),
+                        StockNumber = useTagNumberSetting ? rs?.TagNumber : e.StockId,
+                        Brand = string.IsNullOrEmpty(rs?.Brand) ? e.Stock?.Brand : rs.Brand,
+                        StockName = string.IsNullOrEmpty(rs?.Name) ? e.Stock?.Name : rs.Name,
+                        ContractorInitials = e.Stock?.Contractor?.Initials,
+                        ContractorName = e.Stock?.Contractor?.Name,
+                        DeliveryType = (rs == null || rs.DeliveryType == DeliveryType.Unassigned ? e.Stock?.DeliveryType : rs.DeliveryType)?.ToString(),
+                        TeamId = e.TeamId,
+                        TurnoutCode = e.TurnoutData?.Code,
+                        // As on the judges sheet, aqua marks a turnout whose code adjusts payoff
+                        // and yellow any other turnout.
+                        TurnoutColor = e.TurnoutData == null ? null : (e.TurnoutData.AdjustsPayoff ? "Aqua" : "Yellow"),
+                        LeftRide = ride?.LeftRide,
+                        LeftStock = ride?.LeftStock,
+                        LeftSubtotal = ride?.LeftTotal,
+                        RightRide = ride?.RightRide,
+                        RightStock = ride?.RightStock,
+                        RightTotal = ride?.RightTotal,
+                        TotalScore = ride?.TotalScore,
+                        RideTime = ride?.RideElapseTime,
+                        BarrierPenalty = ride?.BarrierPenalty == true ? 1 : (int?)null,
+                        FieldPenalty = ride?.FieldPenalty == true ? 1 : (int?)null,
+                        JerkDownPenalty = ride?.JerkDownPenalty == true ? "Y" : null,
+                        TotalTime = ride?.TotalTime,
+                        BarrelPenalty = ride?.BarrelPenaltyCount
+                    };
+                })
+                .ToList();
 
             var teamService = IoC.Get<ITeamService>();
-            var data = query.ToList();
             // Team-name suffixes are added first; team merging then rebuilds names from members.
             ProcessSpecialTeams(data, rodeoId, teamService);
 
@@ -173,7 +139,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             {
                 // Only the first team with a real team type is appended; rodeoId must not be null
                 // here.
-                var team = teamService.GetTeamsForMember(rodeoId.Value, record.MemberId).FirstOrDefault(t => t.TeamTypeId != TeamTypeIds.None);
+                var team = teamService.GetTeamsForMember(rodeoId.Value, record.MemberId).FirstOrDefault(t => t.TeamTypeId != TeamTypeIds.Unknown);
                 if (team != null && !string.IsNullOrEmpty(record.ContestantName))
                 {
                     record.ContestantName = $"{record.ContestantName} - {team.Name}";

@@ -5,13 +5,17 @@ using Jalranor.Common.Enum;
 using Jalranor.Common.Util;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Threading.Tasks;
+using Caliburn.Micro;
+using Jalranor.SecretarySystem.Data.Local.Contracts;
+using Jalranor.SecretarySystem.Services.Contracts;
 
 namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 {
     /// <summary>
-    /// Fee configuration rows, one per event per go round, skipping events without a
-    /// first-performance fee.
+    /// Fee and purse configuration rows of the rodeo configuration report, one per configured
+    /// event in display order.
     /// </summary>
     public class RodeoConfigurationEventDataSource : IDataSource
     {
@@ -25,91 +29,33 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Report report)
         {
             var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId")?.Value;
-            var returnData = new List<RodeoConfigurationEventData>();
-            // Fixed at five rounds; the average-value event gets only round one.
-            var rounds = new[] { 1, 2, 3, 4, 5 };
+            var configs = IoC.Get<IEventConfigurationService>().GetEventConfigForRodeo(rodeoId, true);
+            var fees = await IoC.Get<ISecretarySystemUnitOfWork>().EventFeeConfigurations.AsNoTracking()
+                .Where(f => f.RodeoId == rodeoId)
+                .ToListAsync();
 
-            var rawData = await ServiceBase.GetFeesData(rodeoId);
+            // A fee set per card type or go shows its highest amount; a fee not configured shows 0.
+            decimal Fee(EventIds eventId, FeeCodeIds feeCodeId) =>
+                fees.Where(f => f.EventId == eventId && f.FeeCodeId == feeCodeId).Select(f => f.Amount).DefaultIfEmpty().Max();
 
-            // Sorted by display order so events and rows come out in report order.
-            var fees = rawData.OrderBy(e => e.DisplayOrder).ToList();
-
-            foreach (var eventVal in fees.Select(x => x.EventSelectionId).Distinct())
-            {
-                // When an other-add payout exists, the add-pay fee is zeroed first, so every copy
-                // made below becomes 0.
-                if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.OtherAddPayout) != null)
+            return configs
+                .OrderBy(c => c.Event.DisplayOrder)
+                .Select(c => new RodeoConfigurationEventData
                 {
-                    // First throws if OtherAddPayout exists without an Addpay fee for the same
-                    // event.
-                    fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.Addpay).EntryFee = 0;
-                }
-
-                if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.Addpay) != null)
-                {
-                    // This add-pay amount is copied to the cinch payout and welcome ticket fees,
-                    // and to other-add payout only while that is still zero.
-                    decimal addFee = fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.Addpay).EntryFee;
-
-                    if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.CinchAddPayout) != null)
-                    {
-                        fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.CinchAddPayout).EntryFee = addFee;
-                    }
-
-                    if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.WelcomeTicketFee) != null)
-                    {
-                        fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.WelcomeTicketFee).EntryFee = addFee;
-                    }
-
-                    if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.OtherAddPayout && x.EntryFee == 0) != null)
-                    {
-                        fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.OtherAddPayout).EntryFee = addFee;
-                    }
-                }
-
-                // Events with no first-performance fee are left off the report.
-                if (fees.FirstOrDefault(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.Perf1) == null)
-                {
-                    continue;
-                }
-
-                // First throws when the event has a Perf1 fee but no Entry fee.
-                var fee = fees.First(x => x.EventSelectionId == eventVal && x.FeeCodeId == FeeCodeIds.Entry);
-
-                var row = new RodeoConfigurationEventData
-                {
-                    Name = fee.EventName,
-                    EntryFee = fee.EntryFee,
-                    TotalAddMoney = fee.TotalAddPayFee,
-                    TotalPerformances = fee.PerformanceMultiplier,
-                    EventName = fee.EventName,
-                    TotalFlatNumbers = fee.EntryMultiplier,
-                    EventDisplayOrder = fee.DisplayOrder,
-                    AAFee = fee.AAFee,
-                    AAPoints = fee.AddAAAmount,
-                    FlatFee = fee.FlatFee,
-                    TenPercentAdd = fee.TenPercentAddPay,
-                    AvgAmount = fee.AvgAmount
-                };
-
-                foreach (var round in rounds)
-                {
-                    // Later rounds never apply to the average-value event.
-                    if (round != 1 && eventVal == EventSelectionIds.AverageValue)
-                    {
-                        break;
-                    }
-
-                    // Each round gets its own copy so the per-round fee processing does not alter
-                    // the shared row.
-                    var roundRow = row.Copy<RodeoConfigurationEventData, RodeoConfigurationEventData>(true);
-                    roundRow.GoNumber = round;
-                    await ServiceBase.ProcompPrintFee(roundRow);
-                    returnData.Add(roundRow);
-                }
-            }
-
-            return returnData;
+                    Event = c.Event.Description,
+                    Gos = c.GoCount,
+                    EntryFee = Fee(c.EventId, FeeCodeIds.Entry),
+                    StockFee = Fee(c.EventId, FeeCodeIds.StockCharge),
+                    ProComFee = Fee(c.EventId, FeeCodeIds.Procom),
+                    DayFee = Fee(c.EventId, FeeCodeIds.DayMoney),
+                    AdminPercent = c.DeductionPercent,
+                    CommitteePurse = c.CommitteePurse,
+                    SponsorPurse = c.SponsorPurse,
+                    FinalsPurse = c.FinalsAmount,
+                    CompMoney = c.AdditionalCompensation,
+                    GroundFee = Fee(c.EventId, FeeCodeIds.GBGroundFee)
+                })
+                .ToList();
         }
     }
 }

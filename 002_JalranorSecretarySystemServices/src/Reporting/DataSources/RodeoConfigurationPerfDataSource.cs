@@ -1,13 +1,18 @@
 using System;
 using System.Collections;
+using System.Data.Entity;
 using System.Linq;
+using Caliburn.Micro;
+using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services.Contracts;
 using System.Threading.Tasks;
 
 namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 {
     /// <summary>
-    /// Performance summary rows sorted by entries, largest first.
+    /// Performance summary rows (event, go, entries and added money of each performance) sorted
+    /// by entries, largest first.
     /// </summary>
     public class RodeoConfigurationPerfDataSource : IDataSource
     {
@@ -22,23 +27,33 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         {
             var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId")?.Value;
 
-            var rawData = await ServiceBase.GetPerformanceSummaryData(rodeoId);
+            var uow = IoC.Get<ISecretarySystemUnitOfWork>();
+            var competitionEvents = await uow.CompetitionEvents.AsNoTracking()
+                .Include(c => c.Competition)
+                .Include(c => c.Event)
+                .Where(c => c.RodeoId == rodeoId)
+                .ToListAsync();
+            var entries = await uow.EventEntries.AsNoTracking()
+                .Where(e => e.RodeoId == rodeoId && e.CompetitionEventId != null && (e.MemberId != null || e.TeamId != null))
+                .Select(e => new { e.CompetitionEventId, e.CompetitionEvent.EventId })
+                .ToListAsync();
+            var configs = IoC.Get<IEventConfigurationService>().GetEventConfigForRodeo(rodeoId, true);
 
-            // Deferred ordering over rawData, so rows processed below appear with their changes in
-            // the returned sequence.
-            var data = rawData.OrderByDescending(x => x.Entries);
-
-            // Only events that have a go-round 1 row get go levels processed; every row of such an
-            // event is processed, not just round 1.
-            foreach (var row in rawData.Where(
-                row =>
-                    data.FirstOrDefault(
-                        x => x.EventName == row.EventName && x.GoNumber == 1) != null))
+            // One row per event and go of each performance; the added money is the event's
+            // committee and sponsor purse.
+            var data = competitionEvents.Select(c => new RodeoConfigurationPerfData
             {
-                await ServiceBase.ProcompGoLevels(row);
-            }
+                EventName = c.Event?.Description,
+                TotalEntries = entries.Count(e => e.EventId == c.EventId),
+                Performance = c.Competition?.Description,
+                StartDate = c.Competition?.StartDate,
+                GoNumber = c.GoNumber,
+                Entries = entries.Count(e => e.CompetitionEventId == c.CompetitionEventId),
+                AddedMoney = configs.Where(e => e.EventId == c.EventId).Select(e => e.CommitteePurse + e.SponsorPurse).FirstOrDefault(),
+                DisplayOrder = c.Event?.DisplayOrder ?? 0
+            }).OrderByDescending(x => x.Entries);
 
-            return data;
+            return data.ToList();
         }
     }
 }

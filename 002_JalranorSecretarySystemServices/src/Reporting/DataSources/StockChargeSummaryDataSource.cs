@@ -18,13 +18,9 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             get { return typeof(StockChargeSummaryData); }
         }
 
-        /// <summary>
-        /// Always returns null rather than an empty collection, so callers get no rows and must
-        /// handle null.
-        /// </summary>
         public async Task<IEnumerable> GetData(Report report, ServiceBase service)
         {
-            return null;
+            return await GetData(report);
         }
 
         /// <summary>

@@ -4,7 +4,9 @@ using Jalranor.SecretarySystem.Data.Local.Entity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
+using Jalranor.Common.Enum;
 using System.Threading.Tasks;
 
 namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
@@ -18,141 +20,62 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             return GetData(report);
         }
 
+        /// <summary>
+        /// One row per ride on a drawn animal in the selected events, holding the judges' marks
+        /// for the animal; rides without marks are left out.
+        /// </summary>
         public async Task<IEnumerable> GetData(Report report)
         {
             var uow = IoC.Get<ISecretarySystemUnitOfWork>();
             var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
-            var showStockRidesOnly = (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowStockRidesOnly").Value;
-            // When "@ShowAllCompetitionEvents" is true only competition events are selected,
-            // otherwise all; the selection is the opposite of the parameter name.
-            var competitionEvents = (bool)report.Parameters.FirstOrDefault(p => p.Name == "@ShowAllCompetitionEvents").Value ? Common.Enum.EventSelectionIds.CompetitionEvent : Common.Enum.EventSelectionIds.All;
-            // leftRide and rightRide are ride sequence numbers; leftScore and rightScore are score
-            // codes that decide whether a voided score is kept.
-            var leftRide = (int)report.Parameters.FirstOrDefault(p => p.Name == "@pLeftRide").Value;
-            var leftScore = (int)report.Parameters.FirstOrDefault(p => p.Name == "@pLeftScore").Value;
-            var rightRide = (int)report.Parameters.FirstOrDefault(p => p.Name == "@pRightRide").Value;
-            var rightScore = (int)report.Parameters.FirstOrDefault(p => p.Name == "@pRightScore").Value;
+            var eventSelectionIds = ((object[])report.Parameters.FirstOrDefault(p => p.Name == "@EventSelections").Value).Cast<EventSelectionIds>().ToArray();
+            var links = await uow.EventSelectionLinks.AsNoTracking().ToListAsync();
+            var eventIds = links.Where(l => eventSelectionIds.Contains(l.EventSelectionID)).Select(l => l.EventID).ToList();
 
-            var eventEntries = await uow.EventEntries.GetEventEntries(competitionEventSelectionId: competitionEvents, stockId: null, rodeoId: rodeoId);
+            var rides = await uow.Rides.AsNoTracking()
+                .Include(r => r.CompetitionEvent.Competition)
+                .Include(r => r.CompetitionEvent.Event)
+                .Include(r => r.Stock.Contractor)
+                .Where(r => r.RodeoId == rodeoId && r.StockId != null && eventIds.Contains(r.CompetitionEvent.EventId))
+                .ToListAsync();
+            var rodeoStock = await uow.RodeoStock.AsNoTracking().Where(s => s.RodeoId == rodeoId).ToListAsync();
 
-            // Each entry becomes one row holding the scores of the two chosen rides; EventEntryId
-            // links it to reride history below.
-            var rideData = eventEntries.Select(ee => new RideData() {
-                StockId = ee.CompetitionEvent.Stock.StockId,
-                EventId = ee.CompetitionEvent.Event.EventId,
-                CompetitionDescription = ee.CompetitionEvent.Description, 
-                GoNumber = ee.CompetitionEvent.Go.GoNumber,
-                GoPosition = ee.GoPosition,
-                LeftScore = ee.GetRideScore(leftRide),
-                RightScore = ee.GetRideScore(rightRide),
-                EventEntryId = ee.EventEntryId
+            // A mark of 0 is a mark not given.
+            var rideData = rides.Select(r => new RideData
+            {
+                StockId = r.StockId.Value,
+                EventId = r.CompetitionEvent.EventId,
+                CompetitionDescription = r.CompetitionEvent.Competition?.Description,
+                GoNumber = r.CompetitionEvent.GoNumber.ToString(),
+                GoPosition = r.GoPosition,
+                LeftScore = r.LeftStock > 0 ? r.LeftStock : (decimal?)null,
+                RightScore = r.RightStock > 0 ? r.RightStock : (decimal?)null,
+                EventEntryId = r.EventEntryId
             }).ToList();
 
-            if (showStockRidesOnly)
+            // The rodeo's own name, brand, delivery and tag number of the stock win over the
+            // stock's base values.
+            var stockData = rides.Select(r =>
             {
-                // Only stock rides need be considered
-
-                rideData = rideData
-                    .Where(r => r.EventId.IsStockEvent())
-                    .ToList();
-            }
-
-            // Have to check subsequent rides for reride results which are not stored
-            // in RerideHistory.
-
-            var rerideHistory = await uow.RerideHistory.GetRerideHistoryForRodeo(rodeoId);
-
-            // Reride rows whose entry has no ride row, for example after the stock-only filter,
-            // are dropped. VoidScore is the score recorded on the reride row for the voided entry,
-            // or null.
-            var rerides = rerideHistory
-                .Select(r => new 
+                var rs = rodeoStock.FirstOrDefault(s => s.StockId == r.StockId && s.EventId == r.CompetitionEvent.EventId);
+                return new StockData
                 {
-                    r.VoidedEventEntryId,
-                    r.EventEntryId,
-                    r.OriginalSequenceNbr,
-                    r.SequenceNbr,
-                    Ride = rideData.FirstOrDefault(ride => ride.EventEntryId == r.EventEntryId),
-                    VoidScore = (decimal?)rerideHistory.FirstOrDefault(r1 => r1.EventEntryId == r.VoidedEventEntryId)?.Score
-                })
-                .Where(r => r.Ride != null)
-                .ToList();
-
-            foreach (var reride in rerides)
-            {
-                // Populate the rerideData with the ride information for
-                // rides which have the void.
-
-                if (reride.Ride.EventEntryId == reride.VoidedEventEntryId)
-                {
-                    // These flags show whether the reride moved a score off the left or right ride
-                    // sequence.
-                    var wasLeftRide = reride.OriginalSequenceNbr == leftRide;
-                    var thisIsLeftRide = reride.SequenceNbr == leftRide;
-                    var wasRightRide = reride.OriginalSequenceNbr == rightRide;
-                    var thisIsRightRide = reride.SequenceNbr == rightRide;
-
-                    // The following is required to ensure that a reride -> void -> reride
-                    // sequence doesn't wipe out the voided score.
-
-                    if (wasLeftRide && !thisIsLeftRide)
-                    {
-                        // Score codes 4 to 7 keep the voided score on the report; any other code
-                        // blanks it.
-                        if (leftScore >= 4 && leftScore <= 7)
-                        {
-                            reride.Ride.LeftScore = reride.VoidScore;
-                        }
-                        else
-                        {
-                            reride.Ride.LeftScore = null;
-                        }
-                    }
-
-                    if (wasRightRide && !thisIsRightRide)
-                    {
-                        if (rightScore >= 4 && rightScore <= 7)
-                        {
-                            reride.Ride.RightScore = reride.VoidScore;
-                        }
-                        else
-                        {
-                            reride.Ride.RightScore = null;
-                        }
-                    }
-                }
-
-                // Empty out the ride score if the ride score is still a voided score
-                // or if the ride was scratched for some other reason.
-
-                if (reride.Ride.LeftScore >= 0 && reride.Ride.LeftScore <= 3)
-                {
-                    reride.Ride.LeftScore = null;
-                }
-
-                if (reride.Ride.RightScore >= 0 && reride.Ride.RightScore <= 3)
-                {
-                    reride.Ride.RightScore = null;
-                }
-            }
-
-            var stockData = eventEntries.Select(r => new StockData() {
-                RodeoId = r.CompetitionEvent.RodeoId,
-                EventId = r.CompetitionEvent.Event.EventId,
-                EventOrder = r.CompetitionEvent.Event.EventOrder,
-                EventName = r.CompetitionEvent.Event.EventName,
-                EventType = r.CompetitionEvent.Event.EventCode,
-                StockId = r.CompetitionEvent.Stock.StockId,
-                Brand = r.CompetitionEvent.Stock.Brand,
-                StockNumber = r.CompetitionEvent.Stock.StockNumber,
-                ContractorName = r.CompetitionEvent.Stock.Contractor.FullName,
-                StockName = r.CompetitionEvent.Stock.StockName,
-                Delivery = r.CompetitionEvent.Stock.Delivery,
-                TagNumber = r.CompetitionEvent.Stock.TagNumber
+                    RodeoId = r.RodeoId,
+                    EventId = r.CompetitionEvent.EventId,
+                    EventOrder = r.CompetitionEvent.Event?.DisplayOrder ?? 0,
+                    EventName = r.CompetitionEvent.Event?.Description,
+                    EventType = r.CompetitionEvent.Event?.EventType.ToString(),
+                    StockId = r.Stock.StockId,
+                    Brand = string.IsNullOrEmpty(rs?.Brand) ? r.Stock.Brand : rs.Brand,
+                    StockNumber = r.Stock.StockId,
+                    ContractorName = r.Stock.Contractor?.Name ?? string.Empty,
+                    StockName = string.IsNullOrEmpty(rs?.Name) ? r.Stock.Name : rs.Name,
+                    Delivery = (rs == null || rs.DeliveryType == DeliveryType.Unassigned ? r.Stock.DeliveryType : rs.DeliveryType).ToString(),
+                    TagNumber = rs?.TagNumber ?? 0
+                };
             }).ToList();
 
-            // Rows with no matching stock give null from CreateRankingData, and the filter below
-            // then throws on them. Rows left with no score on either side are dropped.
+            // Rows left with no score on either side are dropped.
             return rideData
                 .Select(ride => CreateRankingData(
                     ride,
