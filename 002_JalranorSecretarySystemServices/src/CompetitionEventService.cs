@@ -228,9 +228,13 @@ namespace Jalranor.SecretarySystem.Services
 
     }
 
+    /// <summary>
+    /// The stored row, read untracked so edits made elsewhere to an instance this service handed out
+    /// earlier do not show through; changes are saved with AddOrUpdateCompetitionEvent.
+    /// </summary>
     public Task<CompetitionEvent> GetCompetitionEvent(int competitionEventId)
     {
-      return UnitOfWork.CompetitionEvents
+      return UnitOfWork.CompetitionEvents.AsNoTracking()
         .Include(e => e.Event).Include(p => p.Competition)
         .Where(c => c.CompetitionEventId == competitionEventId).FirstOrDefaultAsync();
     }

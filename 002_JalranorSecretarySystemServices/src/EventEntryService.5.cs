@@ -124,8 +124,9 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // CompetitionEventId must have a value here, or .Value throws after the entry is
-            // already saved.
-            ee.CompetitionEvent = await CompetitionEventService.GetCompetitionEvent(ee.CompetitionEventId.Value);
+            // already saved. Read through this unit, which keeps tracking the entry.
+            var competitionEventId = ee.CompetitionEventId.Value;
+            ee.CompetitionEvent = await uow.CompetitionEvents.Include(e => e.Event).Include(e => e.Competition).FirstOrDefaultAsync(c => c.CompetitionEventId == competitionEventId);
 
             return ee;
         }

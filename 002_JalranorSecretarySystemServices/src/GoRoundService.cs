@@ -81,7 +81,8 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             var compEvtIds = compEvts.Select(ce => ce.CompetitionEventId).ToList();
-            var rides = await uow.Rides
+            // Read untracked, so money saved by the other services since the last call shows.
+            var rides = await uow.Rides.AsNoTracking()
                 .Where(r => r.RodeoId == rodeoId && r.JudgesSheetNumber == 1 && r.CompetitionEventId.HasValue && compEvtIds.Contains(r.CompetitionEventId.Value))
                 .Include(r => r.CompetitionEvent.Event)
                 .Include(r => r.Member.CardType)

@@ -21,18 +21,21 @@ namespace Jalranor.SecretarySystem.Services
             LoggerService.Instance.Audit("Undoing Replacement", history, history.RodeoId);
 
             var uow = UnitOfWork;
-            // Dependents are queued before the team itself so the single save removes children
-            // alongside their parent.
-            uow.EventEntries.RemoveRange(uow.EventEntries.Where(x => x.TeamId == history.TeamId2));
-            uow.TeamMembers.RemoveRange(uow.TeamMembers.Where(x => x.TeamId == history.TeamId2));
-            uow.Teams.RemoveRange(uow.Teams.Where(x => x.TeamId == history.TeamId2));
-            uow.ReplacementHistories.RemoveRange(uow.ReplacementHistories.Where(x => x.TeamId2 == history.TeamId2));
-            await uow.SaveChangesAsync();
-
-            // Read from the in-memory navigation after the save, since the database rows are gone;
-            // assumes Team2 and its members are already loaded.
+            // Read from the loaded navigation before the removal: the save below detaches the
+            // removed rows and clears history.Team2 when the history was loaded through this unit.
+            // Assumes Team2 and its members are already loaded.
             var removedTeamMember = history.Team2.Members.FirstOrDefault(x => x.MemberId == history.MemberId2);
             var mbr2Id = history.MemberId2.Value;
+            // Kept apart: removing the team clears TeamId2 on a history this unit tracks.
+            var teamId2 = history.TeamId2;
+
+            // Dependents are queued before the team itself so the single save removes children
+            // alongside their parent.
+            uow.EventEntries.RemoveRange(uow.EventEntries.Where(x => x.TeamId == teamId2));
+            uow.TeamMembers.RemoveRange(uow.TeamMembers.Where(x => x.TeamId == teamId2));
+            uow.Teams.RemoveRange(uow.Teams.Where(x => x.TeamId == teamId2));
+            uow.ReplacementHistories.RemoveRange(uow.ReplacementHistories.Where(x => x.TeamId2 == teamId2));
+            await uow.SaveChangesAsync();
 
             // Still entered in this event through another team, so the registration stays.
             if (await EventEntryService.IsContestantInEvent(history.RodeoId, mbr2Id, removedTeamMember.EventId))

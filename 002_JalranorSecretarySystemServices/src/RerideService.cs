@@ -54,6 +54,7 @@ namespace Jalranor.SecretarySystem.Services
                 return UnitOfWork.RerideEntries
                                  .Include(t => t.CompetitionEvent)
                                  .Include(t => t.CompetitionEvent.Event)
+                                 .Include(t => t.Stock.Contractor)
                                  .Where(re => competitionEventIds.Contains(re.CompetitionEventId ?? 0))
                                  .OrderBy(re => re.RerideNumber)
                                  .AsEnumerable()
@@ -393,6 +394,7 @@ namespace Jalranor.SecretarySystem.Services
                     result = UnitOfWork.RerideEntries
                                        .Include(x => x.CompetitionEvent)
                                        .Include(x => x.CompetitionEvent.Competition)
+                                       .Include(x => x.Stock.Contractor)
                                        .Where(x => x.RodeoId == rodeoId && eventIds.Contains(x.CompetitionEvent.EventId))
                                        .ToList();
 
@@ -463,6 +465,7 @@ namespace Jalranor.SecretarySystem.Services
                     result = uow.RerideEntries
                                        .Include(x => x.CompetitionEvent)
                                        .Include(x => x.CompetitionEvent.Competition)
+                                       .Include(x => x.Stock.Contractor)
                                        .Where(x => competitionEventIds.Contains(x.CompetitionEvent.CompetitionEventId) && eventIds.Contains(x.CompetitionEvent.EventId))
                                        .ToList() ?? new List<RerideEntry>();
 

@@ -173,10 +173,9 @@ namespace Jalranor.SecretarySystem.Services
                                     // With stock dog precedence, a ride counts only if its Go
                                     // number is not in the short Go list for its event; otherwise
                                     // only rides whose own Go type is neither Roughstock nor
-                                    // Breakaway count. The indexer assumes every ride's event has
-                                    // a lookup entry, which holds only when that event has at
-                                    // least one Roughstock or Breakaway competition event.
-                                    var validRideResults = rideResultsForMember.Where(x => (useStockDogPrecedence && eventShortGoLookup[x.CompetitionEvent.EventId].Contains(x.CompetitionEvent.GoNumber) == false) ||
+                                    // Breakaway count. An event with no Roughstock or Breakaway
+                                    // competition event has no lookup entry and no short Gos.
+                                    var validRideResults = rideResultsForMember.Where(x => (useStockDogPrecedence && !(eventShortGoLookup.TryGetValue(x.CompetitionEvent.EventId, out var shortGos) && shortGos.Contains(x.CompetitionEvent.GoNumber))) ||
                                         (!useStockDogPrecedence && x.CompetitionEvent.GoType != GoType.Roughstock && x.CompetitionEvent.GoType != GoType.Breakaway)).ToList() ?? new List<RideResult>();
                                     // Totals stay null unless some ride, counted or not, has a
                                     // positive score or time. A contestant with no positive result
@@ -398,12 +397,12 @@ namespace Jalranor.SecretarySystem.Services
                         }
                     }
 
-                    // Go ranking under precedence is ascending, lowest first, fitting times.
-                    // Winnings and average ranking use GoScoreOrTime descending, with no
-                    // precedence.
+                    // Go ranking under precedence is ascending, lowest first, for times and
+                    // descending, highest first, for scores. Winnings and average ranking use
+                    // GoScoreOrTime descending, with no precedence.
                     if (useStockDogPrecedence)
                     {
-                        standings.Sort((entry1, entry2) => Nullable.Compare(entry1.GoScoreOrTime, entry2.GoScoreOrTime));
+                        standings.Sort((entry1, entry2) => useScore ? Nullable.Compare(entry2.GoScoreOrTime, entry1.GoScoreOrTime) : Nullable.Compare(entry1.GoScoreOrTime, entry2.GoScoreOrTime));
                     }
                     else if (showWinnings)
                     {
@@ -445,11 +444,12 @@ namespace Jalranor.SecretarySystem.Services
                         {
                             if (standing.GoScoreOrTime > 0)
                             {
-                                // Place is one plus the number of rows strictly lower, so ties
-                                // share a place and the next place skips. For example, times 5, 5
-                                // and 7 give places 1, 1 and 3, each 5 having one tie. Rows with
-                                // null values compare false and are not counted.
-                                var tmpPlaceIndex = standings.Count(x => x.GoScoreOrTime < standing.GoScoreOrTime);
+                                // Place is one plus the number of rows strictly better (lower
+                                // times, higher scores), so ties share a place and the next place
+                                // skips. For example, times 5, 5 and 7 give places 1, 1 and 3,
+                                // each 5 having one tie. Rows with null values compare false and
+                                // are not counted.
+                                var tmpPlaceIndex = standings.Count(x => useScore ? x.GoScoreOrTime > standing.GoScoreOrTime : x.GoScoreOrTime < standing.GoScoreOrTime);
                                 standing.Place = tmpPlaceIndex + 1;
 
                                 var resultCount = championshipStandings.Count(x => x.GoScoreOrTime == standing.GoScoreOrTime) - 1;

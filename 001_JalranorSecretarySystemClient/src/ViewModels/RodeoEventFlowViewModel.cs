@@ -340,11 +340,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 models = await CreateThroughFlows(models, _activeRodeoId, selectedEvents);
                 foreach (var m in models)
                 {
-                    // Through rows are turned into Inserted after expansion, so CreateTree sees
-                    // every feeding row as Inserted. The conversion runs only when no overrides
+                    // Through rows are turned into Source after expansion, so CreateTree sees
+                    // every feeding row as Source. The conversion runs only when no overrides
                     // exist; override rows keep their own types.
                     m.CompetitionChildType = m.CompetitionChildType == EventFlowChildType.Through
-                        ? EventFlowChildType.Inserted
+                        ? EventFlowChildType.Source
                         : m.CompetitionChildType;
                 }
             }
@@ -366,18 +366,18 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 .Where(m => m.CompetitionChildType == EventFlowChildType.Through).ToList();
             foreach (var throughModel in throughModels)
             {
-                // A Through row is expanded only when its flow number also has an Inserted row to
+                // A Through row is expanded only when its flow number also has an Source row to
                 // copy fields from; otherwise it is left as is.
                 var model = models
                     .FirstOrDefault(m => m.FlowNumber == throughModel.FlowNumber &&
-                                         m.CompetitionChildType == EventFlowChildType.Inserted);
+                                         m.CompetitionChildType == EventFlowChildType.Source);
                 if (model is null)
                 {
                     continue;
                 }
                 var insertedModel = models.FirstOrDefault(m =>
                     m.FlowNumber == throughModel.FlowNumber &&
-                    m.CompetitionChildType == EventFlowChildType.Chained);
+                    m.CompetitionChildType == EventFlowChildType.Destination);
                 var existingCompetitions =
                     await CompetitionEventService.GetByEventRodeo(activeRodeoId, selectedEvents);
                 // The set is rebuilt on each pass, so rows added for an earlier Through row are
@@ -395,13 +395,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 foreach (var competition in newCompetitions)
                 {
                     // Each performance go of the first selected event that no flow row references
-                    // yet becomes its own Inserted row, copying the flow fields of the matching
-                    // Inserted row so it joins the same flow number.
+                    // yet becomes its own Source row, copying the flow fields of the matching
+                    // Source row so it joins the same flow number.
                     var throughChild = new CompetitionFlowHeaderModel
                     {
                         SourceGoType = model.SourceGoType,
                         DestinationGoType = model.DestinationGoType,
-                        CompetitionChildType = EventFlowChildType.Inserted,
+                        CompetitionChildType = EventFlowChildType.Source,
                         FlowNumber = model.FlowNumber,
                         RodeoId = model.RodeoId,
                         CompetitionFlowId = model.CompetitionFlowId,
@@ -435,7 +435,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 foreach (var m in models)
                 {
                     m.CompetitionChildType = m.CompetitionChildType == EventFlowChildType.Through
-                        ? EventFlowChildType.Inserted
+                        ? EventFlowChildType.Source
                         : m.CompetitionChildType;
                 }
             }
@@ -505,7 +505,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var hierarchyModels = new List<CompetitionFlowHierarchyModel>();
             foreach (var model in models)
             {
-                if (model.CompetitionChildType == EventFlowChildType.Inserted ||
+                if (model.CompetitionChildType == EventFlowChildType.Source ||
                     model.CompetitionChildType == EventFlowChildType.Through)
                 {
                     var source = new CompetitionFlowHierarchyModel
@@ -513,7 +513,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         Root = model,
                         GoesTo = models.Where(m =>
                             m.FlowNumber == model.FlowNumber &&
-                            m.CompetitionChildType == EventFlowChildType.Chained).Select(m =>
+                            m.CompetitionChildType == EventFlowChildType.Destination).Select(m =>
                             new CompetitionFlowHierarchyModel
                             {
                                 Root = m
@@ -521,14 +521,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     };
                     hierarchyModels.Add(source);
                 }
-                if (model.CompetitionChildType == EventFlowChildType.Chained)
+                if (model.CompetitionChildType == EventFlowChildType.Destination)
                 {
                     var source = new CompetitionFlowHierarchyModel
                     {
                         Root = model,
                         ComesFrom = models.Where(m =>
                             m.FlowNumber == model.FlowNumber &&
-                            (m.CompetitionChildType == EventFlowChildType.Inserted ||
+                            (m.CompetitionChildType == EventFlowChildType.Source ||
                              m.CompetitionChildType == EventFlowChildType.Through)).Select(m =>
                             new CompetitionFlowHierarchyModel
                             {
@@ -590,7 +590,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // A flow is kept when its feeding row belongs to the selected competition, and then
             // all rows with that flow number are kept, including the destination rows.
             var flows = models.Where(m => selectedCompetitions.Contains(m.CompetitionEventId)
-                && (m.CompetitionChildType == EventFlowChildType.Inserted
+                && (m.CompetitionChildType == EventFlowChildType.Source
                     || m.CompetitionChildType == EventFlowChildType.Through))
                 .Select(m => m.FlowNumber);
             models = models.Where(m => flows.Contains(m.FlowNumber)).ToList();

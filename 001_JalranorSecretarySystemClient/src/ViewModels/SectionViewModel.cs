@@ -289,7 +289,7 @@ public class SectionViewModel : ViewModelBase, IDropTarget
                 entry.CompetitionPosition = index + 1;
                 entry.CompetitionEvent = null;
                 // save the new eventEntry value
-                await EventEntryService.UpdateEventEntry(entry, entry.RodeoId);
+                await EventEntryService.UpdateEventEntry(entry, entry.RodeoId, false, true);
 
                 // reorder the entries
                 if (entry.CompetitionEventId != null)

@@ -2919,9 +2919,7 @@ namespace Jalranor.Common.Enum
         /// <summary>
         /// The through.
         /// </summary>
-        Through = 3,
-        Inserted = 4,
-        Chained = 5
+        Through = 3
     }
 
     /// <summary>

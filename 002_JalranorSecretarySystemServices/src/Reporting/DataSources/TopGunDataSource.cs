@@ -26,7 +26,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         {
             var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
             var whatIf = (bool)report.Parameters.FirstOrDefault(p => p.Name == "@WhatIf").Value;
-            var placeCount = (int)report.Parameters.FirstOrDefault(p => p.Name == "@PlaceCount").Value;
+            // The report screen hands over the places as typed (or as the default "20").
+            var placeCount = Convert.ToInt32(report.Parameters.FirstOrDefault(p => p.Name == "@PlaceCount").Value);
 
             var uow = IoC.Get<ISecretarySystemUnitOfWork>();
             var standingsService = IoC.Get<IStandingsService>();
