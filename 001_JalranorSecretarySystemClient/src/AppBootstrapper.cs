@@ -113,6 +113,9 @@ namespace Jalranor.SecretarySystem.Client
                 typeof(ContestantAddViewModel),
                 typeof(ContestantEventViewModel),
                 typeof(ContestantReplacementViewModel),
+                // Each report screen gets its own viewer host: a closed screen's old view keeps
+                // the host it showed, and WPF shows an element in one place only.
+                typeof(ReportViewModel),
             };
 
             // Every other view model is registered as a singleton.

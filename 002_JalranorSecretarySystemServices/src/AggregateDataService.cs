@@ -22,8 +22,9 @@ namespace Jalranor.SecretarySystem.Services
         public Task<List<AggregateData>> GetAggregates(int rodeoId, EventIds eventId, bool isWhatIf)
         {
             // With isWhatIf set, incomplete aggregates are returned as well. Otherwise only
-            // records with AggregateComplete are returned.
-            return UnitOfWork.AggregateData.Where(a => a.EventId == eventId && a.RodeoId == rodeoId && (a.AggregateComplete || isWhatIf)).ToListAsync();
+            // records with AggregateComplete are returned. The member comes along for the names
+            // the callers show.
+            return UnitOfWork.AggregateData.Include(a => a.Member).Where(a => a.EventId == eventId && a.RodeoId == rodeoId && (a.AggregateComplete || isWhatIf)).ToListAsync();
         }
 
         public Task<bool> IsEligible(int rodeoId, EventIds eventId, int memberId)

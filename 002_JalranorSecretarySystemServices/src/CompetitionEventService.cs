@@ -375,11 +375,13 @@ namespace Jalranor.SecretarySystem.Services
     }
 
     /// <summary>
-    /// includeCompetition must be true for Competition to be loaded on the results.
+    /// includeCompetition must be true for Competition to be loaded on the results. The rows are
+    /// read untracked, so a screen's edits to them are saved only through
+    /// AddOrUpdateCompetitionEvent, not with any other save of this service.
     /// </summary>
     public async Task<List<CompetitionEvent>> GetByEventRodeo(int rodeoId, List<EventIds> eventIds, bool includeShortGos, bool includeCompetition = false)
     {
-      IQueryable<CompetitionEvent> compEvts = UnitOfWork.CompetitionEvents.Where(x =>
+      IQueryable<CompetitionEvent> compEvts = UnitOfWork.CompetitionEvents.AsNoTracking().Where(x =>
                   x.RodeoId == rodeoId
                   && eventIds.Contains(x.EventId))
         .Include(e => e.Event);

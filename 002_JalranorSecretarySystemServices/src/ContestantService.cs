@@ -72,8 +72,9 @@ namespace Jalranor.SecretarySystem.Services
             // fixed list of ids in the event entry query.
             var memberIds = eventGroupings.Select(ce => ce.Key.Member.MemberId);
 
-            // Now get the EventEntry data
-            var eventEntries = uow.EventEntries.Include(x => x.TurnoutData)
+            // Now get the EventEntry data. They are read untracked, so each load shows the entries
+            // as stored now, also after other services turned out, moved or traded them.
+            var eventEntries = uow.EventEntries.AsNoTracking().Include(x => x.TurnoutData)
                                     .Include(x => x.TurnoutData.Event)
                                     .Include(x => x.CompetitionEvent)
                                     .Include(x => x.CompetitionEvent.Competition)

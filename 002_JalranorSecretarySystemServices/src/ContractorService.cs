@@ -21,17 +21,21 @@ namespace Jalranor.SecretarySystem.Services
 
         /// <summary>
         /// The entity is attached with only its key and then removed, so a delete runs without
-        /// loading the row first. An id that does not exist makes SaveChanges fail rather than
-        /// return 0.
+        /// loading the row first; one the unit of work already tracks is removed as it is. An id
+        /// that does not exist makes SaveChanges fail rather than return 0.
         /// </summary>
         public async Task<int> Delete(int contractorId)
         {
             try
             {
                 LoggerService.Instance.Audit(string.Format("Deleting contractor with id {0}", contractorId), contractorId);
-                var entity = new Contractor { ContractorId = contractorId };
                 var context = UnitOfWork;
-                context.StockContractors.Attach(entity);
+                var entity = context.StockContractors.Local.FirstOrDefault(c => c.ContractorId == contractorId);
+                if (entity == null)
+                {
+                    entity = new Contractor { ContractorId = contractorId };
+                    context.StockContractors.Attach(entity);
+                }
                 context.StockContractors.Remove(entity);
                 return await context.SaveChangesAsync(); // a single record
             }

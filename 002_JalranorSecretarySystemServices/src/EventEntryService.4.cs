@@ -200,7 +200,7 @@ namespace Jalranor.SecretarySystem.Services
                 var uow = UnitOfWork;
                 // The unit keeps the entries it has loaded, so movingEntry can be the very entry
                 // changed below; its slot before the move is kept apart for the reorders.
-                //movingEntry = new EventEntry { EventEntryId = movingEntry.EventEntryId, RodeoId = movingEntry.RodeoId, CompetitionEventId = movingEntry.CompetitionEventId, CompetitionPosition = movingEntry.CompetitionPosition, GoPosition = movingEntry.GoPosition };
+                movingEntry = new EventEntry { EventEntryId = movingEntry.EventEntryId, RodeoId = movingEntry.RodeoId, CompetitionEventId = movingEntry.CompetitionEventId, CompetitionPosition = movingEntry.CompetitionPosition, GoPosition = movingEntry.GoPosition };
                 var eventEntry = await uow.EventEntries.FirstOrDefaultAsync(e => e.EventEntryId == movingEntry.EventEntryId);
                 if (eventEntry != null)
                 {

@@ -1,5 +1,7 @@
+using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data.Local;
+using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
@@ -37,6 +39,10 @@ namespace Jalranor.SecretarySystem.Services
                 // from the first one, so all selected events are expected to share one rodeo.
                 var eventIds = (eventResults != null && eventResults.Any() ? eventResults.Select(x => x.EventId).ToList() : new List<EventIds>());
                 var rodeoId = (eventResults != null && eventResults.Any()) ? eventResults.First().RodeoId : 0;
+
+                // Each load reads through a new unit of work, so the lines show what the other
+                // services saved since the last load rather than the entities this one still holds.
+                UnitOfWork = IoC.Get<ISecretarySystemUnitOfWork>();
 
                 // Entries are ordered by draw position here so that each team's first entry in
                 // draw order starts its group.

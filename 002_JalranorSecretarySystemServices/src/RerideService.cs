@@ -187,6 +187,9 @@ namespace Jalranor.SecretarySystem.Services
             var uow = UnitOfWork;
             uow.RerideEntries.Add(reride);
             await uow.SaveChangesAsync();
+            // The saved entry is let go, so what the caller hangs on it afterwards (the draw puts
+            // its stock and competition event back) is not saved with this unit's later changes.
+            uow.ChangeTracker.Entries<RerideEntry>().Single(e => e.Entity == reride).State = EntityState.Detached;
 
             return true;
         }

@@ -939,11 +939,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		{
 			if (SelectedMemberId != null && ActiveRodeoID != null)
 			{
-				// A team roper still below the Hold turnout code in a roping event has to be
-				// turned out before being replaced.
+				// A team roper with a roping entry not yet turned out (no code, or Unknown) has to
+				// be turned out before being replaced.
 				if (SelectedItem.EventEntryData.Any(x => x.CompetitionEvent != null &&
 					(x.CompetitionEvent.Event.EventId == EventIds.TRHD
-					|| x.CompetitionEvent.Event.EventId == EventIds.TRHL) && x.TurnoutCodeId < TurnoutCodeIds.Hold))
+					|| x.CompetitionEvent.Event.EventId == EventIds.TRHL) && !(x.TurnoutCodeId > TurnoutCodeIds.Unknown)))
 				{
 					ShowMessage("Team Roper being replaced must be turned out first.");
 					return;

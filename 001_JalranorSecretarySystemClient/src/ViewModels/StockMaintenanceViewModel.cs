@@ -1732,7 +1732,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 ReportId = vm.Report.ReportId,
                 Name = "@CheckFromUserSetting",
                 Title = "Check From User Setting",
-                ParameterType = ReportParameterType.Text,
+                ParameterType = ReportParameterType.Hidden,
                 DefaultValue = EventCompetitionSelection.SelectedRodeoEvent.EventSelection.EventSelectionID.ToString()
             });
 

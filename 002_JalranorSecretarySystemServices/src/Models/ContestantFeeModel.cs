@@ -100,7 +100,9 @@ namespace Jalranor.SecretarySystem.Services.Models
                         ? FinancialItemType.Payment
                         : payment.PaymentType == PaymentType.PayPal
                             ? FinancialItemType.PayPal
-                            : FinancialItemType.Adjustment;
+                            : payment.PaymentType == PaymentType.Voided
+                                ? FinancialItemType.Voided
+                                : FinancialItemType.Adjustment;
 
                     // Any negative payment is shown as a refund, whatever its payment type.
                     if (payment.Amount < decimal.Zero)

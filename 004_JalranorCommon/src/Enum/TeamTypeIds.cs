@@ -31,7 +31,7 @@ namespace Jalranor.Common.Enum
         Circuit = 4,
 
         /// <summary>
-        /// A team downloaded from the ZENSAVAN (web) server; no team type row is seeded for it.
+        /// A team downloaded from the ZENSAVAN (web) server.
         /// </summary>
         ZENSAVAN = 5,
 

@@ -66,7 +66,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@RodeoId",
           Title = "Rodeo Id",
           Order = order,
-          ParameterType = ReportParameterType.Integer,
+          ParameterType = ReportParameterType.Hidden,
           DefaultValue = null
         };
       }
@@ -78,7 +78,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@GoNumber",
           Title = "Go Number",
           Order = order,
-          ParameterType = ReportParameterType.Integer,
+          ParameterType = ReportParameterType.Hidden,
           DefaultValue = null
         };
       }
@@ -90,7 +90,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@CompetitionId",
           Title = "Competition Id",
           Order = order,
-          ParameterType = ReportParameterType.Integer,
+          ParameterType = ReportParameterType.Hidden,
           DefaultValue = null
         };
       }
@@ -102,7 +102,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
           Name = "@EventSelectionId",
           Title = "Event",
           Order = order,
-          ParameterType = ReportParameterType.Integer,
+          ParameterType = ReportParameterType.Hidden,
           DefaultValue = null
         };
       }

@@ -312,7 +312,16 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 {
                     TeamTypeId = TeamTypeIds.Circuit,
                     Description = "Circuit Team"
-                }
+                },
+                // Teams of these types are written by the download (ZENSAVAN), the contestant editor
+                // (Special) and team configuration (CrossFire), or tested for by the screens.
+                new TeamType { TeamTypeId = TeamTypeIds.ZENSAVAN, Description = "ZENSAVAN Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.Hotshot, Description = "Hotshot Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.Default, Description = "Default Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.Relay, Description = "Relay Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.NitroIndividual, Description = "Nitro Individual Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.Special, Description = "Special Team" },
+                new TeamType { TeamTypeId = TeamTypeIds.CrossFire, Description = "CrossFire Team" }
                 );
         }
 

@@ -166,7 +166,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideCompetition",
                             Title = "Show Competition Drop Down",
                             Order = 7,
-                            ParameterType = ReportParameterType.Text,
+                            ParameterType = ReportParameterType.Hidden,
                             DefaultValue = "False"
                         },
                         new ReportParameter
@@ -174,7 +174,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideGo",
                             Title = "Show Go Drop Down",
                             Order = 8,
-                            ParameterType = ReportParameterType.Text,
+                            ParameterType = ReportParameterType.Hidden,
                             DefaultValue = "False"
                         }
                     }
@@ -484,7 +484,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                             Name = "@HideCompetition",
                             Title = "Show Competition Drop Down",
                             Order = 8,
-                            ParameterType = ReportParameterType.Text,
+                            ParameterType = ReportParameterType.Hidden,
                             DefaultValue = "False"
                         }
                     }

@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Jalranor.Common.Enum;
+using Jalranor.Common.Logging.Models;
+using Jalranor.SecretarySystem.Data;
+using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Models;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// Financial configuration and the screens it opens: payoff values (PayoffValuesViewModel), manual
+    /// payout (ManualPayoutViewModel), appearance fees (AppearanceFeeViewModel) and its own update
+    /// (FinancialConfigurationViewModel).
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class FinancialJobTests
+    {
+        [Fact]
+        public async Task PayoffValues_LoadsTheRodeoTypeDefaults_AndSavesTheEditedValuesAsTheRodeosOverrides()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.SW);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // The rodeo type's default rules, as the rodeo download stores them.
+                unitOfWork.RodeoTypePayoffMasters.Add(new RodeoTypePayoffMaster { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, GoCount = 1, PayoffDivider = 1m, PayoffMultiplier = 1m });
+                unitOfWork.RodeoTypePayoffMasters.Add(new RodeoTypePayoffMaster { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, GoCount = 2, PayoffDivider = 7m, PayoffMultiplier = 2m });
+                unitOfWork.RuleSetPayoffPlaces.Add(new RuleSetPayoffPlaces { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, LowerGo = 1, UpperGo = 999, LowerMoney = 0m, UpperMoney = 2999.99m, NumberPlaces = 4 });
+                unitOfWork.RuleSetPayoffPlaces.Add(new RuleSetPayoffPlaces { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, LowerGo = 1, UpperGo = 999, LowerMoney = 3000m, UpperMoney = 6999.99m, NumberPlaces = 6 });
+                unitOfWork.RuleSetPayoffPlaces.Add(new RuleSetPayoffPlaces { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, LowerGo = 1, UpperGo = 999, LowerMoney = 7000m, UpperMoney = 12500m, NumberPlaces = 8 });
+                unitOfWork.RuleSetPayoffPlaces.Add(new RuleSetPayoffPlaces { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, LowerGo = 2, UpperGo = 999, LowerMoney = 12500.01m, UpperMoney = 999999999.99m, NumberPlaces = 8 });
+                unitOfWork.RuleSetPayoffPercentages.Add(new RuleSetPayoffPercentage { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, NumberPlaces = 2, ActualPlace = 1, Percentage = 60m });
+                unitOfWork.RuleSetPayoffPercentages.Add(new RuleSetPayoffPercentage { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SW, NumberPlaces = 2, ActualPlace = 2, Percentage = 40m });
+                unitOfWork.SaveChanges();
+            }
+            var payoffService = IoC.Get<IPayoffService>();
+
+            // Handle(EventCompetitionChangedEvent): the three rule sets of the selected event.
+            var masters = await payoffService.GetAllPayoffMasterRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            var places = await payoffService.GetAllPayoffPlacesRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            var percentages = await payoffService.GetAllPayoffPercentageRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            Assert.Equal(2, masters.Count);
+            Assert.Equal(4, places.Count);
+            Assert.Equal(2, percentages.Count);
+
+            // The values edited on screen, then UpdateButton.
+            masters.Single(m => m.GoCount == 2 && !m.Finals).PayoffMultiplier = 3m;
+            places.Single(p => p.NumberPlaces == 4).UpperMoney = 3499.99m;
+            places.Single(p => p.NumberPlaces == 6).LowerMoney = 3500m;
+            percentages.Single(p => p.ActualPlace == 1).Percentage = 55m;
+            percentages.Single(p => p.ActualPlace == 2).Percentage = 45m;
+            await payoffService.SavePayoffMasterOverride(masters);
+            await payoffService.SavePayoffPercentageOverride(percentages);
+            await payoffService.SavePayoffPlaceOverride(places, 1, rodeoId, RodeoTypeIds.Standard);
+
+            // The rodeo's rows now, as the screen reloads them.
+            masters = await payoffService.GetAllPayoffMasterRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            places = await payoffService.GetAllPayoffPlacesRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            percentages = await payoffService.GetAllPayoffPercentageRecords(EventIds.SW, RodeoTypeIds.Standard, rodeoId);
+            Assert.Equal(2, masters.Count);
+            Assert.All(masters, m => Assert.True(m.RuleSetPayoffMasterId > 0));
+            Assert.Equal(3m, masters.Single(m => m.GoCount == 2 && !m.Finals).PayoffMultiplier);
+            Assert.Equal(4, places.Count);
+            Assert.All(places, p => Assert.True(p.RuleSetPayoffPlacesId > 0));
+            Assert.Equal(3499.99m, places.Single(p => p.NumberPlaces == 4).UpperMoney);
+            Assert.Equal(3500m, places.Single(p => p.NumberPlaces == 6).LowerMoney);
+            Assert.Equal(new[] { (1, 7000m), (2, 12500.01m) }, places.Where(p => p.NumberPlaces == 8).Select(p => (p.LowerGo, p.LowerMoney)).OrderBy(p => p.LowerGo));
+            Assert.Equal(new[] { 55m, 45m }, percentages.OrderBy(p => p.ActualPlace).Select(p => p.Percentage));
+        }
+
+        [Fact]
+        public async Task ManualPayout_SavesHandEnteredGoAndAverageMoney_AndResetRecalculatesTheGo()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.BB);
+            int competitionEventId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                unitOfWork.EventConfigurations.Single(c => c.RodeoId == rodeoId).CommitteePurse = 1000m;
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 10, 1) });
+                var goRound = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo, AllRidesComplete = true });
+                // The go pays two places, 60 and 40 per cent of the whole purse.
+                unitOfWork.RodeoTypePayoffMasters.Add(new RodeoTypePayoffMaster { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.BB, RodeoPayoffType = RodeoPayoffType.LongGo, GoCount = 1, PayoffDivider = 1m, PayoffMultiplier = 1m });
+                unitOfWork.RuleSetPayoffPercentages.Add(new RuleSetPayoffPercentage { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.BB, RulesetPayoffType = RodeoPayoffType.LongGo, NumberPlaces = 2, ActualPlace = 1, Percentage = 60m });
+                unitOfWork.RuleSetPayoffPercentages.Add(new RuleSetPayoffPercentage { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.BB, RulesetPayoffType = RodeoPayoffType.LongGo, NumberPlaces = 2, ActualPlace = 2, Percentage = 40m });
+                var names = new[] { "Ada", "Bo" };
+                for (var i = 0; i < names.Length; i++)
+                {
+                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = names[i], LastName = "Rider", MemberNumber = i + 1, CardTypeId = CardTypeIds.JALRANORCard });
+                    var entry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, OriginalCompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1, GoPosition = i + 1 });
+                    unitOfWork.Rides.Add(new RideResult { RodeoId = rodeoId, CompetitionEvent = goRound, EventEntry = entry, Member = member, JudgesSheetNumber = 1, GoPosition = i + 1, TotalScore = 80m - i, Place = i + 1 });
+                    unitOfWork.AggregateData.Add(new AggregateData { RodeoId = rodeoId, EventId = EventIds.BB, Member = member, Place = i + 1, AggregateComplete = true, EligibleForAggregate = true, NumberScores = 1, SummaryScore = 80m - i });
+                }
+                unitOfWork.SaveChanges();
+                competitionEventId = goRound.CompetitionEventId;
+            }
+            var rideResultService = IoC.Get<IRideResultService>();
+            var competitionEventService = IoC.Get<ICompetitionEventService>();
+            var configurationService = IoC.Get<IEventConfigurationService>();
+
+            // LoadData (go mode), the amounts typed in, then Save.
+            var goData = await IoC.Get<IGoRoundService>().GetGoRoundData(rodeoId, EventSelectionIds.BB, null, competitionEventId, 1, true, true, false, false, true);
+            Assert.Equal(new[] { "Ada", "Bo" }, goData.Select(g => g.FirstName));
+            await rideResultService.SavePayoffs(goData.Select(g => new RideResultPayoffModel { RideResultId = g.RideResultId, MemberId = g.MemberId, DayMoney = g.DayMoney, PayoffMoney = g.FirstName == "Ada" ? 700m : 300m, GroundMoney = g.GroundMoney }).ToList());
+            var go = await competitionEventService.GetCompetitionEvent(competitionEventId);
+            go.IsPayoutOverwritten = true;
+            await competitionEventService.AddOrUpdateCompetitionEvent(go);
+
+            goData = await IoC.Get<IGoRoundService>().GetGoRoundData(rodeoId, EventSelectionIds.BB, null, competitionEventId, 1, true, true, false, false, true);
+            Assert.Equal(new[] { 700m, 300m }, goData.Select(g => g.PayoffMoney));
+            Assert.True((await competitionEventService.GetCompetitionEvent(competitionEventId)).IsPayoutOverwritten);
+
+            // Average mode: LoadData, the amounts typed in, then Save.
+            var aggregates = await IoC.Get<IAggregateDataService>().GetAggregates(rodeoId, EventIds.BB, false);
+            Assert.Equal(new[] { "Rider, Ada", "Rider, Bo" }, aggregates.OrderBy(a => a.Place).Select(a => a.Member?.GetName()));
+            await IoC.Get<IAggregateDataService>().SaveAveragePayoffsAsync(aggregates.Select(a => new AggregateDataPayoffModel { AggregateDataId = a.AggregateDataId, MemberId = a.MemberId, PayoffMoney = a.Place == 1 ? 250m : 150m, GroundMoney = 0m, EventId = EventIds.BB }).ToList());
+            var config = await configurationService.GetEventConfigForRodeoEventAsync(rodeoId, EventIds.BB);
+            config.IsAveragePayoutOverwritten = true;
+            await configurationService.UpdateEventConfig(config);
+
+            Assert.Equal(new[] { 250m, 150m }, (await IoC.Get<IAggregateDataService>().GetAggregates(rodeoId, EventIds.BB, false)).OrderBy(a => a.Place).Select(a => a.PayoffMoney));
+            Assert.True((await configurationService.GetEventConfigForRodeoEventAsync(rodeoId, EventIds.BB)).IsAveragePayoutOverwritten);
+
+            // Reset (go mode): the flag comes off and the go is paid from the purse again.
+            go = await competitionEventService.GetCompetitionEvent(competitionEventId);
+            go.IsPayoutOverwritten = false;
+            await competitionEventService.AddOrUpdateCompetitionEvent(go);
+            await IoC.Get<IPayoffCalculationService>().CalculateAndSavePayoffForEventAsync((int?)rodeoId, competitionEventId);
+
+            goData = await IoC.Get<IGoRoundService>().GetGoRoundData(rodeoId, EventSelectionIds.BB, null, competitionEventId, 1, true, true, false, false, true);
+            Assert.Equal(new[] { 600m, 400m }, goData.Select(g => g.PayoffMoney));
+        }
+
+        [Fact]
+        public async Task AppearanceFees_DefaultFeeGivesEveryEntrantARow_AndACustomFeeSurvivesADefaultChange()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.BB);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1 });
+                var goRound = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                var names = new[] { "Ada", "Bo", "Cy" };
+                for (var i = 0; i < names.Length; i++)
+                {
+                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = names[i], LastName = "Rider", MemberNumber = i + 1 });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = EventIds.BB, ContestantNumber = i + 1 });
+                    // Cy has turned out, so gets no appearance fee.
+                    unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1, TurnoutCodeId = names[i] == "Cy" ? TurnoutCodeIds.DrawOut : (TurnoutCodeIds?)null });
+                }
+                unitOfWork.SaveChanges();
+            }
+            var configurationService = IoC.Get<IEventConfigurationService>();
+            Rodeo rodeo;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                rodeo = unitOfWork.Rodeos.Single(r => r.RodeoId == rodeoId);
+            }
+
+            // FinancialConfigurationViewModel: the default fee set to 100, then to 120.
+            await SetDefaultAppearanceFee(rodeo, 100m);
+            var fees = await configurationService.GetAdditionalWinningsForRodeoEventAsync(rodeoId, EventIds.BB);
+            Assert.Equal(2, fees.Count);
+            Assert.All(fees, f => Assert.Equal((AddedWinningsType.AppearanceFee, 100m), (f.AddedWinningsTypeId, f.Amount)));
+
+            // AppearanceFeeViewModel (EditByContestant): Bo's fee typed as 150.
+            var events = (await IoC.Get<IEventSelectionService>().GetEventSelectionListAsync(rodeoId)).Single().Events.Select(c => c.Event).ToList();
+            var contestants = IoC.Get<IContestantService>().GetContestantsAtRodeo(rodeo)
+                .Where(c => c.EventEntryData.Any(x => events.Select(e => e.EventId).Contains(x.CompetitionEvent.EventId))).ToList();
+            Assert.Equal(3, contestants.Count);
+            var addedWinnings = await configurationService.GetAdditionalWinningsForRodeoEventAsync(rodeoId, events);
+            var bo = contestants.Single(c => c.Contestant.FirstName == "Bo");
+            var boFee = addedWinnings.First(x => x.MemberId == bo.Contestant.MemberId && x.AddedWinningsTypeId == AddedWinningsType.AppearanceFee);
+            boFee.Amount = 150m;
+            await configurationService.UpdateAddedWinnings(boFee);
+
+            await SetDefaultAppearanceFee(rodeo, 120m);
+            fees = await configurationService.GetAdditionalWinningsForRodeoEventAsync(rodeoId, EventIds.BB);
+            var amounts = contestants.ToDictionary(c => c.Contestant.FirstName, c => fees.SingleOrDefault(f => f.MemberId == c.Contestant.MemberId)?.Amount);
+            Assert.Equal(120m, amounts["Ada"]);
+            Assert.Equal(150m, amounts["Bo"]);
+            Assert.Null(amounts["Cy"]);
+            Assert.Equal(120m, (await configurationService.GetEventConfigForRodeoEventAsync(rodeoId, EventIds.BB)).DefaultAppearanceFee);
+        }
+
+        [Fact]
+        public async Task FinancialConfiguration_DayMoneyPurseChange_IsSavedAndPaysTheCompletedPerformance()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.BB);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1 });
+                var goRound = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo, AllRidesComplete = true });
+                var scores = new[] { 80m, 78m, 75m };
+                for (var i = 0; i < scores.Length; i++)
+                {
+                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = "Rider " + i, LastName = "Rider", MemberNumber = i + 1 });
+                    var entry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, OriginalCompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1 });
+                    unitOfWork.Rides.Add(new RideResult { RodeoId = rodeoId, CompetitionEvent = goRound, EventEntry = entry, Member = member, JudgesSheetNumber = 1, TotalScore = scores[i] });
+                }
+                unitOfWork.SaveChanges();
+            }
+            var configurationService = IoC.Get<IEventConfigurationService>();
+
+            // RefreshData, the committee day money purse and paid places typed in, then UpdateButton.
+            var original = await configurationService.GetEventConfigForRodeoEventAsync(rodeoId, EventIds.BB);
+            var linked = (await IoC.Get<IEventSelectionService>().GetEventSelectionListAsync(rodeoId)).Single().Events;
+            Assert.Empty(await IoC.Get<IEventFeeConfigurationService>().GetDayMoneyConfigForEvent(rodeoId, EventIds.BB));
+            Assert.Equal(0m, original.CommitteeDayMoneyPurse);
+            foreach (var ec in linked)
+            {
+                ec.CommitteeDayMoneyPurse = 500m;
+                ec.DayMoneyPayoutPositions = 2;
+                await configurationService.UpdateEventConfig(ec);
+            }
+            var message = await IoC.Get<IDayMoneyCalculationService>().CalculateAllCompletedPerfs(rodeoId, EventIds.BB, LogTaskType.FINANCIALCONFIGURATION);
+
+            Assert.True(string.IsNullOrWhiteSpace(message), message);
+            var saved = await configurationService.GetEventConfigForRodeoEventAsync(rodeoId, EventIds.BB);
+            Assert.Equal((500m, 2), (saved.CommitteeDayMoneyPurse, saved.DayMoneyPayoutPositions));
+            var rides = await IoC.Get<IRideResultService>().GetRidesForRodeo(rodeoId);
+            Assert.Equal(new decimal?[] { 250m, 250m, 0m }, rides.OrderByDescending(r => r.TotalScore).Select(r => r.DayMoney));
+        }
+
+        /// <summary>
+        /// FinancialConfigurationViewModel.UpdateButton with a new default appearance fee typed in
+        /// (RefreshData, CheckForEventConfigChange, the save of the linked configurations).
+        /// </summary>
+        private static async Task SetDefaultAppearanceFee(Rodeo rodeo, decimal fee)
+        {
+            var configurationService = IoC.Get<IEventConfigurationService>();
+            var linked = (await IoC.Get<IEventSelectionService>().GetEventSelectionListAsync(rodeo.RodeoId)).Single().Events;
+            var original = await configurationService.GetEventConfigForRodeoEventAsync(rodeo.RodeoId, linked[0].EventId);
+            Assert.NotEqual(fee, original.DefaultAppearanceFee);
+            foreach (var ec in linked)
+            {
+                var contestants = IoC.Get<IContestantService>().GetContestantsAtRodeo(rodeo);
+                var winnings = await configurationService.GetAdditionalWinningsForRodeoEventAsync(rodeo.RodeoId, ec.Event.EventId);
+                foreach (var contestant in contestants.Where(x => x.ContestantEventList.Any(y => y.Code == ec.Event.Code) && !x.HasTurnout))
+                {
+                    var row = winnings.FirstOrDefault(a => a.MemberId == contestant.Contestant.MemberId);
+                    if (row != null && row.Amount == ec.DefaultAppearanceFee)
+                    {
+                        row.Amount = fee;
+                    }
+
+                    if (row == null)
+                    {
+                        winnings.Add(new AddedWinnings { AddedWinningsTypeId = AddedWinningsType.AppearanceFee, Amount = fee, EventId = ec.Event.EventId, MemberId = contestant.Contestant.MemberId, RodeoId = rodeo.RodeoId });
+                    }
+                }
+
+                await configurationService.UpdateAddedWinnings(winnings);
+                ec.DefaultAppearanceFee = fee;
+            }
+
+            foreach (var ec in linked)
+            {
+                await configurationService.UpdateEventConfig(ec);
+            }
+        }
+
+        /// <summary>
+        /// A standard rodeo with a configuration for each of the events.
+        /// </summary>
+        private static int AddRodeo(params EventIds[] eventIds)
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Money Rodeo", RodeoTypeId = RodeoTypeIds.Standard, StartDate = new DateTime(2024, 10, 1), EndDate = new DateTime(2024, 10, 2) });
+                foreach (var eventId in eventIds)
+                {
+                    unitOfWork.EventConfigurations.Add(new EventConfiguration { Rodeo = rodeo, EventId = eventId, GoCount = 1 });
+                }
+                unitOfWork.SaveChanges();
+                return rodeo.RodeoId;
+            }
+        }
+    }
+}
