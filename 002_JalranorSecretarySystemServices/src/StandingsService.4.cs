@@ -148,7 +148,10 @@ namespace Jalranor.SecretarySystem.Services
                         }
                      }
 
-                     results = results.OrderBy(o => o.TotalTime).ToList();
+                     // Timed events rank by the fastest time, all others by the highest score.
+                     results = compEvt.Event.EventType == EventType.Timed
+                        ? results.OrderBy(o => o.TotalTime).ToList()
+                        : results.OrderByDescending(o => o.TotalScore).ToList();
                   }
 
                   // CalcPlaces fills StandingPlace, StandingPointScore and StandingTies on the

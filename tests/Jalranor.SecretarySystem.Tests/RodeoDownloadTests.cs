@@ -66,7 +66,7 @@ namespace Jalranor.SecretarySystem.Tests
         /// <summary>
         /// A fresh database, the services, and the secretary logged in as LoginViewModel.DoLogin does.
         /// </summary>
-        private static SimpleContainer SignIn()
+        internal static SimpleContainer SignIn()
         {
             TestDatabase.CreateFresh();
             CentralWebApi.WriteUsers();

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Jalranor.Common.Enum;
+using Jalranor.Common.Models;
+using Jalranor.Common.Util;
+using Jalranor.SecretarySystem.Data;
+using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services;
+using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Download;
+using Jalranor.SecretarySystem.Services.Models;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// The turnouts and trades list, as TurnoutsAndTradesListViewModel runs it: DownloadTurnouts
+    /// fetches the list from the central web API stand-in through the download runner and logs
+    /// each row as viewed; ApplySelectedList applies the selected turnout to the local entry.
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class TurnoutsAndTradesJobTests
+    {
+        private const int ZensavanRodeoId = 9201;
+
+        [Fact]
+        public async Task DownloadAndApply_TurnsTheEntryOut_AndLogsTheTurnoutProcessed()
+        {
+            var container = RodeoDownloadTests.SignIn();
+            var (rodeoId, entryId) = AddRodeo();
+            CentralWebApi.Write($"rodeos/{ZensavanRodeoId}/download/TradeAndTurnoutList.json", new[] { TurnoutList() });
+            var service = container.GetInstance<ITurnoutsAndTradesService>();
+            var settings = container.GetInstance<IApplicationSettingService>();
+
+            // DownloadTurnouts
+            var result = await container.GetInstance<IDownloadRunner>().RunAsync(ZensavanRodeoId, DateTime.MinValue, new List<DownloadType> { DownloadType.PartialTurnoutsAndTrades });
+            Assert.True(result.Success, result.ErrorMessage);
+            var turnout = Assert.Single(Assert.Single(result.ResultSet.First().DownloadData as List<TurnoutTradeListModel>).Turnouts);
+            // The display rows' names, performances and go positions.
+            Assert.Equal("Hale", Assert.Single(await IoC.Get<IContestantService>().GetMembersByPersonId(rodeoId, new List<int> { turnout.PersonId })).LastName);
+            var shown = await IoC.Get<ICompetitionEventService>().GetByEventRodeo(rodeoId, new List<EventIds> { EventIds.BB }, true, includeCompetitions: true);
+            Assert.Equal("1", Assert.Single(shown).Competition.CompetitionNumber);
+            Assert.Equal(turnout.PersonId, Assert.Single(await IoC.Get<IEventEntryService>().GetByCompetitionEvent(shown, true)).Member.ZensavanPersonId);
+            Assert.Empty(await IoC.Get<ITeamService>().GetTeamsAsync(rodeoId));
+            var row = new TurnoutListServiceModel(turnout);
+            row.AssociatedLogEntry = service.FindAssociatedLogEntry(row, await service.GetProcessLogsByRodeo(rodeoId));
+            Assert.Equal(0, row.AssociatedLogEntry.TurnoutTradeProcessLogId);
+            row.AssociatedLogEntry.RodeoId = rodeoId;
+            row.AssociatedLogEntry.FirstViewedDate = DateTime.Now;
+            row.AssociatedLogEntry.LastViewedDate = DateTime.Now;
+            row.AssociatedLogEntry = await service.SaveProcessLog(row.AssociatedLogEntry);
+            await settings.SaveRodeoLastTurnoutTradesDownloadDate(rodeoId);
+            Assert.True(settings.GetRodeoLastTurnoutTradeListDownload(rodeoId) > DateTime.UtcNow.AddMinutes(-5));
+
+            // ApplySelectedList
+            await ApplyAsync(rodeoId, row, turnout.MemberNumber);
+            await settings.SaveRodeoLastTurnoutTradesProcessedDate(rodeoId);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            Assert.Equal(new[] { entryId }, row.ProcessedLocalEventEntryIDs);
+            Assert.Equal(TurnoutCodeIds.DoctorRelease, Assert.Single(await IoC.Get<IEventEntryService>().GetList(row.ProcessedLocalEventEntryIDs)).TurnoutCodeId);
+            var log = Assert.Single(await service.GetProcessLogsByRodeo(rodeoId));
+            Assert.True(log.IsProcessed);
+            Assert.False(log.IsError);
+            Assert.Same(log, service.FindAssociatedLogEntry(new TurnoutListServiceModel(turnout), new List<TurnoutTradeProcessLog> { log }));
+        }
+
+        [Fact]
+        public async Task ApplyMove_ToAnotherPerformance_ClosesTheGapAndMakesRoom()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, entryId) = AddRodeo();
+            int behindId, otherId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competitionEvent = unitOfWork.CompetitionEvents.Single(c => c.RodeoId == rodeoId);
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, CompetitionNumber = "2", Description = "Perf 2", SequenceNumber = 2, StartDate = new DateTime(2024, 9, 2, 19, 0, 0) });
+                var other = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                var behind = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEventId = competitionEvent.CompetitionEventId, Member = new Member { RodeoId = rodeoId, LastName = "Vance", MemberNumber = 2002 }, CompetitionPosition = 2, GoPosition = 2 });
+                var first = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = other, Member = new Member { RodeoId = rodeoId, LastName = "Wu", MemberNumber = 2003 }, CompetitionPosition = 1, GoPosition = 3 });
+                unitOfWork.SaveChanges();
+                (behindId, otherId) = (behind.EventEntryId, first.EventEntryId);
+            }
+
+            // The office moved the contestant from the first place of perf 1 to the first of perf 2.
+            var move = new MoveItemModel { IsMove = true, Description = "Move to perf 2", EventId = EventIds.BB.ToZensavanEventId(), MemberNumber = 2001, PersonId = 92011, MemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalPerfNumber = 1, OriginalCompetitionPosition = 1, TradeGoNumber = 1, TradePerfNumber = 2, TradeCompetitionPosition = 1, MoveTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(move);
+            await ApplyAsync(rodeoId, row, move.MemberNumber);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var entries = unitOfWork.EventEntries.Where(e => e.RodeoId == rodeoId).ToDictionary(e => e.EventEntryId);
+                Assert.Equal(entries[otherId].CompetitionEventId, entries[entryId].CompetitionEventId);
+                Assert.Equal(new[] { 1, 2 }, new[] { entries[entryId].CompetitionPosition, entries[otherId].CompetitionPosition });
+                Assert.Equal(1, entries[behindId].CompetitionPosition);
+            }
+        }
+
+        /// <summary>
+        /// What ApplySelectedList loads up front and hands to the service for one selected row.
+        /// </summary>
+        private static async Task ApplyAsync(int rodeoId, TurnoutListServiceModel row, int memberNumber)
+        {
+            var service = IoC.Get<ITurnoutsAndTradesService>();
+            var eventIds = IoC.Get<IEventService>().GetList(null).Select(x => x.EventId).ToList();
+            var competitionEvents = await IoC.Get<ICompetitionEventService>().GetByEventRodeo(rodeoId, eventIds);
+            var entries = await IoC.Get<IEventEntryService>().GetByCompetitionEvent(competitionEvents.Select(x => x.CompetitionEventId).ToList());
+            var members = await IoC.Get<IContestantService>().GetMembersByMemberNumber(rodeoId, new List<int> { memberNumber });
+            var memberIds = Assert.Single(members) is Member m ? new List<int> { m.MemberId } : null;
+            row.IsSelected = true;
+            row.ProcessedErrorMessages = new List<string>();
+            row.ProcessedSummaryMessages = new List<string>();
+            row.ProcessedLocalEventEntryIDs = new List<int>();
+            await service.ProcessTurnoutOrTradeOrMove(rodeoId, row, "Processing " + row.Description, entries, competitionEvents,
+                IoC.Get<IContestantService>().GetContestantsAtRodeo(ApplicationState.ActiveRodeo), members,
+                await IoC.Get<ITeamService>().GetTeamMembersForRodeo(rodeoId, TeamTypeIds.Event), IoC.Get<IEventService>().GetList(eventIds),
+                await IoC.Get<IContestantEventService>().GetByMemberIds(rodeoId, memberIds),
+                await IoC.Get<IRideResultService>().GetRidesForContestant(rodeoId, memberIds, eventIds),
+                await service.GetProcessLogsByRodeo(rodeoId));
+        }
+
+        /// <summary>
+        /// The office's list for the rodeo: one doctor release of the rodeo's contestant in go 1.
+        /// </summary>
+        private static TurnoutTradeListModel TurnoutList()
+        {
+            var time = new DateTime(2024, 9, 1, 15, 30, 0, DateTimeKind.Utc);
+            return new TurnoutTradeListModel
+            {
+                ZensavanId = ZensavanRodeoId,
+                RodeoId = ZensavanRodeoId,
+                Trades = new List<TradeItemModel>(),
+                Moves = new List<MoveItemModel>(),
+                Turnouts = new List<TurnoutItemModel>
+                {
+                    new TurnoutItemModel
+                    {
+                        Description = "Doctor release", EventId = EventIds.BB.ToZensavanEventId(), MemberNumber = 2001, MemberName = "Cy Hale",
+                        MemberCardTypeId = CardTypeIds.JALRANORCard, PersonId = 92011, GoNumber = 1, PerfNumber = 1,
+                        TurnoutTime = time.ToLocalTime(), TurnoutTimeUTC = time, NewTurnoutId = TurnoutCodeIds.DoctorRelease
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// A downloaded rodeo with one contestant entered in its bareback go.
+        /// </summary>
+        private static (int rodeoId, int entryId) AddRodeo()
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, ZensavanRodeoId = ZensavanRodeoId, Name = "Turnout Rodeo", StartDate = new DateTime(2024, 9, 1), EndDate = new DateTime(2024, 9, 2) });
+                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 9, 1, 19, 0, 0) });
+                var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.SaveChanges();
+                var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = "Cy", LastName = "Hale", MemberNumber = 2001, ZensavanPersonId = 92011, CardTypeId = CardTypeIds.JALRANORCard });
+                unitOfWork.SaveChanges();
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 9, GoNumber = 1 });
+                var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.SaveChanges();
+                ApplicationState.ActiveRodeo = rodeo;
+                return (rodeo.RodeoId, entry.EventEntryId);
+            }
+        }
+    }
+}
