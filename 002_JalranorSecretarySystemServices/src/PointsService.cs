@@ -40,10 +40,6 @@ namespace Jalranor.SecretarySystem.Services
                 var eventIds = (eventResults != null && eventResults.Any() ? eventResults.Select(x => x.EventId).ToList() : new List<EventIds>());
                 var rodeoId = (eventResults != null && eventResults.Any()) ? eventResults.First().RodeoId : 0;
 
-                // Each load reads through a new unit of work, so the lines show what the other
-                // services saved since the last load rather than the entities this one still holds.
-                UnitOfWork = IoC.Get<ISecretarySystemUnitOfWork>();
-
                 // Entries are ordered by draw position here so that each team's first entry in
                 // draw order starts its group.
                 var uow = UnitOfWork;

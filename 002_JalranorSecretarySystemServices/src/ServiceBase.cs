@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Util;
+using Jalranor.SecretarySystem.Data;
 using Jalranor.SecretarySystem.Data.Local.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts;
 using System;
@@ -22,21 +23,29 @@ namespace Jalranor.SecretarySystem.Services
         {
             get
             {
-                // Without an assigned unit, the first get resolves one from the container and keeps
-                // it, so a service's reads, changes and Save work on one unit that Dispose releases.
-                if (_unitOfWork == null)
+                // Without an assigned unit, a get resolves one from the container and keeps it while
+                // it holds unsaved changes or no unit of work has saved since, so an operation's reads,
+                // changes and Save share one unit; once another save may have changed the rows, a
+                // clean unit is replaced, so reads see what was saved.
+                if (_unitOfWork == null || (_resolved && _saveCount != SecretarySystemUnitOfWork.SaveCount
+                    && !_unitOfWork.ChangeTracker.HasChanges()))
                 {
                     _unitOfWork = IoC.Get<ISecretarySystemUnitOfWork>();
+                    _resolved = true;
+                    _saveCount = SecretarySystemUnitOfWork.SaveCount;
                 }
                 return _unitOfWork;
             }
             set
             {
                 _unitOfWork = value;
+                _resolved = false;
             }
         }
                 
         ISecretarySystemUnitOfWork _unitOfWork;
+        bool _resolved;
+        int _saveCount;
         #endregion        
 
         #region Logging

@@ -101,7 +101,9 @@ namespace Jalranor.SecretarySystem.Data
         {
             try
             {
-                return await base.SaveChangesAsync(cancellationToken);
+                var saved = await base.SaveChangesAsync(cancellationToken);
+                Interlocked.Increment(ref _saveCount);
+                return saved;
             }
             catch (DbEntityValidationException exception)
             {
@@ -119,6 +121,14 @@ namespace Jalranor.SecretarySystem.Data
             }
         }
 
+        /// <summary>
+        /// How many saves the units of work have made; a service compares it to tell whether the
+        /// unit it holds may hold rows that were saved through another unit since.
+        /// </summary>
+        public static int SaveCount => _saveCount;
+
+        private static int _saveCount;
+
         public override Task<int> SaveChangesAsync()
         {
             return SaveChangesAsync(CancellationToken.None);
@@ -131,7 +141,9 @@ namespace Jalranor.SecretarySystem.Data
         {
             try
             {
-                return base.SaveChanges();
+                var saved = base.SaveChanges();
+                Interlocked.Increment(ref _saveCount);
+                return saved;
             }
             catch (DbEntityValidationException ex)
             {

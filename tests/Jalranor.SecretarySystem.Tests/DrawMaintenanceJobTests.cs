@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Jalranor.Common.Enum;
+using Jalranor.SecretarySystem.Data;
+using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services;
+using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Models;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// Draw maintenance: the screen loads a go's draw (entries, rerides, contestants, the rodeo's
+    /// stock), assigns stock to a draw row, adds an extra ride and clears all stock, calling the
+    /// services as DrawMaintenanceViewModel does.
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class DrawMaintenanceJobTests
+    {
+        [Fact]
+        public async Task DrawMaintenance_AssignsStock_AddsAnExtra_AndClearsAllStock()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var (rodeoId, competitionEventId) = AddDraw();
+            var selected = LoadCompetitionEvents(competitionEventId);
+            var eventEntryService = IoC.Get<IEventEntryService>();
+            var rerideService = IoC.Get<IRerideService>();
+
+            // LoadData
+            var rows = await LoadRows(rodeoId, selected);
+            var row = Assert.Single(rows);
+            Assert.Equal(7, row.ContestantList.Single().ContestantNumber);
+            Assert.Null(row.StockId);
+
+            // BuildStockList, then AssignStock with the brand typed in the brand box.
+            var stockList = eventEntryService.GetStockList(rodeoId, selected[0].Competition.StartDate.Value, selected[0], false);
+            Assert.Equal(new[] { "B1", "B2" }, stockList.Select(s => s.StockBrand).OrderBy(b => b));
+            var chosen = stockList.Single(s => s.StockBrand == "B1");
+            var response = await eventEntryService.SetStockIdForEntries(row.ItemIds, chosen.StockId);
+            Assert.All(response, r => Assert.Equal(StockEventResultType.Success, r.Result));
+
+            row = Assert.Single(await LoadRows(rodeoId, selected));
+            Assert.Equal(chosen.StockId, row.StockId);
+            Assert.Equal("B1", row.StockBrand);
+            Assert.Equal("ZZ", row.ContractorInitials);
+            Assert.Equal(new[] { "B2" }, eventEntryService.GetStockList(rodeoId, selected[0].Competition.StartDate.Value, selected[0], false).Select(s => s.StockBrand));
+
+            // AddStock: an extra ride on the other stock (CreateRerides, SaveRerideEntries).
+            var extraStock = stockList.Single(s => s.StockBrand == "B2");
+            var existing = rerideService.GetRerideEntries(selected);
+            var extra = new RerideEntry
+            {
+                RerideNumber = (existing != null && existing.Count > 0 ? existing.Max(x => x.RerideNumber) : 0) + 1,
+                StockId = extraStock.StockId.Value,
+                RodeoId = rodeoId,
+                CompetitionEventId = competitionEventId,
+                CompetitionEvent = selected[0],
+                Stock = new Stock { Name = extraStock.StockName, Brand = extraStock.StockBrand, Contractor = new Contractor { Name = extraStock.ContractorName, Initials = extraStock.ContractorInitials } }
+            };
+            // SaveRerideEntries takes the navigation properties off for AddNew and puts them back.
+            var (tempStock, tempCompetitionEvent) = (extra.Stock, extra.CompetitionEvent);
+            extra.Stock = null;
+            extra.CompetitionEvent = null;
+            Assert.True(await rerideService.AddNew(extra));
+            extra.Stock = tempStock;
+            extra.CompetitionEvent = tempCompetitionEvent;
+
+            rows = await LoadRows(rodeoId, selected);
+            Assert.Equal(2, rows.Count);
+            var extraRow = rows.Single(r => r.EntryType == StockEntryType.RerideEntry);
+            Assert.Equal("Reride: 1", extraRow.Position);
+            Assert.Equal("B2", extraRow.StockBrand);
+
+            // ClearAllStock
+            var requests = rows.Select(m => new UpdateStockEventRequest { EntryType = m.EntryType, ItemIds = m.ItemIds, StockId = null }).ToList();
+            var cleared = await IoC.Get<IDrawMaintenanceService>().UpdateStockEventId(rodeoId, requests);
+
+            Assert.Equal(2, cleared.Count);
+            Assert.All(cleared, r => Assert.Equal(StockEventResultType.Success, r.Result));
+            row = Assert.Single(await LoadRows(rodeoId, selected));
+            Assert.Null(row.StockId);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // No stock or contractor was added by the extra ride's stock put back on it.
+                Assert.Equal(new[] { "B1", "B2", "XXXX" }, unitOfWork.Stock.Select(x => x.Brand).OrderBy(b => b));
+                Assert.Equal(1, unitOfWork.StockContractors.Count());
+            }
+        }
+
+        /// <summary>
+        /// What LoadData and its FillItemModels build for the selected competition events.
+        /// </summary>
+        private static async Task<List<DrawMaintenanceItemModel>> LoadRows(int rodeoId, List<CompetitionEvent> selected)
+        {
+            var eventIds = new List<EventIds> { selected[0].EventId };
+            var entries = await IoC.Get<IEventEntryService>().GetByCompetitionEvent(selected);
+            var rerides = IoC.Get<IRerideService>().GetReridesForCompetitionEvents(selected, eventIds);
+            // The screen reads the contestants through ContestantEvent.GetForCompetitionEvents, whose
+            // query needs an OUTER APPLY that the SQLite stand-in can't run; GetByMemberIds gives the
+            // same contestant events.
+            var contestantEvents = await IoC.Get<IContestantEventService>().GetByMemberIds(rodeoId, entries.Where(e => e.MemberId != null).Select(e => e.MemberId.Value).ToList());
+            var stockResponse = await IoC.Get<IStockService>().GetListForRodeo(rodeoId, eventIds, true, false);
+            Assert.True(stockResponse.Success);
+
+            var rows = new List<DrawMaintenanceItemModel>();
+            foreach (var entry in entries)
+            {
+                var rides = await IoC.Get<IRideResultService>().GetByEventEntries(new List<int> { entry.EventEntryId });
+                var row = new DrawMaintenanceItemModel();
+                row.FillObject(new List<EventEntry> { entry }, contestantEvents.Where(c => c.MemberId == entry.MemberId).ToList(), stockResponse.Result, rides);
+                rows.Add(row);
+            }
+
+            foreach (var reride in rerides)
+            {
+                var row = new DrawMaintenanceItemModel();
+                row.FillObject(reride, stockResponse.Result);
+                rows.Add(row);
+            }
+
+            return rows;
+        }
+
+        private static List<CompetitionEvent> LoadCompetitionEvents(int competitionEventId)
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                return unitOfWork.CompetitionEvents.Include(c => c.Competition).Include(c => c.Event)
+                    .Where(c => c.CompetitionEventId == competitionEventId).ToList();
+            }
+        }
+
+        /// <summary>
+        /// A rodeo with one bareback go holding one contestant's entry, and two stock of the
+        /// rodeo's contractor drawn for bareback.
+        /// </summary>
+        private static (int rodeoId, int competitionEventId) AddDraw()
+        {
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Draw Rodeo", StartDate = new DateTime(2024, 6, 1), EndDate = new DateTime(2024, 6, 2) });
+                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 6, 1, 19, 0, 0) });
+                var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.SaveChanges();
+                var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = "Jo", LastName = "Rider", PublishName = "Jo Rider", MemberNumber = 12 });
+                unitOfWork.SaveChanges();
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 7, GoNumber = 1 });
+                unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });
+                var contractor = unitOfWork.StockContractors.Add(new Contractor { Name = "Zed Rodeo Co", Initials = "ZZ" });
+                unitOfWork.RodeoStockContractors.Add(new RodeoStockContractor { Rodeo = rodeo, Contractor = contractor, Name = contractor.Name, Initials = contractor.Initials });
+                foreach (var brand in new[] { "B1", "B2" })
+                {
+                    var stock = unitOfWork.Stock.Add(new Stock { Brand = brand, Name = "Horse " + brand, EventId = EventIds.BB, Contractor = contractor, AnimalTypeId = AnimalTypeIds.Horse, Active = true });
+                    unitOfWork.RodeoStock.Add(new RodeoStock { Rodeo = rodeo, Stock = stock, EventId = EventIds.BB, Brand = brand, Name = stock.Name });
+                }
+
+                unitOfWork.SaveChanges();
+                ApplicationState.ActiveRodeo = rodeo;
+                return (rodeo.RodeoId, competitionEvent.CompetitionEventId);
+            }
+        }
+    }
+}

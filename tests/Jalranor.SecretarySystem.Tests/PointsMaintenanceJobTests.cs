@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Jalranor.Common.Enum;
+using Jalranor.SecretarySystem.Data;
+using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services;
+using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Models;
+using Xunit;
+
+namespace Jalranor.SecretarySystem.Tests
+{
+    /// <summary>
+    /// Points maintenance: the screen loads a go's points lines, saves results and recalculates
+    /// (PointsMaintenanceViewModel Save/ActualSave/CalculatePayoffs), takes a reride
+    /// (RerideSelectionViewModel, ActionShowRerideDialog) and lists ride codes (RideCodeViewModel),
+    /// calling the services as those view models do.
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class PointsMaintenanceJobTests
+    {
+        [Fact]
+        public async Task PointsMaintenance_SavesScores_CompletesTheGo_AndPlacesThem()
+        {
+            var go = CreateGo();
+            var ceIds = new List<int> { go.CompetitionEventId };
+
+            var lines = await LoadPoints(ceIds);
+            Assert.Equal(new[] { "Ann", "Bo" }, lines.Select(l => l.EventEntries.Single().Member.FirstName));
+
+            await SaveScore(go, lines[0], 40, 42);
+            await SaveScore(go, lines[1], 38, 40);
+            await CalculatePayoffs(go);
+
+            lines = await LoadPoints(ceIds);
+            var ann = lines[0].Rides.Single();
+            var bo = lines[1].Rides.Single();
+            Assert.Equal(82m, ann.TotalScore);
+            Assert.Equal(RideCodeIds.Competed, ann.RideCodeId);
+            Assert.Equal(go.StockIds[0], ann.StockId);
+            Assert.Equal(1, ann.Place);
+            Assert.Equal(2, bo.Place);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.True(unitOfWork.CompetitionEvents.Single(c => c.CompetitionEventId == go.CompetitionEventId).AllRidesComplete);
+            }
+
+            // A corrected score: ActualSave updates the existing ride; the recalculation and the
+            // reload show Bo ahead.
+            var rideResultService = IoC.Get<IRideResultService>();
+            var existing = await rideResultService.GetByCompetitionEvent(ceIds, new List<int> { go.MemberIds[1] });
+            var changed = Assert.Single(existing);
+            changed.LeftRide = 44;
+            changed.RightRide = 44;
+            changed.TotalScore = 88;
+            await rideResultService.UpdateRides(existing);
+            await CalculatePayoffs(go);
+
+            lines = await LoadPoints(ceIds);
+            Assert.Equal((88m, 1), (lines[1].Rides.Single().TotalScore, lines[1].Rides.Single().Place));
+            Assert.Equal(2, lines[0].Rides.Single().Place);
+        }
+
+        [Fact]
+        public async Task Reride_GivesTheEntryTheRerideStock_AndDecliningRestoresTheRide()
+        {
+            var go = CreateGo();
+            var ceIds = new List<int> { go.CompetitionEventId };
+            var rerideService = IoC.Get<IRerideService>();
+            Assert.True(await rerideService.AddNew(new RerideEntry { RodeoId = go.RodeoId, CompetitionEventId = go.CompetitionEventId, StockId = go.RerideStockId, RerideNumber = 1 }));
+            // Bo was drawn on the reride horse, which the reride takes off his entry.
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var boId = go.MemberIds[1];
+                unitOfWork.EventEntries.Single(e => e.MemberId == boId).StockId = go.RerideStockId;
+                unitOfWork.SaveChanges();
+            }
+
+            var lines = await LoadPoints(ceIds);
+            var line = lines[0];
+            await SaveScore(go, line, 30, 31);
+
+            // RerideSelectionViewModel.LoadData
+            Assert.Contains(rerideService.GetAllRerideCodes(), c => c.RerideCodeId == RerideCodeIds.Fouled);
+            var offered = Assert.Single(rerideService.GetReridesForCompetitionEvents(ceIds, new List<EventIds> { EventIds.BB }, false));
+            Assert.Equal("Reride Horse", await IoC.Get<IStockService>().GetStockName(go.RodeoId, offered.Stock));
+            var existing = await rerideService.GetRerideHistoryEntriesForContestants(go.RodeoId, new List<EventIds> { EventIds.BB }, new List<int> { go.MemberIds[0] }, ceIds);
+            Assert.Empty(existing);
+
+            // ActionShowRerideDialog: the history row, then the reride stock taken off the others.
+            var entry = line.FirstEventEntry;
+            Assert.True(await rerideService.AddRerideHistories(new List<RerideHistory>
+            {
+                new RerideHistory
+                {
+                    EventEntryId = entry.EventEntryId, CompetitionPosition = entry.CompetitionPosition, GoPosition = entry.GoPosition,
+                    RandomNumber = offered.RerideNumber, RerideCodeId = RerideCodeIds.Fouled, RerideTime = DateTime.Now,
+                    StockId = offered.StockId, LeftRide = 30, RightRide = 31, TotalScore = 61, OriginalStockId = entry.Stock.StockId
+                }
+            }));
+
+            var eventEntryService = IoC.Get<IEventEntryService>();
+            var others = (await eventEntryService.GetByCompetitionEvent(ceIds)).Where(e => e.StockId == offered.StockId).ToList();
+            Assert.Equal(go.MemberIds[1], Assert.Single(others).MemberId);
+            others.ForEach(e => e.StockId = null);
+            await eventEntryService.Save();
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var boId = go.MemberIds[1];
+                Assert.Null(unitOfWork.EventEntries.Single(e => e.MemberId == boId).StockId);
+            }
+
+            lines = await LoadPoints(ceIds);
+            var history = Assert.Single(lines[0].RerideHistories);
+            Assert.Equal(go.RerideStockId, history.StockId);
+            Assert.Empty(rerideService.GetReridesForCompetitionEvents(ceIds, new List<EventIds> { EventIds.BB }, false));
+
+            // DeclineReride, then Complete.
+            Assert.True(await rerideService.DeclineReride(lines[0].RerideHistories));
+            rerideService.Complete();
+
+            lines = await LoadPoints(ceIds);
+            Assert.Empty(lines[0].RerideHistories);
+            var ride = lines[0].Rides.Single();
+            Assert.Equal(61m, ride.TotalScore);
+            Assert.Equal(go.StockIds[0], ride.StockId);
+        }
+
+        [Fact]
+        public void RideCodes_ListsAllCodes_OrOnlyDisqualifiedAndInjured()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rideResultService = IoC.Get<IRideResultService>();
+
+            var all = rideResultService.GetAllRideCodes(false);
+            var dqInjured = rideResultService.GetAllRideCodes(true);
+
+            Assert.Contains(all, c => c.RideCodeId == RideCodeIds.BuckedOff);
+            Assert.Equal(new[] { RideCodeIds.Injured, RideCodeIds.Disqualified }, dqInjured.Select(c => c.RideCodeId).OrderBy(c => c));
+        }
+
+        /// <summary>
+        /// LoadData: the go's stock and reride stock, then the points lines.
+        /// </summary>
+        private static async Task<List<PointsLineItemModel>> LoadPoints(List<int> competitionEventIds)
+        {
+            var stockService = IoC.Get<IStockService>();
+            var rodeoStocks = await stockService.GetByCompetitionEventAsync(competitionEventIds);
+            rodeoStocks.AddRange(await stockService.GetRerideStockByCompetitionEventAsync(competitionEventIds));
+            return await IoC.Get<IPointsService>().GetPoints(competitionEventIds, rodeoStocks);
+        }
+
+        /// <summary>
+        /// ActualSave for a scored ride: a new ride result per entry of the line.
+        /// </summary>
+        private static async Task SaveScore(Go go, PointsLineItemModel line, decimal leftRide, decimal rightRide)
+        {
+            var rideResultService = IoC.Get<IRideResultService>();
+            var entries = line.EventEntries.ToList();
+            var existing = await rideResultService.GetByCompetitionEvent(new List<int> { go.CompetitionEventId }, entries.Select(e => e.MemberId.Value).ToList());
+            Assert.Empty(existing);
+            await rideResultService.AddRides(entries.Select(e => new RideResult
+            {
+                RodeoId = go.RodeoId,
+                CompetitionEventId = e.CompetitionEventId,
+                EventEntryId = e.EventEntryId,
+                MemberId = e.MemberId.Value,
+                CompetitionPosition = e.CompetitionPosition,
+                JudgesSheetNumber = line.JudgesSheet,
+                LeftRide = leftRide,
+                RightRide = rightRide,
+                TotalScore = leftRide + rightRide,
+                StockId = e.StockId,
+                RideTimestamp = DateTime.Now,
+                RideCodeId = RideCodeIds.Competed
+            }).ToList(), true);
+        }
+
+        /// <summary>
+        /// CalculatePayoffs with no day money: the go is set complete and, once it is, standings,
+        /// payoffs and placement are recalculated (UpdatePayoffsBackground).
+        /// </summary>
+        private static async Task CalculatePayoffs(Go go)
+        {
+            var competitionEventService = IoC.Get<ICompetitionEventService>();
+            var ceIds = new List<int> { go.CompetitionEventId };
+            Assert.True(await competitionEventService.SetComplete(go.CompetitionEventId));
+
+            List<CompetitionEvent> selected;
+            EventConfiguration configuration;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                selected = unitOfWork.CompetitionEvents.Include(c => c.Competition).Where(c => c.CompetitionEventId == go.CompetitionEventId).ToList();
+                configuration = unitOfWork.EventConfigurations.Single(c => c.RodeoId == go.RodeoId && c.EventId == EventIds.BB);
+            }
+
+            Assert.True(await competitionEventService.DoCalcPayout(configuration, selected));
+            await IoC.Get<IRideResultService>().UpdateStandingsPayoff(go.RodeoId, ceIds);
+            await IoC.Get<IPayoffCalculationService>().CalculateAndSavePayoffForEventAsync(go.RodeoId, ceIds);
+            await IoC.Get<IPlacementService>().CalculatePlacement(go.RodeoId, ceIds, new List<EventIds> { EventIds.BB }, false, false);
+        }
+
+        private class Go
+        {
+            public int RodeoId;
+            public int CompetitionEventId;
+            public List<int> MemberIds = new List<int>();
+            public List<int> StockIds = new List<int>();
+            public int RerideStockId;
+        }
+
+        /// <summary>
+        /// A fresh database with a rodeo whose one bareback go draws Ann and Bo on two horses, a
+        /// third horse kept for rerides, and the event's configuration. (The seed has no payoff
+        /// tables for the rough stock events, so the go pays nothing here.)
+        /// </summary>
+        private static Go CreateGo()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var go = new Go();
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, RodeoTypeId = RodeoTypeIds.Standard, Name = "Points Rodeo", StartDate = new DateTime(2024, 6, 1), EndDate = new DateTime(2024, 6, 2) });
+                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 6, 1, 19, 0, 0) });
+                var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.EventConfigurations.Add(new EventConfiguration { Rodeo = rodeo, EventId = EventIds.BB, GoCount = 1, LeftRightJudgesSets = 1, PayoffActionEnum = PayoffAction.Go, });
+                var contractor = unitOfWork.StockContractors.Add(new Contractor { Name = "Zed Rodeo Co", Initials = "ZZ" });
+                var stock = new List<Stock>();
+                foreach (var name in new[] { "Horse A", "Horse B", "Reride Horse" })
+                {
+                    stock.Add(unitOfWork.Stock.Add(new Stock { Brand = name.Substring(name.Length - 1), Name = name, EventId = EventIds.BB, Contractor = contractor, AnimalTypeId = AnimalTypeIds.Horse, Active = true }));
+                    unitOfWork.RodeoStock.Add(new RodeoStock { Rodeo = rodeo, Stock = stock.Last(), EventId = EventIds.BB, Name = name });
+                }
+
+                unitOfWork.SaveChanges();
+                var position = 0;
+                foreach (var firstName in new[] { "Ann", "Bo" })
+                {
+                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
+                    unitOfWork.SaveChanges();
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
+                    unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, Stock = stock[position], CompetitionPosition = position + 1, GoPosition = position + 1 });
+                    go.MemberIds.Add(member.MemberId);
+                    go.StockIds.Add(stock[position].StockId);
+                    position++;
+                }
+
+                unitOfWork.SaveChanges();
+                ApplicationState.ActiveRodeo = rodeo;
+                go.RodeoId = rodeo.RodeoId;
+                go.CompetitionEventId = competitionEvent.CompetitionEventId;
+                go.RerideStockId = stock[2].StockId;
+            }
+
+            return go;
+        }
+    }
+}
