@@ -439,9 +439,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		private async Task LoadContestants()
 		{
 			Contestants.Clear();
-			// The replaced member is treated as the header only when the current header is this
-			// member; any other case, including no header, searches heelers.
-			var eventId = CurrentHeader != null && CurrentHeader.MemberId == MemberId ? EventIds.TRHD : EventIds.TRHL;
+			// Candidates rope the replaced member's own roping event (the one SetValues takes the
+			// competitions from): a header is replaced by headers, anyone else by heelers.
+			var eventId = _contestantEvents.FirstOrDefault(e => e.EventId == EventIds.TRHD || e.EventId == EventIds.TRHL)?.EventId == EventIds.TRHD ? EventIds.TRHD : EventIds.TRHL;
 			var eligibleTeammateEntries = 
 				(await ReplacementService.GetAllEligibleTeammateEntries(ActiveRodeoId, HasRides, eventId, MemberId))
 				.Where(x => x.MemberId != MemberId)

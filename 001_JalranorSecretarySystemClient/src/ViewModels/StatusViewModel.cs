@@ -197,14 +197,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					if (archiveUploadResponse != null && archiveUploadResponse.Success)
 					{
 						bool needsUpdating = false;
-						// This assumes the server returns non-null ArchivedDate and UploadedDate
-						// values whenever Success is true.
-						if (!ActiveRodeo.ArchivedDate.HasValue || ActiveRodeo.ArchivedDate.Value.ToString("MM/dd/yyyy HH:mm") != archiveUploadResponse.Result.ArchivedDate.Value.ToString("MM/dd/yyyy HH:mm"))
+						// A rodeo never archived or uploaded gets null dates from the server.
+						if (!ActiveRodeo.ArchivedDate.HasValue || ActiveRodeo.ArchivedDate.Value.ToString("MM/dd/yyyy HH:mm") != archiveUploadResponse.Result.ArchivedDate?.ToString("MM/dd/yyyy HH:mm"))
 						{
 							ActiveRodeo.ArchivedDate = archiveUploadResponse.Result.ArchivedDate;
 							needsUpdating = true;
 						}
-						if (!ActiveRodeo.UploadedDate.HasValue || ActiveRodeo.UploadedDate.Value.ToString("MM/dd/yyyy HH:mm") != archiveUploadResponse.Result.UploadedDate.Value.ToString("MM/dd/yyyy HH:mm"))
+						if (!ActiveRodeo.UploadedDate.HasValue || ActiveRodeo.UploadedDate.Value.ToString("MM/dd/yyyy HH:mm") != archiveUploadResponse.Result.UploadedDate?.ToString("MM/dd/yyyy HH:mm"))
 						{
 							ActiveRodeo.UploadedDate = archiveUploadResponse.Result.UploadedDate;
 							needsUpdating = true;
