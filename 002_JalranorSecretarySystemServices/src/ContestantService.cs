@@ -299,7 +299,7 @@ namespace Jalranor.SecretarySystem.Services
             destination.HometownStateId = source.HometownStateId;
 
             // Convert permanent individual and district judges to
-            // organization and lifetime (JALRANOR belt buckle is default)
+            // organization and lifetime (a JALRANOR card at the life level is default)
             if (destination.CardLevelId == CardLevelIds.PermanentIndividualJudge ||
                 destination.CardLevelId == CardLevelIds.DistrictJudge)
             {
@@ -316,7 +316,7 @@ namespace Jalranor.SecretarySystem.Services
                 }
                 else
                 {
-                    destination.CardTypeId = CardTypeIds.JalranorBeltBuckleLifetime;
+                    destination.CardTypeId = CardTypeIds.JALRANORCard;
                     destination.CardLevelId = CardLevelIds.CardLife;
                 }
             }
@@ -387,7 +387,7 @@ namespace Jalranor.SecretarySystem.Services
             destination.HometownStateId = source.HometownStateId;
 
             // Convert permanent individual and district judges to
-            // organization and lifetime (JALRANOR belt buckle is default)
+            // organization and lifetime (a JALRANOR card at the life level is default)
             if (destination.CardLevelId == CardLevelIds.PermanentIndividualJudge ||
                 destination.CardLevelId == CardLevelIds.DistrictJudge)
             {
@@ -404,8 +404,8 @@ namespace Jalranor.SecretarySystem.Services
                 }
                 else
                 {
-                    // Default to ProfessionalRodeoCowboysAssociation, JALRANOR belt buckle lifetime
-                    destination.CardTypeId = CardTypeIds.JalranorBeltBuckleLifetime;
+                    // Default to ProfessionalRodeoCowboysAssociation, a JALRANOR card at the life level
+                    destination.CardTypeId = CardTypeIds.JALRANORCard;
                     destination.CardLevelId = CardLevelIds.CardLife;
                 }
             }

@@ -41,9 +41,10 @@ namespace Jalranor.SecretarySystem.Services
                                                                      && eventEntryIds.Contains(r.EventEntryId.Value)).Select(r => r.RideResultId).ToListAsync();
 
             var rerideIds = requests.Where(r => r.EntryType == StockEntryType.RerideEntry).SelectMany(r => r.ItemIds);
-            // Matched against event entry ids, not reride ids, so only a reride whose id also
-            // appears among the entry ids counts as completed.
-            var completedRerides = await UnitOfWork.RerideHistories.Where(h => eventEntryIds.Contains(h.EventEntryId)).Select(h => h.EventEntryId).ToListAsync();
+            // A reride is used once its stock appears in a reride history of an entry in the
+            // reride's competition event (as GetReridesForCompetitionEvents counts it).
+            var completedRerides = await UnitOfWork.RerideEntries.Where(r => rerideIds.Contains(r.RerideEntryId)
+                                                                        && UnitOfWork.RerideHistories.Any(h => h.StockId == r.StockId && h.EventEntry.CompetitionEventId == r.CompetitionEventId)).Select(r => r.RerideEntryId).ToListAsync();
             var pendingRerides = rerideIds.Where(r => !completedRerides.Contains(r)).ToList();
 
             // Entries that already have a ride are reported and left unchanged.

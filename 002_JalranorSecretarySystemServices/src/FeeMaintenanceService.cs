@@ -152,7 +152,7 @@ namespace Jalranor.SecretarySystem.Services
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.GoFee ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.StockFeeForShortGo ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.NominationFee ? 1 : 0)
-				.ThenBy(f => f.FeeCodeId != FeeCodeIds.Background ? 1 : 0)
+				.ThenBy(f => f.FeeCodeId != FeeCodeIds.MountMoney ? 1 : 0)
 				.ThenBy(f => f.FeeCodeId != FeeCodeIds.Entries ? 1 : 0)
 				.ThenBy(f => f.EventId)
 				.ToList();
@@ -270,7 +270,7 @@ namespace Jalranor.SecretarySystem.Services
 					throw new ApplicationException("Event not found.");
 				}
 
-				// Mount money is recorded as a Background fee on the event, and its comment is
+				// Mount money is recorded as a Mount Money fee on the event, and its comment is
 				// built from the event code.
 				var fee = new Fee
 				          {
@@ -279,7 +279,7 @@ namespace Jalranor.SecretarySystem.Services
 					          Comment = $"{evnt.Code} Mount Money",
 					          CreatedTime = DateTime.Now,
 					          EventId = model.EventId,
-					          FeeCodeId = FeeCodeIds.Background,
+					          FeeCodeId = FeeCodeIds.MountMoney,
 					          LastModifiedTime = DateTime.Now,
 					          RodeoId = model.RodeoId,
 				          };
@@ -305,7 +305,7 @@ namespace Jalranor.SecretarySystem.Services
 				                        FeeCodeIds.Entry,
 				                        FeeCodeIds.NominationFee,
 				                        FeeCodeIds.GoFee,
-				                        FeeCodeIds.Background
+				                        FeeCodeIds.MountMoney
 			                        };
 
 			return ReverseRefundEventFees(model, feeCodesToReverse);
@@ -460,7 +460,7 @@ namespace Jalranor.SecretarySystem.Services
 				                       FeeCodeIds.Entry,
 				                       FeeCodeIds.NominationFee,
 				                       FeeCodeIds.GoFee,
-				                       FeeCodeIds.Background,
+				                       FeeCodeIds.MountMoney,
 				                       FeeCodeIds.Entries
 			                       };
 
@@ -778,7 +778,7 @@ namespace Jalranor.SecretarySystem.Services
 			return fee.FeeCodeId == FeeCodeIds.GoFee ||
 					fee.FeeCodeId == FeeCodeIds.Entry ||
 					fee.FeeCodeId == FeeCodeIds.StockFeeForShortGo ||
-					fee.FeeCodeId == FeeCodeIds.Background
+					fee.FeeCodeId == FeeCodeIds.MountMoney
 					? $"{fee.EventId.ToString()} {fee.FeeCodeId.GetDescription()}"
 					: fee.FeeCodeId.GetDescription();
 		}
@@ -808,7 +808,7 @@ namespace Jalranor.SecretarySystem.Services
 				     && EventIds.Contains(x.EventId)
 				     && x.CardLevelId == CardLevelId
 				     && x.CardTypeId == CardTypeId
-				     && x.FeeCodeId != FeeCodeIds.Background).ToList();
+				     && x.FeeCodeId != FeeCodeIds.MountMoney).ToList();
 			return eventFeeConfigs;
 		}
 

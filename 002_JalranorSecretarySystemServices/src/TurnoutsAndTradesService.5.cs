@@ -214,7 +214,7 @@ namespace Jalranor.SecretarySystem.Services
                                                                                   && compEventIds.Contains(x.CompetitionEventId.Value)
                                                                                   && x.CompetitionPosition == nextItem.MoveItem.TradeCompetitionPosition);
                 if (findEventEntryAtPos != null){
-                    findGoPosition = findEventEntryAtPos.CompetitionPosition;
+                    findGoPosition = findEventEntryAtPos.GoPosition;
                     compEventId = findEventEntryAtPos.CompetitionEventId ?? compEventId;
                     findCompEvent = compEvs.FirstOrDefault(x => x.CompetitionEventId == compEventId);
                 }
@@ -267,7 +267,10 @@ namespace Jalranor.SecretarySystem.Services
                         if (nextEntry.EventEntryId > 0){
                             nextItem.ProcessedLocalEventEntryIDs.Add(nextEntry.EventEntryId);
                         }
-                        await EventEntryService.MoveToPosition(findEventEntry, findCompEvent.CompetitionEventId, nextItem.MoveItem.TradeCompetitionPosition, nextItem.MoveItem.TradeGoPosition, nextItem.MoveItem.OriginalGoNumber == 1);
+                        // Each entry moves into its own event's section (a heeler among the
+                        // heelers) of the target performance, go and section number.
+                        var entryCompEvent = nextEntry.CompetitionEvent.EventId == findCompEvent.EventId ? findCompEvent : compEvents.First(x => x.EventId == nextEntry.CompetitionEvent.EventId && x.CompetitionId == findCompEvent.CompetitionId && x.GoNumber == findCompEvent.GoNumber && x.SectionNumber == findCompEvent.SectionNumber);
+                        await EventEntryService.MoveToPosition(nextEntry, entryCompEvent.CompetitionEventId, nextItem.MoveItem.TradeCompetitionPosition, nextItem.MoveItem.TradeGoPosition, nextItem.MoveItem.OriginalGoNumber == 1);
                     }
                 }catch (Exception e){
                     AddErrorMessageToProcessItem(nextItem, $"Error performing {actionName}: {e.Message}, processing of this item failed, please check the related Event Entry records" );

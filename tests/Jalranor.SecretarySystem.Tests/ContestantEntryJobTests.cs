@@ -186,7 +186,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var rex = AddRoper(unitOfWork, rodeoId, "Rex", 23, EventIds.TRHD);
                 unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = hank, EventId = EventIds.TRHD, SequenceNumber = 1 });
                 unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = lou, EventId = EventIds.TRHL, SequenceNumber = 2 });
-                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading, OriginalCompetitionEvent = heading, Member = hank, EventTeam = team, CompetitionPosition = 1, GoPosition = 1, TurnoutCodeId = TurnoutCodeIds.Hold });
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading, OriginalCompetitionEvent = heading, Member = hank, EventTeam = team, CompetitionPosition = 1, GoPosition = 1, TurnoutCodeId = TurnoutCodeIds.VisibleInjury });
                 unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling, OriginalCompetitionEvent = heeling, Member = lou, EventTeam = team, CompetitionPosition = 1, GoPosition = 1 });
                 unitOfWork.SaveChanges();
                 (hankId, louId, rexId, headingId) = (hank.MemberId, lou.MemberId, rex.MemberId, heading.CompetitionEventId);

@@ -77,6 +77,13 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal("Reride: 1", extraRow.Position);
             Assert.Equal("B2", extraRow.StockBrand);
 
+            // The contestant has re-ridden on B1; clearing still reports each row once.
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                unitOfWork.RerideHistories.Add(new RerideHistory { EventEntryId = rows.Single(r => r.EntryType != StockEntryType.RerideEntry).ItemIds.Single(), StockId = chosen.StockId.Value, OriginalStockId = chosen.StockId.Value, RerideCodeId = RerideCodeIds.InferiorPerformance });
+                unitOfWork.SaveChanges();
+            }
+
             // ClearAllStock
             var requests = rows.Select(m => new UpdateStockEventRequest { EntryType = m.EntryType, ItemIds = m.ItemIds, StockId = null }).ToList();
             var cleared = await IoC.Get<IDrawMaintenanceService>().UpdateStockEventId(rodeoId, requests);
@@ -148,7 +155,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 6, 1, 19, 0, 0) });
                 var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
                 unitOfWork.SaveChanges();
-                var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = "Jo", LastName = "Rider", PublishName = "Jo Rider", MemberNumber = 12 });
+                var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = "Jo", LastName = "Rider", PublishName = "Jo Rider", MemberNumber = 12 });
                 unitOfWork.SaveChanges();
                 unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 7, GoNumber = 1 });
                 unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });

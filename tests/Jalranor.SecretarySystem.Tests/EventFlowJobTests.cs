@@ -178,7 +178,7 @@ namespace Jalranor.SecretarySystem.Tests
 
                 foreach (var (name, goRound, score) in new[] { ("Ada", goRounds[0], 79m), ("Bo", goRounds[0], 75m), ("Cy", goRounds[1], 82m) })
                 {
-                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = name, LastName = "Rider", MemberNumber = name[0] });
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = name, LastName = "Rider", MemberNumber = name[0] });
                     unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, Member = member, EventId = EventIds.BB, ContestantNumber = name[0] });
                     var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = goRound, OriginalCompetitionEvent = goRound, Member = member, CompetitionPosition = 1 });
                     unitOfWork.Rides.Add(new RideResult { Rodeo = rodeo, CompetitionEvent = goRound, EventEntry = entry, Member = member, JudgesSheetNumber = 1, TotalScore = score, RideCodeId = RideCodeIds.Competed });

@@ -152,7 +152,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var names = new[] { "Ada", "Bo", "Cy" };
                 for (var i = 0; i < names.Length; i++)
                 {
-                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = names[i], LastName = "Rider", MemberNumber = i + 1 });
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, FirstName = names[i], LastName = "Rider", MemberNumber = i + 1 });
                     unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = EventIds.BB, ContestantNumber = i + 1 });
                     // Cy has turned out, so gets no appearance fee.
                     unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1, TurnoutCodeId = names[i] == "Cy" ? TurnoutCodeIds.DrawOut : (TurnoutCodeIds?)null });
@@ -205,7 +205,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var scores = new[] { 80m, 78m, 75m };
                 for (var i = 0; i < scores.Length; i++)
                 {
-                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = "Rider " + i, LastName = "Rider", MemberNumber = i + 1 });
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, FirstName = "Rider " + i, LastName = "Rider", MemberNumber = i + 1 });
                     var entry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, OriginalCompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1 });
                     unitOfWork.Rides.Add(new RideResult { RodeoId = rodeoId, CompetitionEvent = goRound, EventEntry = entry, Member = member, JudgesSheetNumber = 1, TotalScore = scores[i] });
                 }

@@ -103,7 +103,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var position = 1;
                 foreach (var firstName in new[] { "Ann", "Bo" })
                 {
-                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
                     unitOfWork.SaveChanges();
                     unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = position, GoPosition = position });

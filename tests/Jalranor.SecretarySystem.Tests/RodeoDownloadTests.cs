@@ -112,6 +112,15 @@ namespace Jalranor.SecretarySystem.Tests
             CentralWebApi.Write(listFile, new[] { rodeo });
 
             var folder = $"rodeos/{rodeoId}/{kind}/";
+            // The server's countries, events, turnout codes and fee codes (the seeded ones): a full
+            // download or a restore removes the local rows these lists lack.
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                CentralWebApi.Write(folder + "Country.json", unitOfWork.Countries.Select(c => new CountryModel { CountryId = c.CountryId, Code = c.Code, Description = c.Description }).ToList());
+                CentralWebApi.Write(folder + "Event.json", unitOfWork.Events.Select(e => new EventModel { EventId = e.EventId, Code = e.Code, Description = e.Description, DisplayOrder = e.DisplayOrder, OrganizationId = e.OrganizationId }).ToList());
+                CentralWebApi.Write(folder + "TurnoutCode.json", unitOfWork.TurnoutCodes.Select(t => new TurnoutCodeModel { TurnoutCodeId = t.TurnoutCodeId, Code = t.Code, Description = t.Description, AdjustsPayoff = t.AdjustsPayoff, EventId = t.EventId }).ToList());
+                CentralWebApi.Write(folder + "FeeCode.json", unitOfWork.FeeCodes.Select(f => new FeeCodeModel { FeeCodeId = f.FeeCodeId, Code = f.Code, Description = f.Description, RodeoLevel = f.RodeoLevel, IncludeInPayoff = f.IncludeInPayoff }).ToList());
+            }
             CentralWebApi.Write(folder + "Rodeo.json", new[] { rodeo });
             CentralWebApi.Write(folder + "Member.json", new[]
             {

@@ -28,7 +28,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var kept = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Kept", RodeoCity = "Cody", StartDate = DateTime.Today, EndDate = DateTime.Today });
                 var deleted = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Deleted", RodeoCity = "Abilene", StartDate = DateTime.Today, EndDate = DateTime.Today });
                 unitOfWork.SaveChanges();
-                var member = unitOfWork.Members.Add(new Member { RodeoId = deleted.RodeoId, FirstName = "Jo", LastName = "Rider", MemberNumber = 12 });
+                var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = deleted.RodeoId, FirstName = "Jo", LastName = "Rider", MemberNumber = 12 });
                 var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = deleted, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1" });
                 var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = deleted, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
                 unitOfWork.EventEntries.Add(new EventEntry { Rodeo = deleted, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });

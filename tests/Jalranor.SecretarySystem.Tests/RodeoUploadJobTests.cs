@@ -119,7 +119,8 @@ namespace Jalranor.SecretarySystem.Tests
                 var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 8, 1, 19, 0, 0) });
                 var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo, AllRidesComplete = true });
                 unitOfWork.SaveChanges();
-                var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = "Ada", LastName = "Reed", MemberNumber = 1001, ZensavanPersonId = 91011 });
+                // Added at the rodeo: no web person id yet.
+                var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = "Ada", LastName = "Reed", MemberNumber = 1001 });
                 unitOfWork.SaveChanges();
                 unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 5, GoNumber = 1 });
                 var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });

@@ -34,7 +34,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var names = new[] { "Ada", "Bo", "Cy" };
                 for (var i = 0; i < names.Length; i++)
                 {
-                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = names[i], LastName = "Roper", MemberNumber = i + 1 });
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = names[i], LastName = "Roper", MemberNumber = i + 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = go, OriginalCompetitionEvent = go, Member = member, CompetitionPosition = i + 1, OriginalCompetitionPosition = i + 1, GoPosition = i + 1 });
                 }
                 unitOfWork.SaveChanges();

@@ -79,8 +79,8 @@ namespace Jalranor.SecretarySystem.Tests
                 var competitionEvent = unitOfWork.CompetitionEvents.Single(c => c.RodeoId == rodeoId);
                 var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, CompetitionNumber = "2", Description = "Perf 2", SequenceNumber = 2, StartDate = new DateTime(2024, 9, 2, 19, 0, 0) });
                 var other = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
-                var behind = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEventId = competitionEvent.CompetitionEventId, Member = new Member { RodeoId = rodeoId, LastName = "Vance", MemberNumber = 2002 }, CompetitionPosition = 2, GoPosition = 2 });
-                var first = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = other, Member = new Member { RodeoId = rodeoId, LastName = "Wu", MemberNumber = 2003 }, CompetitionPosition = 1, GoPosition = 3 });
+                var behind = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEventId = competitionEvent.CompetitionEventId, Member = new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, LastName = "Vance", MemberNumber = 2002 }, CompetitionPosition = 2, GoPosition = 2 });
+                var first = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = other, Member = new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, LastName = "Wu", MemberNumber = 2003 }, CompetitionPosition = 1, GoPosition = 3 });
                 unitOfWork.SaveChanges();
                 (behindId, otherId) = (behind.EventEntryId, first.EventEntryId);
             }
@@ -96,7 +96,41 @@ namespace Jalranor.SecretarySystem.Tests
                 var entries = unitOfWork.EventEntries.Where(e => e.RodeoId == rodeoId).ToDictionary(e => e.EventEntryId);
                 Assert.Equal(entries[otherId].CompetitionEventId, entries[entryId].CompetitionEventId);
                 Assert.Equal(new[] { 1, 2 }, new[] { entries[entryId].CompetitionPosition, entries[otherId].CompetitionPosition });
+                // The mover takes the go position of the entry it displaced.
+                Assert.Equal(new[] { 3, 4 }, new[] { entries[entryId].GoPosition, entries[otherId].GoPosition });
                 Assert.Equal(1, entries[behindId].CompetitionPosition);
+            }
+        }
+
+        [Fact]
+        public async Task ApplyTeamMove_MovesEachPartnerIntoItsOwnEvent()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, _) = AddRodeo();
+            int headerId, heelerId, heading2Id, heeling2Id;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var perf1 = unitOfWork.Competitions.Single(c => c.RodeoId == rodeoId);
+                var perf2 = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, CompetitionNumber = "2", Description = "Perf 2", SequenceNumber = 2, StartDate = new DateTime(2024, 9, 2, 19, 0, 0) });
+                CompetitionEvent Go(Competition c, EventIds e) => unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = c, EventId = e, GoNumber = 1, GoType = GoType.LongGo });
+                var (heading1, heeling1, heading2, heeling2) = (Go(perf1, EventIds.TRHD), Go(perf1, EventIds.TRHL), Go(perf2, EventIds.TRHD), Go(perf2, EventIds.TRHL));
+                var team = unitOfWork.Teams.Add(new Team { RodeoId = rodeoId, Name = "Team 1", Number = 1, TeamTypeId = TeamTypeIds.Event });
+                var hale = unitOfWork.Members.Single(m => m.RodeoId == rodeoId && m.MemberNumber == 2001);
+                var header = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading1, Member = hale, EventTeam = team, CompetitionPosition = 1, GoPosition = 1 });
+                var heeler = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling1, Member = new Member { RodeoId = rodeoId, LastName = "Lou", MemberNumber = 2004, CardTypeId = CardTypeIds.JALRANORCard }, EventTeam = team, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.SaveChanges();
+                (headerId, heelerId, heading2Id, heeling2Id) = (header.EventEntryId, heeler.EventEntryId, heading2.CompetitionEventId, heeling2.CompetitionEventId);
+            }
+
+            var move = new MoveItemModel { IsMove = true, IsTeamMove = true, Description = "Team to perf 2", EventId = EventIds.TRHD.ToZensavanEventId(), MemberNumber = 2001, PersonId = 92011, MemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalPerfNumber = 1, OriginalCompetitionPosition = 1, TradeGoNumber = 1, TradePerfNumber = 2, TradeCompetitionPosition = 1, MoveTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(move);
+            await ApplyAsync(rodeoId, row, move.MemberNumber);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(heading2Id, unitOfWork.EventEntries.Single(e => e.EventEntryId == headerId).CompetitionEventId);
+                Assert.Equal(heeling2Id, unitOfWork.EventEntries.Single(e => e.EventEntryId == heelerId).CompetitionEventId);
             }
         }
 
@@ -106,6 +140,9 @@ namespace Jalranor.SecretarySystem.Tests
         private static async Task ApplyAsync(int rodeoId, TurnoutListServiceModel row, int memberNumber)
         {
             var service = IoC.Get<ITurnoutsAndTradesService>();
+            // The list load gives each row its log entry for the rodeo.
+            row.AssociatedLogEntry = row.AssociatedLogEntry ?? service.FindAssociatedLogEntry(row, await service.GetProcessLogsByRodeo(rodeoId));
+            row.AssociatedLogEntry.RodeoId = rodeoId;
             var eventIds = IoC.Get<IEventService>().GetList(null).Select(x => x.EventId).ToList();
             var competitionEvents = await IoC.Get<ICompetitionEventService>().GetByEventRodeo(rodeoId, eventIds);
             var entries = await IoC.Get<IEventEntryService>().GetByCompetitionEvent(competitionEvents.Select(x => x.CompetitionEventId).ToList());

@@ -98,7 +98,7 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
                 }
 
                 PropertyInfo[] props = typeof(T).GetProperties();
-                var zensavanIdProp = props.FirstOrDefault(x => x.Name.Equals("ZensavanId", StringComparison.OrdinalIgnoreCase));
+                var zensavanIdProp = props.FirstOrDefault(x => x.Name.Equals("ZensavanId", StringComparison.OrdinalIgnoreCase) && x.CanWrite);
                 // Both lookups ignore case, so "key" matches a property named Key.
                 var primaryKeyProp = props.FirstOrDefault(x => x.Name.Equals(primaryKeyPropertyName, StringComparison.OrdinalIgnoreCase));
                 if (primaryKeyProp == null)
@@ -106,8 +106,8 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
                     throw new Exception($"Unknown primary Key property '{primaryKeyPropertyName}' for type '{typeof(T).Name}' in SetZeroZensavanIdsToNegativePrimaryKey");
                 }
 
-                // A type without an ZensavanId property is passed over silently, while a missing key
-                // property throws above.
+                // A type without a settable ZensavanId property (RideResult's is read from its
+                // member) is passed over silently, while a missing key property throws above.
                 if (zensavanIdProp != null && primaryKeyProp != null)
                 {
                     foreach (var item in list)

@@ -349,10 +349,12 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
         /// counts. StandingTypeEvent rows use literal integer keys rather than enum ids. Those keys
         /// are what AddOrUpdate matches on, so they must stay unique across the whole list and must
         /// not be renumbered. Renumbering would insert new rows and leave the old ones in place, so
-        /// an event could be counted twice. Keys run from 1 to 50, but 50 is placed inside the
-        /// world standings group, not at the end. A new row should take the next unused number, 51,
+        /// an event could be counted twice. Keys run from 1 to 56; 9 and 50 are not used (the bull
+        /// rider bonus and the Champions Challenge, which are no events). Team roping counts as
+        /// headers and heelers: the heelers' rows 51 to 56 are placed inside their groups, after the
+        /// headers' rows, not at the end. A new row should take the next unused number, 57,
         /// not the one after its neighbour. ChampionsChallengeTeam, CircuitStandings, TourStandings
-        /// and AllAround get no event rows here. For XtremeBulls, only SteerRiding is listed.
+        /// and AllAround get no event rows here. For XtremeBulls, only bull riding is listed.
         /// ShowRodeoCount is set to true only for the All American series.
         /// </summary>
         private void SeedStandingTypes(SecretarySystemUnitOfWork context)
@@ -482,7 +484,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 5,
                    StandingTypeId = StandingTypeIds.WorldStandings,
-                   EventId = EventIds.TR
+                   EventId = EventIds.TRHD
+               },
+               new StandingTypeEvent
+               {
+                   StandingTypeEventId = 51,
+                   StandingTypeId = StandingTypeIds.WorldStandings,
+                   EventId = EventIds.TRHL
                },
                new StandingTypeEvent
                {
@@ -496,23 +504,11 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                    StandingTypeId = StandingTypeIds.WorldStandings,
                    EventId = EventIds.GB
                },
-                          new StandingTypeEvent
-                          {
-                              StandingTypeEventId = 50,
-                              StandingTypeId = StandingTypeIds.WorldStandings,
-                              EventId = EventIds.ChampionsChallenge
-                          },
                new StandingTypeEvent
                {
                    StandingTypeEventId = 8,
                    StandingTypeId = StandingTypeIds.WorldStandings,
-                   EventId = EventIds.SteerRiding
-               },
-               new StandingTypeEvent
-               {
-                   StandingTypeEventId = 9,
-                   StandingTypeId = StandingTypeIds.WorldStandings,
-                   EventId = EventIds.BullRiderBonus
+                   EventId = EventIds.SW
                },
                new StandingTypeEvent
                {
@@ -549,7 +545,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 15,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.TR
+                              EventId = EventIds.TRHD
+                          },
+                          new StandingTypeEvent
+                          {
+                              StandingTypeEventId = 52,
+                              StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
+                              EventId = EventIds.TRHL
                           },
                           new StandingTypeEvent
                           {
@@ -561,7 +563,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 17,
                               StandingTypeId = StandingTypeIds.WranglerMillionDollarTour,
-                              EventId = EventIds.SteerRiding
+                              EventId = EventIds.SW
                           },
                           // AllAmericanProRodeoSeries
                           new StandingTypeEvent
@@ -592,7 +594,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 22,
                    StandingTypeId = StandingTypeIds.AllAmerican,
-                   EventId = EventIds.TR
+                   EventId = EventIds.TRHD
+               },
+               new StandingTypeEvent
+               {
+                   StandingTypeEventId = 53,
+                   StandingTypeId = StandingTypeIds.AllAmerican,
+                   EventId = EventIds.TRHL
                },
                new StandingTypeEvent
                {
@@ -604,7 +612,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 24,
                               StandingTypeId = StandingTypeIds.AllAmerican,
-                              EventId = EventIds.SteerRiding
+                              EventId = EventIds.SW
                           },
                           new StandingTypeEvent
                           {
@@ -617,7 +625,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 26,
                    StandingTypeId = StandingTypeIds.XtremeBulls,
-                   EventId = EventIds.SteerRiding
+                   EventId = EventIds.BR
                },
                // ChampionsChallengeIndividual
                new StandingTypeEvent
@@ -648,7 +656,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 31,
                    StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                   EventId = EventIds.TR
+                   EventId = EventIds.TRHD
+               },
+               new StandingTypeEvent
+               {
+                   StandingTypeEventId = 54,
+                   StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
+                   EventId = EventIds.TRHL
                },
                new StandingTypeEvent
                {
@@ -660,7 +674,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 33,
                               StandingTypeId = StandingTypeIds.ChampionsChallengeIndividual,
-                              EventId = EventIds.SteerRiding
+                              EventId = EventIds.SW
                           },
                           // Rookie
                           new StandingTypeEvent
@@ -691,7 +705,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 38,
                    StandingTypeId = StandingTypeIds.Rookie,
-                   EventId = EventIds.TR
+                   EventId = EventIds.TRHD
+               },
+               new StandingTypeEvent
+               {
+                   StandingTypeEventId = 55,
+                   StandingTypeId = StandingTypeIds.Rookie,
+                   EventId = EventIds.TRHL
                },
                new StandingTypeEvent
                {
@@ -703,7 +723,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                           {
                               StandingTypeEventId = 40,
                               StandingTypeId = StandingTypeIds.Rookie,
-                              EventId = EventIds.SteerRiding
+                              EventId = EventIds.SW
                           },
                           new StandingTypeEvent
                           {
@@ -740,7 +760,13 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 46,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.TR
+                   EventId = EventIds.TRHD
+               },
+               new StandingTypeEvent
+               {
+                   StandingTypeEventId = 56,
+                   StandingTypeId = StandingTypeIds.Permit,
+                   EventId = EventIds.TRHL
                },
                new StandingTypeEvent
                {
@@ -752,7 +778,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                {
                    StandingTypeEventId = 48,
                    StandingTypeId = StandingTypeIds.Permit,
-                   EventId = EventIds.SteerRiding
+                   EventId = EventIds.SW
                },
                           new StandingTypeEvent
                           {
