@@ -137,6 +137,9 @@ namespace Jalranor.SecretarySystem.Services
                 // Take a copy so we can switch the source and destination since move does not guarantee the orders so we get clashses otherwise
                 var sourceCopy = findEventEntry.Copy<EventEntry, EventEntry>(true);
                 var destCopy = findTradeEventEntry.Copy<EventEntry, EventEntry>(true);
+                // An unpaired entry goes into its own event's section (a heeler among the heelers)
+                // of the other side's performance, go and section number.
+                int OwnCompEventId(EventEntry entry, EventEntry slot) => entry.CompetitionEvent.EventId == slot.CompetitionEvent.EventId ? slot.CompetitionEventId ?? 0 : compEvents.First(x => x.EventId == entry.CompetitionEvent.EventId && x.CompetitionId == slot.CompetitionEvent.CompetitionId && x.GoNumber == slot.CompetitionEvent.GoNumber && x.SectionNumber == slot.CompetitionEvent.SectionNumber).CompetitionEventId;
 
                 // Source entries are paired in order with the remaining trade entries. Each paired
                 // trade entry is removed, so each one is used at most once. Extra source entries,
@@ -159,7 +162,7 @@ namespace Jalranor.SecretarySystem.Services
                             // The position comes from destCopy and not from the live entry,
                             // because earlier trades and moves may already have changed
                             // findTradeEventEntry.
-                            await EventEntryService.MoveToPosition(sourceEntry, destCopy.CompetitionEventId ?? 0, destCopy.CompetitionPosition, destCopy.GoPosition, nextItem.TradeItem.OriginalGoNumber == 1);
+                            await EventEntryService.MoveToPosition(sourceEntry, OwnCompEventId(sourceEntry, destCopy), destCopy.CompetitionPosition, destCopy.GoPosition, nextItem.TradeItem.OriginalGoNumber == 1);
                         }
                         catch (Exception ex)
                         {
@@ -197,7 +200,7 @@ namespace Jalranor.SecretarySystem.Services
                             nextItem.ProcessedLocalEventEntryIDs.Add(destinationEntry.EventEntryId);
                         }
 
-                        await EventEntryService.MoveToPosition(destinationEntry, sourceCopy.CompetitionEventId ?? 0, sourceCopy.CompetitionPosition, sourceCopy.GoPosition, nextItem.TradeItem.OriginalGoNumber == 1);
+                        await EventEntryService.MoveToPosition(destinationEntry, OwnCompEventId(destinationEntry, sourceCopy), sourceCopy.CompetitionPosition, sourceCopy.GoPosition, nextItem.TradeItem.OriginalGoNumber == 1);
                     }
                     catch (Exception ex)
                     {

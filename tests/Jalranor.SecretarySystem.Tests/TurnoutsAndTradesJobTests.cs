@@ -134,10 +134,51 @@ namespace Jalranor.SecretarySystem.Tests
             }
         }
 
+        [Fact]
+        public async Task ApplyTeamTrade_WithTeamsOfDifferentSizes_MovesTheSpareHeelerAmongTheHeelers()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, _) = AddRodeo();
+            int heelerId, heeling1Id, heeling2Id;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var perf1 = unitOfWork.Competitions.Single(c => c.RodeoId == rodeoId);
+                var perf2 = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, CompetitionNumber = "2", Description = "Perf 2", SequenceNumber = 2, StartDate = new DateTime(2024, 9, 2, 19, 0, 0) });
+                CompetitionEvent Go(Competition c, EventIds e) => unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = c, EventId = e, GoNumber = 1, GoType = GoType.LongGo });
+                var (heading1, heeling1, heading2, heeling2) = (Go(perf1, EventIds.TRHD), Go(perf1, EventIds.TRHL), Go(perf2, EventIds.TRHD), Go(perf2, EventIds.TRHL));
+                Team Team(int number) => unitOfWork.Teams.Add(new Team { RodeoId = rodeoId, Name = $"Team {number}", Number = number, TeamTypeId = TeamTypeIds.Event });
+                var hale = unitOfWork.Members.Single(m => m.RodeoId == rodeoId && m.MemberNumber == 2001);
+                var ng = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, LastName = "Ng", MemberNumber = 2005, ZensavanPersonId = 92051, CardTypeId = CardTypeIds.JALRANORCard });
+                var (team1, team2) = (Team(1), Team(2));
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading1, Member = hale, EventTeam = team1, CompetitionPosition = 1, GoPosition = 1 });
+                var heeler = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling1, Member = new Member { RodeoId = rodeoId, LastName = "Lou", MemberNumber = 2004, CardTypeId = CardTypeIds.JALRANORCard }, EventTeam = team1, CompetitionPosition = 1, GoPosition = 1 });
+                // The team in perf 2 has only its header drawn.
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading2, Member = ng, EventTeam = team2, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.SaveChanges();
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHD, CompetitionEventId = heading2.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.SaveChanges();
+                (heelerId, heeling1Id, heeling2Id) = (heeler.EventEntryId, heeling1.CompetitionEventId, heeling2.CompetitionEventId);
+            }
+
+            // The pair trades into perf 2 (its spare heeler unpaired), then back (the other side's spare).
+            foreach (var (from, to, heelingId) in new[] { (2001, 2005, heeling2Id), (2005, 2001, heeling1Id) })
+            {
+                var trade = new TradeItemModel { IsTeamTrade = true, Description = "Team trade", EventId = EventIds.TRHD.ToZensavanEventId(), OriginalMemberNumber = from, OriginalMemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalCompetitionPosition = 1, TradeMemberNumber = to, TradeMemberCardTypeId = CardTypeIds.JALRANORCard, TradeGoNumber = 1, TradeCompetitionPosition = 1, TradeTime = DateTime.Now };
+                var row = new TurnoutListServiceModel(trade);
+                await ApplyAsync(rodeoId, row, from, to);
+
+                Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+                using (var unitOfWork = new SecretarySystemUnitOfWork())
+                {
+                    Assert.Equal(heelingId, unitOfWork.EventEntries.Single(e => e.EventEntryId == heelerId).CompetitionEventId);
+                }
+            }
+        }
+
         /// <summary>
         /// What ApplySelectedList loads up front and hands to the service for one selected row.
         /// </summary>
-        private static async Task ApplyAsync(int rodeoId, TurnoutListServiceModel row, int memberNumber)
+        private static async Task ApplyAsync(int rodeoId, TurnoutListServiceModel row, params int[] memberNumbers)
         {
             var service = IoC.Get<ITurnoutsAndTradesService>();
             // The list load gives each row its log entry for the rodeo.
@@ -146,8 +187,8 @@ namespace Jalranor.SecretarySystem.Tests
             var eventIds = IoC.Get<IEventService>().GetList(null).Select(x => x.EventId).ToList();
             var competitionEvents = await IoC.Get<ICompetitionEventService>().GetByEventRodeo(rodeoId, eventIds);
             var entries = await IoC.Get<IEventEntryService>().GetByCompetitionEvent(competitionEvents.Select(x => x.CompetitionEventId).ToList());
-            var members = await IoC.Get<IContestantService>().GetMembersByMemberNumber(rodeoId, new List<int> { memberNumber });
-            var memberIds = Assert.Single(members) is Member m ? new List<int> { m.MemberId } : null;
+            var members = await IoC.Get<IContestantService>().GetMembersByMemberNumber(rodeoId, memberNumbers.ToList());
+            var memberIds = members.Select(m => m.MemberId).ToList();
             row.IsSelected = true;
             row.ProcessedErrorMessages = new List<string>();
             row.ProcessedSummaryMessages = new List<string>();
