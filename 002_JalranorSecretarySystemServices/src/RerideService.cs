@@ -74,13 +74,6 @@ namespace Jalranor.SecretarySystem.Services
             return true;
         }
         /// <summary>
-        /// Completes a reride step: writes the changes still pending in the unit of work.
-        /// </summary>
-        public void Complete()
-        {
-            UnitOfWork.SaveChanges();
-        }
-        /// <summary>
         /// Updates the Reride order changing rerideNumber
         /// variable.
         /// </summary>

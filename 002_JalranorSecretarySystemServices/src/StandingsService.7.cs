@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services.Contracts;
@@ -162,15 +161,6 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             return topGun;
-        }
-
-        /// <summary>
-        /// The rodeo's financial figures (contestant counts, draw-outs and fees due), as the rodeo
-        /// financial service works them out.
-        /// </summary>
-        public Task<RodeoFinancialModel> GetEventRodeoFinancialModel(int rodeoId)
-        {
-            return IoC.Get<IRodeoFinancialService>().GetRodeoFinancials(rodeoId);
         }
     }
 

@@ -21,12 +21,6 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
         public string AddressLine2 { get; set; }
 
         [StringLength(100)]
-        public string AddressLine3 { get; set; }
-
-        [StringLength(100)]
-        public string AddressLine4 { get; set; }
-
-        [StringLength(100)]
         public string City { get; set; }
 
         [StringLength(100)]

@@ -93,8 +93,6 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 
         public bool Active { get; set; }
 
-        public bool IsPermanentArenaWorker { get; set; }
-
         [JsonIgnore]
         public virtual ICollection<ContractPersonnelType> ContractPersonnelTypes { get; set; }
 

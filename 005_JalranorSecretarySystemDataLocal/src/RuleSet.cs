@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Jalranor.Common.Enum;
@@ -24,7 +23,5 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
 
         [StringLength(255)]
         public string Description { get; set; }
-
-        public DateTime? LastUpdated { get; set; }
     }
 }

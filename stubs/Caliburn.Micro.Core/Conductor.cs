@@ -93,11 +93,6 @@ namespace Caliburn.Micro
             (_activeItem as IDeactivate)?.Deactivate(close);
         }
 
-        void IConductor.ActivateItem(object item)
-        {
-            ActivateItem((T)item);
-        }
-
         void IConductor.DeactivateItem(object item, bool close)
         {
             DeactivateItem((T)item, close);

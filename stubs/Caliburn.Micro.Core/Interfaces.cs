@@ -8,8 +8,6 @@ namespace Caliburn.Micro
     /// </summary>
     public interface IViewAware
     {
-        event EventHandler<ViewAttachedEventArgs> ViewAttached;
-
         void AttachView(object view, object context = null);
 
         object GetView(object context = null);
@@ -32,16 +30,12 @@ namespace Caliburn.Micro
     {
         bool IsActive { get; }
 
-        event EventHandler<ActivationEventArgs> Activated;
-
         void Activate();
     }
 
     public interface IDeactivate
     {
         event EventHandler<DeactivationEventArgs> AttemptingDeactivation;
-
-        event EventHandler<DeactivationEventArgs> Deactivated;
 
         void Deactivate(bool close);
     }
@@ -55,47 +49,14 @@ namespace Caliburn.Micro
     }
 
     /// <summary>
-    /// A model that can ask to be closed.
-    /// </summary>
-    public interface IClose
-    {
-        void TryClose(bool? dialogResult = null);
-    }
-
-    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IGuardClose, IClose
-    {
-    }
-
-    /// <summary>
-    /// A model that activates and deactivates other models.
+    /// A model that deactivates (and closes) the models it conducts.
     /// </summary>
     public interface IConductor
     {
-        void ActivateItem(object item);
-
         void DeactivateItem(object item, bool close);
-    }
-
-    public class ViewAttachedEventArgs : EventArgs
-    {
-        public object View { get; set; }
-
-        public object Context { get; set; }
-    }
-
-    public class ActivationEventArgs : EventArgs
-    {
-        /// <summary>
-        /// True when this activation also initialized the model.
-        /// </summary>
-        public bool WasInitialized { get; set; }
     }
 
     public class DeactivationEventArgs : EventArgs
     {
-        /// <summary>
-        /// True when the model is being closed, not only deactivated.
-        /// </summary>
-        public bool WasClosed { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Caliburn.Micro
 {
     /// <summary>
     /// The service locator the code reaches its services through. The bootstrapper (or a test)
-    /// points the three hooks at its container.
+    /// points the two hooks at its container.
     /// </summary>
     public static class IoC
     {
@@ -21,12 +21,6 @@ namespace Caliburn.Micro
         /// Returns every instance registered for a service type.
         /// </summary>
         public static Func<Type, IEnumerable<object>> GetAllInstances = service =>
-            throw new InvalidOperationException("IoC is not initialized.");
-
-        /// <summary>
-        /// Injects the registered services into an existing instance's properties.
-        /// </summary>
-        public static Action<object> BuildUp = instance =>
             throw new InvalidOperationException("IoC is not initialized.");
 
         public static T Get<T>(string key = null)

@@ -8,7 +8,7 @@ namespace Caliburn.Micro
     /// A view model with a life cycle: initialized on its first activation, activated and
     /// deactivated by its conductor or window, and closed through TryClose.
     /// </summary>
-    public class Screen : ViewAware, IScreen, IChild
+    public class Screen : ViewAware, IHaveDisplayName, IActivate, IDeactivate, IGuardClose, IChild
     {
         /// <summary>
         /// Set by the WPF part: given the screen and one of its views, closes the window that was
@@ -27,11 +27,7 @@ namespace Caliburn.Micro
             _displayName = GetType().FullName;
         }
 
-        public event EventHandler<ActivationEventArgs> Activated;
-
         public event EventHandler<DeactivationEventArgs> AttemptingDeactivation;
-
-        public event EventHandler<DeactivationEventArgs> Deactivated;
 
         /// <summary>
         /// The name shown for this screen; a window shows it as its title.
@@ -56,16 +52,6 @@ namespace Caliburn.Micro
             }
         }
 
-        public bool IsInitialized
-        {
-            get { return _isInitialized; }
-            private set
-            {
-                _isInitialized = value;
-                NotifyOfPropertyChange(nameof(IsInitialized));
-            }
-        }
-
         /// <summary>
         /// The conductor of this screen, if any.
         /// </summary>
@@ -86,29 +72,21 @@ namespace Caliburn.Micro
                 return;
             }
 
-            var initialized = false;
-            if (!IsInitialized)
-            {
-                IsInitialized = initialized = true;
-                OnInitialize();
-            }
-
+            _isInitialized = true;
             IsActive = true;
             OnActivate();
-            Activated?.Invoke(this, new ActivationEventArgs { WasInitialized = initialized });
         }
 
         void IDeactivate.Deactivate(bool close)
         {
-            if (!IsActive && !(close && IsInitialized))
+            if (!IsActive && !(close && _isInitialized))
             {
                 return;
             }
 
-            AttemptingDeactivation?.Invoke(this, new DeactivationEventArgs { WasClosed = close });
+            AttemptingDeactivation?.Invoke(this, new DeactivationEventArgs());
             IsActive = false;
             OnDeactivate(close);
-            Deactivated?.Invoke(this, new DeactivationEventArgs { WasClosed = close });
 
             if (close)
             {
@@ -144,13 +122,6 @@ namespace Caliburn.Micro
             }
 
             ((IDeactivate)this).Deactivate(true);
-        }
-
-        /// <summary>
-        /// Called once, on the first activation.
-        /// </summary>
-        protected virtual void OnInitialize()
-        {
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Caliburn.Micro
 {
     /// <summary>
     /// A small dependency container: services are registered by type (and optional key) as
-    /// singletons, per request or as instances, and built by constructor injection through the
+    /// singletons or per request, and built by constructor injection through the
     /// constructor with the most parameters.
     /// </summary>
     public class SimpleContainer
@@ -28,17 +28,6 @@ namespace Caliburn.Micro
         {
             RegisterPerRequest(typeof(TService), key, typeof(TImplementation));
             return this;
-        }
-
-        public SimpleContainer Instance<TService>(TService instance)
-        {
-            RegisterInstance(typeof(TService), null, instance);
-            return this;
-        }
-
-        public void RegisterInstance(Type service, string key, object implementation)
-        {
-            RegisterHandler(service, key, container => implementation);
         }
 
         /// <summary>
@@ -79,30 +68,13 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Resolves the service: the first registration for the type (and key) wins. An unregistered
-        /// IEnumerable&lt;T&gt; gets every T; any other unregistered service gives null.
+        /// Resolves the service: the first registration for the type (and key) wins; an
+        /// unregistered service gives null.
         /// </summary>
         public object GetInstance(Type service, string key)
         {
             var registration = Find(service, key).FirstOrDefault();
-            if (registration != null)
-            {
-                return registration.Handler(this);
-            }
-
-            if (service != null && service.IsGenericType && service.GetGenericTypeDefinition() == typeof(IEnumerable<>))
-            {
-                var itemType = service.GetGenericArguments()[0];
-                var items = GetAllInstances(itemType).ToList();
-                var array = Array.CreateInstance(itemType, items.Count);
-                for (var i = 0; i < items.Count; i++)
-                {
-                    array.SetValue(items[i], i);
-                }
-                return array;
-            }
-
-            return null;
+            return registration?.Handler(this);
         }
 
         /// <summary>

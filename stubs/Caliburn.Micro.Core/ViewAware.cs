@@ -6,7 +6,7 @@ namespace Caliburn.Micro
 {
     /// <summary>
     /// Keeps the views a model is shown in, by the context they were located for, and tells the
-    /// model when one is attached and when it has loaded.
+    /// model when one has loaded.
     /// </summary>
     public class ViewAware : PropertyChangedBase, IViewAware
     {
@@ -27,11 +27,6 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Raised when a view is attached.
-        /// </summary>
-        public event EventHandler<ViewAttachedEventArgs> ViewAttached;
-
-        /// <summary>
         /// The attached views by their context.
         /// </summary>
         protected IDictionary<object, object> Views { get; }
@@ -39,8 +34,6 @@ namespace Caliburn.Micro
         public virtual void AttachView(object view, object context = null)
         {
             Views[context ?? DefaultContext] = view;
-            OnViewAttached(view, context);
-            ViewAttached?.Invoke(this, new ViewAttachedEventArgs { View = view, Context = context });
 
             var whenLoaded = WhenViewLoaded;
             if (whenLoaded == null)
@@ -57,13 +50,6 @@ namespace Caliburn.Micro
         {
             Views.TryGetValue(context ?? DefaultContext, out var view);
             return view;
-        }
-
-        /// <summary>
-        /// Called when a view is attached.
-        /// </summary>
-        protected virtual void OnViewAttached(object view, object context)
-        {
         }
 
         /// <summary>

@@ -1,6 +1,4 @@
 // Stands in for Caliburn.Micro 3's ActionExecutionContext (package not served here).
-using System;
-using System.Reflection;
 using System.Windows;
 
 namespace Caliburn.Micro
@@ -19,16 +17,6 @@ namespace Caliburn.Micro
         /// The event's arguments.
         /// </summary>
         public object EventArgs { get; set; }
-
-        /// <summary>
-        /// The object whose method is called.
-        /// </summary>
-        public object Target { get; set; }
-
-        /// <summary>
-        /// The method called.
-        /// </summary>
-        public MethodInfo Method { get; set; }
 
         /// <summary>
         /// The view the source element belongs to.

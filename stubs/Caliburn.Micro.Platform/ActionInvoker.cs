@@ -83,8 +83,6 @@ namespace Caliburn.Micro
             {
                 Source = source,
                 EventArgs = eventArgs,
-                Target = target,
-                Method = method,
                 View = view
             };
 

@@ -54,7 +54,6 @@ namespace Caliburn.Micro
 
             IoC.GetInstance = GetInstance;
             IoC.GetAllInstances = GetAllInstances;
-            IoC.BuildUp = BuildUp;
 
             if (_useApplication && Application.Current != null)
             {

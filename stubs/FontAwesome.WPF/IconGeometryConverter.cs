@@ -1,28 +1,15 @@
-// Stands in for FontAwesome.WPF's converters (package not served here): gives the shape drawn for
-// an icon, in a 16 by 16 box.
-using System;
-using System.Globalization;
+// Stands in for FontAwesome.WPF's converters namespace (package not served here): gives the shape
+// drawn for an icon, in a 16 by 16 box.
 using System.Windows;
-using System.Windows.Data;
 using System.Windows.Media;
 
 namespace FontAwesome.WPF.Converters
 {
     /// <summary>
-    /// Converts a FontAwesomeIcon to the geometry ImageAwesome draws (null for None).
+    /// The geometry ImageAwesome draws for a FontAwesomeIcon (null for None).
     /// </summary>
-    public class IconGeometryConverter : IValueConverter
+    public static class IconGeometryConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is FontAwesomeIcon icon ? GeometryFor(icon) : null;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException("An icon cannot be read back from its shape.");
-        }
-
         internal static Geometry GeometryFor(FontAwesomeIcon icon)
         {
             switch (icon)

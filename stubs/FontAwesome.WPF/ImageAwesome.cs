@@ -20,10 +20,6 @@ namespace FontAwesome.WPF
             nameof(Spin), typeof(bool), typeof(ImageAwesome),
             new PropertyMetadata(false, (d, e) => ((ImageAwesome)d).UpdateSpin()));
 
-        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register(
-            nameof(Foreground), typeof(Brush), typeof(ImageAwesome),
-            new FrameworkPropertyMetadata(Brushes.Black, FrameworkPropertyMetadataOptions.AffectsRender));
-
         private readonly RotateTransform _rotation = new RotateTransform();
 
         public ImageAwesome()
@@ -44,12 +40,6 @@ namespace FontAwesome.WPF
             set { SetValue(SpinProperty, value); }
         }
 
-        public Brush Foreground
-        {
-            get { return (Brush)GetValue(ForegroundProperty); }
-            set { SetValue(ForegroundProperty, value); }
-        }
-
         protected override void OnRender(DrawingContext drawingContext)
         {
             var geometry = IconGeometryConverter.GeometryFor(Icon);
@@ -61,7 +51,7 @@ namespace FontAwesome.WPF
             var scale = Math.Min(ActualWidth, ActualHeight) / 16.0;
             drawingContext.PushTransform(new TranslateTransform((ActualWidth - 16 * scale) / 2, (ActualHeight - 16 * scale) / 2));
             drawingContext.PushTransform(new ScaleTransform(scale, scale));
-            drawingContext.DrawGeometry(null, new Pen(Foreground, 2), geometry);
+            drawingContext.DrawGeometry(null, new Pen(Brushes.Black, 2), geometry);
             drawingContext.Pop();
             drawingContext.Pop();
         }

@@ -122,7 +122,6 @@ namespace GongSolutions.Wpf.DragDrop
             _dragStart = e.GetPosition(itemsControl);
             _pendingDrag = new DragInfo
             {
-                SourceItem = item,
                 SourceCollection = itemsControl.ItemsSource ?? itemsControl.Items,
                 Data = items.Count == 1 ? items[0] : TypedList(items)
             };

@@ -10,8 +10,6 @@ namespace GongSolutions.Wpf.DragDrop
         public object Data { get; set; }
 
         public IEnumerable SourceCollection { get; set; }
-
-        public object SourceItem { get; set; }
     }
 
     public class DropInfo : IDropInfo

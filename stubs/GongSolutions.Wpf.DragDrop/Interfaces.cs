@@ -30,11 +30,6 @@ namespace GongSolutions.Wpf.DragDrop
         /// The items source of the control dragged from.
         /// </summary>
         IEnumerable SourceCollection { get; }
-
-        /// <summary>
-        /// The item the drag started on.
-        /// </summary>
-        object SourceItem { get; }
     }
 
     /// <summary>

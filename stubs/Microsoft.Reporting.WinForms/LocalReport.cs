@@ -91,7 +91,6 @@ namespace Microsoft.Reporting.WinForms
         public override void Render(string format, string deviceInfo, CreateStreamCallback createStream, out Warning[] warnings)
         {
             var definition = Definition();
-            var warningList = new List<Warning>();
             var tables = new List<ReportTable>();
             foreach (var name in definition.DataSetNames)
             {
@@ -102,13 +101,9 @@ namespace Microsoft.Reporting.WinForms
                 }
                 tables.Add(ReportTable.From(source));
             }
-            foreach (var extra in DataSources.Where(d => !definition.DataSetNames.Contains(d.Name)))
-            {
-                warningList.Add(new Warning("rsDataSourceNotUsed", $"The data source '{extra.Name}' is not a data set of the report.", extra.Name, "DataSource", Severity.Warning));
-            }
 
             new ReportRenderer(definition.Name, tables).Render(format, PageLayout(definition, deviceInfo), createStream);
-            warnings = warningList.ToArray();
+            warnings = new Warning[0];
         }
 
         /// <summary>

@@ -107,18 +107,16 @@ namespace Microsoft.Reporting.WinForms
         /// </summary>
         public void RefreshReport()
         {
-            Exception error = null;
             try
             {
                 _lines = LocalReport.HasDefinition ? LocalReport.RenderLines() : new List<string>();
             }
             catch (Exception e)
             {
-                error = e;
                 _lines = new List<string> { "An error occurred during local report processing.", e.Message };
             }
             _page.Lines = _lines.ToArray();
-            RenderingComplete?.Invoke(this, new RenderingCompleteEventArgs(new Warning[0], error));
+            RenderingComplete?.Invoke(this, new RenderingCompleteEventArgs());
         }
 
         /// <summary>

@@ -27,12 +27,6 @@ namespace Microsoft.Reporting.WinForms
         PrintLayout
     }
 
-    public enum Severity
-    {
-        Warning,
-        Error
-    }
-
     /// <summary>
     /// Gives the stream each rendered page (or stream) is written to.
     /// </summary>
@@ -60,28 +54,10 @@ namespace Microsoft.Reporting.WinForms
     }
 
     /// <summary>
-    /// Something the renderer noticed but that did not stop it.
+    /// Something the renderer noticed but that did not stop it; this renderer reports none.
     /// </summary>
     public sealed class Warning
     {
-        public Warning(string code, string message, string objectName, string objectType, Severity severity)
-        {
-            Code = code;
-            Message = message;
-            ObjectName = objectName;
-            ObjectType = objectType;
-            Severity = severity;
-        }
-
-        public string Code { get; }
-
-        public string Message { get; }
-
-        public string ObjectName { get; }
-
-        public string ObjectType { get; }
-
-        public Severity Severity { get; }
     }
 
     /// <summary>
@@ -105,14 +81,5 @@ namespace Microsoft.Reporting.WinForms
 
     public class RenderingCompleteEventArgs : EventArgs
     {
-        public RenderingCompleteEventArgs(Warning[] warnings, Exception exception)
-        {
-            Warnings = warnings;
-            Exception = exception;
-        }
-
-        public Warning[] Warnings { get; }
-
-        public Exception Exception { get; }
     }
 }

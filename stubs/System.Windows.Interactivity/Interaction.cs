@@ -1,5 +1,5 @@
 // Stands in for System.Windows.Interactivity's Interaction and its collections (package not
-// served here): <i:Interaction.Behaviors> and <i:Interaction.Triggers> on an element.
+// served here): <i:Interaction.Behaviors> on an element, and the actions of a trigger.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -85,26 +85,19 @@ namespace System.Windows.Interactivity
     {
     }
 
-    public sealed class TriggerCollection : AttachableCollection<TriggerBase>
-    {
-    }
-
     public sealed class TriggerActionCollection : AttachableCollection<TriggerAction>
     {
     }
 
     /// <summary>
-    /// The Behaviors and Triggers of an element.
+    /// The Behaviors of an element.
     /// </summary>
     public static class Interaction
     {
-        // Registered under other names, so XAML adds to the collection GetBehaviors/GetTriggers
-        // gives rather than setting a new one.
+        // Registered under another name, so XAML adds to the collection GetBehaviors gives rather
+        // than setting a new one.
         private static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
             "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(OnCollectionChanged));
-
-        private static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached(
-            "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(OnCollectionChanged));
 
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {
@@ -115,17 +108,6 @@ namespace System.Windows.Interactivity
                 obj.SetValue(BehaviorsProperty, behaviors);
             }
             return behaviors;
-        }
-
-        public static TriggerCollection GetTriggers(DependencyObject obj)
-        {
-            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
-            if (triggers == null)
-            {
-                triggers = new TriggerCollection();
-                obj.SetValue(TriggersProperty, triggers);
-            }
-            return triggers;
         }
 
         private static void OnCollectionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

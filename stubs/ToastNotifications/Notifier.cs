@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using ToastNotifications.Core;
-using ToastNotifications.Lifetime;
-using ToastNotifications.Position;
 
 namespace ToastNotifications
 {
@@ -14,7 +12,7 @@ namespace ToastNotifications
     /// Shows notifications stacked at the configured place and closes them as its lifetime
     /// supervisor decides.
     /// </summary>
-    public class Notifier : IDisposable
+    public class Notifier
     {
         private readonly Action<NotifierConfiguration> _configureAction;
         private readonly List<NotificationBase> _notifications = new List<NotificationBase>();
@@ -42,27 +40,12 @@ namespace ToastNotifications
             });
         }
 
-        /// <summary>
-        /// Closes every notification shown.
-        /// </summary>
-        public void Dispose()
-        {
-            foreach (var notification in _notifications.ToList())
-            {
-                notification.Close();
-            }
-        }
-
         private NotifierConfiguration Configuration()
         {
             if (_configuration == null)
             {
                 var configuration = new NotifierConfiguration();
                 _configureAction(configuration);
-                configuration.PositionProvider = configuration.PositionProvider ??
-                    new WindowPositionProvider(null, Corner.BottomRight, 10, 10);
-                configuration.LifetimeSupervisor = configuration.LifetimeSupervisor ??
-                    new CountBasedLifetimeSupervisor(MaximumNotificationCount.FromCount(5));
                 _configuration = configuration;
             }
             return _configuration;
@@ -101,7 +84,7 @@ namespace ToastNotifications
                     continue;
                 }
                 window.UpdateLayout();
-                var position = configuration.PositionProvider.GetPosition(window.ActualWidth, window.ActualHeight, stacked);
+                var position = configuration.PositionProvider.GetPosition(window.ActualHeight, stacked);
                 window.Left = position.X;
                 window.Top = position.Y;
                 stacked += window.ActualHeight;

@@ -9,9 +9,7 @@ namespace ToastNotifications.Position
     /// </summary>
     public enum Corner
     {
-        TopRight,
         TopLeft,
-        BottomRight,
         BottomLeft
     }
 
@@ -26,15 +24,15 @@ namespace ToastNotifications.Position
         Window ParentWindow { get; }
 
         /// <summary>
-        /// The top-left point of a notification of that size placed after stackedHeight of
+        /// The top-left point of a notification of that height placed after stackedHeight of
         /// notifications already shown.
         /// </summary>
-        Point GetPosition(double width, double height, double stackedHeight);
+        Point GetPosition(double height, double stackedHeight);
     }
 
     /// <summary>
-    /// Stacks notifications from a corner of a window, inset by the offsets: from a top corner
-    /// downwards, from a bottom corner upwards.
+    /// Stacks notifications from a left corner of a window, inset by the offsets: from the top
+    /// corner downwards, from the bottom corner upwards.
     /// </summary>
     public class WindowPositionProvider : IPositionProvider
     {
@@ -72,13 +70,11 @@ namespace ToastNotifications.Position
             }
         }
 
-        public Point GetPosition(double width, double height, double stackedHeight)
+        public Point GetPosition(double height, double stackedHeight)
         {
             var area = ParentArea();
-            var left = _corner == Corner.TopLeft || _corner == Corner.BottomLeft
-                ? area.Left + _offsetX
-                : area.Right - _offsetX - width;
-            var top = _corner == Corner.TopLeft || _corner == Corner.TopRight
+            var left = area.Left + _offsetX;
+            var top = _corner == Corner.TopLeft
                 ? area.Top + _offsetY + stackedHeight
                 : area.Bottom - _offsetY - stackedHeight - height;
             return new Point(left, top);

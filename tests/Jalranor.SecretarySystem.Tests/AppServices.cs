@@ -9,7 +9,7 @@ namespace Jalranor.SecretarySystem.Tests
 {
     /// <summary>
     /// The program's services, built the way 001's AppBootstrapper (Configure, RegisterServices,
-    /// GetInstance, GetAllInstances, BuildUp) builds them: one container, the event aggregator as a
+    /// GetInstance, GetAllInstances) builds them: one container, the event aggregator as a
     /// singleton, a unit of work per request, and every concrete type of an assembly named ...Services
     /// as a singleton against each of that assembly's interfaces it implements. IoC points at it.
     /// </summary>
@@ -46,7 +46,6 @@ namespace Jalranor.SecretarySystem.Tests
             IoC.GetInstance = (service, key) => container.GetInstance(service, key)
                 ?? throw new InvalidOperationException("Could not locate any instances.");
             IoC.GetAllInstances = container.GetAllInstances;
-            IoC.BuildUp = container.BuildUp;
             return container;
         }
     }

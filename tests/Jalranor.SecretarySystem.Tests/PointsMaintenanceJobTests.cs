@@ -120,9 +120,9 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(go.RerideStockId, history.StockId);
             Assert.Empty(rerideService.GetReridesForCompetitionEvents(ceIds, new List<EventIds> { EventIds.BB }, false));
 
-            // DeclineReride, then Complete.
+            // DeclineReride, then Save.
             Assert.True(await rerideService.DeclineReride(lines[0].RerideHistories));
-            rerideService.Complete();
+            await rerideService.Save();
 
             lines = await LoadPoints(ceIds);
             Assert.Empty(lines[0].RerideHistories);

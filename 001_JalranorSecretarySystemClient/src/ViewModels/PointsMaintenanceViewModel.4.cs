@@ -225,7 +225,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // A reride being completed is finished once its new ride is stored.
                 if (doingReride && CompletingReride)
                 {
-                    RerideService.Complete();
+                    await RerideService.Save();
                     CompletingReride = false;
                 }
             }
@@ -274,7 +274,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                 // The reride workflow is completed only after the data has been reloaded from the
                 // declined state.
-                RerideService.Complete();
+                await RerideService.Save();
 
                 Message = "Reride rejected";
                 MessageTextStyle = "HeaderDetailSuccess";

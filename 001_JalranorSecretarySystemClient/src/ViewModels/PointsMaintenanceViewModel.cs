@@ -341,7 +341,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     return;
                 }
 
-                // The turnout list shows only for the Score code and the reride list only for
+                // The turnout list shows only for the Turnout code and the reride list only for
                 // BuckOff. Any ride-code change clears the chosen turnout.
                 TurnoutCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.Turnout;
                 RerideCodeListVisible = _selectedRideCode != null && _selectedRideCode.SelectionItem == RideCodeIds.BuckedOff;
@@ -363,7 +363,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public bool ScoresAreEditable { get { return SelectedRideCode != null && SelectedRideCode.SelectionItem == RideCodeIds.Competed; } }
         public bool StockScoresAreEditable
         {
-            // Score never allows stock scores. Any other code defers to its reference entry's
+            // Turnout never allows stock scores. Any other code defers to its reference entry's
             // StockCanGetScore. A code missing from the reference falls back to a default RideCode
             // instead of returning null.
             get { return SelectedRideCode != null && SelectedRideCode.SelectionItem != RideCodeIds.Turnout && (RideCodesReference.FirstOrDefault(x => x.RideCodeId == SelectedRideCode.SelectionItem) ?? new RideCode()).StockCanGetScore; }

@@ -19,11 +19,6 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         Task<bool> Save();
 
         /// <summary>
-        /// Completes a reride step: writes the changes still pending in the unit of work.
-        /// </summary>
-        void Complete();
-
-        /// <summary>
         /// Deletes a specified instance of <see cref="RerideEntry"/>.
         /// </summary>
         /// <param name="rerideEntryId">Id of an entity to be deleted.</param>

@@ -136,13 +136,6 @@ namespace Jalranor.SecretarySystem.Services.Contracts
         Task<List<TopGunData>> CalcTopGun(int rodeoId, int placeCount, bool whatIf);
 
         /// <summary>
-        /// Gets the rodeo's financial figures.
-        /// </summary>
-        /// <param name="rodeoId">Rodeo id.</param>
-        /// <returns>The financial model.</returns>
-        Task<RodeoFinancialModel> GetEventRodeoFinancialModel(int rodeoId);
-
-        /// <summary>
         /// Determines if there are any uncompleted go rounds for the specified competition events.
         /// The check is that there are no gate times for the specified competition event.
         /// </summary>

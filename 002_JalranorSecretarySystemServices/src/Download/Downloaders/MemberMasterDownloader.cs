@@ -23,7 +23,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         }
         protected override DownloadAction DownloadAction => DownloadAction.MemberMaster;
 
-        protected override RestoreAction RestoreAction => RestoreAction.Unknown;
+        protected override RestoreAction RestoreAction => RestoreAction.NotApplicable;
 
         public List<ContractPersonnelType> ContractPersonnelTypes { get; set; }
 

@@ -43,7 +43,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             var charges = await uow.Fees.AsNoTracking().Where(f => f.RodeoId == rodeoId && !f.Refunded).ToListAsync();
             var unpaid = await DataService.GetUnpaidFeesData(rodeoId);
             var credits = (await new CreditDueDataSource().GetData(report)).Cast<CreditDueData>().ToList();
-            RodeoFinancialModel stats = await standingsService.GetEventRodeoFinancialModel(rodeoId);
+            RodeoFinancialModel stats = await IoC.Get<IRodeoFinancialService>().GetRodeoFinancials(rodeoId);
 
             OrganizationIds? Org(EventIds eventId) => events.FirstOrDefault(e => e.EventId == eventId)?.OrganizationId;
             decimal Charges(OrganizationIds org, FeeCodeIds feeCodeId) =>
