@@ -141,10 +141,10 @@ namespace Jalranor.SecretarySystem.Services
                 // of the other side's performance, go and section number.
                 int OwnCompEventId(EventEntry entry, EventEntry slot) => entry.CompetitionEvent.EventId == slot.CompetitionEvent.EventId ? slot.CompetitionEventId ?? 0 : compEvents.First(x => x.EventId == entry.CompetitionEvent.EventId && x.CompetitionId == slot.CompetitionEvent.CompetitionId && x.GoNumber == slot.CompetitionEvent.GoNumber && x.SectionNumber == slot.CompetitionEvent.SectionNumber).CompetitionEventId;
 
-                // Source entries are paired in order with the remaining trade entries. Each paired
-                // trade entry is removed, so each one is used at most once. Extra source entries,
-                // when the source team is larger, are moved into the trade entry's original slot,
-                // taken from destCopy.
+                // Each source entry is paired with the remaining trade entry of its own event (a
+                // header with the header, a heeler with the heeler). Each paired trade entry is
+                // removed, so each one is used at most once. Source entries left without a
+                // partner are moved into the trade entry's original slot, taken from destCopy.
                 foreach (var sourceEntry in eventEntries)
                 {
                     if (sourceEntry.EventEntryId > 0)
@@ -152,7 +152,7 @@ namespace Jalranor.SecretarySystem.Services
                         nextItem.ProcessedLocalEventEntryIDs.Add(sourceEntry.EventEntryId);
                     }
 
-                    var destinationEventEntry = tradeEventEntries.FirstOrDefault();
+                    var destinationEventEntry = tradeEventEntries.FirstOrDefault(x => x.CompetitionEvent.EventId == sourceEntry.CompetitionEvent.EventId);
 
                     // If no specific destination entry available to swap with
                     if (destinationEventEntry == null)

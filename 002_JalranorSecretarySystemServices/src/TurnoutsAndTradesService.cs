@@ -207,9 +207,9 @@ namespace Jalranor.SecretarySystem.Services
 
         private RodeoContestantModel FindRodeoContestant(int zensavanPersonId, int memberNumber, CardTypeIds cardTypeId, List<RodeoContestantModel> contestants, List<Member> members)
         {
-            // The first attempt matches on ZENSAVAN person id. Contestants without a Contestant record
-            // are skipped here.
-            RodeoContestantModel rodeoContestant = contestants.FirstOrDefault(x => x.Contestant != null && x.Contestant.ZensavanPersonId == zensavanPersonId);
+            // The first attempt matches on ZENSAVAN person id, when one is given (trades pass 0).
+            // Contestants without a Contestant record are skipped here.
+            RodeoContestantModel rodeoContestant = contestants.FirstOrDefault(x => zensavanPersonId > 0 && x.Contestant != null && x.Contestant.ZensavanPersonId == zensavanPersonId);
 
             if (rodeoContestant == null)
             {

@@ -175,6 +175,72 @@ namespace Jalranor.SecretarySystem.Tests
             }
         }
 
+        [Fact]
+        public async Task ApplyTeamTrade_WithOnlyTheHeelerDrawn_TradesHeelerWithHeeler()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, _) = AddRodeo();
+            int haleId, ngId, heeling1Id, heading2Id;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var perf1 = unitOfWork.Competitions.Single(c => c.RodeoId == rodeoId);
+                var perf2 = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, CompetitionNumber = "2", Description = "Perf 2", SequenceNumber = 2, StartDate = new DateTime(2024, 9, 2, 19, 0, 0) });
+                CompetitionEvent Go(Competition c, EventIds e) => unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = c, EventId = e, GoNumber = 1, GoType = GoType.LongGo });
+                var (heading1, heeling1, heading2, heeling2) = (Go(perf1, EventIds.TRHD), Go(perf1, EventIds.TRHL), Go(perf2, EventIds.TRHD), Go(perf2, EventIds.TRHL));
+                Team Team(int number) => unitOfWork.Teams.Add(new Team { RodeoId = rodeoId, Name = $"Team {number}", Number = number, TeamTypeId = TeamTypeIds.Event });
+                var ng = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, LastName = "Ng", MemberNumber = 2005, ZensavanPersonId = 92051, CardTypeId = CardTypeIds.JALRANORCard });
+                var (team1, team2) = (Team(1), Team(2));
+                var hale = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading1, Member = unitOfWork.Members.Single(m => m.RodeoId == rodeoId && m.MemberNumber == 2001), EventTeam = team1, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling1, Member = new Member { RodeoId = rodeoId, LastName = "Lou", MemberNumber = 2004, CardTypeId = CardTypeIds.JALRANORCard }, EventTeam = team1, CompetitionPosition = 1, GoPosition = 1 });
+                // The team in perf 2 has only its heeler drawn.
+                var ngEntry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling2, Member = ng, EventTeam = team2, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.SaveChanges();
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHL, CompetitionEventId = heeling2.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.SaveChanges();
+                (haleId, ngId, heeling1Id, heading2Id) = (hale.EventEntryId, ngEntry.EventEntryId, heeling1.CompetitionEventId, heading2.CompetitionEventId);
+            }
+
+            var trade = new TradeItemModel { IsTeamTrade = true, Description = "Team trade", EventId = EventIds.TRHL.ToZensavanEventId(), OriginalMemberNumber = 2005, OriginalMemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalCompetitionPosition = 1, TradeMemberNumber = 2001, TradeMemberCardTypeId = CardTypeIds.JALRANORCard, TradeGoNumber = 1, TradeCompetitionPosition = 1, TradeTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(trade);
+            await ApplyAsync(rodeoId, row, 2005, 2001);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // The heeler takes the other heeler's place; the header moves among the headers.
+                Assert.Equal(new[] { heeling1Id, heading2Id }, new[] { ngId, haleId }.Select(id => unitOfWork.EventEntries.Single(e => e.EventEntryId == id).CompetitionEventId ?? 0));
+            }
+        }
+
+        [Fact]
+        public async Task ApplyTrade_WithALocalContestantWithoutPersonId_SwapsTheTradedContestants()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, entryId) = AddRodeo();
+            int localId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competitionEvent = unitOfWork.CompetitionEvents.Single(c => c.RodeoId == rodeoId);
+                // A contestant added locally has no ZENSAVAN person id.
+                var vance = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, LastName = "Vance", MemberNumber = 2002, CardTypeId = CardTypeIds.JALRANORCard });
+                var local = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = competitionEvent, Member = vance, CompetitionPosition = 2, GoPosition = 2 });
+                unitOfWork.SaveChanges();
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = vance.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.SaveChanges();
+                localId = local.EventEntryId;
+            }
+
+            var trade = new TradeItemModel { Description = "Trade", EventId = EventIds.BB.ToZensavanEventId(), OriginalMemberNumber = 2001, OriginalMemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalCompetitionPosition = 1, TradeMemberNumber = 2002, TradeMemberCardTypeId = CardTypeIds.JALRANORCard, TradeGoNumber = 1, TradeCompetitionPosition = 2, TradeTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(trade);
+            await ApplyAsync(rodeoId, row, 2001, 2002);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(new[] { 2, 1 }, new[] { entryId, localId }.Select(id => unitOfWork.EventEntries.Single(e => e.EventEntryId == id).CompetitionPosition));
+            }
+        }
+
         /// <summary>
         /// What ApplySelectedList loads up front and hands to the service for one selected row.
         /// </summary>
