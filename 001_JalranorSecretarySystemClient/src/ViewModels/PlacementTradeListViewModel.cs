@@ -920,24 +920,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         /// <summary>
-        /// The list is passed by ref so a null list can be replaced with a new one. Items already
-        /// present, or repeated in newItems, are appended at most once as checked against the list
-        /// before AddRange.
-        /// </summary>
-        private void AddToListIfNotThere<T>(ref List<T> originalList, List<T> newItems)
-        {
-            if (originalList == null)
-            {
-                originalList = new List<T>();
-            }
-            List<T> daList = originalList;
-            if ((newItems != null) && newItems.Any(x => !daList.Contains(x)))
-            {
-                originalList.AddRange(newItems.Where(x => !daList.Contains(x)));
-            }
-        }
-
-        /// <summary>
         /// Rebuilds the filter lists from TurnoutsAndTrades. The doingFilterChange flag makes a
         /// reentrant call return at once, and the Selected* setters skip their own FillFilters call
         /// while it is set. Without it, assigning a selection here would recurse. Gos are only

@@ -543,23 +543,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         /// <summary>
-        /// Adds the new items that the list does not hold yet; a null list is made first.
-        /// </summary>
-        private void AddToListIfNotThere<T>(ref List<T> originalList, List<T> newItems)
-        {
-            if (originalList == null)
-            {
-                originalList = new List<T>();
-            }
-
-            var list = originalList;
-            if (newItems != null)
-            {
-                originalList.AddRange(newItems.Where(x => !list.Contains(x)).Distinct().ToList());
-            }
-        }
-
-        /// <summary>
         /// The service's model of a row: built from the downloaded item, with the row's members,
         /// teams, descriptions and log entry. The processed entry id list is the row's own, so
         /// what the service records there is read from the row.

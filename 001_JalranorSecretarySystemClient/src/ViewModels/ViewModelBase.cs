@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Drawing;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -1287,6 +1288,24 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         protected void Close()
         {
             TryClose();
+        }
+
+        /// <summary>
+        /// The list is passed by ref so a null list can be replaced with a new one. Items already
+        /// present, or repeated in newItems, are appended at most once as checked against the list
+        /// before AddRange.
+        /// </summary>
+        protected void AddToListIfNotThere<T>(ref List<T> originalList, List<T> newItems)
+        {
+            if (originalList == null)
+            {
+                originalList = new List<T>();
+            }
+            List<T> daList = originalList;
+            if ((newItems != null) && newItems.Any(x => !daList.Contains(x)))
+            {
+                originalList.AddRange(newItems.Where(x => !daList.Contains(x)));
+            }
         }
     }
 }
