@@ -29,6 +29,10 @@ namespace Jalranor.SecretarySystem.Tests
             var container = SignIn();
             var seasonId = CurrentSeasonId();
             WriteRodeo("rodeos.json", "download", rodeoId, seasonId);
+            CentralWebApi.Write($"rodeos/{rodeoId}/download/Contractor.json", new[]
+            {
+                new StockContractorModel { ZensavanId = 77, Name = "Zed Rodeo Co", Abbreviation = "ZZ", LegacyNumber = 7, RodeoContractor = new RodeoContractorModel { ZensavanId = 78, ContractorId = 77, RodeoId = rodeoId, ContractorTypeId = StockContractorTypeIds.Primary } }
+            });
 
             var list = await container.GetInstance<IRodeoService>().GetDownloadList(4242, true, seasonId, CancellationToken.None);
 
@@ -42,6 +46,22 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.True(result.Success, result.ErrorMessage);
             AssertRodeoRows(rodeoId, result.RodeoId);
             Assert.NotEqual(DateTime.MinValue, container.GetInstance<IApplicationSettingService>().GetRodeoDownloadDate(rodeoId));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal("ZZ", unitOfWork.RodeoStockContractors.Single(c => c.RodeoId == result.RodeoId).Initials);
+            }
+
+            // A rodeo with its performances but no entries yet.
+            WriteRodeo("rodeos.json", "download", rodeoId + 10, seasonId);
+            CentralWebApi.Write($"rodeos/{rodeoId + 10}/download/EventEntry.json", new EventEntryModel[0]);
+            var empty = await container.GetInstance<IDownloadRunner>().RunAsync(rodeoId + 10, startDate, new List<DownloadType>());
+
+            Assert.True(empty.Success, empty.ErrorMessage);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Single(unitOfWork.CompetitionEvents.Where(e => e.RodeoId == empty.RodeoId));
+                Assert.Empty(unitOfWork.EventEntries.Where(e => e.RodeoId == empty.RodeoId));
+            }
         }
 
         [Fact]

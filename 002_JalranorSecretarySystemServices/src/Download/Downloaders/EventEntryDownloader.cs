@@ -317,7 +317,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             // AllRideComplete was not being set correctly 
             // when entries were overwritten during comparison download.
             var tmp = SourceItems
-                .Join(CompetitionEvents, ee => ee.CompetitionEventId, ce => ce.ZensavanId,
+                .Join(CompetitionEvents ?? new List<CompetitionEvent>(), ee => ee.CompetitionEventId, ce => ce.ZensavanId,
                     (ee, ce) => new { ee, ce })
                 .Where(a=>a.ee.RodeoId > 0)
                 .GroupBy(a => a.ee.CompetitionEventId, a => a.ee)

@@ -23,7 +23,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 												ILogWebApiClient logWebApiClient)
 			: base(unitOfWork, downloadApiClient, logWebApiClient)
 		{
-			DeleteRecords = true;
+			// ContractorDownloader makes these rows on a download; only a restore deletes the unmatched ones.
+			DeleteRecords = false;
 		}
 
 		#region Properties
