@@ -115,11 +115,10 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 // When the current user is "Guest", this lookup finds the same row as the lookup
-                // above. A row just added above is not found by it before SaveChanges, so a second
-                // Guest row may be added.
+                // above, a row just added above included, as it looks among the tracked rows.
                 if (userSetting.UserName == "Guest")
                 {
-                    var guestUserSetting = uow.UserSettings
+                    var guestUserSetting = uow.UserSettings.Local
                         .FirstOrDefault(x => x.Key == setting.ToString() && x.UserName == "Guest");
 
                     //Check if setting exist then update it

@@ -38,11 +38,12 @@ namespace Jalranor.CentralWebApi.Stub
                 return SignIn(data, credentials, (account, password) => account.Password == password);
             });
 
-            // Answered as a JSON string: the text of offline.txt.
+            // Answered as a JSON string: the accounts of users.json (with hash and salt), encrypted
+            // with SecurityUtil's key as the program's offline login decrypts them.
             app.MapGet("api/account/offline", (DataFolder data) =>
             {
-                var text = data.ReadText(data.OfflineFile);
-                return text == null ? JsonResults.Error(StatusCodes.Status404NotFound, "No offline file") : JsonResults.Ok(text);
+                var text = data.ReadText(data.UsersFile);
+                return text == null ? JsonResults.Error(StatusCodes.Status404NotFound, "No offline file") : JsonResults.Ok(SecurityUtil.EncryptString(text));
             });
         }
 

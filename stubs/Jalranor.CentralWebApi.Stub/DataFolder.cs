@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 namespace Jalranor.CentralWebApi.Stub
 {
     /// <summary>
-    /// The data folder: users.json, rodeos.json, restore-rodeos.json, offline.txt, scores.json,
+    /// The data folder: users.json, rodeos.json, restore-rodeos.json, scores.json,
     /// mail/, standings/ and one folder per web rodeo id under rodeos/.
     /// </summary>
     public class DataFolder
@@ -34,8 +34,6 @@ namespace Jalranor.CentralWebApi.Stub
         public string DownloadListFile => Path.Combine(Root, "rodeos.json");
 
         public string RestoreListFile => Path.Combine(Root, "restore-rodeos.json");
-
-        public string OfflineFile => Path.Combine(Root, "offline.txt");
 
         public string ScoresFile => Path.Combine(Root, "scores.json");
 
