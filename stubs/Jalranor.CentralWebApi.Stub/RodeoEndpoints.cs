@@ -64,7 +64,8 @@ namespace Jalranor.CentralWebApi.Stub
                 return JsonResults.Ok(rodeo);
             });
 
-            // Every rodeo this server lists is a V3 rodeo; a finalized one is locked for upload.
+            // A rodeo is V3 unless its record says IsV3Rodeo false (a rodeo of the older V2 system);
+            // a finalized one is locked for upload.
             app.MapGet("api/rodeo/checkUploadStatus/{rodeoId:int}", (int rodeoId, DataFolder data) =>
             {
                 var rodeo = data.FindRodeo(rodeoId);
@@ -78,7 +79,7 @@ namespace Jalranor.CentralWebApi.Stub
                 {
                     Success = true,
                     Message = locked ? "Rodeo is finalized" : string.Empty,
-                    IsV3Rodeo = true,
+                    IsV3Rodeo = (bool?)rodeo["IsV3Rodeo"] ?? true,
                     IsUploadLocked = locked
                 });
             });

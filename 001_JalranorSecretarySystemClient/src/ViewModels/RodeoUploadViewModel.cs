@@ -355,6 +355,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                     // rodeo success upload logging
                     await _rodeoUploadService.UploadLogMessage(zensavanRodeoId, $"{RodeoUploadType} completed", true);
+
+                    // The status bar reads the new archive and upload times.
+                    EventAggregator.Publish(new RefreshStatusBarEvent(Heading));
                 }
                 else
                 {
