@@ -149,8 +149,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
         public void Add()
         {
-            // A fresh edit screen starts in create mode because its model has no id.
-            ChangeView<PerformanceEditViewModel>();
+            // The edit screen is one shared instance, so it is handed a new model without an id,
+            // which starts it in create mode.
+            var viewModel = IoC.Get<PerformanceEditViewModel>();
+            viewModel.Performance = new CompetitionEditModel();
+            ChangeView(viewModel);
         }
 
         #endregion Methods

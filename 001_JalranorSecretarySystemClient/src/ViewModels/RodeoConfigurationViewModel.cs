@@ -179,32 +179,31 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				RodeoTypes.AddRange(rodeoTypes);
 			}
 
-			// Performance preference and rodeo type are only loaded when the ShowAdvanced user
-			// setting holds a non-empty value; otherwise both keep their previous or default
-			// values.
+			// The performance preference is only loaded when the ShowAdvanced user setting holds
+			// a non-empty value; otherwise it keeps its previous or default value.
 			var userSetting = await UserSettingService.GetUserSetting(UserSettingType.ShowAdvanced, "");
 			if (userSetting.Success && !string.IsNullOrEmpty(userSetting.Result))
 			{
 				PerformancePreference = ActiveRodeo.PerformancePreference;
 
 				LoggerService.Instance.Info(LogTaskType.RodeoConfig, "Load Rodeo Configuration", ActiveRodeoID.Value, null);
+			}
 
-				if (RodeoTypes != null && RodeoTypes.Any() && ActiveRodeo != null)
-				{
-					// RodeoTypeId.Value throws if the active rodeo has no rodeo type stored.
-					RodeoTypeSelection = RodeoTypes.FirstOrDefault(t => t.RodeoTypeId == ActiveRodeo.RodeoTypeId.Value);
-				}
+			if (RodeoTypes != null && RodeoTypes.Any() && ActiveRodeo != null)
+			{
+				// RodeoTypeId.Value throws if the active rodeo has no rodeo type stored.
+				RodeoTypeSelection = RodeoTypes.FirstOrDefault(t => t.RodeoTypeId == ActiveRodeo.RodeoTypeId.Value);
+			}
 
-				// Falls back to a Standard type that is not an item of RodeoTypes, so
-				// UpdateConfiguration and the Pendleton check below always have a selection to
-				// read.
-				if (RodeoTypeSelection == null)
+			// Falls back to a Standard type that is not an item of RodeoTypes, so
+			// UpdateConfiguration and the Pendleton check below always have a selection to
+			// read.
+			if (RodeoTypeSelection == null)
+			{
+				RodeoTypeSelection = new RodeoType
 				{
-					RodeoTypeSelection = new RodeoType
-					{
-						RodeoTypeId = RodeoTypeIds.Standard
-					};
-				}
+					RodeoTypeId = RodeoTypeIds.Standard
+				};
 			}
 
 			ScoreboardExportPath = ApplicationSettingService.GetApplicationSetting(ApplicationSettingType.ScoreboardExportPath).Result;

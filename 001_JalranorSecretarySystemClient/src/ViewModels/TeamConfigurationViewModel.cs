@@ -34,7 +34,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private TeamTypeIds _selectedTeamType;
 
-        private int _rodeoId;
         private bool _showTeamEditBox;
         private EventCompetitionSelectionViewModel _eventCompetitionSelection;
         private List<Competition> _competitions;
@@ -67,9 +66,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             EventCompetitionSelection.HideGos = true;
             EventCompetitionSelection.HideCompetitions = true;
 
-            // A missing active rodeo becomes 0, so the service calls in this class are then made
-            // with rodeo id 0.
-            _rodeoId = this.ActiveRodeoID ?? 0;
             // This runs after EventCompetitionSelection is assigned, because the setter calls
             // LoadPerformances, which reads it.
             SelectedTeamType = TeamTypeIds.CrossFire;
@@ -230,9 +226,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 await GetActiveRodeo();
             }
 
-            // Logs with _rodeoId as fixed in the constructor, not a rodeo found by GetActiveRodeo
-            // above.
-            LoggerService.Instance.Info(LogTaskType.TeamConfig, $"Start Team Configuration", _rodeoId);
+            // RodeoId follows the active rodeo, so a rodeo changed since the screen was made is
+            // the one used here and by the service calls below; none active reads as 0.
+            LoggerService.Instance.Info(LogTaskType.TeamConfig, $"Start Team Configuration", RodeoId);
         }
 
         public void EditTeamName()
@@ -254,7 +250,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             ShowTeamEditBox = false;
             // For a team created by NewTeam, this is the call that first stores it. SelectedTeam
             // is not checked for null here.
-            await TeamService.UpdateTeam(SelectedTeam, _rodeoId, SelectedTeamType);
+            await TeamService.UpdateTeam(SelectedTeam, RodeoId, SelectedTeamType);
             await LoadTeams();
             ErrorText = "";
         }
@@ -342,7 +338,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                     // If the contestant already belongs to a CrossFire team, every member of that
                     // team is moved together. Otherwise only the contestant is moved.
-                    var teamMembers = await TeamService.GetTeamMembersForMemberAndType(_rodeoId, vm.SelectedContestant.MemberId.Value, TeamTypeIds.CrossFire);
+                    var teamMembers = await TeamService.GetTeamMembersForMemberAndType(RodeoId, vm.SelectedContestant.MemberId.Value, TeamTypeIds.CrossFire);
 
                     if (teamMembers.Any())
                     {
@@ -360,7 +356,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
 
                         // SelectedTeam is not checked for null before its TeamId is read.
-                        await TeamService.UpdateTeamForMember(_rodeoId, memberId, SelectedTeam.TeamId, SelectedTeamType);
+                        await TeamService.UpdateTeamForMember(RodeoId, memberId, SelectedTeam.TeamId, SelectedTeamType);
                     }
 
                     await LoadTeamMembers();
@@ -413,7 +409,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private async Task LoadTeams()
         {
-            var teams = await TeamService.GetTeamsAsync(_rodeoId, true);
+            var teams = await TeamService.GetTeamsAsync(RodeoId, true);
 
             // All teams for the rodeo are fetched, and only those of the selected team type are
             // kept.
@@ -428,7 +424,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             var events = EventCompetitionSelection.SelectedRodeoEvent.Events.Select(e => e.EventId).ToList();
 
-            Competitions = await TeamService.GetEventTeamCompetitions(_rodeoId, events);
+            Competitions = await TeamService.GetEventTeamCompetitions(RodeoId, events);
         }
 
         private async Task LoadTeamMembersForPerformance()
@@ -499,7 +495,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             var teamHistories = new List<string>();
             foreach (var memberId in SelectedTeamMember.MemberIds)
             {
-                var hist = await ReplacementService.GetReplacementHistory(_rodeoId, memberId, true);
+                var hist = await ReplacementService.GetReplacementHistory(RodeoId, memberId, true);
 
                 if (hist != null)
                 {
