@@ -90,15 +90,14 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<int> GetLongGoCount(int rodeoId, EventIds eventId)
         {
-            // MaxAsync on a non-nullable int throws when no rows match, so a rodeo event with no
-            // long-go rows raises instead of returning zero.
+            // The highest long-go number; a rodeo event with no long-go rows gives zero.
             var longGoCount = await UnitOfWork.CompetitionEvents.Where(ce => 
                                             ce.EventId == eventId
                                             && (int)ce.GoType == 1
                                             && ce.RodeoId == rodeoId)
-                                            .MaxAsync(ce => ce.GoNumber);
+                                            .MaxAsync(ce => (int?)ce.GoNumber);
 
-            return longGoCount;
+            return longGoCount ?? 0;
         }
 
         public async Task<int> GetProgressiveGoCount(int rodeoId, EventIds eventId)

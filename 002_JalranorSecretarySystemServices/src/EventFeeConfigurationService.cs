@@ -103,7 +103,8 @@ namespace Jalranor.SecretarySystem.Services
                                     Amount = model.Amount,
                                     GoNumber = (model.FeeCodeId == FeeCodeIds.DayMoney) ? 1 : 0,
                                     StockFeeForShortGo = model.StockFeeForShortGo,
-                                    StockFeeForShortGoAmount = model.StockFeeForShortGoAmount
+                                    StockFeeForShortGoAmount = model.StockFeeForShortGoAmount,
+                                    StockFeeAppToggle = model.StockFeeAppToggle
                                 };
 
                                 // Added to the in-memory list as well as the context, so later
@@ -141,6 +142,7 @@ namespace Jalranor.SecretarySystem.Services
                                 item.Refundable = model.IsRefundable;
                                 item.StockFeeForShortGo = model.StockFeeForShortGo;
                                 item.StockFeeForShortGoAmount = model.StockFeeForShortGoAmount;
+                                item.StockFeeAppToggle = model.StockFeeAppToggle;
                             }
 
                             if (model.FeeCodeId == FeeCodeIds.DayMoney)

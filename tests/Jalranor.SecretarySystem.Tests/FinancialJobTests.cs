@@ -16,7 +16,8 @@ namespace Jalranor.SecretarySystem.Tests
     /// <summary>
     /// Financial configuration and the screens it opens: payoff values (PayoffValuesViewModel), manual
     /// payout (ManualPayoutViewModel), appearance fees (AppearanceFeeViewModel) and its own update
-    /// (FinancialConfigurationViewModel).
+    /// (FinancialConfigurationViewModel); the Fees screen (FeeConfigurationViewModel) and the payoff
+    /// purse its entry fees feed.
     /// </summary>
     [Collection(TestDatabase.Collection)]
     public class FinancialJobTests
@@ -231,6 +232,86 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal((500m, 2), (saved.CommitteeDayMoneyPurse, saved.DayMoneyPayoutPositions));
             var rides = await IoC.Get<IRideResultService>().GetRidesForRodeo(rodeoId);
             Assert.Equal(new decimal?[] { 250m, 250m, 0m }, rides.OrderByDescending(r => r.TotalScore).Select(r => r.DayMoney));
+        }
+
+        [Fact]
+        public async Task PayoffPurse_AddsTheEntryFees_AndPaysTheGoFromIt()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.SB);
+            int competitionEventId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var config = unitOfWork.EventConfigurations.Single(c => c.RodeoId == rodeoId);
+                (config.CommitteePurse, config.SponsorPurse, config.DeductionPercent) = (2000m, 300m, 5m);
+                // The per-entry fee of the Purchase card, as the rodeo download stores it.
+                unitOfWork.EventFeeConfigurations.Add(new EventFeeConfiguration { RodeoId = rodeoId, EventId = EventIds.SB, FeeCodeId = FeeCodeIds.Entry, CardTypeId = CardTypeIds.Purchase, Amount = 150m });
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 10, 1) });
+                var goRound = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.SB, GoNumber = 1, GoType = GoType.LongGo, AllRidesComplete = true });
+                // Three places at 50, 30 and 20 per cent of the whole purse.
+                unitOfWork.RodeoTypePayoffMasters.Add(new RodeoTypePayoffMaster { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SB, RodeoPayoffType = RodeoPayoffType.LongGo, GoCount = 1, PayoffDivider = 1m, PayoffMultiplier = 1m });
+                unitOfWork.RuleSetPayoffPlaces.Add(new RuleSetPayoffPlaces { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SB, RodeoPayoffType = RodeoPayoffType.LongGo, LowerGo = 1, UpperGo = 999, LowerMoney = 0m, UpperMoney = 999999999.99m, NumberPlaces = 3 });
+                var percentages = new[] { 50m, 30m, 20m };
+                for (var i = 0; i < percentages.Length; i++)
+                {
+                    unitOfWork.RuleSetPayoffPercentages.Add(new RuleSetPayoffPercentage { RodeoTypeId = RodeoTypeIds.Standard, EventId = EventIds.SB, RulesetPayoffType = RodeoPayoffType.LongGo, NumberPlaces = 3, ActualPlace = i + 1, Percentage = percentages[i] });
+                }
+                // Five riders who paid 150 each; two tie for 2nd.
+                var places = new[] { 1, 2, 2, 4, 5 };
+                for (var i = 0; i < places.Length; i++)
+                {
+                    var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = "Rider " + i, LastName = "Rider", MemberNumber = i + 1, CardTypeId = CardTypeIds.JALRANORCard });
+                    var entry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = goRound, OriginalCompetitionEvent = goRound, Member = member, CompetitionPosition = i + 1, GoPosition = i + 1 });
+                    unitOfWork.Rides.Add(new RideResult { RodeoId = rodeoId, CompetitionEvent = goRound, EventEntry = entry, Member = member, JudgesSheetNumber = 1, GoPosition = i + 1, TotalScore = 80m - places[i], Place = places[i] });
+                    unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, Member = member, EventId = EventIds.SB, FeeCodeId = FeeCodeIds.Entry, Amount = 150m });
+                }
+                unitOfWork.SaveChanges();
+                competitionEventId = goRound.CompetitionEventId;
+            }
+
+            // Worked by hand: 750 + 2000 = 2750, less 5 % (137.50), plus 300 = 2912.50.
+            var purse = await IoC.Get<IPayoffPurseCalculationService>().GetPayoffPurseAsync(rodeoId, EventIds.SB);
+            Assert.Equal((750m, 137.50m, 2912.50m), (purse.EntryFees, purse.DeductionAmount, purse.TotalPayout));
+            await IoC.Get<IPayoffCalculationService>().CalculateAndSavePayoffForEventAsync((int?)rodeoId, competitionEventId);
+            var rides = await IoC.Get<IRideResultService>().GetRidesForRodeo(rodeoId);
+            Assert.Equal(new decimal?[] { 1456.25m, 728.12m, 728.12m, 0m, 0m }, rides.OrderBy(r => r.Place).Select(r => r.PayoffMoney));
+        }
+
+        [Fact]
+        public async Task Fees_SavesTheDefaultGroupForAnEventWithNoLongGo_AndReadsTheStockFeeToggleBack()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.BB);
+            int memberId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // A permitted performer entered in bareback, which has no long go yet.
+                var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = "Ada", LastName = "Rider", MemberNumber = 1, OrganizationId = OrganizationIds.JALRANOR, CardTypeId = CardTypeIds.PermittedPerformer, CardLevelId = CardLevelIds.NonMemberQualifying });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = EventIds.BB, ContestantNumber = 1 });
+                unitOfWork.SaveChanges();
+                memberId = member.MemberId;
+            }
+            var feeConfigurationService = IoC.Get<IEventFeeConfigurationService>();
+
+            // The default (Regular) group of a JALRANOR rodeo: GetSelectedCardTypes and GetSelectedCardLevels.
+            Assert.Equal(new[] { OrganizationIds.JALRANOR }, IoC.Get<IContestantService>().GetOrganizationsByMembers(rodeoId));
+            var cardTypes = new List<CardTypeIds> { CardTypeIds.JALRANORPermit, CardTypeIds.PermittedPerformer };
+            var cardLevels = new List<CardLevelIds> { CardLevelIds.NonMemberNonQualifying, CardLevelIds.NonMemberQualifying };
+
+            // Save: the entry fee and the stock charge typed in, the stock fee toggle on.
+            foreach (var (feeCode, amount) in new[] { (FeeCodeIds.Entry, 100m), (FeeCodeIds.StockCharge, 25m) })
+            {
+                await feeConfigurationService.Save(new EventFeeConfigurationModel { RodeoId = rodeoId, CardTypes = cardTypes, CardLevels = cardLevels, EventId = EventIds.BB, FeeCodeId = feeCode, Amount = amount, StockFeeAppToggle = true });
+            }
+
+            // LoadDataAsync: the amounts, and the toggle as the entry fee holds it.
+            var configurations = await feeConfigurationService.GetAll(rodeoId, EventIds.BB, cardTypes, cardLevels);
+            var entryFee = configurations.First(c => c.FeeCodeId == FeeCodeIds.Entry);
+            Assert.Equal((100m, true), (entryFee.Amount, entryFee.StockFeeAppToggle));
+            Assert.Equal(25m, configurations.First(c => c.FeeCodeId == FeeCodeIds.StockCharge).Amount);
+            Assert.Equal(125m, (await IoC.Get<IFeeMaintenanceService>().GetFeesForContestant(rodeoId, memberId, true)).TotalFees);
         }
 
         /// <summary>

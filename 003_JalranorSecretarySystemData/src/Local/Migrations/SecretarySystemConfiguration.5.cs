@@ -299,7 +299,8 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
 
         /// <summary>
         /// Seeds the membership card kinds. There is a card and a permit for each association, plus
-        /// First Year and Local. Each kind carries a one-letter LegacyPrefix.
+        /// First Year and Local, each with a one-letter LegacyPrefix, and the JALRANOR Purchase,
+        /// Team Purchase and Permitted Performer kinds, which have none.
         /// </summary>
         private void SeedCardTypes(SecretarySystemUnitOfWork context)
         {
@@ -329,7 +330,10 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     new CardType { CardTypeId = CardTypeIds.MRFCard,    Description = "Card",      Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "M"},
                     new CardType { CardTypeId = CardTypeIds.MRFPermit,  Description = "Permit",    Organization = mrf,   OrganizationId = mrf.OrganizationId,   LegacyPrefix = "N"},
                     new CardType { CardTypeId = CardTypeIds.JALRANORFirstYear,    Description = "First Year", Organization = jalranor,  OrganizationId = jalranor.OrganizationId,  LegacyPrefix = "F"},
-                    new CardType { CardTypeId = CardTypeIds.LocalEntrant, Description = "Local",      Organization = local, OrganizationId = local.OrganizationId, LegacyPrefix = "L"}
+                    new CardType { CardTypeId = CardTypeIds.LocalEntrant, Description = "Local",      Organization = local, OrganizationId = local.OrganizationId, LegacyPrefix = "L"},
+                    new CardType { CardTypeId = CardTypeIds.Purchase,     Description = "Purchase",      Organization = jalranor,  OrganizationId = jalranor.OrganizationId},
+                    new CardType { CardTypeId = CardTypeIds.TeamPurchase, Description = "Team Purchase", Organization = jalranor,  OrganizationId = jalranor.OrganizationId},
+                    new CardType { CardTypeId = CardTypeIds.PermittedPerformer, Description = "Permitted Performer", Organization = jalranor,  OrganizationId = jalranor.OrganizationId}
                }
            );
         }

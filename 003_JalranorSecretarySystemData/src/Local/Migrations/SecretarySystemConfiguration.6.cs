@@ -71,6 +71,18 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     CardLevelId = CardLevelIds.CardHonorary,
                     Description = "Honorary",
                     Code = "H"
+                },
+                new CardLevel
+                {
+                    CardLevelId = CardLevelIds.NonMemberNonQualifying,
+                    Description = "Non-Member Non-Qualifying",
+                    Code = "NNQ"
+                },
+                new CardLevel
+                {
+                    CardLevelId = CardLevelIds.NonMemberQualifying,
+                    Description = "Non-Member Qualifying",
+                    Code = "NQ"
                 });
             }
 
