@@ -125,6 +125,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             get { return _rodeoId; }
             set
             {
+                if (_rodeoId != value)
+                {
+                    // A new rodeo's teams replace the old ones at the next LoadData.
+                    Teams.Clear();
+                }
                 _rodeoId = value;
                 NotifyOfPropertyChange(()=>RodeoId);
             }
@@ -449,7 +454,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public async Task LoadData()
         {
-            // Teams are loaded only once per instance. Later calls do nothing.
+            // Teams are loaded once per rodeo (the RodeoId setter clears them). Later calls do nothing.
             if (!Teams.Any())
             {
                 Teams.AddRange(await TeamService.GetTeamsAsync(RodeoId, true));

@@ -171,9 +171,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				_selectedItem = value;
 				NotifyOfPropertyChange("SelectedItem");
 				// RodeoId is set on the editor before its Model so the editor already has the
-				// rodeo when it receives the new contestant.
+				// rodeo when it receives the new contestant; LoadData then fills its teams.
 				ContestantEditor.RodeoId = RodeoId;
 				ContestantEditor.Model = value;
+				_ = ContestantEditor.LoadData();
 
 				NotifyOfPropertyChange(() => CanReplace);
 				// Clearing the selection also hides the editor, so the editor is never shown
