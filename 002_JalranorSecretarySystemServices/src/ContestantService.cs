@@ -23,15 +23,21 @@ namespace Jalranor.SecretarySystem.Services
         /// <summary>
         /// Ctor
         /// </summary>
-        public ContestantService(IContestantEventService contestantEventService)
+        public ContestantService(IContestantEventService contestantEventService, IFeeMaintenanceService feeMaintenanceService)
         {
             ContestantEventService = contestantEventService;
+            FeeMaintenanceService = feeMaintenanceService;
         }
 
         /// <summary>
         /// Contestant event service dependency
         /// </summary>
         private IContestantEventService ContestantEventService { get; }
+
+        /// <summary>
+        /// Fee maintenance service dependency
+        /// </summary>
+        private IFeeMaintenanceService FeeMaintenanceService { get; }
 
         /// <summary>
         /// Get a list of contestants at a rodeo
@@ -88,7 +94,9 @@ namespace Jalranor.SecretarySystem.Services
                 {
                     Contestant = contestant.Member,
                     ContestantNumber = contestant.ContestantNumber,
-                    FeesBalance = 0M
+                    // The balance the fees dialog shows, read on a pool thread so that a caller
+                    // on the UI thread does not wait on the call's own continuations.
+                    FeesBalance = Task.Run(() => FeeMaintenanceService.GetFeesForContestant(contestant.Member.MemberId, rodeo, true)).Result.Balance
                 };
 
                 // Select the event entries

@@ -87,6 +87,13 @@ namespace Jalranor.SecretarySystem.Services
                 // affected by the insert.
                 if (placement != HoldBackContestant.EndOfGo)
                 {
+                    // After the last entry no entry follows, so the target is the go position
+                    // behind the primary's; an entry that does follow sets it below.
+                    if (placement == HoldBackContestant.After)
+                    {
+                        targetGoPosition = model.PrimaryEvent.GoPosition + 1;
+                    }
+
                     foreach (int? tid in targetCompEvetIDs)
                     {
                         if ((tid != null) && (tid.HasValue))

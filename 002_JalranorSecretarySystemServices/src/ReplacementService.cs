@@ -128,6 +128,8 @@ namespace Jalranor.SecretarySystem.Services
                                                {
                                                    CardLevelId = m.CardLevelId,
                                                    MemberId = m.MemberId,
+                                                   Member = m,
+                                                   EventId = (ce == null) ? null : ce.EventId,
                                                    FirstName = m.FirstName,
                                                    LastName = m.LastName,
                                                    CardLastName = m.CardLastName,

@@ -22,7 +22,7 @@ namespace Jalranor.SecretarySystem.Tests
     public class ContestantEntryJobTests
     {
         [Fact]
-        public async Task HoldBack_MovesTheEntryBeforeTheSelectedEntryOfALaterPerformance()
+        public async Task HoldBack_MovesTheEntryBeforeTheSelectedEntryOfALaterPerformance_OrAfterTheLastOfTheGo()
         {
             var (rodeoId, perf1, perf2) = CreateRodeo();
             int adaId;
@@ -58,6 +58,14 @@ namespace Jalranor.SecretarySystem.Tests
             var entries = await eventEntryService.GetByCompetitionEventAsync(rodeoId, new List<int> { perf1, perf2 });
             Assert.Equal(new[] { ("Bo", perf1, 1, 1), ("Cy", perf2, 1, 2), ("Ada", perf2, 2, 3), ("Di", perf2, 3, 4) },
                 entries.OrderBy(e => e.GoPosition).Select(e => (e.Member.FirstName, e.CompetitionEventId.Value, e.CompetitionPosition, e.GoPosition)));
+
+            // Then After on Di's row, the last of the go: Bo goes behind Di, and the go closes up.
+            var di = entries.Single(e => e.Member.FirstName == "Di");
+            model = new ContestantHoldBackModel { RodeoId = rodeoId, Primary = di.Member, EventEntries = new List<EventEntry> { di }, CompetitionPosition = di.CompetitionPosition + 1, DestinationCompetitionEvents = model.DestinationCompetitionEvents };
+            model.SourceEventEntry = await eventEntryService.Get(entries.Single(e => e.Member.FirstName == "Bo").EventEntryId, false, false);
+            await eventEntryService.HoldBack(model, HoldBackContestant.After);
+            var slots = Slots(rodeoId);
+            Assert.Equal(new[] { (perf2, 1, 1), (perf2, 2, 2), (perf2, 3, 3), (perf2, 4, 4) }, new[] { "Cy", "Ada", "Di", "Bo" }.Select(n => slots[n]));
         }
 
         [Fact]
@@ -202,7 +210,10 @@ namespace Jalranor.SecretarySystem.Tests
             var contestantEvents = await IoC.Get<IContestantEventService>().GetEventsForContestant(rodeoId, hankId);
             var selectedCompetition = (await IoC.Get<ICompetitionService>().GetNonCompetedCompetitionsForContestant(rodeoId, hankId, new List<EventIds> { contestantEvents.First().EventId.Value })).Single();
             var candidates = await replacementService.GetAllEligibleTeammateEntries(rodeoId, false, EventIds.TRHD, hankId);
-            var rex2 = await contestantService.GetMember(rodeoId, candidates.Single(c => c.MemberId == rexId).MemberId);
+            // LoadContestants groups the candidates by their member and lists their events.
+            var candidate = candidates.Single(c => c.MemberId == rexId);
+            Assert.Equal((rexId, EventIds.TRHD), (candidate.Member.MemberId, candidate.EventId.Value));
+            var rex2 = candidate.Member;
             var lou2 = (await teamService.GetTeamMembersForMemberAndType(rodeoId, hankId, TeamTypeIds.Event)).Single(t => t.EventId == EventIds.TRHL).Member;
 
             // Save: validate, then replace in each unscored roping go from the selected one.

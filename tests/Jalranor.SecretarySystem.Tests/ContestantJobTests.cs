@@ -22,7 +22,7 @@ namespace Jalranor.SecretarySystem.Tests
     public class ContestantJobTests
     {
         [Fact]
-        public void ContestantList_ShowsEachContestantOnceWithEventsEntriesAndReplacements()
+        public void ContestantList_ShowsEachContestantOnceWithEventsEntriesFeesBalanceAndReplacements()
         {
             var rodeo = CreateRodeo(out var competitionEventId);
             using (var unitOfWork = new SecretarySystemUnitOfWork())
@@ -37,6 +37,8 @@ namespace Jalranor.SecretarySystem.Tests
                 unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeo.RodeoId, CompetitionEventId = competitionEventId, OriginalCompetitionEventId = competitionEventId, MemberId = ada.MemberId, CompetitionPosition = 1, GoPosition = 1, TurnoutCodeId = TurnoutCodeIds.DoctorRelease });
                 unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeo.RodeoId, CompetitionEventId = competitionEventId, OriginalCompetitionEventId = competitionEventId, MemberId = bo.MemberId, CompetitionPosition = 2, GoPosition = 2 });
                 unitOfWork.ReplacementContestants.Add(new ReplacementContestant { RodeoId = rodeo.RodeoId, MemberId = cy.MemberId });
+                unitOfWork.Fees.Add(new Fee { RodeoId = rodeo.RodeoId, MemberId = ada.MemberId, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Entry, Amount = 150m });
+                unitOfWork.Payments.Add(new Payment { RodeoId = rodeo.RodeoId, MemberId = ada.MemberId, Amount = 100m, PaymentType = PaymentType.Payment, PaymentMethod = PaymentMethodType.Cash, CreatedTime = DateTime.Now, LastModifiedTime = DateTime.Now });
                 unitOfWork.SaveChanges();
             }
 
@@ -46,6 +48,8 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(new[] { "Abel", "Moss", "Zane" }, rows.Select(r => r.Contestant.LastName));
             var adaRow = rows.Single(r => r.Contestant.LastName == "Zane");
             Assert.Equal(7, adaRow.ContestantNumber);
+            // The Fees Balance column: the balance the fees dialog shows, fees less payments.
+            Assert.Equal(50m, adaRow.FeesBalance);
             Assert.Equal(("BB", "SB", " "), (adaRow.IsBB, adaRow.IsSB, adaRow.IsBR));
             Assert.Equal("(BB)DR:Perf 1", adaRow.TurnoutDesc);
             // UpdateEvents shows the selected row's entries as "Code: Competition".
