@@ -223,6 +223,11 @@ namespace Jalranor.SecretarySystem.Services
                             rodeoStock.Brand = item.Brand.SafeTrim();
                         }
 
+                        if (stock.Brand != item.Brand)
+                        {
+                            stock.Brand = item.Brand.SafeTrim();
+                        }
+
                         if (stock.ContractorId != item.ContractorId)
                         {
                             stock.ContractorId = item.ContractorId;

@@ -896,6 +896,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 ContractorId = SelectedContractorId,
                 Brand = StockBrand,
                 AnimalTypeId = FigureOutAnimalTypeId(),
+                EventId = SelectedEventIds.FirstOrDefault(),
                 Name = StockName
 
             };
