@@ -1537,12 +1537,12 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<List<int>> GetNewStockContractorIds(int rodeoId)
         {
             // Picks contractors on this rodeo that have no web id yet (ZensavanId 0) and are configured
-            // for a WPCA event. Their legacy contractor ids are returned once each.
+            // for a WPCA event. Their contractor ids are returned once each.
             return await UnitOfWork.RodeoStockContractorEventConfiguration.Where(e =>
                                         e.RodeoStockContractor.RodeoId == rodeoId &&
                                         e.RodeoStockContractor.ZensavanId == 0 &&
                                         e.EventConfiguration.Event.OrganizationId == OrganizationIds.WPCA)
-                .Select(e => e.RodeoStockContractor.Contractor.LegacyContractorId).Distinct().ToListAsync();
+                .Select(e => e.RodeoStockContractor.ContractorId).Distinct().ToListAsync();
         }
 
         public async Task<List<RodeoStockContractor>> GetUnattchedContractors(int rodeoId)

@@ -116,7 +116,7 @@ namespace Jalranor.CentralWebApi.Stub
             app.MapPost("api/rodeo/{rodeoId:int}/newContractors/{**userName}", async (int rodeoId, HttpRequest request, DataFolder data) =>
             {
                 var localIds = await JsonResults.ReadBodyAsync<List<int>>(request) ?? new List<int>();
-                var knownIds = data.ReadArray(data.RodeoFile(rodeoId, "download", "StockContractor.json"))
+                var knownIds = data.ReadArray(data.RodeoFile(rodeoId, "download", "Contractor.json"))
                     .Select(c => (int?)c.SelectToken("RodeoContractor.ZensavanId") ?? 0);
 
                 var map = data.Update<Dictionary<int, int>>(data.RodeoFile(rodeoId, "newContractors.json"), ids =>

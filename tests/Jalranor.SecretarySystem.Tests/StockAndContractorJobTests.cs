@@ -4,18 +4,22 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Jalranor.Common.Enum;
+using Jalranor.Common.Models;
 using Jalranor.SecretarySystem.Data;
 using Jalranor.SecretarySystem.Data.Local.Entity;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
+using Jalranor.SecretarySystem.Services.Download;
 using Jalranor.SecretarySystem.Services.Models;
 using Xunit;
+using ServerStockModel = Jalranor.Common.Models.StockModel;
+using StockModel = Jalranor.SecretarySystem.Services.Models.StockModel;
 
 namespace Jalranor.SecretarySystem.Tests
 {
     /// <summary>
     /// Stock maintenance (StockMaintenanceViewModel Save/SaveBackground, UpdateData, DeleteStock)
-    /// and contractor maintenance (ContractorMaintenanceViewModel Save/HandleEventConfig/Handle,
+    /// and contractor maintenance (ContractorMaintenanceViewModel Save/HandleEventConfig/Handle/UpdateStockList,
     /// ContractorListViewModel AddAsContractorType/Delete, ContractorStockViewModel,
     /// MasterListStockViewModel), calling the services as those view models do.
     /// </summary>
@@ -50,6 +54,10 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.True((await stockService.AddOrUpdateStock(edited, EventIds.BB)).Success);
             listed = (await stockService.GetListForRodeo(rodeoId, bareback, true, false)).Result.Single(s => s.StockId == model.StockId);
             Assert.Equal("N8", listed.Brand);
+            // The contractor's other horse can't take the new brand.
+            var other = (await stockService.GetListForRodeo(rodeoId, bareback, true, false)).Result.Single(s => s.Brand == "Z1");
+            other.Brand = "N8";
+            Assert.True((await stockService.IsDuplicateBrand(other.StockRepresentation)).Result);
 
             // DeleteStock
             Assert.False(listed.HasParticipated);
@@ -112,6 +120,57 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.True((await IoC.Get<IStockService>().DeleteStockForContractor(lookUp.ContractorId)).Success);
             Assert.True(await contractorService.Delete(lookUp.ContractorId) > 0);
             Assert.Null(await contractorService.GetById(availableId));
+        }
+
+        [Fact]
+        public async Task UpdateStockList_PostsTheNewContractorAndDownloadsTheRodeosStock()
+        {
+            const int zensavanRodeoId = 9701;
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, contractorId) = CreateRodeoWithContractor();
+            int steerConfigurationId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // The rodeo and its contractor of record as the server knows them, and steer
+                // wrestling, a WPCA event, configured.
+                unitOfWork.Rodeos.Single(r => r.RodeoId == rodeoId).ZensavanRodeoId = zensavanRodeoId;
+                unitOfWork.StockContractors.Single(c => c.ContractorId == contractorId).ZensavanId = 501;
+                unitOfWork.Events.Single(e => e.EventId == EventIds.SW).OrganizationId = OrganizationIds.WPCA;
+                var steers = unitOfWork.EventConfigurations.Add(new EventConfiguration { RodeoId = rodeoId, EventId = EventIds.SW, GoCount = 1 });
+                unitOfWork.SaveChanges();
+                steerConfigurationId = steers.EventConfigurationId;
+            }
+            CentralWebApi.Write($"rodeos/{zensavanRodeoId}/download/Contractor.json", new[] { new StockContractorModel { ZensavanId = 501, Name = "Zed Rodeo Co", RodeoContractor = new RodeoContractorModel { ZensavanId = 501 } } });
+            CentralWebApi.Write($"rodeos/{zensavanRodeoId}/download/Stock.json", new[] { new RodeoStockModel { ZensavanId = 8001, EventId = ZensavanEventIds.BB, Name = "Smoke Signal", Stock = new ServerStockModel { ZensavanId = 8001, Brand = "H21", Name = "Smoke Signal", ContractorId = 501, AnimalTypeId = AnimalTypeIds.Horse } } });
+
+            // Contractor maintenance: Ridge Line added here for steer wrestling.
+            var contractorService = IoC.Get<IContractorService>();
+            var ridgeLine = new ContractorModel { RodeoId = rodeoId, Name = "Ridge Line", Initials = "RL", StateId = StateIds.Unknown, ContractorType = StockContractorTypeIds.Sub };
+            ridgeLine.ContractorId = (await contractorService.AddOrUpdate(ridgeLine)).Result;
+            Assert.True((await contractorService.AddToRodeo(ridgeLine.ContractorId, rodeoId, ridgeLine.ContractorType)).Success);
+            Assert.True((await contractorService.SetEventConfigurationLinks(ridgeLine.ContractorId, rodeoId, new[] { steerConfigurationId })).Success);
+
+            // UpdateStockList: the new contractor posted, its web id applied, then the stock downloaded.
+            var rodeoService = IoC.Get<IRodeoService>();
+            Assert.Empty(await rodeoService.GetUnattchedContractors(rodeoId));
+            var newIds = await rodeoService.GetNewStockContractorIds(rodeoId);
+            Assert.Equal(new[] { ridgeLine.ContractorId }, newIds);
+            var response = await rodeoService.PostStockContractorIds(zensavanRodeoId, newIds, ApplicationState.UserName);
+            Assert.True(response.Success, response.Message);
+            foreach (var rsci in response.Result)
+            {
+                await contractorService.UpdateRodeoStockContractorZensavanId(rodeoId, rsci.Key, rsci.Value);
+            }
+            var result = await IoC.Get<IDownloadRunner>().RunAsync(zensavanRodeoId, DateTime.MinValue, new List<DownloadType> { DownloadType.PartialStock });
+            Assert.True(result.Success, result.ErrorMessage);
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(502, unitOfWork.RodeoStockContractors.Single(r => r.ContractorId == ridgeLine.ContractorId).ZensavanId);
+            }
+            // The contractor's stock the server no longer lists (Z1) is made inactive.
+            var stock = (await IoC.Get<IStockService>().GetListForRodeo(rodeoId, new List<EventIds> { EventIds.BB }, true, false)).Result;
+            Assert.Equal(("H21", "Smoke Signal"), (stock.Single().Brand, stock.Single().Name));
         }
 
         /// <summary>

@@ -118,10 +118,10 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         public override bool AppliesTo(DownloadType type)
         {
-            // StockOnly keeps existing rows and their local DeliveryType and Name, so
-            // DeleteRecords must be cleared before any item is copied.
-            if (type == DownloadType.StockOnly) { DeleteRecords = false; }
-            return type == DownloadType.StockOnly || type == DownloadType.Get;
+            // StockOnly and PartialStock keep existing rows and their local DeliveryType and Name,
+            // so DeleteRecords must be cleared before any item is copied.
+            if (type == DownloadType.StockOnly || type == DownloadType.PartialStock) { DeleteRecords = false; }
+            return type == DownloadType.StockOnly || type == DownloadType.PartialStock || type == DownloadType.Get;
         }
 
         protected override int GetPrimaryKey(RodeoStock item)
