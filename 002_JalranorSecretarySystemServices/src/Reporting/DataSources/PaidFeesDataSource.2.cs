@@ -20,8 +20,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         public async Task<IEnumerable> GetData(Report report)
         {
             var rodeoId = (int)report.Parameters.FirstOrDefault(p => p.Name == "@RodeoId").Value;
-            var fromDate = report.Parameters.FirstOrDefault(p => p.Name == "@FromDate")?.Value as DateTime?;
-            var toDate = report.Parameters.FirstOrDefault(p => p.Name == "@ToDate")?.Value as DateTime?;
+            var fromDate = AsDate(report.Parameters.FirstOrDefault(p => p.Name == "@FromDate")?.Value);
+            var toDate = AsDate(report.Parameters.FirstOrDefault(p => p.Name == "@ToDate")?.Value);
             var uow = IoC.Get<ISecretarySystemUnitOfWork>();
 
             var rodeo = await uow.Rodeos.AsNoTracking()
@@ -83,6 +83,15 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                     Comments = p.Comment
                 })
                 .ToList();
+        }
+
+        /// <summary>
+        /// A date parameter as the report screen gives it: a date, or the text of the parameter
+        /// box or of the seeded default; empty text is no date.
+        /// </summary>
+        private static DateTime? AsDate(object value)
+        {
+            return value == null || value is string text && string.IsNullOrWhiteSpace(text) ? (DateTime?)null : Convert.ToDateTime(value);
         }
     }
 }
