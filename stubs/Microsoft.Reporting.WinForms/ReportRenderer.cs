@@ -51,9 +51,25 @@ namespace Microsoft.Reporting.WinForms
                 }
                 table.Rows.Add(properties.Length == 0
                     ? new[] { Format(item) }
-                    : properties.Select(p => Format(p.GetValue(item))).ToArray());
+                    : properties.Select(p => Cell(p, item)).ToArray());
             }
             return table;
+        }
+
+        /// <summary>
+        /// One field of a row; a property that throws shows #Error in its field, as ReportViewer
+        /// shows a field whose expression fails, and the report goes on.
+        /// </summary>
+        private static string Cell(PropertyDescriptor property, object item)
+        {
+            try
+            {
+                return Format(property.GetValue(item));
+            }
+            catch (Exception)
+            {
+                return "#Error";
+            }
         }
 
         private static bool IsPlain(object item)
