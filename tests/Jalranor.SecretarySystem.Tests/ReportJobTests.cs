@@ -15,6 +15,7 @@ using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Contracts.WebApi;
 using Jalranor.SecretarySystem.Services.Reporting;
 using Jalranor.SecretarySystem.Services.Reporting.DataSources;
+using Microsoft.Reporting.WinForms;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -60,6 +61,61 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(new[] { "7", "8" }, rows.Select(r => r.ContestantNumber));
             Assert.Equal("B1", rows[0].Brand);
             Assert.Null(rows[1].Brand);
+        }
+
+        [Fact]
+        public async Task ReportScreen_PaidFeesReport_TakesTheDatesAsTheParameterBoxGivesThem()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var (rodeoId, _) = AddDraw();
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var memberId = unitOfWork.Members.Single(m => m.RodeoId == rodeoId && m.FirstName == "Jo").MemberId;
+                foreach (var day in new[] { 1, 9, 12 })
+                {
+                    unitOfWork.Payments.Add(new Payment { RodeoId = rodeoId, MemberId = memberId, Amount = day, PaymentType = PaymentType.Payment, PaymentMethod = PaymentMethodType.Cash, CreatedTime = new DateTime(2025, 5, day, 14, 0, 0), LastModifiedTime = DateTime.Now });
+                }
+                unitOfWork.SaveChanges();
+            }
+            var reportService = IoC.Get<IReportService>();
+
+            // The dates as typed in the report screen's parameter boxes: text.
+            var report = reportService.GetReportByName("PaidFeesReport.rdlc");
+            report.Parameters.Single(p => p.Name == "@RodeoId").Value = rodeoId;
+            report.Parameters.Single(p => p.Name == "@FromDate").Value = "2025-05-05";
+            report.Parameters.Single(p => p.Name == "@ToDate").Value = "2025-05-10";
+
+            var row = Assert.Single((await reportService.GetReportData(report, "PaidFeesData")).Cast<PaidFeesData>());
+            Assert.Equal((9m, new DateTime(2025, 5, 10)), (row.Cash, row.ToDate));
+        }
+
+        /// <summary>
+        /// The report viewer shows #Error in a field whose value can't be read (the circuit code
+        /// of a contestant with no circuit) and renders the rest of the report.
+        /// </summary>
+        [Fact]
+        public async Task ReportScreen_ContestantListReport_RendersEveryContestant_WithErrorInTheFieldThatFails()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var (rodeoId, _) = AddDraw();
+            var reportService = IoC.Get<IReportService>();
+
+            // Run with the contestant filter's default options, then the viewer's tables.
+            var report = reportService.GetReportByName("ContestantListReport.rdlc");
+            report.Parameters.Single(p => p.Name == "@RodeoId").Value = rodeoId;
+            report.Parameters.Add(new ReportParameter { Name = "@SelectedOptions", Value = new Dictionary<string, bool> { { "Include Contestants with No Events", true }, { "Include Contestants with Turnouts", true }, { "Include Contestants with NO Turnouts", true } } });
+            var tables = new List<ReportTable>();
+            foreach (var source in DataSetNames("ContestantListReport.rdlc"))
+            {
+                tables.Add(ReportTable.From(new ReportDataSource(source, await reportService.GetReportData(report, source))));
+            }
+
+            var table = tables.Single(t => t.Name == "ContestantListData");
+            Assert.Equal(new[] { "Rider, Jo", "Roper, Al" }, table.Rows.Select(r => r[table.Columns.IndexOf("ContestantName")]));
+            Assert.All(table.Rows, r => Assert.Equal("#Error", r[table.Columns.IndexOf("CircuitCode")]));
+            Assert.Contains(new ReportRenderer(report.Title, tables).Lines(), l => l.StartsWith("ContestantListData"));
         }
 
         /// <summary>
