@@ -109,6 +109,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 _report = ReportService.GetReportByName(_reportName);
                 NotifyOfPropertyChange(nameof(ReportName));
                 NotifyOfPropertyChange(() => Report);
+                NotifyOfPropertyChange(nameof(ContestantListReportSelected));
             }
         }
 
