@@ -152,19 +152,21 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<List<ContestantEventDrawModel>> GetForCompetitionEvents(int rodeoId, List<int> competitionEventIds)
         {
-            var query = UnitOfWork.ContestantEvents
+            var uow = this.UnitOfWork;
+            var query = uow.ContestantEvents
                 .Include(c => c.Member)
                 .Include(c => c.Member.TeamMembers).Include(m => m.Member.TeamMembers.Select(tm => tm.Team))
-                .Where(c => c.RodeoId == rodeoId && competitionEventIds.Contains(c.CompetitionEventId))
+                .Where(c => c.RodeoId == rodeoId && uow.EventEntries.Any(ee => ee.RodeoId == rodeoId && ee.MemberId == c.MemberId
+                    && competitionEventIds.Contains((int)ee.CompetitionEventId) && ee.CompetitionEvent.EventId == c.EventId));
+
+            // The Include calls above load each member's team members and teams, so the team data
+            // is picked in memory.
+            var results = (await query.ToListAsync())
                 .Select(e => new {
                     ContestantEvent = e,
                     TeamMember = e.Member.TeamMembers.FirstOrDefault(tm => tm.Team.RodeoId == rodeoId),
-                    Team = e.Member.TeamMembers.FirstOrDefault(tm => tm.Team.RodeoId == rodeoId).Team
+                    Team = e.Member.TeamMembers.FirstOrDefault(tm => tm.Team.RodeoId == rodeoId)?.Team
                 });
-
-            // The projection runs in the database, so the Include calls above do not shape the
-            // result; the team data comes from the anonymous object instead.
-            var results = await query.ToListAsync();
 
             return results
                 .Select(e => new ContestantEventDrawModel() {

@@ -108,10 +108,7 @@ namespace Jalranor.SecretarySystem.Tests
             var eventIds = new List<EventIds> { selected[0].EventId };
             var entries = await IoC.Get<IEventEntryService>().GetByCompetitionEvent(selected);
             var rerides = IoC.Get<IRerideService>().GetReridesForCompetitionEvents(selected, eventIds);
-            // The screen reads the contestants through ContestantEvent.GetForCompetitionEvents, whose
-            // query needs an OUTER APPLY that the SQLite stand-in can't run; GetByMemberIds gives the
-            // same contestant events.
-            var contestantEvents = await IoC.Get<IContestantEventService>().GetByMemberIds(rodeoId, entries.Where(e => e.MemberId != null).Select(e => e.MemberId.Value).ToList());
+            var contestantEvents = (await IoC.Get<IContestantEventService>().GetForCompetitionEvents(rodeoId, selected.Select(c => c.CompetitionEventId).ToList())).Select(c => c.ContestantEvent).ToList();
             var stockResponse = await IoC.Get<IStockService>().GetListForRodeo(rodeoId, eventIds, true, false);
             Assert.True(stockResponse.Success);
 
@@ -157,7 +154,8 @@ namespace Jalranor.SecretarySystem.Tests
                 unitOfWork.SaveChanges();
                 var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = "Jo", LastName = "Rider", PublishName = "Jo Rider", MemberNumber = 12 });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 7, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, ContestantNumber = 7, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.SB, ContestantNumber = 7, GoNumber = 1 });
                 unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });
                 var contractor = unitOfWork.StockContractors.Add(new Contractor { Name = "Zed Rodeo Co", Initials = "ZZ" });
                 unitOfWork.RodeoStockContractors.Add(new RodeoStockContractor { Rodeo = rodeo, Contractor = contractor, Name = contractor.Name, Initials = contractor.Initials });
