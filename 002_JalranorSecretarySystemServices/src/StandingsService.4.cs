@@ -85,6 +85,8 @@ namespace Jalranor.SecretarySystem.Services
                   var evtEntriesIds = evtEntries.Select(s => s.EventEntryId);
 
                   var results = new List<RideResult>();
+                  // Rides whose time was left blank; they get their blank back after placing.
+                  var blankTimes = new List<RideResult>();
                   if (compEvt.Event.EventType == EventType.Average)
                   {
                      // Each entry's rides are collapsed to one row whose score is the mean across
@@ -135,14 +137,15 @@ namespace Jalranor.SecretarySystem.Services
                   {
                      results = await uow.Rides.Where(d => evtEntriesIds.Contains((int)d.EventEntryId))
                         .ToListAsync();
+                     blankTimes = results.Where(o => o.TotalTime == null).ToList();
 
                      // if total time is 0 set it to a great number.
                      foreach (var o in results)
                      {
-                        // A time of 0 means no time, so it is pushed past every real time before
-                        // the ascending sort. For example, times 0, 8.2 and 7.5 sort as 7.5, 8.2,
-                        // then 999.
-                        if (o.TotalTime == 0)
+                        // A time of 0 or blank means no time, so it is pushed past every real time
+                        // before the ascending sort. For example, times 0, 8.2 and 7.5 sort as 7.5,
+                        // 8.2, then 999.
+                        if ((o.TotalTime ?? 0) == 0)
                         {
                            o.TotalTime = 999;
                         }
@@ -186,6 +189,8 @@ namespace Jalranor.SecretarySystem.Services
                         }
                      }
                   }
+
+                  blankTimes.ForEach(o => o.TotalTime = null);
 
                   // Saving once per event keeps each group's standings stored before the next
                   // event reads rides.

@@ -66,6 +66,22 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task PointsMaintenance_PlacesABlankTimeAsNoTime()
+        {
+            var go = CreateGo(EventIds.TD);
+            var lines = await LoadPoints(new List<int> { go.CompetitionEventId });
+
+            // ActualSave stores a blank time box as no TotalTime.
+            await SaveScore(go, lines[0], 0, 0);
+            await SaveScore(go, lines[1], 0, 0, 8.1m);
+            await CalculatePayoffs(go);
+
+            lines = await LoadPoints(new List<int> { go.CompetitionEventId });
+            Assert.Equal((null, 2), (lines[0].Rides.Single().TotalTime, lines[0].Rides.Single().Place));
+            Assert.Equal((8.1m, 1), (lines[1].Rides.Single().TotalTime, lines[1].Rides.Single().Place));
+        }
+
+        [Fact]
         public async Task Reride_GivesTheEntryTheRerideStock_AndDecliningRestoresTheRide()
         {
             var go = CreateGo();
@@ -157,9 +173,9 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         /// <summary>
-        /// ActualSave for a scored ride: a new ride result per entry of the line.
+        /// ActualSave for a scored or timed ride: a new ride result per entry of the line.
         /// </summary>
-        private static async Task SaveScore(Go go, PointsLineItemModel line, decimal leftRide, decimal rightRide)
+        private static async Task SaveScore(Go go, PointsLineItemModel line, decimal leftRide, decimal rightRide, decimal? totalTime = null)
         {
             var rideResultService = IoC.Get<IRideResultService>();
             var entries = line.EventEntries.ToList();
@@ -176,6 +192,7 @@ namespace Jalranor.SecretarySystem.Tests
                 LeftRide = leftRide,
                 RightRide = rightRide,
                 TotalScore = leftRide + rightRide,
+                TotalTime = totalTime,
                 StockId = e.StockId,
                 RideTimestamp = DateTime.Now,
                 RideCodeId = RideCodeIds.Competed
@@ -197,13 +214,13 @@ namespace Jalranor.SecretarySystem.Tests
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
                 selected = unitOfWork.CompetitionEvents.Include(c => c.Competition).Where(c => c.CompetitionEventId == go.CompetitionEventId).ToList();
-                configuration = unitOfWork.EventConfigurations.Single(c => c.RodeoId == go.RodeoId && c.EventId == EventIds.BB);
+                configuration = unitOfWork.EventConfigurations.Single(c => c.RodeoId == go.RodeoId && c.EventId == go.EventId);
             }
 
             Assert.True(await competitionEventService.DoCalcPayout(configuration, selected));
             await IoC.Get<IRideResultService>().UpdateStandingsPayoff(go.RodeoId, ceIds);
             await IoC.Get<IPayoffCalculationService>().CalculateAndSavePayoffForEventAsync(go.RodeoId, ceIds);
-            await IoC.Get<IPlacementService>().CalculatePlacement(go.RodeoId, ceIds, new List<EventIds> { EventIds.BB }, false, false);
+            await IoC.Get<IPlacementService>().CalculatePlacement(go.RodeoId, ceIds, new List<EventIds> { go.EventId }, false, false);
         }
 
         private class Go
@@ -213,30 +230,31 @@ namespace Jalranor.SecretarySystem.Tests
             public List<int> MemberIds = new List<int>();
             public List<int> StockIds = new List<int>();
             public int RerideStockId;
+            public EventIds EventId;
         }
 
         /// <summary>
-        /// A fresh database with a rodeo whose one bareback go draws Ann and Bo on two horses, a
-        /// third horse kept for rerides, and the event's configuration. (The seed has no payoff
-        /// tables for the rough stock events, so the go pays nothing here.)
+        /// A fresh database with a rodeo whose one go (bareback unless told) draws Ann and Bo on
+        /// two horses, a third horse kept for rerides, and the event's configuration. (The seed has
+        /// no payoff tables for the rough stock events, so the go pays nothing here.)
         /// </summary>
-        private static Go CreateGo()
+        private static Go CreateGo(EventIds eventId = EventIds.BB)
         {
             TestDatabase.CreateFresh();
             AppServices.Create();
-            var go = new Go();
+            var go = new Go { EventId = eventId };
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
                 var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, RodeoTypeId = RodeoTypeIds.Standard, Name = "Points Rodeo", StartDate = new DateTime(2024, 6, 1), EndDate = new DateTime(2024, 6, 2) });
                 var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = new DateTime(2024, 6, 1, 19, 0, 0) });
-                var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
-                unitOfWork.EventConfigurations.Add(new EventConfiguration { Rodeo = rodeo, EventId = EventIds.BB, GoCount = 1, LeftRightJudgesSets = 1, PayoffActionEnum = PayoffAction.Go, });
+                var competitionEvent = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = eventId, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.EventConfigurations.Add(new EventConfiguration { Rodeo = rodeo, EventId = eventId, GoCount = 1, LeftRightJudgesSets = 1, PayoffActionEnum = PayoffAction.Go, });
                 var contractor = unitOfWork.StockContractors.Add(new Contractor { Name = "Zed Rodeo Co", Initials = "ZZ" });
                 var stock = new List<Stock>();
                 foreach (var name in new[] { "Horse A", "Horse B", "Reride Horse" })
                 {
-                    stock.Add(unitOfWork.Stock.Add(new Stock { Brand = name.Substring(name.Length - 1), Name = name, EventId = EventIds.BB, Contractor = contractor, AnimalTypeId = AnimalTypeIds.Horse, Active = true }));
-                    unitOfWork.RodeoStock.Add(new RodeoStock { Rodeo = rodeo, Stock = stock.Last(), EventId = EventIds.BB, Name = name });
+                    stock.Add(unitOfWork.Stock.Add(new Stock { Brand = name.Substring(name.Length - 1), Name = name, EventId = eventId, Contractor = contractor, AnimalTypeId = AnimalTypeIds.Horse, Active = true }));
+                    unitOfWork.RodeoStock.Add(new RodeoStock { Rodeo = rodeo, Stock = stock.Last(), EventId = eventId, Name = name });
                 }
 
                 unitOfWork.SaveChanges();
@@ -245,7 +263,7 @@ namespace Jalranor.SecretarySystem.Tests
                 {
                     var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
                     unitOfWork.SaveChanges();
-                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = eventId, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, Stock = stock[position], CompetitionPosition = position + 1, GoPosition = position + 1 });
                     go.MemberIds.Add(member.MemberId);
                     go.StockIds.Add(stock[position].StockId);

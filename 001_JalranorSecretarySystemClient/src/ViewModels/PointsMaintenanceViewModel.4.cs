@@ -120,6 +120,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             bool doingDQInjury = false, bool moveToNextRecord = true, bool refreshRecords = true,
             List<MemberEventModel> turnoutInfo = null, PerformanceLogger perfLogger = null)
         {
+            if (!CheckValidForSave(doingTurnout, doingReride))
+            {
+                return false;
+            }
+
             if (selectedItem?.EventEntries == null || !selectedItem.EventEntries.Any())
             {
                 Message = "Select a contestant before saving";
@@ -395,8 +400,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // them.
             if (SelectedEventIds != null && SelectedEventIds.Any() && doingTurnout == false && doingReride == false)
             {
-                // Roping is tested first. If any selected event is roping, only the roping rules
-                // apply, even when timed events are selected too.
+                // Timed events are tested first. If any selected event is timed, only the timed
+                // rules apply, even when riding events are selected too.
                 if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Timed))
                 {
                     if (ScoresAreEditable)
@@ -436,7 +441,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
                     }
                 }
-                else if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Timed))
+                else if (SelectedEventIds.Any(x => LegacyUtil.GetEventType(x) == EventType.Riding))
                 {
                     if (ScoresAreEditable)
                     {
@@ -510,7 +515,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         }
                     }
 
-                    // Focus moves to TotalScore after a valid timed event check.
+                    // Focus moves to TotalScore after a valid riding event check.
                     FocusManager.SetFocus(this, nameof(TotalScore));
                 }
                 else
