@@ -83,10 +83,10 @@ namespace Jalranor.SecretarySystem.Client.Services
         var items = await Query.OrderBy(i => i.ScoreDate).ToListAsync().ConfigureAwait(false);
 
         var ids = items.Select(s=>s.SyncId).ToList();
-        // Only queued items whose SyncId matches an existing ride result id go on to the worker.
-        // Event-entry items pass only when a ride happens to share that id.
+        // Removals, and queued items whose SyncId matches an existing ride result id, go on to the
+        // worker. Event-entry items pass only when a ride happens to share that id.
         var rideResIds = UnitOfWork.Rides.Where(x => ids.Contains(x.RideResultId)).Select(x=>x.RideResultId).ToList();
-        items = items.Where(x=>rideResIds.Contains(x.SyncId)).ToList();
+        items = items.Where(x=>!x.IsAdded || rideResIds.Contains(x.SyncId)).ToList();
         await ProcessScoresWorker(items).ConfigureAwait(false);
         }
       catch (Exception ex)
@@ -484,9 +484,9 @@ namespace Jalranor.SecretarySystem.Client.Services
     private void PopulateScoreAndTime(RodeoScoreModel model, RideResult ride)
       {
       string value;
-      // Time events carry the value in TotalScore and other events in TotalTime. The field chosen
+      // Timed events carry the value in TotalTime and other events in TotalScore. The field chosen
       // below follows the same rule.
-      if (ride.CompetitionEvent.Event.EventType == EventType.Timed)
+      if (ride.CompetitionEvent.Event.EventType != EventType.Timed)
         value = ride.TotalScore.ToString();
       else
         value = $"{ride.TotalTime}";
@@ -498,7 +498,7 @@ namespace Jalranor.SecretarySystem.Client.Services
       if (ride.EventEntry.TurnoutCodeId != null)
         value = ride.EventEntry.TurnoutData.Code;
       
-      if (ride.CompetitionEvent.Event.EventType == EventType.Timed)
+      if (ride.CompetitionEvent.Event.EventType != EventType.Timed)
         model.TotalScore = value;
       else
         model.TotalTime = value;
