@@ -101,6 +101,7 @@ namespace Jalranor.SecretarySystem.Services
                                     FeeCodeId = model.FeeCodeId,
                                     EventId = eventId,
                                     Amount = model.Amount,
+                                    Refundable = model.IsRefundable,
                                     GoNumber = (model.FeeCodeId == FeeCodeIds.DayMoney) ? 1 : 0,
                                     StockFeeForShortGo = model.StockFeeForShortGo,
                                     StockFeeForShortGoAmount = model.StockFeeForShortGoAmount,
@@ -117,16 +118,14 @@ namespace Jalranor.SecretarySystem.Services
                                 if (longGoCount > 1)
                                 {
                                     // Create the entries for the sub-goes, i.e. The rest of the Go entries
-                                    var itemEnum = Enumerable.Range(2, longGoCount - 2).Select(s =>
+                                    var itemEnum = Enumerable.Range(2, longGoCount - 1).Select(s =>
                                     {
                                         // The range is evaluated lazily, once, when AddRange
                                         // enumerates it. Each copy is taken from the item as it
                                         // stands then. Example: a long go count of 4 yields copies
-                                        // for goes 2 and 3. A count of 2 yields none.
+                                        // for goes 2, 3 and 4. A count of 2 yields go 2.
                                         var goItem = item.Copy<EventFeeConfiguration, EventFeeConfiguration>(true);
                                         goItem.GoNumber = s;
-                                        // Only the copies take the refundable flag here. The go 1
-                                        // record is built without it.
                                         goItem.Refundable = model.IsRefundable;
                                         return goItem;
                                     });

@@ -314,6 +314,39 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(125m, (await IoC.Get<IFeeMaintenanceService>().GetFeesForContestant(rodeoId, memberId, true)).TotalFees);
         }
 
+        [Fact]
+        public async Task Fees_FirstSaveKeepsTheRefundableTick_AndCopiesTheFeeToEveryLongGo()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.SW);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // Three long goes, one performance each.
+                for (var go = 1; go <= 3; go++)
+                {
+                    var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf " + go, SequenceNumber = go });
+                    unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.SW, GoNumber = go, GoType = GoType.LongGo });
+                }
+                unitOfWork.SaveChanges();
+            }
+            var feeConfigurationService = IoC.Get<IEventFeeConfigurationService>();
+            var cardTypes = new List<CardTypeIds> { CardTypeIds.JALRANORCard };
+            var cardLevels = new List<CardLevelIds> { CardLevelIds.FirstPermit };
+
+            // Save: an entry fee with Refundable ticked and a day money fee.
+            foreach (var (feeCode, amount) in new[] { (FeeCodeIds.Entry, 150m), (FeeCodeIds.DayMoney, 30m) })
+            {
+                await feeConfigurationService.Save(new EventFeeConfigurationModel { RodeoId = rodeoId, CardTypes = cardTypes, CardLevels = cardLevels, EventId = EventIds.SW, FeeCodeId = feeCode, Amount = amount, IsRefundable = true });
+            }
+
+            // LoadDataAsync reads the tick from the entry fee; the financial configuration screen lists day money by go.
+            var entryFee = (await feeConfigurationService.GetAll(rodeoId, EventIds.SW, cardTypes, cardLevels)).First(c => c.FeeCodeId == FeeCodeIds.Entry);
+            Assert.Equal((150m, true), (entryFee.Amount, entryFee.Refundable));
+            var dayMoney = (await feeConfigurationService.GetDayMoneyConfigForEvent(rodeoId, EventIds.SW)).Where(c => c.FeeCodeId == FeeCodeIds.DayMoney);
+            Assert.Equal(new[] { (1, 30m), (2, 30m), (3, 30m) }, dayMoney.OrderBy(c => c.GoNumber).Select(c => (c.GoNumber, c.Amount)));
+        }
+
         /// <summary>
         /// FinancialConfigurationViewModel.UpdateButton with a new default appearance fee typed in
         /// (RefreshData, CheckForEventConfigChange, the save of the linked configurations).
