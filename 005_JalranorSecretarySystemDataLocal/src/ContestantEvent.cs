@@ -27,8 +27,6 @@ namespace Jalranor.SecretarySystem.Data.Local.Entity
         [ForeignKey("EventId")]
         public Event Event { get; set; }
 
-        public int CompetitionEventId { get; set; }
-
         public int ContestantNumber { get; set; }
 
         public int GoNumber { get; set; }

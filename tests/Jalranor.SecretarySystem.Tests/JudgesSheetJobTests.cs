@@ -105,7 +105,7 @@ namespace Jalranor.SecretarySystem.Tests
                 {
                     var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
                     unitOfWork.SaveChanges();
-                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, ContestantNumber = 10 + position, GoNumber = 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = position, GoPosition = position });
                     position++;
                 }

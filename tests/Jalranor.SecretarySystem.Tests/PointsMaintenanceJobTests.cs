@@ -263,7 +263,7 @@ namespace Jalranor.SecretarySystem.Tests
                 {
                     var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = 100 + position });
                     unitOfWork.SaveChanges();
-                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = eventId, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10 + position, GoNumber = 1 });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = eventId, ContestantNumber = 10 + position, GoNumber = 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, Stock = stock[position], CompetitionPosition = position + 1, GoPosition = position + 1 });
                     go.MemberIds.Add(member.MemberId);
                     go.StockIds.Add(stock[position].StockId);

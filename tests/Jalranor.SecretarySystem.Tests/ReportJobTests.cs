@@ -212,7 +212,7 @@ namespace Jalranor.SecretarySystem.Tests
                     position++;
                     var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = first, LastName = last, PublishName = first + " " + last, MemberNumber = 10 + position });
                     unitOfWork.SaveChanges();
-                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 6 + position, GoNumber = 1 });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, ContestantNumber = 6 + position, GoNumber = 1 });
                     unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = position, GoPosition = position, Stock = position == 1 ? stock : null });
                 }
 

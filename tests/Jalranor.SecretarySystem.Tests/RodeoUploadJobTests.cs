@@ -122,7 +122,7 @@ namespace Jalranor.SecretarySystem.Tests
                 // Added at the rodeo: no web person id yet.
                 var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = "Ada", LastName = "Reed", MemberNumber = 1001 });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 5, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, ContestantNumber = 5, GoNumber = 1 });
                 var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });
                 unitOfWork.Rides.Add(new RideResult { RodeoId = rodeo.RodeoId, EventEntry = entry, Member = member, CompetitionEvent = competitionEvent, TotalScore = 82.5m });
                 unitOfWork.SaveChanges();

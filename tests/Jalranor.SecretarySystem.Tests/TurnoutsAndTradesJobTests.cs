@@ -155,7 +155,7 @@ namespace Jalranor.SecretarySystem.Tests
                 // The team in perf 2 has only its header drawn.
                 unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heading2, Member = ng, EventTeam = team2, CompetitionPosition = 1, GoPosition = 1 });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHD, CompetitionEventId = heading2.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHD, ContestantNumber = 10, GoNumber = 1 });
                 unitOfWork.SaveChanges();
                 (heelerId, heeling1Id, heeling2Id) = (heeler.EventEntryId, heeling1.CompetitionEventId, heeling2.CompetitionEventId);
             }
@@ -195,7 +195,7 @@ namespace Jalranor.SecretarySystem.Tests
                 // The team in perf 2 has only its heeler drawn.
                 var ngEntry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = heeling2, Member = ng, EventTeam = team2, CompetitionPosition = 1, GoPosition = 1 });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHL, CompetitionEventId = heeling2.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = ng.MemberId, EventId = EventIds.TRHL, ContestantNumber = 10, GoNumber = 1 });
                 unitOfWork.SaveChanges();
                 (haleId, ngId, heeling1Id, heading2Id) = (hale.EventEntryId, ngEntry.EventEntryId, heeling1.CompetitionEventId, heading2.CompetitionEventId);
             }
@@ -225,7 +225,7 @@ namespace Jalranor.SecretarySystem.Tests
                 var vance = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, LastName = "Vance", MemberNumber = 2002, CardTypeId = CardTypeIds.JALRANORCard });
                 var local = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = competitionEvent, Member = vance, CompetitionPosition = 2, GoPosition = 2 });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = vance.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, MemberId = vance.MemberId, EventId = EventIds.BB, ContestantNumber = 10, GoNumber = 1 });
                 unitOfWork.SaveChanges();
                 localId = local.EventEntryId;
             }
@@ -304,7 +304,7 @@ namespace Jalranor.SecretarySystem.Tests
                 unitOfWork.SaveChanges();
                 var member = unitOfWork.Members.Add(new Member { RodeoId = rodeo.RodeoId, FirstName = "Cy", LastName = "Hale", MemberNumber = 2001, ZensavanPersonId = 92011, CardTypeId = CardTypeIds.JALRANORCard });
                 unitOfWork.SaveChanges();
-                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, CompetitionEventId = competitionEvent.CompetitionEventId, ContestantNumber = 9, GoNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeo.RodeoId, MemberId = member.MemberId, EventId = EventIds.BB, ContestantNumber = 9, GoNumber = 1 });
                 var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionEvent = competitionEvent, Member = member, CompetitionPosition = 1, GoPosition = 1 });
                 unitOfWork.SaveChanges();
                 ApplicationState.ActiveRodeo = rodeo;

@@ -55,14 +55,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 foreach (var contEvent in plim.ContestantEvents.OrderBy(ce => members.IndexOf(ce.MemberId)))
                 {
                     // Find the entry and result for this
-                    var findEE = plim.EventEntries?.FirstOrDefault(e => e.MemberId == contEvent.MemberId && e.CompetitionEventId == contEvent.CompetitionEventId);
+                    var findEE = plim.EventEntries?.FirstOrDefault(e => e.MemberId == contEvent.MemberId && e.EventId == contEvent.EventId);
                     // The ride result is matched on the entry's EventEntryId, so without a matching
                     // event entry there is never a ride result and every status flag below is
                     // false.
                     var findER = plim.Rides != null && findEE != null
                         ? plim.Rides.FirstOrDefault(
                             e => e.MemberId == contEvent.MemberId && e.EventId == contEvent.EventId
-                                                                  && e.CompetitionEventId == contEvent.CompetitionEventId
                                                                   && e.EventEntryId == findEE.EventEntryId)
                         : null;
                     var entry = findEE;
