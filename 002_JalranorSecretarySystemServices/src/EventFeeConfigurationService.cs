@@ -126,7 +126,6 @@ namespace Jalranor.SecretarySystem.Services
                                         // for goes 2, 3 and 4. A count of 2 yields go 2.
                                         var goItem = item.Copy<EventFeeConfiguration, EventFeeConfiguration>(true);
                                         goItem.GoNumber = s;
-                                        goItem.Refundable = model.IsRefundable;
                                         return goItem;
                                     });
 
