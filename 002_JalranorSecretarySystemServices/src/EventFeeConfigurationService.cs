@@ -368,10 +368,9 @@ namespace Jalranor.SecretarySystem.Services
         {
             try
             {
-                // Go number 0 marks card-based entry fees, so requiring a go above 0 returns only
-                // the per-go day money and stall rows.
+                // Only the day money records, one per go; the per-go copies of other fees are left out.
                 var dayMoneyEntries = await UnitOfWork.EventFeeConfigurations.Include(q => q.Event)
-                    .Where(e => e.RodeoId == rodeoId && e.EventId == eventId && e.GoNumber > 0).ToListAsync();
+                    .Where(e => e.RodeoId == rodeoId && e.EventId == eventId && e.FeeCodeId == FeeCodeIds.DayMoney && e.GoNumber > 0).ToListAsync();
                 return dayMoneyEntries;
             }
             catch (Exception ex)

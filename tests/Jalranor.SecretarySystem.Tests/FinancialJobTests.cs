@@ -343,7 +343,7 @@ namespace Jalranor.SecretarySystem.Tests
             // LoadDataAsync reads the tick from the entry fee; the financial configuration screen lists day money by go.
             var entryFee = (await feeConfigurationService.GetAll(rodeoId, EventIds.SW, cardTypes, cardLevels)).First(c => c.FeeCodeId == FeeCodeIds.Entry);
             Assert.Equal((150m, true), (entryFee.Amount, entryFee.Refundable));
-            var dayMoney = (await feeConfigurationService.GetDayMoneyConfigForEvent(rodeoId, EventIds.SW)).Where(c => c.FeeCodeId == FeeCodeIds.DayMoney);
+            var dayMoney = await feeConfigurationService.GetDayMoneyConfigForEvent(rodeoId, EventIds.SW);
             Assert.Equal(new[] { (1, 30m), (2, 30m), (3, 30m) }, dayMoney.OrderBy(c => c.GoNumber).Select(c => (c.GoNumber, c.Amount)));
         }
 
