@@ -139,6 +139,7 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
             private List<SortDescription> _lastSortDescriptions;
             private List<object> _lastSelectedIds;
             private bool _isApplyingPreservedState;
+            private IEnumerable _lastSelectedIdsSource;
 
             public int ThrottleMs
             {
@@ -205,9 +206,12 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                 else
                 {
                     _grid.Sorting -= GridOnSorting;
-                    DependencyPropertyDescriptor
-                        .FromProperty(DataGrid.ItemsSourceProperty, typeof(DataGrid))
-                        .RemoveValueChanged(_grid, OnItemsSourceChanged);
+                    DependencyPropertyDescriptor itemsSourcePropertyDescriptor = DependencyPropertyDescriptor
+                        .FromProperty(DataGrid.ItemsSourceProperty, typeof(DataGrid));
+                    itemsSourcePropertyDescriptor.RemoveValueChanged(_grid, OnItemsSourceChanged);
+                    // Selection restore and collection re-hooking also follow ItemsSource changes
+                    if (PreserveSelection || ScrollToEndOnItemsChange)
+                        itemsSourcePropertyDescriptor.AddValueChanged(_grid, OnItemsSourceChanged);
                 }
             }
 
@@ -223,6 +227,9 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
 
             private void OnItemsSourceChanged(object sender, EventArgs e)
             {
+                // Follow the new collection for ScrollToEndOnItemsChange
+                HookItemsCollectionChanged();
+
                 // Ignores ItemsSource changes made while saved state is being applied.
                 if (_isApplyingPreservedState)
                     return;
@@ -321,6 +328,7 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                     finally
                     {
                         _isApplyingPreservedState = false;
+                        _lastSelectedIdsSource = _grid.ItemsSource;
                     }
                 }), System.Windows.Threading.DispatcherPriority.DataBind);
             }
@@ -448,11 +456,15 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
             {
                 // ItemsSource may be live by now
                 HookItemsCollectionChanged();
+
+                _grid.SelectionChanged -= GridOnSelectionChanged;
+                if (AutoBringSelectionIntoView || PreserveSelection)
+                    _grid.SelectionChanged += GridOnSelectionChanged;
             }
 
             /// <summary>
-            /// Removes the selection and collection subscriptions; Loaded hooks the current
-            /// collection again.
+            /// Removes the selection and collection subscriptions; Loaded hooks the selection and
+            /// the current collection again.
             /// </summary>
             private void GridOnUnloaded(object sender, RoutedEventArgs e)
             {
@@ -498,12 +510,18 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
 
                 if (PreserveSelection)
                 {
-                    // The snapshot is rebuilt on every change, so it holds the ids of the whole
-                    // current selection; items without an id drop out.
-                    _lastSelectedIds = _grid.SelectedItems.Cast<object>()
-                                            .Select(GetItemId)
-                                            .Where(id => id != null)
-                                            .ToList();
+                    // The snapshot is rebuilt on each change, so it holds the ids of the whole
+                    // current selection; items without an id drop out. A change that only removes
+                    // items after ItemsSource was replaced keeps the snapshot for the restore.
+                    if ((e.AddedItems != null && e.AddedItems.Count > 0) ||
+                        ReferenceEquals(_grid.ItemsSource, _lastSelectedIdsSource))
+                    {
+                        _lastSelectedIds = _grid.SelectedItems.Cast<object>()
+                                                .Select(GetItemId)
+                                                .Where(id => id != null)
+                                                .ToList();
+                        _lastSelectedIdsSource = _grid.ItemsSource;
+                    }
                 }
             }
 
