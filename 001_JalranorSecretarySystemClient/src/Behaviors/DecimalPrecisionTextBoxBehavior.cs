@@ -121,13 +121,13 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                     // Whitespace-only leftovers count as empty.
                     newValue = newValue.Trim();
                 }
-                else if (e.Key == Key.Delete)
+                else if (e.Key == Key.Delete && AssociatedObject.CaretIndex < AssociatedObject.Text.Length)
                 {
-                    newValue = AssociatedObject.Text.Remove(AssociatedObject.CaretIndex);
+                    newValue = AssociatedObject.Text.Remove(AssociatedObject.CaretIndex, 1);
                 }
                 else if (e.Key == Key.Back && AssociatedObject.CaretIndex > 0)
                 {
-                    newValue = AssociatedObject.Text.Remove(AssociatedObject.CaretIndex - 1);
+                    newValue = AssociatedObject.Text.Remove(AssociatedObject.CaretIndex - 1, 1);
                 }
 
                 if (newValue == string.Empty)
@@ -234,7 +234,7 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
 
                 if (DecimalPrecision <= 0)
                 {
-                    AssociatedObject.Text = ((int)decimalValue).ToString();
+                    AssociatedObject.Text = decimal.Truncate(decimalValue).ToString("0");
                 }
                 else
                     AssociatedObject.Text = decimalValue.ToString("0." + "".PadRight(DecimalPrecision, '0'));
