@@ -144,12 +144,12 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                     }
 
                     // Keeps stepping up while the newly selected item has a HasNoTurnout value of
-                    // false; it stops when the property is missing, null or true.
+                    // false; it stops at index 0 or when the property is missing, null or true.
                     if (IgnoreTurnout)
                     {
                         keyDownElement.SelectedIndex = newIndex;
                         var hasNoTurnoutProperty = ConventionManager.GetPropertyCaseInsensitive(keyDownElement.SelectedItem.GetType(), "HasNoTurnout");
-                        if (!(hasNoTurnoutProperty?.GetValue(keyDownElement.SelectedItem, null) == null || (hasNoTurnoutProperty != null && (bool)hasNoTurnoutProperty.GetValue(keyDownElement.SelectedItem, null))))
+                        if (newIndex > 0 && !(hasNoTurnoutProperty?.GetValue(keyDownElement.SelectedItem, null) == null || (hasNoTurnoutProperty != null && (bool)hasNoTurnoutProperty.GetValue(keyDownElement.SelectedItem, null))))
                         {
                             UpArrowPressed(newIndex, clearMessage);
                         }
@@ -227,13 +227,13 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                     else if (selectedIndex >= 0 && selectedIndex == items.OfType<object>().Count() - 1)
                         newIndex = items.OfType<object>().Any() ? items.OfType<object>().Count() - 1 : -1;
 
-                    // Keeps stepping down while the new item has a HasNoTurnout value of false;
-                    // the next call gets newIndex + 1 as fromPosition.
-                    if (IgnoreTurnout)
+                    // Keeps stepping down while the new item has a HasNoTurnout value of false,
+                    // up to the last item; the next call gets newIndex + 1 as fromPosition.
+                    if (IgnoreTurnout && newIndex >= 0)
                     {
                         keyDownElement.SelectedIndex = newIndex;
                         var hasNoTurnoutProperty = ConventionManager.GetPropertyCaseInsensitive(keyDownElement.SelectedItem.GetType(), "HasNoTurnout");
-                        if (!(hasNoTurnoutProperty?.GetValue(keyDownElement.SelectedItem, null) == null || (hasNoTurnoutProperty != null && (bool)hasNoTurnoutProperty.GetValue(keyDownElement.SelectedItem, null))))
+                        if (newIndex < items.OfType<object>().Count() - 1 && !(hasNoTurnoutProperty?.GetValue(keyDownElement.SelectedItem, null) == null || (hasNoTurnoutProperty != null && (bool)hasNoTurnoutProperty.GetValue(keyDownElement.SelectedItem, null))))
                         {
                             DownArrowPressed(newIndex + 1, clearMessage);
                         }
