@@ -46,7 +46,7 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
                 // not only when this element has focus.
                 AssociatedObject.Loaded += (a, b) =>
                 {
-                    GetWindow(AssociatedObject).InputBindings.Add(InputBinding);
+                    GetWindow(AssociatedObject)?.InputBindings.Add(InputBinding);
                 };
             }
             base.OnAttached();
