@@ -21,7 +21,8 @@ namespace Jalranor.SecretarySystem.Client.Converters
             // UnsetValue arrives before the binding source resolves, so it is treated like null.
             if (values[0] == DependencyProperty.UnsetValue) return string.Empty;
 
-            // Only the first value is guarded; a missing or unset second value throws on the cast.
+            // The second value is guarded the same way before the casts.
+            if (values.Count() < 2 || values[1] == null || values[1] == DependencyProperty.UnsetValue) return string.Empty;
             int goNumber = (int)values[0];
             var goType = (GoType)values[1];
             if (goType == GoType.Final) return "Final";
