@@ -14,10 +14,10 @@ namespace Jalranor.SecretarySystem.Client.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
 
-            // A null value throws at ToString; text that does not parse leaves number at 0, so it
+            // A null value, or text that does not parse, leaves number at 0, so it
             // shows ZeroText.
             decimal number;
-            decimal.TryParse(value.ToString(), out number);
+            decimal.TryParse(value?.ToString(), out number);
 
 
             var format = parameter as string;
