@@ -28,7 +28,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
 
             // Build adjacency list for efficient traversal
             var adj = graph.Edges.ToLookup(e => e.SourceNodeId, e => e.TargetNodeId);
-            var targets = new HashSet<string>(graph.Edges.Select(e => e.TargetNodeId));
+            var targets = new HashSet<string>(graph.Edges.Where(e => e.SourceNodeId != e.TargetNodeId).Select(e => e.TargetNodeId));
 
             // With a selected node, only what is reachable from it gets a column. Everything else
             // falls to the 99 bucket and is hidden.
@@ -38,10 +38,16 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
             }
             else
             {
-                // Find nodes with no incoming edges
+                // Find nodes with no incoming edges from other nodes
                 foreach (var node in graph.Nodes.Where(n => !targets.Contains(n.NodeId)).ToList())
                 {
                     queue.Enqueue((node.NodeId, 0));
+                }
+
+                // A graph made only of cycles has no such node, so start from the first node.
+                if (queue.Count == 0)
+                {
+                    queue.Enqueue((graph.Nodes.First().NodeId, 0));
                 }
             }
 
