@@ -126,7 +126,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 if (!string.IsNullOrEmpty(SearchText))
                     _filteredCompetitors = new ObservableCollection<CompetitionFlowCompetitorModel>(
-                        _competitors.Where(c => c.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)));
+                        _competitors.Where(c => c.Name != null && c.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)));
                 else
                     _filteredCompetitors = new ObservableCollection<CompetitionFlowCompetitorModel>(_competitors);
                 return _filteredCompetitors;
@@ -402,7 +402,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 var competitionFlowViewModel =
                     children.FirstOrDefault(c =>
                         (c.CompetitionName == null || c.CompetitionName.Equals(vm.CompetitionName)) &&
-                        c.BracketName.Equals(vm.BracketName));
+                        string.Equals(c.BracketName, vm.BracketName));
                 if (competitionFlowViewModel != null)
                 {
                     competitionFlowViewModel.CompetitionEventIds.AddRange(vm.CompetitionEventIds);
