@@ -73,7 +73,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
 			// Competitions are matched by CompetitionId rather than by reference, so a reloaded
 			// copy of one already picked is still refused.
-			if (SelectedCompetitions.Count > 0 && SelectedCompetitions.Where(s => s.CompetitionId == SelectedCompetition.CompetitionId).Any())
+			int competitionId = SelectedCompetition.CompetitionId;
+			if (SelectedCompetitions.Count > 0 && SelectedCompetitions.Where(s => s.CompetitionId == competitionId).Any())
 			{
                 StatusText = "Peformance already added to rodeo.";
                 return;
