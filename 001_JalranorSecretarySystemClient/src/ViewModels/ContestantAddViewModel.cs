@@ -281,6 +281,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 
                 idx += 1000;
             } while (page.Count > 0);
+            NotifyOfPropertyChange("FilteredContestants");
 
             IsLoading = false;
             ShowEnabled = true;
