@@ -89,7 +89,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             _selectedCircuit = CircuitService.GetById(Model.Contestant.CircuitId.Value).Result;
                             // Raises a change notification from inside the getter so the binding
                             // picks up the loaded circuit.
-                            NotifyOfPropertyChange(() => SelectedCircuit);
+                            if (_selectedCircuit != null)
+                            {
+                                NotifyOfPropertyChange(() => SelectedCircuit);
+                            }
                         }
                         catch (Exception)
                         {
