@@ -1484,7 +1484,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // A complete team lists only the other member, who is preselected. The team is kept
             // for the unlink action.
             this.TeamMemberCount = currentTeam != null ? currentTeam.Count() : 0;
-            if (currentTeam.Count == 2)
+            if (currentTeam != null && currentTeam.Count == 2)
             {
                 var member = currentTeam.GroupBy(
                     p => p.Member, // Key
@@ -1583,11 +1583,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         private async Task<bool> IsInEvent()
         {
             List<EventEntry> entries = await this.EventEntryService.GetEventsForContestant(this.RodeoId, this.MemberId);
+            var goNumber = (this.SelectedEventEntry?.CompetitionEvent ?? this.SelectedRodeoEvent).GoNumber;
 
             if (this.ShowPartner && this.SelectedPartner != null)
             {
                 if ((await this.EventEntryService.GetEventsForContestant(this.RodeoId, this.SelectedPartner.Member.MemberId))
-                    .Where(e => (e.EventId == EventIds.TRHL || e.EventId == EventIds.TRHD) && e.GoNumber == this.SelectedEventEntry.CompetitionEvent.GoNumber).Any())
+                    .Where(e => (e.EventId == EventIds.TRHL || e.EventId == EventIds.TRHD) && e.GoNumber == goNumber).Any())
                 {
                     return true;
                 }
@@ -1596,7 +1597,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // "In event" means an entry for the same event whose go number matches the selected
             // entry's go.
-            return entries.Any(e => e.CompetitionEvent.EventId == this.SelectedEvent.EventId && e.CompetitionEvent.GoNumber == this.SelectedEventEntry.CompetitionEvent.GoNumber);
+            return entries.Any(e => e.CompetitionEvent.EventId == this.SelectedEvent.EventId && e.CompetitionEvent.GoNumber == goNumber);
         }
 
         /// <summary>
@@ -1771,7 +1772,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
 
                 // A fee already present for the same event and fee code is not added again.
-                if (!userFees.Fees.Where(f => f.EventId == fee.EventId && f.FeeCodeId == fee.FeeCodeId).Any())
+                if (userFees == null || !userFees.Fees.Where(f => f.EventId == fee.EventId && f.FeeCodeId == fee.FeeCodeId).Any())
                 {
                     Fee userFee = new Fee
                     {
@@ -1884,7 +1885,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // The selected partner must be one of the two members of the chosen team row.
             // Otherwise the replacement would land on an unrelated team.
-            if (this.SelectedEventEntry.Member.MemberId != this.SelectedPartner.Member.MemberId && this.PartnerEventEntry.Member.MemberId != this.SelectedPartner.Member.MemberId)
+            if (this.SelectedPartner != null && this.SelectedEventEntry.Member.MemberId != this.SelectedPartner.Member.MemberId && this.PartnerEventEntry.Member.MemberId != this.SelectedPartner.Member.MemberId)
             {
                 var title = "Invalid Replacement.";
                 var message = $"The team selected does not contain the currently selected contestant. Select the correct replacement team to continue.";
