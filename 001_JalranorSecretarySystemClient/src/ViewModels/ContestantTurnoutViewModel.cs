@@ -99,8 +99,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         if (_selectedContestantEvent?.TurnoutCode != null)
                         {
                             // Restores the event's existing code in the list; if no loaded code
-                            // matches, IndexOf returns -1 and the index setter leaves the previous
-                            // code in place.
+                            // matches, IndexOf returns -1 and the index setter clears the code.
                             SelectedTurnoutCodeIndex = TurnoutCodes
                                 .IndexOf(TurnoutCodes
                                     .FirstOrDefault(x => 
@@ -147,11 +146,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 _selectedTurnoutCodeIndex = value;
 
-                // An index of -1 or an empty list leaves the previously chosen code untouched
-                // rather than clearing it, so SaveEnabled may still reflect an old code.
+                // An index of -1 or an empty list clears the previously chosen code, and
+                // SaveEnabled follows the current code.
                 if (TurnoutCodes.Count > 0 && _selectedTurnoutCodeIndex != -1)
                 {
-                    _selectedTurnoutCode = TurnoutCodes[_selectedTurnoutCodeIndex];
+                    SelectedTurnoutCode = TurnoutCodes[_selectedTurnoutCodeIndex];
+                }
+                else
+                {
+                    SelectedTurnoutCode = null;
                 }
                 NotifyOfPropertyChange(() => SelectedTurnoutCodeIndex);
             }
