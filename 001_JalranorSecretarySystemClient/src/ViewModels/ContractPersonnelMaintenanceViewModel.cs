@@ -316,8 +316,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				}
 				Personnel.Clear();
 				// An empty rodeo is seeded with blank slots right away. PopulateBlanks calls
-				// LoadData again at its end, so this path reloads the list a second time before
-				// returning.
+				// LoadData again at its end when any blank was stored, so this path reloads the
+				// list a second time before returning.
 				if (response.Result.Count == 0)
 				{
 					await PopulateBlanks(true);
@@ -425,7 +425,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 							}
 						}
 					}
-					else
+					else if (savePersonnel.ContractPersonnelId == 0)
 					{
 						savePersonnel.ContractPersonnelId = existingBlankItem.ContractPersonnelId;
 					}
@@ -744,6 +744,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			// types plus one, not from the enum's largest value. Index c is cast back to the enum,
 			// so the two sizings must agree.
 			int[] counts = (checkForExisting ? CountPersonnelForTypes() : new int[PersonnelTypes.Count + 1]);
+			bool anyStored = false;
 			for (int c = 1; c < counts.Length; c++)
 			{
 				int min = 0;
@@ -780,21 +781,21 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 						if (response.Success && response.Result > 0)
 						{
 							savePersonnel.ContractPersonnelId = response.Result;
+							anyStored = true;
 						}
 					}
 				}
 			}
-			return await LoadData();
+			return anyStored ? await LoadData() : true;
 		}
 
 		private void ScrollToSelectedItem(string searchStr)
 		{
 			if (string.IsNullOrEmpty(searchStr))
 			{
-				// An empty search clears the selection and then still runs the lookup. Because
-				// every name starts with an empty string, the first row that has a member ends up
-				// selected.
+				// An empty search clears the selection and skips the lookup.
 				SelectedItem = null;
+				return;
 			}
 			if (Personnel == null)
 			{
