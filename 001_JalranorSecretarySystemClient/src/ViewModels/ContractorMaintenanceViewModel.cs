@@ -922,7 +922,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <summary>
         /// Checks run in this order: validation errors first, then a member number. The member
         /// number may be absent only when the selected contractor already has a LegacyContractorID
-        /// above zero. Duplicate initials and names are checked only in add mode.
+        /// above zero, or in add mode, where a manual add is confirmed with the user. Duplicate
+        /// initials and names are checked only in add mode.
         /// </summary>
         public async Task Save(StockContractorTypeIds? contractorTypeOverride)
         {
@@ -936,7 +937,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 AddMessage(MessageType.Error, $"Please specify all required fields in order to {(AddMode ? "Save" : "Update")} the Contractor");
             }
-            else if ((!MemberNumber.HasValue || MemberNumber.Value <= 0) && (ActualSelectedContractor == null || ActualSelectedContractor.LegacyContractorID <= 0))
+            else if ((!MemberNumber.HasValue || MemberNumber.Value <= 0) && (ActualSelectedContractor == null || ActualSelectedContractor.LegacyContractorID <= 0) && !(AddMode && !MemberNumber.HasValue))
             {
                 AddMessage(MessageType.Error, $"The Member Number must exist in order to {(AddMode ? "Save" : "Update")} the Contractor");
             }
@@ -1211,7 +1212,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                            {
                                // IsLoading and Message are set from a pool thread here. On an
                                // exception the error is shown and logged, then rethrown out of
-                               // UpdateStockList, and IsLoading is not set back to false.
+                               // UpdateStockList, and IsLoading is set back to false either way.
                                IsLoading = true;
                                try
                                {
@@ -1228,7 +1229,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                    LoggerService.Instance.Log(LogLevel.Fatal, e, $"Error calling service for downloading new Turnouts: {e.Message.SafeTrim()}\r\n{e.InnerException?.Message ?? ""}", null, RodeoId);
                                    throw;
                                }
-                               IsLoading = false;
+                               finally
+                               {
+                                   IsLoading = false;
+                               }
                            }
                           );
         }
