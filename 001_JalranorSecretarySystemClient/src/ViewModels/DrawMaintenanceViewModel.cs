@@ -470,12 +470,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// Builds one display row per contestant, per team or per blank position. A team's entries
         /// collapse into one row, ordered by TeamSeq, and the team id is recorded so later entries
         /// of the same team are skipped. Entries with neither team nor member are grouped by
-        /// CompetitionPosition, which is recorded in the same list as team ids. posNum counts rows,
+        /// CompetitionPosition, which is recorded in its own list. posNum counts rows,
         /// not entries.
         /// </summary>
         private void FillItemModels(ICollection<EventEntry> evententries, List<ContestantEventDrawModel> contestantEvents, ICollection<StockModel> stockList)
         {
             var teamsAdded = new List<int>();
+            var positionsAdded = new List<int>();
 
             ItemModels.Clear();
 
@@ -514,11 +515,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
                 else
                 {
-                    if (teamsAdded.Contains(ee.CompetitionPosition))
+                    if (positionsAdded.Contains(ee.CompetitionPosition))
                         continue;
 
                     eventEntryList = evententries.Where(x => x.CompetitionPosition == ee.CompetitionPosition).ToList();
-                    teamsAdded.Add(ee.CompetitionPosition);
+                    positionsAdded.Add(ee.CompetitionPosition);
                 }
 
                 List<RideResult> existingRides = null;
@@ -942,8 +943,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 var reride = ItemModels.First(x => x.IsTempReride);
                 await FindStockFromBrand();
-                // SelectedStock must be non-null after FindStockFromBrand; an unmatched brand sets
-                // it to null and this line would throw.
+                // An unmatched brand sets SelectedStock to null; the temporary row is then kept.
+                if (SelectedStock == null)
+                    return;
                 reride.StockId = SelectedStock.StockId;
                 reride.ContractorInitials = SelectedStock.ContractorInitials;
                 reride.ContractorName = SelectedStock.ContractorName;
@@ -1435,7 +1437,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// </summary>
         public async Task<bool> Turnout()
         {
-            // SelectedStockDraw must be set; this method dereferences it without a null check.
+            // Nothing is done when no draw row is selected.
+            if (SelectedStockDraw == null)
+                return false;
             foreach (var member in SelectedStockDraw.ContestantList)
             {
                 if (await ConEventService.HasPointsInAllAssignedPerfs(RodeoId, member.MemberId))
