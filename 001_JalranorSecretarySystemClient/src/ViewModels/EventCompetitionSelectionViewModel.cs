@@ -333,7 +333,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     if (_selectedSection == null || value.SectionNumber != _selectedSection.SectionNumber)
                     {
                         _selectedSection = value;
-                        SaveSection(SelectedSectionNumber);
+                        SaveSection(value.SectionNumber);
                         SectionChange = !AnotherChangeOccurred();
                         NotifyOfPropertyChange("SelectedSection");
                     }
@@ -458,8 +458,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // While Loading is true, Publish sends nothing and the setters raise no change flags.
             // Other screens get a single Page message after the whole chain has been restored.
             Loading = true;
-            await LoadSettings();
-            Loading = false;
+            try { await LoadSettings(); }
+            finally { Loading = false; }
             Publish(EventCompetitionSelectionType.Page);
         }
 
@@ -639,10 +639,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     .OrderBy(t => t.Competition.StartDate).Distinct().ToList();
 
 
-            // Min() on an empty int sequence throws. At least one row must have the selected event
-            // id.
+            // When no row has the selected event id, the minimum falls back to the default of 0.
             var minEid = AllCompetitionEventsCollection.Where(a => a.EventId == eventId)
-                .Select(a => a.SectionNumber).Min();
+                .Select(a => a.SectionNumber).DefaultIfEmpty().Min();
 
             // Each performance is listed once, taken from the lowest section number of the event.
             // For example, rows in sections 1 and 2 list only the section 1 rows.
@@ -666,10 +665,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 SelectedCompetition = CompetitionCollection.FirstOrDefault();
             }
-            // SelectedCompetition is null when CompetitionCollection is empty, and this line then
-            // fails.
+            // SelectedCompetition is null when CompetitionCollection is empty, and the selected set
+            // is then empty.
             AllSelectedCompetitionEvents = AllCompetitionEventsCollection.Where(x =>
-                    SelectedCompetition.CompetitionId == x.CompetitionId)
+                    SelectedCompetition?.CompetitionId == x.CompetitionId)
                 .ToList();
         }
 
@@ -833,12 +832,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }));
         }
 
-        public override void Handle(RodeoChangedEvent message)
+        public override async void Handle(RodeoChangedEvent message)
         {
             base.Handle(message);
-            // Not awaited. The Event message below goes out after the event, go, competition and
+            // Awaited. The Event message below goes out after the event, go, competition and
             // section have been cleared.
-            ClearDropdowns(1);
+            await ClearDropdowns(1);
             Publish(EventCompetitionSelectionType.Event);
         }
     }
