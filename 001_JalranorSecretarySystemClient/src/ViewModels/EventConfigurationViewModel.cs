@@ -333,20 +333,28 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                    return;
                }
 
+               foreach (var item in CompetitionEventList)
+               {
+                   if (SelectedRodeoEvent.ShootOutRound != null && SelectedRodeoEvent.ShootOutRound == item.PrimaryItem.GoNumber)
+                   {
+                       item.PrimaryItem.GoType = GoType.ShootOut;
+                   }
+               }
+
+               // Rounds sharing a go number must share a go type; this is checked for all rows
+               // before any row is stored.
+               if (CompetitionEventList.Any(ce => CompetitionEventList.Any(
+                   c => c.PrimaryItem.GoType != ce.PrimaryItem.GoType &&
+                        c.PrimaryItem.GoNumber == ce.PrimaryItem.GoNumber)))
+               {
+                   System.Windows.MessageBox.Show("All performances in the same Go must have the same Go Type.",
+                       "Go Type Error",System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Stop);
+                   return;
+               }
+
                // Update Event CEs
                 foreach (var ce in CompetitionEventList)
                 {
-                    // Rounds sharing a go number must share a go type; the first mismatch aborts
-                    // the save, but rows already stored earlier in this loop stay stored.
-                    if(CompetitionEventList.Where(
-                        c => c.PrimaryItem.GoType != ce.PrimaryItem.GoType &&
-                             c.PrimaryItem.GoNumber == ce.PrimaryItem.GoNumber).Any())
-                    {
-                        System.Windows.MessageBox.Show("All performances in the same Go must have the same Go Type.",
-                            "Go Type Error",System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Stop);
-                        return;
-                    }
-
                     var compEvent = await CompetitionEventService.GetCompetitionEvent(ce.PrimaryItem.CompetitionEventId);
 
                     // Called without await, so this is the synchronous result; it is read only
@@ -450,7 +458,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             ChangeView<EventSelectionOverrideViewModel>();
         }
 
-        public void CEButton()
+        public async Task CEButton()
         {
             var selectedEvent = SelectedRodeoEvent;
 
@@ -478,10 +486,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
             }
                         
-            CreateCompetitionEvents(selectedCompetitions);
+            await CreateCompetitionEvents(selectedCompetitions);
         }
 
-        private void CreateCompetitionEvents(List<Competition> comps)
+        private async Task CreateCompetitionEvents(List<Competition> comps)
         {
             // Both null and an empty selection end here without logging or creating anything.
             if (comps == null || comps.Count <= 0) 
@@ -493,6 +501,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 RodeoId,
                 SelectedRodeoEvent);
 
+            try
+            {
             foreach (Competition c in comps)
             {
                 // One competition event is made for each chosen competition and each linked event.
@@ -505,16 +515,21 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     newEvent.RodeoId = RodeoId;
                     newEvent.BracketId = null;
 
-                    // Neither this save nor GetCompetitionEvents below is awaited, so the reload
-                    // can run before the save has finished, and any exception from either call is
-                    // not seen here.
-                    CompetitionEventService.AddOrUpdateCompetitionEvent(newEvent);
+                    // The save is awaited before the reload, and any exception from either call
+                    // is logged below.
+                    await CompetitionEventService.AddOrUpdateCompetitionEvent(newEvent);
                     
                     if (newEvent.EventId == SelectedRodeoEvent.EventId)
                     {
-                        GetCompetitionEvents();
+                        await GetCompetitionEvents();
                     }
                 } 
+            }
+            }
+            catch (Exception ex)
+            {
+                LoggerService.Instance.Error(ex, "Unable to create competition events.");
+                AddMessage(MessageType.Error,"Update Failed","");
             }
         }
 
