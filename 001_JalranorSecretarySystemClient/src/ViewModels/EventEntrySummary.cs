@@ -68,9 +68,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             get
             {
-                // Throws when RideResults is null. Result checks for null, but this property does
-                // not.
-                return RideResults.Any();
+                // A null RideResults counts as no ride result, as in Result.
+                return RideResults != null && RideResults.Any();
             }
         }
 
