@@ -225,11 +225,19 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // Sort by current visual order (which reflects new positions)
                 var contestants = SelectedNode.Contestants.OrderBy(c => c.Position).ToList();
                 // Ties in Position keep their list order, because OrderBy is stable, and then
-                // receive consecutive numbers.
+                // receive consecutive numbers. Team partners share one number.
+                int newPos = 0;
                 for (int i = 0; i < contestants.Count; i++)
                 {
                     var contestant = contestants[i];
-                    int newPos = i + 1;
+                    // An earlier entry naming this one as its partner has already written its position.
+                    var earlierPartner = contestants.Take(i).FirstOrDefault(c => c.IsTeamEvent && c.PartnerEventEntryId == contestant.EventEntryId);
+                    if (earlierPartner != null)
+                    {
+                        contestant.Position = earlierPartner.Position;
+                        continue;
+                    }
+                    newPos++;
                     contestant.Position = newPos;
 
                     // A failing update throws out of the loop. Entries already written stay saved,
