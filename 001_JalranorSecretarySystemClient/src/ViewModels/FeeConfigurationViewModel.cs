@@ -539,6 +539,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     EntryFeeAmount,
                     StockFeeAmount,
+                    GroundFeeAmount,
                     FinalsFeeAmount,
                     ProcomAmount,
                     AdditionalAmount,
@@ -641,8 +642,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // were assigned before the failure.
                 ShowMessage("Error Retreiving Data", e.ToString());
             }
-
-            Loading = false;
+            finally
+            {
+                Loading = false;
+            }
         }
 
         #endregion
