@@ -548,7 +548,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 						ev.Graphics.FillRectangle(Brushes.White, bounds);
 						ev.Graphics.DrawImage(image, bounds);
-						ev.Graphics.DrawRectangle(Pens.Red, bounds);
+
 					}
 					currentPageIndex++;
 					// The print loop continues only while there are rendered pages left.
@@ -616,7 +616,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 						: (CashBack != null ? CashBack.Value : (decimal)0),
 					CashOnly = CashOnly ?? 0,
 					MemberId = ContestantId,
-					CreatedTime = DateTime.Now,
+					CreatedTime = Date.Date == DateTime.Today ? DateTime.Now : Date,
 					Comment = Comments,
 					PaymentType = PaymentType.Payment,
 					PaymentMethod = SelectedPaymentType.Value,
@@ -680,6 +680,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			}
 			viewModel.Contestant = Contestant;
 			viewModel.Payment = item;
+
+			var dialog = IoC.Get<DialogViewModel>();
+			dialog.Content = viewModel;
+			dialog.Title = viewModel.Title;
+			var dialogResult = WindowManager.ShowDialog(dialog);
+			if (dialogResult != true)
+			{
+				return;
+			}
 
 			// A void always carries a comment, defaulting to "VOIDED Payment".
 			if (viewModel.Comments == null || String.IsNullOrEmpty(viewModel.Comments))
@@ -835,7 +844,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			Data = await FeeMaintenanceService.GetFeesForContestant(RodeoId, ContestantId, true);
 			GetPaymentTypes();
 			Filter();
-			SetContestant();
+			await SetContestant();
 			IsDirty = false;
 			// Cash back is totalled from items already recorded, not from the current entry.
 			SumAllCashBack();
