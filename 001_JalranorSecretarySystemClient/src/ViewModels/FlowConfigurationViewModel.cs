@@ -73,10 +73,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 		/// </summary>
 		public async Task Loaded()
 		{
+			await LoadData();
 			Competitions =
 				await CompetitionEventService.GetCompetitionsForEventAsync(ActiveRodeoID.Value,
 					SelectedEventIds.First(), null);
-			await LoadData();
 		}
 		public async Task LoadData()
 		{
@@ -217,6 +217,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			// first id is used anywhere on this screen.
 			SelectedEventIds = message.Payload.RodeoEvent.Events.Select(e => e.EventId).ToList();
 			await LoadData();
+			Competitions =
+				await CompetitionEventService.GetCompetitionsForEventAsync(ActiveRodeoID.Value,
+					SelectedEventIds.First(), null);
 		}
 
 		public void Done()
