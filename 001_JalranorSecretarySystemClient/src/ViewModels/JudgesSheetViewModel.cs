@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Threading;
 using GongSolutions.Wpf.DragDrop;
 using DataGridCellEditEndingEventArgs = System.Windows.Controls.DataGridCellEditEndingEventArgs;
 using TextBox = System.Windows.Controls.TextBox;
@@ -412,8 +413,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             //Use this approach instead of savebutton
             //Captures when user commits data back to grid collection (not the same as lost focus)
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                return;
+            }
             if (e.Row.Item is EventEntrySummary entry)
             {
+                await Application.Current.Dispatcher.InvokeAsync(() => { }, DispatcherPriority.Background);
                 await SaveRow(entry);
             }
         }
@@ -695,11 +701,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         /// <summary>
-        /// Stops at the first grouped entry that has stock assigned, because stock must be removed
+        /// Deletes nothing when any grouped entry has stock assigned, because stock must be removed
         /// before its entry can be deleted. The grid is then reloaded from the service.
         /// </summary>
         public async Task Remove()
         {
+            if (SelectedEntry.EventEntries.Any(x => x.StockId != null))
+            {
+                AddMessage(MessageType.Error, "You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.", "");
+                return;
+            }
             foreach (var eventEntry in SelectedEntry.EventEntries)
             {
                 if (eventEntry.StockId != null)
@@ -849,6 +860,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             var index = Entries.IndexOf(SelectedEntry);
 
+            if (index < 0)
+            {
+                CanMoveUp = CanMoveDown = false;
+                return;
+            }
             if (index == 0)
             {
                 CanMoveUp = false;
@@ -925,9 +941,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                 IsLoading = false;
             }
-            catch
+            catch (Exception ex)
             {
                 IsLoading = false;
+                LoggerService.Instance.Log(Common.Logging.Models.LogLevel.Error, ex, $"Error loading entries: {ex.Message}", null, ActiveRodeoID ?? 0);
+                ShowMessage($"Error loading entries: {ex.Message}");
             }
         }
 
@@ -1077,10 +1095,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     ? memberEvents.First().ContestantNumber.ToString()
                                     : "");
                                 entry.Turnout = TeamRoperTurnout(entry.Turnout, eventEntry.TurnoutData, true);
-                                // A merged turnout counts as present whenever its code is
-                                // non-null. The concatenated code is never null, so a merged team
-                                // row always reports a turnout.
-                                entry.HasTurnout = entry.Turnout.Code != null;
+                                // A merged turnout counts as present when either member has a
+                                // turnout.
+                                entry.HasTurnout = entry.HasTurnout || eventEntry.TurnoutData != null;
                             }
                             else
                             {
@@ -1088,7 +1105,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                 entry.ContestantNumber = (memberEvents.Any() ? memberEvents.First().ContestantNumber.ToString() : "")
                                     + Environment.NewLine + entry.ContestantNumber;
                                 entry.Turnout = TeamRoperTurnout(entry.Turnout, eventEntry.TurnoutData, false);
-                                entry.HasTurnout = entry.Turnout.Code != null;
+                                entry.HasTurnout = entry.HasTurnout || eventEntry.TurnoutData != null;
                             }
                         }
                         else
@@ -1228,7 +1245,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             DeliveryType = (stock.FirstOrDefault(f => f.StockId == rr.StockId)?.DeliveryType ?? DeliveryType.Unassigned).ToString(),
                             RerideNumber = rr.RerideNumber,
                             StockName = stock.FirstOrDefault(f => f.StockId == rr.StockId)?.Name ?? (rr.Stock.Name ?? string.Empty),
-                            ContractorName = rr.Stock.Contractor.Name,
+                            ContractorName = rr.Stock.Contractor?.Name ?? string.Empty,
                             RerideEntryId = rr.RerideEntryId
                         }).ToList();
 
