@@ -201,10 +201,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			var removeSections = Sections.Where(s => s.SectionNumber > value).ToList();
 			Sections.RemoveRange(removeSections);
 
-			// Numbering starts at Count + 1, which assumes the remaining sections are numbered
-			// 1..Count with no gaps.
-			for (var i = Sections.Count + 1; i <= value; i++)
+			// Add a section for each number from 1 to value that has none yet.
+			for (var i = 1; i <= value; i++)
 			{
+				if (Sections.Any(s => s.SectionNumber == i))
+				{
+					continue;
+				}
+
 				var newSection = new SectionModel
 				{
 					SectionNumber = i,
@@ -422,10 +426,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				if (model.EventEntryId > 0)
 				{
 					// The entry is removed from every section before it is inserted, so it is
-					// never in two lists. If it is dropped back into its own list, InsertIndex was
-					// taken before the removal and can be off by one.
+					// never in two lists. If it is dropped back into its own list below its old
+					// position, InsertIndex is moved down by one to allow for the removal.
+					int oldIndex = list.IndexOf(model);
 					RemoveItem(model);
-					list.Insert(dropInfo.InsertIndex, model);
+					list.Insert(oldIndex >= 0 && oldIndex < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex, model);
 				}
 			}
 			else if (modelList != null)
