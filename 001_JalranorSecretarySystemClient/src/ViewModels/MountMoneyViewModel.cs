@@ -12,6 +12,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
     {
         private int _contestantId;
 
+        private volatile int _loadVersion;
+
         private ICollection<Event> _eventList;
 
         private int _rodeoId;
@@ -87,13 +89,18 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // The list is cleared first so the old contestant's events never show while the query
             // runs.
             EventList = new List<Event>();
+            var version = ++_loadVersion;
             EventService
                 .GetContestantEvents(RodeoId, ContestantId)
                 .ContinueWith(callback =>
                 {
-                    // The continuation runs on a thread-pool thread with no ordering between
-                    // overlapping loads, so a slower earlier query can overwrite a later one. If
-                    // the task faulted, reading Result throws.
+                    // The continuation runs on a thread-pool thread; results of a load that has
+                    // since been superseded are discarded. If the task faulted, reading Result
+                    // throws.
+                    if (version != _loadVersion)
+                    {
+                        return;
+                    }
                     EventList = callback.Result;
                     // The first event is preselected; an empty list leaves nothing selected and
                     // Close disabled.
