@@ -1171,10 +1171,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             var resultSections = new ObservableCollection<PartialDownloadResultSectionViewModel>();
 
-            // The same sections collection is passed to every CreateTab call, so sections
-            // accumulate across the reflected tabs.
+            // Each reflected tab gets its own sections collection inside CreateTab.
             var parentProperties = PartialDownloadInfo.GetType().GetProperties()
-                .Where(pi => typeof(IPartialDownloadItemModel<,>).IsAssignableFrom(pi.PropertyType));
+                .Where(pi => new[] { pi.PropertyType }.Concat(pi.PropertyType.GetInterfaces())
+                    .Any(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IPartialDownloadItemModel<,>)));
 
             var compositeProperties = PartialDownloadInfo.GetType().GetProperties()
                 .Where(pi => typeof(ICompositePartialDownloadItemModel).IsAssignableFrom(pi.PropertyType));
@@ -1221,6 +1221,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         ConflictDescription = x.ConflictDescription.SafeTrim()
                     }));
 
+                resultSections = new ObservableCollection<PartialDownloadResultSectionViewModel>();
                 resultSections.Add(new PartialDownloadResultSectionViewModel(stockPartialInfo.Name, false, true, onlyShowUpdatedData, false, results));
                 // Every tab created here has DownloadType.Other and its description as its header.
                 tabs.Add(new PartialDownloadResultTabViewModel(DownloadType.Other, DownloadType.Other.GetDescription(), true, true, onlyShowUpdatedData, resultSections));
