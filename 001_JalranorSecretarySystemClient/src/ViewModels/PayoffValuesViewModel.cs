@@ -302,7 +302,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <summary>
         /// Update button 
         /// </summary>
-        public void UpdateButton()
+        public async Task UpdateButton()
         {
             try
             {
@@ -324,7 +324,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             p.EventId = ec.EventId;
                         });
                     }
-                    PayoffService.SavePayoffMasterOverride(RuleSetPayoffMasters);
+                    await PayoffService.SavePayoffMasterOverride(RuleSetPayoffMasters);
 
                     if (ec.EventId != RuleSetPayoffPercentages[0].EventId)
                     {
@@ -333,7 +333,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             p.EventId = ec.EventId;
                         });
                     }
-                    PayoffService.SavePayoffPercentageOverride(RuleSetPayoffPercentages);
+                    await PayoffService.SavePayoffPercentageOverride(RuleSetPayoffPercentages);
 
                     if (ec.EventId != RuleSetPayoffPlaces[0].EventId)
                     {
@@ -344,7 +344,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     }
                     // The places override also needs the event's go count, the rodeo and the rodeo
                     // type; a rodeo with no type is saved as Sanctioned.
-                    PayoffService.SavePayoffPlaceOverride(RuleSetPayoffPlaces.ToList(),
+                    await PayoffService.SavePayoffPlaceOverride(RuleSetPayoffPlaces.ToList(),
                         ec.GoCount, RodeoId, ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard);
                 }
 
@@ -357,9 +357,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             catch (Exception ex)
             {
                 LoggerService.Instance.Error(ex, "Error in Update Payoff Values", null);
+                AddMessage(MessageType.Warning, "Error in Update Payoff Values", "");
+                return;
             }
-            // This is published even when the save threw, so listeners refresh stored payoff data
-            // whether or not the update went through.
+            // This is published only when the save did not throw, so listeners refresh stored
+            // payoff data after the update went through.
             EventAggregator.PublishOnUIThread(new UpdateStoredPayoffDataModel(ActiveRodeo.RodeoId, EventIds.Unknown));
         }
 
