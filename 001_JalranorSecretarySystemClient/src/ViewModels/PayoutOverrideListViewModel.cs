@@ -245,7 +245,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <summary>
         /// Runs on a background worker and saves the same model once per selected event.
         /// </summary>
-        public async void UpdatePayoffOverride(object sender, DoWorkEventArgs e)
+        public void UpdatePayoffOverride(object sender, DoWorkEventArgs e)
         {
             var model = e.Argument as PayoutOverrideModel;
             if (model == null)
@@ -268,7 +268,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // The ID is reset to zero before each save so every event gets its own stored
                 // record rather than reusing the previous event's ID.
                 model.PayoffOverrideId = 0;
-                model.PayoffOverrideId = await PayoffService.UpdatePayoffOverride(model.GetModel());
+                model.PayoffOverrideId = PayoffService.UpdatePayoffOverride(model.GetModel()).GetAwaiter().GetResult();
                 model.HasChanges = false;
                 // The result holds the model as saved for the last event in the loop, which the
                 // completion message reads.
@@ -312,7 +312,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             // An edit is a delete of the old row followed by a new add.
-            Delete(SelectedItem);
+            await Delete(SelectedItem);
 
             Add();
         }
@@ -335,7 +335,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // A dialog closed without a result counts as not successful.
             response.Success = result ?? false;
 
-            if (result != false)
+            if (result == true)
             {
                 response.Result = dialog.Model;
 
