@@ -39,6 +39,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 NotifyOfPropertyChange(() => PlaceAmount);
                 NotifyOfPropertyChange(() => CanClose);
                 NotifyOfPropertyChange(() => DollarPayout);
+                NotifyOfPropertyChange(() => PercentagePayout);
 
             }
         }
