@@ -85,7 +85,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Resolves the active rodeo only if it is missing or zero; if there is still no
             // positive id afterwards, nothing is loaded.
             if (ActiveRodeoID == null || ActiveRodeoID == 0 || ActiveRodeo == null) await GetActiveRodeo();
-            if (ActiveRodeoID <= 0) return;
+            if (ActiveRodeoID == null || ActiveRodeoID <= 0) return;
             var rodeoId = ActiveRodeoID.Value;
             var competitions = CompetitionService.GetCompetitionsForRodeo(rodeoId);
             var configs = ConfigurationService.GetEventConfigForRodeo(rodeoId, true);
