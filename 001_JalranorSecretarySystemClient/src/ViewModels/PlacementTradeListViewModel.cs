@@ -960,6 +960,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (setGo)
             {
                 _gos = new BindableCollection<SelectionModelBase<int>>();
+                _selectedGo = null;
                 if (addPleaseSelect)
                 {
                     _gos.Add(new SelectionModelBase<int> { DisplayCode = "", DisplayText = "", IsEnabled = true, SelectionItem = 0 });
@@ -1118,13 +1119,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
                 catch (Exception e)
                 {
+                result.Success = false;
                 Message = $"{e.Message}\r\n{e.InnerException?.Message ?? ""}";
                 LoggerService.Instance.Log(LogLevel.Error, e, $"Error calling service for downloading Trade List: {StringUtil.SafeTrim(e.Message)}\r\n{(e.InnerException?.Message ?? "")}", rodeoId: RodeoId);
                 }
 
                     Heading = $"Download step complete, updating Log entries and Screen Display...";
 
-            Message = string.Empty;
+            if (result.Success)
+            {
+                Message = string.Empty;
+            }
             // The setters replace the filter lists and refresh the view while the old rows are
             // still shown. FillFilters later refills the lists only if the download succeeded.
             Events = new BindableCollection<SelectionModelBase<EventIds>>();
