@@ -228,7 +228,7 @@ public partial class PointsMaintenanceViewModel : ValidatingScreen<PointsMainten
                     if (newRerideHistoryEntries != null && newRerideHistoryEntries.Count > 0)
                     {
                         // Add Reride rows
-                        successfullySaved = await this.RerideService.AddRerideHistories(newRerideHistoryEntries);
+                        successfullySaved = successfullySaved & await this.RerideService.AddRerideHistories(newRerideHistoryEntries);
                         if (!successfullySaved)
                         {
                             this.Message = "Error saving Reride History records";
