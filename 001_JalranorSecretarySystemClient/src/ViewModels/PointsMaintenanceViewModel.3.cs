@@ -378,9 +378,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
       // Invalidate cache if point data has changed
       if (_hasDataChangedSinceLastAggregate)
       {
-        if (_aggregateDataCache.ContainsKey(cacheKey))
+        if (_aggregateDataCache.Count > 0)
         {
-          _aggregateDataCache.Remove(cacheKey);
+          _aggregateDataCache.Clear();
           LoggerService.Instance.Info(
               $"PERF: Aggregate Cache INVALIDATED - Key={cacheKey} (data changed since last calculation)",
               rodeoId);
