@@ -587,7 +587,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // group, but only when there are any.
                     if (otherPerfs != null && otherPerfs.Count > 0)
                     {
-                        var dm = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, SelectedEventIds.First(), otherPerfs);
+                        var dm = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, sId, otherPerfs);
                         dm.CompetitionEventIds = otherPerfs;
                         await RideResultService.SaveDayMoneyPayoffs(dm, ActiveRodeo.RodeoId);
                         getDMStopwatch.Stop();
@@ -600,7 +600,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     if (await StandingsService.AllRidesComplete(cEvts) && SelectedCompetitionEvents.FirstOrDefault().GoType == GoType.LongGo)
                     {
                         getDMStopwatch = Stopwatch.StartNew();
-                        var dm = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, SelectedEventIds.First(), cEvts);
+                        var dm = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, sId, cEvts);
                         getDMStopwatch.Stop();
                         perfLogger.RecordStep($"DayMoney_LongGo_Event{ec.EventId}", getDMStopwatch.ElapsedMilliseconds);
                         
