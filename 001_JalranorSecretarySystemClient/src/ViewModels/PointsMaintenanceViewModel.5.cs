@@ -210,11 +210,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // rides in the same event.
             if (rides.Any())
             {
-                if (await RideResultService.RemoveRides(findDBRides))
+                if (await RideResultService.RemoveRides(rides))
                 {
                     // The removed ids are collected only when the service reports success, so
                     // callers never see ids for rides that are still stored.
-                    removedRideIds.AddRange(findDBRides.Select(x => x.RideResultId));
+                    removedRideIds.AddRange(rides.Select(x => x.RideResultId));
                 }
             }
 
