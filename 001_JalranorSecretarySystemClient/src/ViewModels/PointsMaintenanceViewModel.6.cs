@@ -278,7 +278,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             if(this.IsActive)
             {
-                if(e.PropertyName == nameof(this.IsDirty) && this.IsDirty == true)
+                // Every change raised while the screen is dirty re-publishes the unsaved-changes
+                // warning, so a later property change does not clear it.
+                if(this.IsDirty == true)
                 {
                     var model = new WarnOnNavigationModel()
                     {
@@ -286,6 +288,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         Title = "Unsaved changes",
                         WarnOnNavigation = true
                     };
+                    EventAggregator.Publish(new WarnOnNavigationEvent(model));
                 }
                 else if(this.PointsList.ToList().Count(x => (x.FirstRide == null && x.HasTurnout == false) 
                    || (x.FirstRide != null && (x.FirstRide.DoesLeftTotalMatch == false || x.FirstRide.DoesRightTotalMatch == false))) > 0)
@@ -296,6 +299,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         Title = "Conflicted or incomplete state",
                         WarnOnNavigation = true
                     };
+                    EventAggregator.Publish(new WarnOnNavigationEvent(model));
                 }
                 else
                 {
@@ -305,6 +309,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         Title = "",
                         WarnOnNavigation = false
                     };
+                    EventAggregator.Publish(new WarnOnNavigationEvent(model));
                 }
             }
         }
