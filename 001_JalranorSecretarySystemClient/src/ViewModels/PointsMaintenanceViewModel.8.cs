@@ -348,11 +348,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             try
             {
-                // Exceptions from ActualLoadData still surface through the await, because
-                // ContinueWith returns a task that awaits the original, so the catch below still
+                // Exceptions from ActualLoadData surface through the await, so the catch below
                 // runs. The returned value is ignored: a false result from GetPoints is reported
                 // here as true.
-                await ActualLoadData(loadPoints, loadStandings, clearEntryFields, setFocusToFirstItem, true).ContinueWith(x => { return true; });
+                await ActualLoadData(loadPoints, loadStandings, clearEntryFields, setFocusToFirstItem, true);
                 return true;
             }
             catch (Exception ex)
