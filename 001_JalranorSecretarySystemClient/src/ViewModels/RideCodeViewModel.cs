@@ -293,14 +293,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         public void ChooseRideCode(ActionExecutionContext context)
         {
             // The pressed key's name, for example "D" or "F1", is compared with each code's
-            // Shortcut. The search runs over the source collection, so a code hidden by the filter
-            // can still be chosen.
+            // Shortcut. The search runs over the filtered view, so a code hidden by the filter
+            // cannot be chosen.
             if (context.EventArgs is KeyEventArgs)
             {
                 var e = context.EventArgs as KeyEventArgs;
                 string keypressed = e.Key.ToString();
 
-                RideCode ride = RideCodeCollection.SourceCollection.Cast<RideCode>()
+                RideCode ride = RideCodeCollection.Cast<RideCode>()
                     .FirstOrDefault(x => x.Shortcut == keypressed);
 
                 if (ride != null)
