@@ -102,10 +102,18 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 _selectedRodeoSeason = value;
 
                 if (_selectedRodeoSeason != null) {
-                    // The list load runs without being awaited, and its continuation is empty. Any
-                    // exception it throws is not observed here, and a quick second change of
+                    // The list load runs without being awaited. A failure or cancellation clears
+                    // the busy state and shows a message here, and a quick second change of
                     // season can overlap with the first load.
                     UpdateRodeosData(true).ContinueWith(callback => {
+                        if (callback.IsFaulted || callback.IsCanceled) {
+                            this.InProgress = false;
+                            this.MessageTextStyle = "StandardDanger";
+                            this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
+                            this.Message = callback.IsFaulted
+                                ? callback.Exception.GetInnermostException().Message
+                                : string.Format("Retrieving List of Rodeos for {0} was cancelled.", (object)this.Operation().ToLower());
+                        }
                     });
                 }
                 NotifyOfPropertyChange(() => SelectedRodeoSeason);
@@ -598,11 +606,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 this.InProgress = true;
                 this.RodeoComplete = false;
                 DownloadRunnerResult result = new DownloadRunnerResult() { Success = true };
+                if (this._cts == null || this._cts.IsCancellationRequested) {
+                    this._cts = new CancellationTokenSource();
+                }
 
                 // The download runs on a pool thread, so the property setters inside it raise
                 // change notifications from off the UI thread. The token passed here only stops
                 // the task from starting if cancellation is already requested; it does not stop a
                 // running download.
+                try {
                 await Task.Run((Func<Task>)(async () => {
                     var startDate = this.ApplicationSettingService.GetRodeoDownloadDate(this.SelectedRodeo.ZensavanRodeoId);
                     var downloaders = GetDownloaders();
@@ -616,8 +628,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     }
 
                     // On an exception the rodeo is marked as not local and the exception is
-                    // rethrown, so it propagates out of the await above. The code after the await
-                    // then never runs, and InProgress is left true.
+                    // rethrown, so it propagates out of the await above, where it is caught and
+                    // the download is reported as not successful.
                     try {
                         // Restore always fetches the whole rodeo and ignores the start date and
                         // the selected parts. A download passes both, and an empty part list is
@@ -664,6 +676,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                         }
                     }
                 }), this._cts.Token);
+                }
+                catch (Exception ex) {
+                    result = new DownloadRunnerResult() { Success = false };
+                    this.MessageTextStyle = "ErrorBoxDanger";
+                    this.ErrorBoxStyle = "ErrorBoxBorderStyleActive";
+                    this.Message = ex.GetInnermostException().Message;
+                }
 
                 this.InProgress = false;
                 // These steps after a successful download run back on the calling context, because
@@ -715,7 +734,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
         private List<DownloadType> GetDownloaders() {
             List<Common.Enum.DownloadType> dlTypes = new List<Common.Enum.DownloadType>();
             foreach (Models.DownloadTypeModel downloadType in this.DownloadTypes) {
-                if (downloadType.IsSelected) {
+                if (downloadType.IsSelected && (this.SelectedMainDownloadType == null || this.SelectedMainDownloadType.SelectionItem != DownloadType.All)) {
                     DownloadType result = DownloadType.PartialDownload;
                     // If a value does not parse, TryParse sets the result to
                     // default(DownloadType), not to PartialDownload, and that value is still
