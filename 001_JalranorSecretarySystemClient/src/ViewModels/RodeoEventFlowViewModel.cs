@@ -97,7 +97,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
                 EventCompetitionSelection.HideCompetitions = !_showPerformances;
                 EventCompetitionSelection.HideGos = !_showPerformances;
-                UpdateData();
+                RefreshData();
                 NotifyOfPropertyChange("ShowPerformances");
             }
         }
@@ -226,15 +226,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public async Task DeleteCompetitor(CompetitionFlowCompetitorModel model)
         {
-            // Entries are deleted one by one. When an entry with stock is reached the loop stops,
-            // so entries already deleted stay deleted and the tree is not reloaded.
+            // Entries are deleted one by one. An entry with stock assigned stops the delete
+            // before any entry is removed.
+            if (model.EventEntries.Any(e => e.StockId.HasValue))
+            {
+                AddMessage(MessageType.Error, "You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.");
+                return;
+            }
             foreach (var entry in model.EventEntries)
             {
-                if (entry.StockId.HasValue)
-                {
-                    AddMessage(MessageType.Error, "You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.");
-                    return;
-                }
                 await EventEntryService.DeleteEventEntry(entry, entry.RodeoId);
             }
             // Reloads only the section that held the competitor. Root must contain an element, and
@@ -348,12 +348,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         : m.CompetitionChildType;
                 }
             }
+            ShowAvgCols = eventConfiguration.HasAverage;
             // When there are no models the existing tree, already cleared above, stays empty.
             if (models.Any())
             {
                 await UpdateData(models);
             }
-            ShowAvgCols = eventConfiguration.HasAverage;
             ShowSpinner = false;
             EventCompetitionSelection.HideCompetitions = !IsBackToBack;
             EventCompetitionSelection.HideGos = !IsBackToBack;
@@ -424,6 +424,19 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             return models;
         }
 
+        private async void RefreshData()
+        {
+            try
+            {
+                await UpdateData();
+            }
+            catch (Exception ex)
+            {
+                ShowSpinner = false;
+                AddMessage(MessageType.Error, ex.Message);
+            }
+        }
+
         private async Task UpdateData()
         {
             ShowSpinner = true;
@@ -432,6 +445,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             if (models is null || !models.Any())
             {
                 models = await CompetitionService.CompetitionFlowsForRodeo(_activeRodeoId, selectedEvents);
+                models = await CreateThroughFlows(models, _activeRodeoId, selectedEvents);
                 foreach (var m in models)
                 {
                     m.CompetitionChildType = m.CompetitionChildType == EventFlowChildType.Through
