@@ -186,70 +186,96 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 return;
             }
 
-            // An empty access token gets a login refresh before any server call.
-            if (string.IsNullOrEmpty(ApplicationState.CurrentUser.AccessToken))
-            {
-                await SecurityService.RefreshLogin();
-            }
-
             var rodeoId = SelectedRodeo.RodeoId;
             var zensavanRodeoId = SelectedRodeo.ZensavanRodeoId;
-            var isRodeoComplete = await RodeoService.IsRodeoComplete(rodeoId);
 
-            // The completion flag is saved before the checks, so it is stored even if a later
-            // check stops the run.
-            await RodeoService.SetRodeoComplete(rodeoId, isRodeoComplete);
-
-            // need to check if it's a v3 rodeo
-            var checkV3 = WebApiHelper.Get<UploadRequestResultModel>(
-                $"{ConfigurationManager.AppSettings["ScoreServiceUrl"]}/api/rodeo/checkUploadStatus/{SelectedRodeo.ZensavanRodeoId}"
-                , false);
-
-            // A failure with no exception goes on to read Result; an exception is rethrown, and
-            // because this is outside the try it reaches the caller rather than the error box.
-            if (!checkV3.Success && checkV3.Exception != null)
+            try
             {
-                // Probably a connectivity issue
-                throw checkV3.Exception;
-            }
-
-            if (!checkV3.Result.IsV3Rodeo)
-            {
-                Heading = $"Rodeo {Action} Error!";
-                UploadMessage = "You cannot Upload or Archive a rodeo which has been Uploaded or Archived in V2.";
-                LargeMessageTextStyle = "LargeDanger";
-                MessageTextStyle = "ErrorBoxDanger";
-                ErrorBoxStyle = "ErrorBoxBorderStyleActive";
-                InProgress = false;
-
-                return;
-            }
-
-            if (checkV3.Result.IsUploadLocked)
-            {
-                Heading = $"Rodeo {Action} Error!";
-                UploadMessage = "This rodeo cannot be uploaded.  It has been locked by JALRANOR Member Records.";
-                LargeMessageTextStyle = "LargeDanger";
-                MessageTextStyle = "ErrorBoxDanger";
-                ErrorBoxStyle = "ErrorBoxBorderStyleActive";
-                InProgress = false;
-
-                LoggerService.Instance.Warn(UploadMessage, zensavanRodeoId);
-                ShowMessage($"Rodeo {Action} Error!", UploadMessage, true, 550, 50, DialogButtonType.Copy);
-
-                return;
-            }
-
-            // only do Complete check for uploads, irrelevant for archives
-            if (RodeoUploadType == UploadType.Upload)
-            {
-                var completeText = RodeoService.GetRodeoCompleteText(rodeoId);
-
-                if (!string.IsNullOrEmpty(completeText))
+                // An empty access token gets a login refresh before any server call.
+                if (string.IsNullOrEmpty(ApplicationState.CurrentUser.AccessToken))
                 {
-                    UploadMessage = completeText;
+                    await SecurityService.RefreshLogin();
+                }
+
+                var isRodeoComplete = await RodeoService.IsRodeoComplete(rodeoId);
+
+                // The completion flag is saved before the checks, so it is stored even if a later
+                // check stops the run.
+                await RodeoService.SetRodeoComplete(rodeoId, isRodeoComplete);
+
+                // need to check if it's a v3 rodeo
+                var checkV3 = WebApiHelper.Get<UploadRequestResultModel>(
+                    $"{ConfigurationManager.AppSettings["ScoreServiceUrl"]}/api/rodeo/checkUploadStatus/{SelectedRodeo.ZensavanRodeoId}"
+                    , false);
+
+                // A failure with no exception goes on to read Result; an exception is rethrown, and
+                // because this is outside the upload try it reaches the caller rather than the error box.
+                if (!checkV3.Success && checkV3.Exception != null)
+                {
+                    // Probably a connectivity issue
+                    throw checkV3.Exception;
+                }
+
+                if (!checkV3.Result.IsV3Rodeo)
+                {
+                    Heading = $"Rodeo {Action} Error!";
+                    UploadMessage = "You cannot Upload or Archive a rodeo which has been Uploaded or Archived in V2.";
+                    LargeMessageTextStyle = "LargeDanger";
                     MessageTextStyle = "ErrorBoxDanger";
                     ErrorBoxStyle = "ErrorBoxBorderStyleActive";
+                    InProgress = false;
+
+                    return;
+                }
+
+                if (checkV3.Result.IsUploadLocked)
+                {
+                    Heading = $"Rodeo {Action} Error!";
+                    UploadMessage = "This rodeo cannot be uploaded.  It has been locked by JALRANOR Member Records.";
+                    LargeMessageTextStyle = "LargeDanger";
+                    MessageTextStyle = "ErrorBoxDanger";
+                    ErrorBoxStyle = "ErrorBoxBorderStyleActive";
+                    InProgress = false;
+
+                    LoggerService.Instance.Warn(UploadMessage, zensavanRodeoId);
+                    ShowMessage($"Rodeo {Action} Error!", UploadMessage, true, 550, 50, DialogButtonType.Copy);
+
+                    return;
+                }
+
+                // only do Complete check for uploads, irrelevant for archives
+                if (RodeoUploadType == UploadType.Upload)
+                {
+                    var completeText = RodeoService.GetRodeoCompleteText(rodeoId);
+
+                    if (!string.IsNullOrEmpty(completeText))
+                    {
+                        UploadMessage = completeText;
+                        MessageTextStyle = "ErrorBoxDanger";
+                        ErrorBoxStyle = "ErrorBoxBorderStyleActive";
+                        InProgress = false;
+
+                        LoggerService.Instance.Warn(UploadMessage, zensavanRodeoId);
+                        ShowMessage($"Rodeo {Action} Error!", UploadMessage, true, 550, 150, DialogButtonType.Copy);
+
+                        return;
+                    }
+                }
+
+                // Verify that entered stock has a contractor assigned
+                var check = RodeoService.CheckStockAssignment(rodeoId);
+
+                if (!check.StockComplete)
+                {
+                    // The message lists one event code per event that has stock with no contractor,
+                    // separated by spaces.
+                    UploadMessage = "The following events have stock without a contractor assigned:";
+
+                    foreach (var ev in check.Events)
+                    {
+                        UploadMessage += $" {LegacyUtil.GetEventCode(ev)}";
+                    }
+
                     InProgress = false;
 
                     LoggerService.Instance.Warn(UploadMessage, zensavanRodeoId);
@@ -258,27 +284,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     return;
                 }
             }
-
-            // Verify that entered stock has a contractor assigned
-            var check = RodeoService.CheckStockAssignment(rodeoId);
-
-            if (!check.StockComplete)
+            catch
             {
-                // The message lists one event code per event that has stock with no contractor,
-                // separated by spaces.
-                UploadMessage = "The following events have stock without a contractor assigned:";
-
-                foreach (var ev in check.Events)
-                {
-                    UploadMessage += $" {LegacyUtil.GetEventCode(ev)}";
-                }
-
                 InProgress = false;
-
-                LoggerService.Instance.Warn(UploadMessage, zensavanRodeoId);
-                ShowMessage($"Rodeo {Action} Error!", UploadMessage, true, 550, 150, DialogButtonType.Copy);
-
-                return;
+                throw;
             }
 
             // Only SetUploadComplete receives this token; CancelUpload does nothing until this
