@@ -142,17 +142,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 		public async Task DeleteCompetitor(SectionCompetitorModel model)
 		{
-			// Entries are deleted one by one, so hitting a stocked entry partway through leaves
-			// the earlier entries deleted and skips the reload.
+			// Every entry is checked for a stock before any is deleted; then entries are deleted
+			// one by one.
+			if (model.EventEntries.Any(entry => entry.StockId != null))
+			{
+				AddMessage(MessageType.Error,
+					"You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.");
+				return;
+			}
+
 			foreach (var entry in model.EventEntries)
 			{
-				if (entry.StockId != null)
-				{
-					AddMessage(MessageType.Error,
-						"You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.");
-					return;
-				}
-
 				await EventEntryService.DeleteEventEntry(entry, entry.RodeoId);
 			}
 
