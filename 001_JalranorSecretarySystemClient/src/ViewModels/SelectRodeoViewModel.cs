@@ -80,9 +80,8 @@ public class SelectRodeoViewModel : ViewModelBase
     {
         var printingRodeoDescr = $"{SelectedItem.Name} start: {SelectedItem.StartDate.ToShortDateString()}";
         var rodeoNameAndDate = SelectedItem.RodeoId;
-        // City and state replace the name in the prompt only when both are present; a null city
-        // also passes this check.
-        if (SelectedItem.RodeoCity != string.Empty)
+        // City and state replace the name in the prompt only when both are present.
+        if (!string.IsNullOrEmpty(SelectedItem.RodeoCity))
         {
             if (SelectedItem.RodeoStateId != default(StateIds))
             {
@@ -101,6 +100,8 @@ public class SelectRodeoViewModel : ViewModelBase
 
         try
         {
+            await RodeoService.Delete(SelectedItem);
+
             if (ActiveRodeoID != null)
             {
                 if (rodeoNameAndDate == ActiveRodeoID.Value)
@@ -109,12 +110,11 @@ public class SelectRodeoViewModel : ViewModelBase
                     ActiveRodeoID = 0;
                 }
             }
-
-            await RodeoService.Delete(SelectedItem);
         }
         catch (Exception e)
         {
             Console.WriteLine(e);
+            return;
         }
 
         ActiveRodeo = null;
