@@ -333,7 +333,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					}
 				}
 			}
-			catch(Exception) { }
+			catch(Exception) { throw; }
 		}
 
 		/// <summary>
