@@ -45,9 +45,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     // contestant, and their last name is appended, e.g. code "TR" with partner
                     // "Smith" becomes "TR/Smith".
                     var team = entry.EventTeam.Members.Where(x=> x.MemberId != entry.MemberId).FirstOrDefault();
-                    PartnerName = team.Member.LastName;
-                    Event += "/";
-                    Event += PartnerName;
+                    if (team != null)
+                    {
+                        PartnerName = team.Member.LastName;
+                        Event += "/";
+                        Event += PartnerName;
+                    }
                 }
 
                 // A row counts as competed if the ride has a result or carries a ride code, so a
