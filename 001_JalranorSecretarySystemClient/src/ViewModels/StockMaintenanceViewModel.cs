@@ -1589,8 +1589,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             SelectedItems.Clear();
-            // IsDeleting is cleared only when the reloaded view is empty. Otherwise it stays true,
-            // which blocks arrow-key navigation.
+            // IsDeleting is cleared once the reload has finished, so arrow-key navigation works
+            // again.
             await UpdateData(true, false).ContinueWith((o) =>
                 {
                     if (StockCollectionView == null || StockCollectionView.IsEmpty)
@@ -1599,6 +1599,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     }
                 }
             );
+            IsDeleting = false;
         }
 
         public async Task DeleteAllStock()
@@ -1657,8 +1658,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             var response = await StockService.UnlinkFromRodeoEvent(stock, ActiveRodeoID.Value, SelectedEventIds ?? new List<EventIds> { EventIds.Unknown });
-            // For timed events the stock-table row is deleted whether or not the unlink succeeded.
-            if (IsTimedEvent)
+            // For timed events the stock-table row is deleted only when the unlink succeeded.
+            if (IsTimedEvent && response.Success)
             {
                 //for timed events the stock entry needs to be removed from the stock table as well
                 await StockService.DeleteFromStockTable(stock.StockId);
