@@ -38,6 +38,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         private string _buttonText;
 
+        private Task _initialLoad;
+
         #endregion
 
         #region Constructor ---------------------------------------------------------------------
@@ -55,6 +57,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // dialog may show before the choice lists are filled. RodeoId is still 0 here.
             var task = this.LoadData(new StockModel { RodeoId = this.RodeoId }, true);
             task.ContinueWith(callback => { });
+            this._initialLoad = task;
         }
 
         public StockViewModel(IStockService stockService, IContractorService contractorService, IWindowManager windowManager)
@@ -75,15 +78,23 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // still 0 here, so the stock passed in carries rodeo 0.
             var task = this.LoadData(new StockModel { RodeoId = this.RodeoId }, true);
             task.ContinueWith(callback => { });
+            this._initialLoad = task;
         }
 
         /// <summary>
-        /// Reuses the choice lists built by the constructor's load rather than rebuilding them, and
-        /// only switches the values and wording to the given stock.
+        /// Waits for the constructor's load, reuses its choice lists, refetches contractors only when
+        /// the stock's rodeo differs, and switches the values and wording to the given stock.
         /// </summary>
-        public Task SetStock(StockModel stock)
+        public async Task SetStock(StockModel stock)
         {
-            return this.LoadData(stock, false);
+            await this._initialLoad;
+            if ((stock?.RodeoId ?? 0) != this.RodeoId)
+            {
+                this.RodeoId = stock?.RodeoId ?? 0;
+                await this.GetContractors();
+            }
+
+            await this.LoadData(stock, false);
         }
 
         #endregion Constructor
