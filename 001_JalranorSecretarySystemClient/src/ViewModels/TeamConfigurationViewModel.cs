@@ -326,6 +326,12 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
             }
 
+            if (SelectedTeam == null)
+            {
+                ErrorText = "No team selected.";
+                return;
+            }
+
             var response = WindowManager.ShowDialog(viewModel);
 
             // Only a dialog that returns true adds a member. Cancelling or closing the dialog
@@ -355,7 +361,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             return;
                         }
 
-                        // SelectedTeam is not checked for null before its TeamId is read.
+                        // SelectedTeam was checked for null before the dialog was shown.
                         await TeamService.UpdateTeamForMember(RodeoId, memberId, SelectedTeam.TeamId, SelectedTeamType);
                     }
 
