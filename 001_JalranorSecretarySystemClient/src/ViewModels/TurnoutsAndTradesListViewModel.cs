@@ -56,9 +56,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 InProgress = true;
                 DownloadComplete = false;
 
-                // Starts as Success = true, so if Task.Run throws, the catch below leaves result
-                // successful with a null ResultSet. The code after it then runs with no records
-                // instead of reporting a failure.
+                // Starts as Success = true; if Task.Run throws, the catch below marks result as
+                // unsuccessful so the run reports a failure instead of an empty download.
                 DownloadRunnerResult result = new DownloadRunnerResult{ Success = true};
 
                 try {
@@ -71,8 +70,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                         result = await DownloadRunner.RunAsync(LastDownloadedRodeoId, DateTime.MinValue, new List<DownloadType> { DownloadType.PartialTurnoutsAndTrades });
                     }, _cts.Token);
                 } catch (Exception ex) {
-                    // Message is overwritten a few lines below, so this error text is only visible
-                    // briefly. The log entry is where it is kept.
+                    // The error text stays in Message and is also kept in the log entry.
+                    result.Success = false;
                     Message = $"{ex.Message}\r\n{ex.InnerException?.Message ?? ""}";
                     LoggerService.Instance.Log(LogLevel.Fatal, ex,
                         $"Error calling service for downloading new Turnouts: {StringUtil.SafeTrim(ex.Message)}\r\n{ex.InnerException?.Message ?? ""}", rodeoId: RodeoId);
@@ -80,7 +79,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
 
                 // Turnout step complete
                 Heading = $"Download step complete, updating Log entries and Screen Display...";
-                Message = string.Empty;
+                if (result.Success) Message = string.Empty;
 
                 int newRecordCnt = 0, newItemCnt = 0, unProcessedCnt = 0;
 
