@@ -517,7 +517,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             //Handle the case where there is not an active Rodeo.
-            else if (ActiveRodeoID == null || ActiveRodeoID == 0)
+            else if (ApplicationState.CurrentUser != null && (ActiveRodeoID == null || ActiveRodeoID == 0))
             {
                 //Send the user to the Select Rodeo screen if we have rodeos downloaded.
                 if (RodeoService.GetAll().Count > 0)
@@ -1023,13 +1023,13 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         private Window GetWindow(FrameworkElement frameworkElement)
         {
             // Walks up the logical Parent chain to the hosting window. It returns null when the
-            // chain ends without a window, and expects a non-null element.
+            // chain ends without a window or the element is null.
             if (frameworkElement is Window window)
             {
                 return window;
             }
 
-            if (frameworkElement.Parent is FrameworkElement parent)
+            if (frameworkElement?.Parent is FrameworkElement parent)
             {
                 return GetWindow(parent);
             }
@@ -1056,7 +1056,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             else
             {
                 DescriptionAttribute attrib = attribArray[0] as DescriptionAttribute;
-                return attrib.Description;
+                return attrib?.Description ?? enumObj.ToString();
             }
         }
 
@@ -1077,7 +1077,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Reads the second custom attribute on the field as the DisplayAttribute. When it
                 // is not one, the description is used.
-                DisplayAttribute attrib = attribArray[1] as DisplayAttribute;
+                DisplayAttribute attrib = attribArray.Length > 1 ? attribArray[1] as DisplayAttribute : null;
                 
                 if (attrib == null)
                 {
