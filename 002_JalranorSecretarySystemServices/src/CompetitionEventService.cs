@@ -766,8 +766,12 @@ namespace Jalranor.SecretarySystem.Services
       }
       try
       {
-        // The go number comes from the given competition event, so that id must exist.
+        // The go number comes from the given competition event. An unknown id finds no entries.
         CompetitionEvent selfEvt = await GetCompetitionEvent(competitionEventId);
+        if (selfEvt == null)
+        {
+          return new List<EventEntry>();
+        }
         int goNum = selfEvt.GoNumber;
 
         return await uow.EventEntries.AsNoTracking().Include(e => e.Member).Include("Member.CardType")
