@@ -291,7 +291,13 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<ServiceResponse<int>> UpdateRodeoStockContractorZensavanId(int rodeoId, int contractorId, int zensavanId)
         {
             var uow = UnitOfWork;
-            (await uow.RodeoStockContractors.Where(x => x.ContractorId == contractorId && x.RodeoId == rodeoId).FirstOrDefaultAsync()).ZensavanId = zensavanId;
+            var rsc = await uow.RodeoStockContractors.Where(x => x.ContractorId == contractorId && x.RodeoId == rodeoId).FirstOrDefaultAsync();
+            if (rsc == null)
+            {
+                LoggerService.Instance.Audit("Unable to locate RodeoStockContractor for operation", contractorId, rodeoId);
+                return ServiceResponse<int>.CreateError("Unable to locate RodeoStockContractor for operation");
+            }
+            rsc.ZensavanId = zensavanId;
             return ServiceResponse<int>.CreateSuccess(await uow.SaveChangesAsync());
         }
 
