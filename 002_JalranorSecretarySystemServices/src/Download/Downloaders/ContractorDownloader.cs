@@ -109,13 +109,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             // Matching order: with no legacy number and no positive ERP id, fall back to initials
             // alone; with only an ERP id, match on member number; with a legacy number, both it
-            // and the initials must match. A null LegacyNumber is not equal to 0, so it takes the
-            // last branch and then matches nothing by legacy id.
-            if (source.LegacyNumber == 0 && (source.ErpId == null || source.ErpId <= 0))
+            // and the initials must match. A null LegacyNumber is treated the same as 0.
+            if (source.LegacyNumber.GetValueOrDefault() == 0 && (source.ErpId == null || source.ErpId <= 0))
             {
                 return d => (StringUtil.SafeTrim(d.Initials) == StringUtil.SafeTrim(source.Abbreviation));
             }
-            else if (source.LegacyNumber == 0)
+            else if (source.LegacyNumber.GetValueOrDefault() == 0)
             {
                 if (source.ErpId.HasValue)
                 {
