@@ -71,6 +71,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         public bool SourceItemsLoaded { get; set; }
 
+        private Exception sourceItemsLoadException;
+
         protected List<int> DestinationIds
         {
             get
@@ -165,6 +167,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             var sw = new Stopwatch();
             sw.Start();
             SourceItemsLoaded = false;
+            sourceItemsLoadException = null;
             // This waits on each dependency's load flag, so a dependency's source items are
             // fetched before this downloader's own fetch begins. It blocks the calling thread in
             // 100 ms steps and never times out.
@@ -174,13 +177,15 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             }
 
             // The fetch runs in the background. SourceItemsLoaded is set in the continuation even
-            // when the fetch throws, and SourceItems then keeps whatever value it had before.
+            // when the fetch throws, and SourceItems then keeps whatever value it had before. The
+            // error is kept so Download can report it.
             Task.Run(() =>
             {
                 SourceItems = isRestore ? downloadApiClient.GetRestoreData<TSource>(rodeoId, RestoreAction) : downloadApiClient.GetDownloadData<TSource>(rodeoId, DownloadAction, lastDownload, isFullDownload);
             }).ContinueWith(a =>
             {
                 sw.Stop();
+                sourceItemsLoadException = a.Exception?.GetBaseException();
                 SourceItemsLoaded = true;
             });
         }
@@ -235,6 +240,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             // The cast throws InvalidCastException unless the list holds ICollection<TSource>.
             SourceItems = (ICollection<TSource>)items;
+            sourceItemsLoadException = null;
             SourceItemsLoaded = true;
         }
 
@@ -254,6 +260,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             {
                 //Wait for the items to be populated via async call
                 await Task.Delay(100);
+            }
+
+            // A failed fetch fails the run but keeps the local rodeo: nothing of this downloader
+            // was saved, and a preview run never touches the database.
+            if (sourceItemsLoadException != null)
+            {
+                LoggerService.Instance.Error(sourceItemsLoadException, null);
+                return new DownloaderResult() { Success = false, ErrorMessage = ("Error loading records for " + StringUtil.TitleCase(GetType().Name) + ".\n" + sourceItemsLoadException.GetInnermostException().Message) };
             }
 
             SourceRodeoId = rodeoId;
@@ -357,6 +371,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                             // local rodeo, so nothing already added for this event is kept.
                             if (!result.Success)
                             {
+                                UnitOfWork.CancelChanges();
                                 return GetResult(result.ErrorMessage, rodeoId);
                             }
                         }
