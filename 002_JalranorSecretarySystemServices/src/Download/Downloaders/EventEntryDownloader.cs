@@ -264,11 +264,15 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 var stockIds = SourceItems
                     .Where(e => e.StockId != 0)
                     .Select(e => e.StockId);
+                var stockIdentifiers = SourceItems
+                    .Where(e => e.StockId <= 0 && !string.IsNullOrEmpty(e.StockIdentifier))
+                    .Select(e => e.StockIdentifier)
+                    .ToList();
 
                 var loadedStock = await
                     UnitOfWork.Stock
                         .AsNoTracking()
-                        .Where(s => stockIds.Contains(s.ZensavanId))
+                        .Where(s => stockIds.Contains(s.ZensavanId) || stockIdentifiers.Contains(s.StockIdentifier))
                         .ToListAsync();
 
                 Stock = loadedStock;
