@@ -55,7 +55,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
     {
       // Compares against ZensavanId values from the service, not the local keys of the linked rows.
       return d => d.RodeoId == DestinationRodeoId && 
-                  d.CompetitionEvent.ZensavanId == source.CompetitionEventId && 
+                  d.CompetitionEvent?.ZensavanId == source.CompetitionEventId && 
                   d.ExhibitNumber == source.ExhibitNumber &&
                   d.Stock.ZensavanId == source.StockId;
     }
