@@ -149,9 +149,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         protected override async Task FinalProcessing(IList<Payment> destinationItems)
         {
+            // The payments of this run are saved first, so the query below finds them with their
+            // local ids.
+            await UnitOfWork.SaveChangesAsync();
+
             //Lets get all the payments we are about to update with payment ids so we can set the associated
             var payments = await UnitOfWork.Payments
-                .AsNoTracking()
                 .Where(x => x.RodeoId == DestinationRodeoId).ToListAsync();
 
             //this is the only table with a self reference.
