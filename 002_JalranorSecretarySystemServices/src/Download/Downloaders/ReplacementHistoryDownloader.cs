@@ -182,10 +182,10 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             }
             if (Teams == null || !Teams.Any())
             {
-                var ids = SourceItems.Where(e => e.TeamId1 != 0)
+                var ids = SourceItems.Where(e => e.TeamId1.GetValueOrDefault() != 0)
                     .Select(e => e.TeamId1.GetValueOrDefault()).ToList()
                     ?? new List<int>();
-                var teamIds2 = SourceItems.Where(e => e.TeamId2 != 0)
+                var teamIds2 = SourceItems.Where(e => e.TeamId2.GetValueOrDefault() != 0)
                     .Select(e => e.TeamId2.GetValueOrDefault());
                 if (teamIds2 != null && teamIds2.Any())
                     ids.AddRange(teamIds2);
