@@ -142,8 +142,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 // Stock is not filtered by rodeo, so any local animal with a matching ZensavanId can be
                 // linked.
                 var ids = SourceItems.Where(e => e.StockId != 0).Select(e => e.StockId).ToList() ?? new List<int>();
+                var identifiers = SourceItems.Where(e => e.StockId <= 0 && !string.IsNullOrEmpty(e.StockIdentifier)).Select(e => e.StockIdentifier).ToList();
                 var stocks = await UnitOfWork.Stock.AsNoTracking()
-                    .Where(m => ids.Contains(m.ZensavanId))
+                    .Where(m => ids.Contains(m.ZensavanId) || identifiers.Contains(m.StockIdentifier))
                     .ToListAsync();
 
                 Stocks = stocks;
