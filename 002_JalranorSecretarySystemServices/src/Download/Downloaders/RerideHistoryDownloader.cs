@@ -155,10 +155,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                     retVal.ErrorMessage = "RerideHistoryDownloader: stock is null";
                 }
 
-                // The choice between identifier and remote id uses StockId, not OriginalStockId,
-                // so both animals are matched the same way; a positive StockId with a zero
-                // OriginalStockId finds no original stock.
-                if (source.StockId <= 0)
+                // The choice between identifier and remote id uses OriginalStockId, so the
+                // original animal is matched independently of the current one.
+                if (source.OriginalStockId <= 0)
                 {
                     stock = (from s in Stocks
                              where s.StockIdentifier == source.OriginalStockIdentifier
@@ -229,8 +228,11 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 {
                     ids.AddRange(oriStockIds);
                 }
+                var identifiers = SourceItems.Where(e => e.StockId <= 0).Select(e => e.StockIdentifier)
+                    .Concat(SourceItems.Where(e => e.OriginalStockId <= 0).Select(e => e.OriginalStockIdentifier))
+                    .Where(i => !string.IsNullOrEmpty(i)).ToList();
                 var stocks = await UnitOfWork.Stock.AsNoTracking()
-                    .Where(m => ids.Contains(m.ZensavanId))
+                    .Where(m => ids.Contains(m.ZensavanId) || identifiers.Contains(m.StockIdentifier))
                     .ToListAsync();
 
                 Stocks = stocks;
