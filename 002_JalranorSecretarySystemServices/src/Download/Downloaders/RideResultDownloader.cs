@@ -99,8 +99,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                 // when nothing matches.
                 destination.MemberId = Members.FirstOrDefault(m => m.ZensavanPersonId == source.MemberId)?.MemberId ?? 0;
                 // A source StockId of zero or below means the server has no stock id, so stock is
-                // matched by StockIdentifier instead. The stock list is only loaded by nonzero
-                // ZensavanId, so a negative id, or zero when every source id is zero, finds nothing.
+                // matched by StockIdentifier instead. The stock list also loads the rows whose
+                // StockIdentifier matches those source items.
                 destination.StockId = (source.StockId <= 0 ? Stock.FirstOrDefault(s => s.StockIdentifier == source.StockIdentifier) : Stock.FirstOrDefault(s => s.ZensavanId == source.StockId))?.StockId;
                 // Worked example: a LeftRide of 40 and a LeftStock of 42 give a LeftTotal of 82.
                 destination.LeftTotal = destination.LeftRide + destination.LeftStock;
@@ -156,9 +156,13 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 					.Where(e => e.StockId != 0)
 					.Select(e => e.StockId);
 
+				var stockIdentifiers = SourceItems
+					.Where(e => e.StockId <= 0 && !string.IsNullOrEmpty(e.StockIdentifier))
+					.Select(e => e.StockIdentifier);
+
 				var stock = await UnitOfWork.Stock
 					.AsNoTracking()
-					.Where(s => stockIds.Contains(s.ZensavanId))
+					.Where(s => stockIds.Contains(s.ZensavanId) || stockIdentifiers.Contains(s.StockIdentifier))
 					.ToListAsync();
 
 				Stock = stock;
