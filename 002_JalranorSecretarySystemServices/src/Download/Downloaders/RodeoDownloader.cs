@@ -101,11 +101,11 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 				destination.RodeoState = UnitOfWork.States.First(s => s.StateId == (StateIds?)source.RodeoStateId);
 				destination.UseTagNumber = source.UseTagNumber;
 
-				// When a local phone already exists, the destination phone is left as it is.
+				// When a local phone already exists, it is updated from the source phone.
 				if (destination.MainPhone != null)
 				{
-					source.MainPhone.PhoneNumber = source.MainPhone?.PhoneNumber;
-					source.MainPhone.PhoneType = source.MainPhone?.PhoneType ?? PhoneType.Unknown;
+					destination.MainPhone.PhoneNumber = source.MainPhone?.PhoneNumber;
+					destination.MainPhone.PhoneType = source.MainPhone?.PhoneType ?? PhoneType.Unknown;
 				}
 				else if (source.MainPhone != null && !string.IsNullOrWhiteSpace(source.MainPhone.PhoneNumber))
 				{
@@ -116,7 +116,6 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 				// then receives its RodeoId.
 				await EnsureRodeoExists(source, destination);
 
-				// For a rodeo whose save failed, this is still zero or less.
 				retval.ReturnValue = destination.RodeoId;
 			}
 			catch (Exception ex)
@@ -140,7 +139,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 				}
 				catch (Exception)
 				{
-					//Suppress errors.
+					throw;
 				}
 			}
 		}
