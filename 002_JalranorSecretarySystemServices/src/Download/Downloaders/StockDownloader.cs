@@ -443,13 +443,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             }
 
             var uow = UnitOfWork;
-            var stockIds = SourceItems.Select(x => x.ZensavanId).ToList();
+            var stockIds = SourceItems.Where(x => x.Stock != null).Select(x => x.Stock.ZensavanId).ToList();
             // Deactivation is limited to contractors present in this download, so stock of
             // contractors not listed here keeps its state.
             var contractorZensavanIds = SourceItems.Where(x => x.Stock != null && x.Stock.ContractorId > 0).Select(x => x.Stock.ContractorId).Distinct().ToList();
 
-            // The list compares Stock ZensavanId with the rodeo stock ZensavanId from the source items, not
-            // with the nested Stock ZensavanId.
+            // The list compares Stock ZensavanId with the nested Stock ZensavanId from the source items.
             var unusedStock = await uow.Stock.Where(s => !stockIds.Contains(s.ZensavanId) && s.Contractor != null && contractorZensavanIds.Contains(s.Contractor.ZensavanId)).ToListAsync();
 
             if (unusedStock.Any())
