@@ -54,7 +54,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                         && source.ZensavanId > 0
                         && m.ZensavanId == source.ZensavanId)
                         || (source.ZensavanId <= 0
-                        && m.Number == source.Number));
+                        && m.Number == (source.Number ?? 0)));
         }
 
         protected override Expression<Func<Team, bool>> GetDestinationCriteria()
