@@ -171,6 +171,8 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             // using the existing GetDestinationItemExpression logic). We use the RodeoId
             // as the key to load the relevant subset of rows.
             var rodeoTransactions = await UnitOfWork.TradeHistories
+                .Include(x => x.Stock1).Include(x => x.Stock2)
+                .Include(x => x.SourceCompetitionEvent).Include(x => x.DestinationCompetitionEvent)
                 .Where(x => x.RodeoId == DestinationRodeoId)
                 .ToListAsync();
 
@@ -230,7 +232,6 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             if (CompetitionEvents == null || !CompetitionEvents.Any())
             {
                 var events = await UnitOfWork.CompetitionEvents
-                    .AsNoTracking()
                     .Where(m => m.RodeoId == DestinationRodeoId)
                     .ToListAsync();
 
@@ -241,7 +242,6 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             if (Members == null || !Members.Any())
             {
                 var members = await UnitOfWork.Members
-                    .AsNoTracking()
                     .Where(m => m.RodeoId == DestinationRodeoId)
                     .ToListAsync();
 
