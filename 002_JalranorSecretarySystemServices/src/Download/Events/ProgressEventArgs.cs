@@ -77,14 +77,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Events
             {
                 if (TotalSteps <= 0 || CurrentStep <= 0) return 0;
 
-                // When CurrentSection is 0 (finished or out of range), Take(-1) yields nothing and
-                // the index below becomes -1, so callers must keep CurrentStep inside the section
-                // totals.
-                var priorSections = Sections.Take(CurrentSection - 1).Sum(s => s.StepCount);
+                // When CurrentSection is 0 (finished or out of range), the last section is complete.
+                var currentSection = CurrentSection;
+                if (currentSection == 0) return 1;
 
-                // Divides the current section's size by the steps remaining from that section
-                // onward; CurrentStep itself does not enter the result.
-                return decimal.Divide(Sections[CurrentSection - 1].StepCount, TotalSteps - priorSections);
+                var priorSections = Sections.Take(currentSection - 1).Sum(s => s.StepCount);
+
+                // Divides the steps done within the current section by that section's size.
+                return decimal.Divide(CurrentStep - priorSections, Sections[currentSection - 1].StepCount);
             }
         }
 
