@@ -185,7 +185,7 @@ namespace Jalranor.SecretarySystem.Services
                 if ((sourceRideResult != null))
                 {
                     // Always update the completion and go position, if needed
-                    if (sourceRideResult.RerideCodeId != null)
+                    if (sourceRideResult.RerideCodeId != null && model.PrimaryEvent != null)
                     {
                         RerideHistory sourceRerideHistory = await uow.RerideHistories.FirstOrDefaultAsync(r => r.EventEntryId == model.SourceEventEntry.EventEntryId);
 
@@ -261,6 +261,12 @@ namespace Jalranor.SecretarySystem.Services
             if (!entries.Any())
             {
                 return;
+            }
+
+            // A target of 0 means the end of the go, one past the last go position.
+            if (targetGoPosition == 0)
+            {
+                targetGoPosition = entries.Max(e => e.GoPosition) + 1;
             }
 
             EventEntry ee = null;
@@ -385,15 +391,15 @@ namespace Jalranor.SecretarySystem.Services
             int goCount = cevts.Max(x => x.GoNumber);
 
             IQueryable<EventEntry> ee = UnitOfWork.EventEntries
-                .Where(e => e.RodeoId == rodeoId && e.MemberId == memberId && e.CompetitionEvent != null && e.CompetitionEvent.EventId == eventId)
+                .Where(e => e.RodeoId == rodeoId && e.MemberId == memberId && e.CompetitionEvent != null && e.CompetitionEvent.EventId == eventId && e.CompetitionEvent.GoType == GoType.LongGo)
                 .AsQueryable();
 
             IQueryable<EventEntry> s = ee.Include("CompetitionEvent");
 
             if (s != null) ee = s;
 
-            // This counts every entry of the member in the event, not just long-go ones, against
-            // the highest long-go number. Gos are assumed to be numbered from 1 with no gaps.
+            // This counts the member's long-go entries in the event against the highest long-go
+            // number. Gos are assumed to be numbered from 1 with no gaps.
             return ee.ToList().Count() == goCount;
         }
 
