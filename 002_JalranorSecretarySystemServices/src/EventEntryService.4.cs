@@ -77,7 +77,7 @@ namespace Jalranor.SecretarySystem.Services
                 // The second argument is true when the stock is being cleared (stockId is null),
                 // so the fee service can tell removing stock from assigning it.
                 await FeeMaintenanceService.AddStockFeeForShortGosAsync(successUpdate, !stockId.HasValue);
-                eventEntries.ForEach(x => x.StockId = stockId);
+                successUpdate.ForEach(x => x.StockId = stockId);
                 await uow.SaveChangesAsync();
             }
 
@@ -118,7 +118,8 @@ namespace Jalranor.SecretarySystem.Services
             try
             {
                 var data = await UnitOfWork.EventEntries
-                    .Where(e => e.StockId == stockId
+                    .Where(e => stockId != null
+                        && e.StockId == stockId
                         && memberIds.Contains(e.MemberId)
                         && !eventEntryIds.Contains(e.EventEntryId))
                     .ToListAsync();
