@@ -96,9 +96,9 @@ namespace Jalranor.SecretarySystem.Services
             ee.RodeoId = eventEntry.RodeoId;
             ee.TeamId = eventEntry.TeamId;
             ee.GoPosition = eventEntry.GoPosition;
-            // The original event is taken from the current event id, not from the incoming
-            // original value.
-            ee.OriginalCompetitionEventId = eventEntry.CompetitionEventId;
+            // The original event is taken from the incoming original value, or the current event
+            // when none is given.
+            ee.OriginalCompetitionEventId = eventEntry.OriginalCompetitionEventId ?? eventEntry.CompetitionEventId;
             ee.OriginalCompetitionPosition = eventEntry.OriginalCompetitionPosition;
             ee.OriginalGoPosition = eventEntry.OriginalGoPosition;
             // Turnout code and stock are only carried over for a turned-out contestant; otherwise
