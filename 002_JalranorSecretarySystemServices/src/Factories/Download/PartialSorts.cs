@@ -118,10 +118,10 @@ namespace Jalranor.SecretarySystem.Services.Factories.Download
             }
 
             // The downloaded side is used only when there is no usable local competition event and
-            // the downloaded entry has its own event loaded.
+            // either there is no local entry or the downloaded entry has its own event loaded.
             if (match.LocalEntry == null || match.LocalEntry.CompetitionEvent == null)
             {
-                if ((match.DownloadedEntry != null) && (match.DownloadedEntry.CompetitionEvent != null))
+                if ((match.DownloadedEntry != null) && (match.LocalEntry == null || match.DownloadedEntry.CompetitionEvent != null))
                 {
                     return ((int) eventId).ToString().PadLeft(3, '0') +
                            GetSortValueFromCompetitionEvent(match.DownloadedEntry.CompetitionEvent, match.DownloadedEntry.CompetitionEventId) +
@@ -149,7 +149,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Download
 
             if (match.LocalEntry == null || match.LocalEntry.CompetitionEvent == null)
             {
-                if ((match.DownloadedEntry != null) && (match.DownloadedEntry.CompetitionEvent != null))
+                if ((match.DownloadedEntry != null) && (match.LocalEntry == null || match.DownloadedEntry.CompetitionEvent != null))
                 {
                     return ((int)eventId).ToString().PadLeft(3, '0') +
                            GetSortValueFromCompetitionEvent(match.DownloadedEntry.CompetitionEvent, match.DownloadedEntry.CompetitionEventId) +
