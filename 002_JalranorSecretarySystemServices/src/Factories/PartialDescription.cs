@@ -51,9 +51,8 @@ namespace Jalranor.SecretarySystem.Services.Factories
         /// <returns>String or Not Available</returns>
         public static string GetPartialDescription(ContestantEvent contestantEvent, ActiveMemberData member)
         {
-            // Only contestantEvent is null-checked here. A null member throws when it is
-            // dereferenced.
-            return contestantEvent == null ? NotInDownloadString : string.Format("{0} #{1} {2} {3}", contestantEvent.EventId.GetEventCode(), member.MemberNumber, member.FirstName.SafeTrim(), member.LastName.SafeTrim());
+            // A null member is described by the member overload, which returns the marker text.
+            return contestantEvent == null ? NotInDownloadString : string.Format("{0} {1}", contestantEvent.EventId.GetEventCode(), GetPartialDescription(member));
         }
 
         public static string GetPartialDescription(Data.Local.Entity.ContestantEvent contestantEvent, Data.Local.Entity.Member member)
