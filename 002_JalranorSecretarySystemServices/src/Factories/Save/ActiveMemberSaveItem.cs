@@ -84,13 +84,13 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 
                             CardType cardType = cardTypeList.FirstOrDefault(x => x.CardTypeId == newActiveMember.CardTypeId);
 
-                            // An unknown CardTypeId falls back to a SecretarySystem card type
-                            // built here. It has no OrganizationId, so the OrganizationId.Value
-                            // reads below throw, and the catch records that as an error for the
-                            // whole list.
+                            // An unknown CardTypeId falls back to the local SecretarySystem card
+                            // type, so its OrganizationId is available. Only when that is missing
+                            // too is a bare one built here, whose OrganizationId.Value reads below
+                            // throw, and the catch records that as an error for the whole list.
                             if (cardType == null)
                             {
-                                cardType = new CardType
+                                cardType = cardTypeList.FirstOrDefault(x => x.CardTypeId == Common.Enum.CardTypeIds.SecretarySystem) ?? new CardType
                                 {
                                     CardTypeId = Common.Enum.CardTypeIds.SecretarySystem
                                 };
@@ -138,10 +138,9 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                             // produce one Member but two "new" partial results.
                             if (findMember == null)
                             {
-                                // A missing MemberNumber compares as 0, the same default used when
-                                // the member is created, so downloads without a number all fold
-                                // into one new member per card type group.
-                                findMember = newMemberEntries.FirstOrDefault(x => x.MemberNumber == newActiveMember.MemberNumber.GetValueOrDefault()
+                                // Downloads without a MemberNumber are never joined to a member
+                                // created earlier in this loop, so each becomes its own member.
+                                findMember = newMemberEntries.FirstOrDefault(x => newActiveMember.MemberNumber.HasValue && x.MemberNumber == newActiveMember.MemberNumber.GetValueOrDefault()
                                     && (x.CardTypeId == newActiveMember.CardTypeId || ((newActiveMember.CardTypeId == CardTypeIds.SecretarySystem ||
                                     newActiveMember.CardTypeId == CardTypeIds.Active) && (x.CardTypeId == CardTypeIds.SecretarySystem || x.CardTypeId == CardTypeIds.Active))));
 
