@@ -292,7 +292,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 				// In a real save, newly added members have received their MemberId from the
 				// SaveChangesAsync above. In a preview nothing is saved, so new members still have
 				// MemberId 0 here and are looked up again by MemberNumber and CardTypeId. If that
-				// lookup fails, the mapping entry becomes null.
+				// lookup fails, the mapping entry keeps the unsaved member.
 				var missedEvents = saveOperationArgs.SSToLocalContestantMapping.Where(x => x.Value.MemberId == 0).ToList();
 				if (missedEvents != null && missedEvents.Count > 0)
 				{
@@ -308,7 +308,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 								((CardTypeIds)ssContestant.CardTypeId).GetDescription(), ssContestant.MemberNumber, ssContestant.FirstName.SafeTrim(),
 								ssContestant.LastName.SafeTrim()), saveOperationArgs.ExistingRodeo.RodeoId, null);
 						}
-						saveOperationArgs.SSToLocalContestantMapping[entry.Key] = localContestant;
+						saveOperationArgs.SSToLocalContestantMapping[entry.Key] = localContestant ?? entry.Value;
 					}
 				}
 
@@ -321,7 +321,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 				{
 					foreach (var ce in saveOperationArgs.DownloadedRodeoData.ContestantEvents)
 					{
-						// If the mapping holds null (a failed lookup above), the access to
+						// If the mapping holds null, the access to
 						// MemberId in the block below throws. That exception is caught at the
 						// bottom of the method and reported through CreateError.
 						if (!saveOperationArgs.SSToLocalContestantMapping.ContainsKey(ce.MemberId))
