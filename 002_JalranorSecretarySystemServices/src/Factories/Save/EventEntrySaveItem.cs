@@ -133,8 +133,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                             if (includesStockSummary)
                             {
                                 // Stock summaries are grouped per downloaded stock. A newly
-                                // created model is not added to StockEntries here; only its event
-                                // entry match list is extended.
+                                // created model is added to StockEntries here.
                                 findStockModel = saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.FirstOrDefault(x =>
                                     x.StockMatch.DownloadedEntry != null && x.StockMatch.DownloadedEntry.StockId == eventEntry.StockId);
                                 if (findStockModel == null)
@@ -148,6 +147,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                                 findDownloadedStock, findDownloadedContractor, null)
                                         }
                                     };
+                                    saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(findStockModel);
                                 }
                                 // Event entry matches are keyed by competition event and stock, so
                                 // two contestants on the same stock in the same go share one match
@@ -175,7 +175,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                             if (includesContestantEntries)
                             {
                                 // Contestant summaries are grouped by downloaded MemberId. As with
-                                // stock, a new model is not added to the partial collection here.
+                                // stock, a new model is added to the partial collection here.
                                 findContestantEntryModel = saveOperationArgs.PartialDownloadInfo.RodeoContestantsPartial.ContestantEntries.FirstOrDefault(x =>
                                     x.ContestantMatch.DownloadedEntry != null && x.ContestantMatch.DownloadedEntry.MemberId == contestantId);
                                 if (findContestantEntryModel == null)
@@ -188,6 +188,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                             DownloadedEntryDescription = PartialDescription.GetPartialDescription(eventEntry, findDownloadedCompetitionEvent, null, null, findContestant)
                                         }
                                     };
+                                    saveOperationArgs.PartialDownloadInfo.RodeoContestantsPartial.ContestantEntries.Add(findContestantEntryModel);
                                 }
                                 // Within one contestant, matches are keyed by competition event
                                 // and stock. Two entries for the same go and stock collapse into
@@ -808,7 +809,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                             findContestantEntryMatchModel.LocalEntry = eventEntry;
                                             findContestantEntryMatchModel.LocalEntryDescription =
                                                 PartialDescription.GetPartialDescription(eventEntry, findCompetitionEvent, eventEntry.Stock, findStockContractor,
-                                                    saveOperationArgs.SSToLocalContestantMapping[findContestant.MemberId]);
+                                                    eventEntry.Member);
                                         }
                                     }
                                     // If this entry has rides flag a conflict and keep it
