@@ -56,7 +56,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                                         && x.PaymentMethod == payment.PaymentMethod
                                                         && x.Amount == payment.Amount
                                                         && x.CashBack == payment.CashBack
-                                                        && x.CashOnly == payment.CashOnly) ?? new Payment();
+                                                        && x.CashOnly == payment.CashOnly
+                                                        && !findExistingPaymentIDs.Contains(x.PaymentId)) ?? new Payment();
 
                             // Only Comment and DisplayOrder can differ on a matched row, since
                             // every other compared field was part of the match; a null ID-less new
@@ -104,9 +105,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                             // removal
                             else
                             {
-                                // If two downloaded payments match the same local row, both reuse
-                                // that row and its ID is listed twice, which inflates the
-                                // Unchanged count.
+                                // Each local row is matched by at most one downloaded payment,
+                                // so its ID is listed once.
                                 findExistingPaymentIDs.Add(dbPayment.PaymentId);
                             }
                         }
