@@ -47,13 +47,12 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                     foreach (var d in feeAdjustmentConfigs)
                     {
                         // A local row is kept only when a download has the same ID and the parent
-                        // field given by RulesetRule 1, 2 or 5; any other RulesetRule value needs
-                        // all three parents null.
+                        // it has set gives the same RulesetRule as the row.
                         if (!saveOperationArgs.DownloadedRodeoData.FeeAdjustmentConfigurations.Any(
                             x => x.FeeAdjustmentConfigurationId == d.FeeAdjustmentConfigurationId
-                            && x.ParentRuleset == (d.RulesetRule == 1 ? (int?)1 : null)
-                            && x.ParentEvent == (d.RulesetRule == 2 ? (int?)2 : null)
-                            && x.ParentEventType == (d.RulesetRule == 5 ? (int?)5 : null)))
+                            && d.RulesetRule == (x.ParentRuleset != null ? 1
+                                : x.ParentEvent != null ? 2
+                                : x.ParentEventType != null ? 5 : d.RulesetRule)))
                         {
                             removeRecords.Add(d);
                         }
@@ -91,8 +90,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                         feeAdjustment.RelateToRulesetFee = a.RelateToRulesetFee;
 
                         // A download that differs from its local row in any field is added again
-                        // with the same ID, while the old row is removed only if the parent test
-                        // above failed.
+                        // with the same ID, and the old row with that ID is removed.
                         if (!feeAdjustmentConfigs.Any(
                             x => x.FeeAdjustmentConfigurationId == feeAdjustment.FeeAdjustmentConfigurationId
                             && x.RulesetRule == feeAdjustment.RulesetRule
@@ -106,6 +104,9 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                             && x.RelateToRulesetFee == feeAdjustment.RelateToRulesetFee))
                         {
                             addRecords.Add(feeAdjustment);
+                            removeRecords.AddRange(feeAdjustmentConfigs.Where(
+                                x => x.FeeAdjustmentConfigurationId == feeAdjustment.FeeAdjustmentConfigurationId
+                                && !removeRecords.Contains(x)).ToList());
                         }
                     }
 
