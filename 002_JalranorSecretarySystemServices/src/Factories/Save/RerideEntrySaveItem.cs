@@ -377,8 +377,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 							{
 								var findCompetitionEvent = competitionEvents.FirstOrDefault(x => x.CompetitionEventId == rerideEntry.CompetitionEventId);
 								// Removal candidates are loaded with Include(Stock), so their
-								// stock and contractor can be described here.
-								var findContractor = localStockContractors.FirstOrDefault(x => x.ContractorId == rerideEntry.Stock.ContractorId);
+								// stock and contractor, when present, can be described here.
+								var findContractor = localStockContractors.FirstOrDefault(x => x.ContractorId == rerideEntry.Stock?.ContractorId);
 								partialDownloadStockEntryModel = saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.FirstOrDefault(x => x.StockMatch.LocalEntry != null && x.StockMatch.LocalEntry.StockId == rerideEntry.StockId);
 								if (partialDownloadStockEntryModel == null)
 								{
