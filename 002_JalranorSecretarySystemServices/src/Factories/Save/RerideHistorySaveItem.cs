@@ -211,8 +211,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 											// Fields are written only when something differs, so a
 											// matched record whose values already agree counts as
 											// unchanged instead of updated.
-											if (findReriderHistory.EventEntry.CompetitionEventId != findCompetitionEvent.CompetitionEventId ||
-												findReriderHistory.EventEntry.RodeoId != saveOperationArgs.ExistingRodeo.RodeoId ||
+											if (findReriderHistory.EventEntry?.CompetitionEventId != findCompetitionEvent.CompetitionEventId ||
+												findReriderHistory.EventEntry?.RodeoId != saveOperationArgs.ExistingRodeo.RodeoId ||
 												findReriderHistory.StockId != (findStock?.StockId ?? 0)
 												|| findReriderHistory.CompetitionPosition != rerideHistory.CompetitionPosition
 												|| findReriderHistory.GoPosition != rerideHistory.GoPosition
@@ -221,7 +221,10 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 												|| findReriderHistory.RerideTime != rerideHistory.RerideTime
 												|| findReriderHistory.WasDeclined != rerideHistory.WasDeclined)
 											{
-												findReriderHistory.EventEntry.CompetitionEventId = findCompetitionEvent.CompetitionEventId;
+												if (findReriderHistory.EventEntry != null)
+												{
+													findReriderHistory.EventEntry.CompetitionEventId = findCompetitionEvent.CompetitionEventId;
+												}
 												findReriderHistory.StockId = findStock?.StockId ?? 0;
 												findReriderHistory.CompetitionPosition = rerideHistory.CompetitionPosition;
 												findReriderHistory.GoPosition = rerideHistory.GoPosition;
