@@ -147,7 +147,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 												// RideResult with RideResultId 0. That zero is what
 												// later routes it to the add list instead of the
 												// keep list.
-												var findRideResult = rideResults.FirstOrDefault(x => x.CompetitionEventId == findCompetitionEvent.CompetitionEventId && x.MemberId == saveOperationArgs.SSToLocalContestantMapping[downloadedRideResult.MemberId].MemberId) ?? new Jalranor.SecretarySystem.Data.Local.Entity.RideResult();
+												var findRideResult = rideResults.FirstOrDefault(x => x.CompetitionEventId == findCompetitionEvent.CompetitionEventId && x.MemberId == saveOperationArgs.SSToLocalContestantMapping[downloadedRideResult.MemberId].MemberId && !findExistingRideResultIDs.Contains(x.RideResultId)) ?? new Jalranor.SecretarySystem.Data.Local.Entity.RideResult();
 												// Fields are copied only when at least one differs,
 												// so an existing ride that matches on every field is
 												// counted as unchanged rather than updated.
