@@ -85,6 +85,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                         ScoreServeId = newRodeoStockContractor.ContractorID,
                                     };
                                     addRodeoStockContractors.Add(existingRodeoStockContractor); // add as a new entry
+                                    existingRodeoStockContractors.Add(existingRodeoStockContractor);
 
                                     // Summary stuff
                                     if (incrementalDownload)
@@ -165,7 +166,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                     // Anything for this rodeo that no downloaded row claimed is removed, so an
                     // empty claim list (for example, no contractor matched locally) removes every
                     // existing row of the rodeo.
-                    List<Data.Local.Entity.RodeoStockContractor> removeRodeoStockContractors = existingRodeoStockContractors.Where(x => findExistingRodeoStockContractorIDs.Contains(x.RodeoStockContractorId) == false).ToList();
+                    List<Data.Local.Entity.RodeoStockContractor> removeRodeoStockContractors = existingRodeoStockContractors.Where(x => x.RodeoStockContractorId > 0 && findExistingRodeoStockContractorIDs.Contains(x.RodeoStockContractorId) == false).ToList();
                     if (removeRodeoStockContractors.Count > 0)
                     {
                         if (incrementalDownload)
@@ -189,8 +190,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                 }
 
                                 // A contractor whose stock is tied to scores is shown as a
-                                // conflict, not a deletion, yet the RemoveRange below still
-                                // removes it when not in preview.
+                                // conflict, not a deletion, and is kept out of the RemoveRange
+                                // below.
                                 if (saveOperationArgs.PartialDownloadInfo.LocalContractorIDsWithRides != null && saveOperationArgs.PartialDownloadInfo.LocalContractorIDsWithRides.Contains(existingRodeoStockContractor.ContractorId))
                                 {
                                     matchInfo.IsConflict = true;
@@ -201,6 +202,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                     matchInfo.IsDeleted = true;
                                 }
                             }
+                            removeRodeoStockContractors.RemoveAll(x => saveOperationArgs.PartialDownloadInfo.LocalContractorIDsWithRides != null && saveOperationArgs.PartialDownloadInfo.LocalContractorIDsWithRides.Contains(x.ContractorId));
                         }
                         if (!saveOperationArgs.PreviewOnly)
                             UnitOfWork.RodeoStockContractors.RemoveRange(removeRodeoStockContractors);
