@@ -628,8 +628,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                 partialStockEntry2 =
                                     saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.FirstOrDefault(
                                         x =>
-                                            x.RodeoStockMatch.LocalEntry != null &&
-                                            x.RodeoStockMatch.LocalEntry.ID == removedRS.StockId);
+                                            x.StockMatch.LocalEntry != null &&
+                                            x.StockMatch.LocalEntry.StockId == removedRS.StockId);
 
                                 if (partialStockEntry2 == null)
                                 {
@@ -654,6 +654,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                             IsDeleted = true
                                         }
                                     };
+                                    saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(partialStockEntry2);
                                 }
 
                                 rodeoStockEntry = partialStockEntry2;
