@@ -302,7 +302,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 
                     // Anything not matched in this pass is deleted, including members of teams
                     // that were missing locally or had no downloaded members.
-                    List<TeamMember> removedTeamMembers = existingTeamMembers.Where(x => !findExistingTeamMemberIDs.Contains(x.TeamMemberId)).ToList();
+                    List<TeamMember> removedTeamMembers = existingTeamMembers.Where(x => !findExistingTeamMemberIDs.Contains(x.TeamMemberId) && !removedTeams.Any(t => t.TeamId == x.TeamId)).ToList();
 
                     if (!saveOperationArgs.PreviewOnly)
                     {
