@@ -334,11 +334,12 @@ namespace Jalranor.SecretarySystem.Services
 
 				var logs = new List<LogItem>();
 
-				// Every matching fee gets a positive reverse-refund payment, whether or not it is
-				// marked refunded. Unlike the single-fee overload, there is no Refunded check
-				// here.
+				// Every matching fee marked refunded gets a positive reverse-refund payment. As in
+				// the single-fee overload, fees not marked refunded are skipped.
 				foreach (var x in q)
 				{
+					if (!x.Refunded) continue;
+
 					var pm = new Payment
 					         {
 						         Amount = x.Amount,
