@@ -645,6 +645,7 @@ namespace Jalranor.SecretarySystem.Services
       // Only contestants entered in this event and rides up to the current go are included. Rows
       // are ordered by world earnings at entry, not by current earnings.
       var groupedRides = allRides.Where(r => contestantEventsDict.ContainsKey(r.MemberId)
+        && r.EventId == competitionEvent.EventId
         && r.GoNumber <= competitionEvent.GoNumber)
         .GroupBy(r => r.MemberId)
         .OrderByDescending(r => contestantEventsDict[r.Key].InitialWorldEarnings)
