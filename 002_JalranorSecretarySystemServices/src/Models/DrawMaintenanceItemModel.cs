@@ -216,10 +216,12 @@ namespace Jalranor.SecretarySystem.Services.Models {
       this.Position = evtEntry.CompetitionPosition.ToString();
       if (evtEntry.Stock != null) {
         this.StockName = this.GetStockName(evtEntry.StockId, stockList);
-        // Unlike the other overload, this assumes a loaded stock has a contractor; a null
-        // contractor throws.
-        this.ContractorInitials = evtEntry.Stock.Contractor.Initials;
-        this.ContractorName = evtEntry.Stock.Contractor.Name;
+        // As in the other overloads, a loaded stock without a contractor leaves the contractor
+        // fields unset.
+        if (evtEntry.Stock.Contractor != null) {
+          this.ContractorInitials = evtEntry.Stock.Contractor.Initials;
+          this.ContractorName = evtEntry.Stock.Contractor.Name;
+        }
         this.StockBrand = evtEntry.Stock.Brand;
         this.DeliveryCode = this.GetStockDelivery(evtEntry.StockId, stockList);
         if (evtEntry.StockId != null) {
