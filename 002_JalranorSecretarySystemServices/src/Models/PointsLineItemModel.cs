@@ -93,9 +93,9 @@ namespace Jalranor.SecretarySystem.Services.Models
         {
             get
             {
-                // Only _eventEntries is checked here, yet the join also reads _contestantEvents,
-                // so entries set without contestant events throw on read.
-                if (_eventEntries != null && _eventEntries.Any() && Team != null && Team.Members != null && Team.Members.Any())
+                // The join also reads _contestantEvents, so entries set without contestant events
+                // come back as set.
+                if (_eventEntries != null && _eventEntries.Any() && _contestantEvents != null && Team != null && Team.Members != null && Team.Members.Any())
                 {
                     // Joining both collections on MemberId yields one entry per contestant event
                     // and entry pair, so a member with two of each contributes four rows.
