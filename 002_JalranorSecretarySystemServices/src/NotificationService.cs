@@ -23,6 +23,22 @@ namespace Jalranor.SecretarySystem.Services
         }
 
         private INotificationApiClient NotificationApiClient { get; set; }
+
+        private static readonly SemaphoreSlim SendPassGate = new SemaphoreSlim(1, 1);
+        private static readonly object EmailQueueLock = new object();
+
+        private async Task RunSendPass()
+        {
+            await SendPassGate.WaitAsync();
+            try
+            {
+                await SendQueuedEmailsInternal();
+            }
+            finally
+            {
+                SendPassGate.Release();
+            }
+        }
         /// <summary>
         /// Saves the message to the local queue first, then starts a background send pass; the
         /// returned task completes once the save finishes, without waiting for delivery.
@@ -44,7 +60,7 @@ namespace Jalranor.SecretarySystem.Services
 
         public void SendQueuedEmails()
         {
-            Task.Run(new Func<Task>(SendQueuedEmailsInternal));
+            Task.Run(new Func<Task>(RunSendPass));
         }
 
         private async Task SendQueuedEmailsInternal()
@@ -53,7 +69,7 @@ namespace Jalranor.SecretarySystem.Services
             // SendQueuedEmails call.
             if (!NetworkInterface.GetIsNetworkAvailable()) return;
 
-            var lockObject = new object();
+            var lockObject = EmailQueueLock;
             var uow = UnitOfWork;
 
             // Reads the whole queue, so each pass also retries every message that failed or was
