@@ -94,9 +94,10 @@ namespace Jalranor.SecretarySystem.Services
                 return null;
             }
 
-            // This value is computed but not used. The override flag passed on comes from the
-            // first matched entry.
+            // The override flag passed on is set when any of the listed events has a hand-entered
+            // payout.
             bool isPayoutOverwritten = await UnitOfWork.CompetitionEvents.AnyAsync(ce => competitionEventIds.Contains(ce.CompetitionEventId) && ce.IsPayoutOverwritten);
+            parameters.IsPayoutOverwritten = isPayoutOverwritten;
 
             PayoffCalculationModel model = await GetPayoffCalculationModelAsync(parameters);
 
@@ -630,9 +631,9 @@ namespace Jalranor.SecretarySystem.Services
             //for progressive muliplier, take into account the progressive go count
             List<RulesetPayoffOverride> overrides = await RulesetPayoffOverrideService.GetForEvent(input.RodeoId, input.EventId, RodeoPayoffType.Progressive);
             int progressiveGoCount = 0;
-            // The progressive go count is added only when overrides are returned. A non-null empty
-            // list still triggers the lookup.
-            if (overrides != null)
+            // The progressive go count is added only when overrides are returned. An empty list
+            // skips the lookup.
+            if (overrides != null && overrides.Any())
             {
                 //if we have overrides then we need to get the Progressive go count.  
                 progressiveGoCount = await EventConfigurationService.GetProgressiveGoCount(input.RodeoId, input.EventId);
