@@ -213,11 +213,11 @@ public class PlacementService : ServiceBase, IPlacementService
         {
             case BracketAdvanceType.TopPercent:
                 // TopPercent advances everyone outside the top-N window, not the window itself.
-                // Turnout entries are appended to the shared standings list, featured contestants
+                // Turnout entries are added to a copy of the standings list, featured contestants
                 // are excluded, and the rest are ordered by descending competition position.
                 var topNMembers = GetTopNAverageStandings(competitionFlow, standings, standingsToAdvance).Select(s => s.MemberId).ToList();
-                standings.AddRange(await GetTurnoutsAsync(competitionEventIds));
-                standingsToAdvance = standings.Where(s => !topNMembers.Contains(s.MemberId) && s.IsFeatured != true).OrderByDescending(s => s.Position);
+                var standingsWithTurnouts = standings.Concat(await GetTurnoutsAsync(competitionEventIds)).ToList();
+                standingsToAdvance = standingsWithTurnouts.Where(s => !topNMembers.Contains(s.MemberId) && s.IsFeatured != true).OrderByDescending(s => s.Position);
                 break;
             case BracketAdvanceType.StandardTop:
                 // Ranks by winnings, then best and average time. Lower times rank higher for timed
@@ -397,7 +397,7 @@ public class PlacementService : ServiceBase, IPlacementService
             currentPlace++;
         }
 
-        for (var i = 0; i < standingPosition; i++)
+        for (var i = 0; i < Math.Min(standingPosition, standingsToAdvance.Count - (int)advanceValue); i++)
         {
             if (standingsToAdvance.Count > i)
             {
@@ -441,7 +441,7 @@ public class PlacementService : ServiceBase, IPlacementService
         {
             // Contestants without a partner on the same team are dropped. Each team is emitted
             // once, at the place where its first member appears in the input order.
-            var otherTeamMember = standings.FirstOrDefault(s => s.TeamId == standing.TeamId && s.MemberId != standing.MemberId);
+            var otherTeamMember = standings.FirstOrDefault(s => standing.TeamId != null && s.TeamId == standing.TeamId && s.MemberId != standing.MemberId);
 
             if (otherTeamMember == null || teamStandings.Any(s => s.MemberId == standing.MemberId || s.MemberId == otherTeamMember.MemberId))
             {
@@ -590,7 +590,7 @@ public class PlacementService : ServiceBase, IPlacementService
     {
         var unitOfWork = UnitOfWork;
 
-        var competitionFlowIds = competitionFlows.Select(c => c.CompetitionFlowId).ToList();
+        var competitionFlowIds = competitionFlows.Select(c => c.CompetitionFlowId).Where(id => id != null).ToList();
 
         if (competitionFlowIds.Any())
         {
