@@ -155,7 +155,7 @@ namespace Jalranor.SecretarySystem.Services
 
                         var findMemberIds = findMembers != null && findMembers.Count > 0 ? findMembers.Select(x => x.MemberId).ToList() : new List<int>();
 
-                        if (eventEntry.TeamId != null)
+                        if (eventEntry.TeamId > 0)
                             entryIds.Add(eventEntry.TeamId.Value);
 
                         var contestantEvents = contestants.Where(x => findMemberIds.Contains(x.MemberId)).ToList();
