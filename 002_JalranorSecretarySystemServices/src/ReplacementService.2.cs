@@ -85,19 +85,19 @@ namespace Jalranor.SecretarySystem.Services
 			var entries = getCompletedRides ? 
 				await uow.EventEntries.Include(e => e.CompetitionEvent).Include(e => e.CompetitionEvent.Competition).Include(e => e.CompetitionEvent.Event).Include(e => e.TurnoutData)
 					.Where(e => e.MemberId == memberId && e.CompetitionEvent.EventId == entry.CompetitionEvent.EventId 
-							&& e.CompetitionEvent.GoNumber >= entry.CompetitionEvent.GoNumber).ToListAsync() 
+							&& e.CompetitionEvent.GoNumber >= entry.CompetitionEvent.GoNumber && e.RodeoId == entry.RodeoId).ToListAsync() 
 				: await uow.EventEntries.Include(e => e.CompetitionEvent).Include(e => e.CompetitionEvent.Competition).Include(e => e.CompetitionEvent.Event).Include(e => e.TurnoutData)
 					.Where(e => e.MemberId == memberId && e.CompetitionEvent.EventId == entry.CompetitionEvent.EventId 
-							&& e.CompetitionEvent.GoNumber == entry.CompetitionEvent.GoNumber).ToListAsync();
+							&& e.CompetitionEvent.GoNumber == entry.CompetitionEvent.GoNumber && e.RodeoId == entry.RodeoId).ToListAsync();
 			return entries;
 		}
 
 		public async Task<ReplacementHistory> GetReplacementHistory(int activeRodeoId, int memberId, bool includeMember2 = false)
 		{
 			var uow = UnitOfWork;
-			// && binds tighter than ||, so with includeMember2 set, a record naming the member as
-			// MemberId2 matches from any rodeo, not only activeRodeoId.
-			var history = await uow.ReplacementHistories.Include(r => r.Member1).Include(r => r.Member2).Include(r => r.Team1).Include(r => r.Team2).Include(r => r.CompetitionEvent).FirstOrDefaultAsync(r => r.RodeoId == activeRodeoId && r.MemberId1 == memberId || (includeMember2 && r.MemberId2 == memberId));
+			// With includeMember2 set, a record naming the member as MemberId2 also matches,
+			// limited to activeRodeoId like the MemberId1 case.
+			var history = await uow.ReplacementHistories.Include(r => r.Member1).Include(r => r.Member2).Include(r => r.Team1).Include(r => r.Team2).Include(r => r.CompetitionEvent).FirstOrDefaultAsync(r => r.RodeoId == activeRodeoId && (r.MemberId1 == memberId || (includeMember2 && r.MemberId2 == memberId)));
 			if (history != null)
 			{
 
