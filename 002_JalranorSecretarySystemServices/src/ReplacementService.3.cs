@@ -24,8 +24,8 @@ namespace Jalranor.SecretarySystem.Services
                 eventIds.AddRange(
                     unitOfWork.EventSelectionLinks.GroupBy(esl => esl.EventSelectionID)
                         .Where(g => g.Any(esl => (int?)esl.EventID == eventId))
-                        .FirstOrDefault()
-                        .Select(g => g.EventID));
+                        .Take(1)
+                        .SelectMany(g => g.Select(esl => esl.EventID)));
             }
 
             // Adds association members' entries at this rodeo outside the linked events. When
