@@ -111,8 +111,8 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
                             teamRecord.TurnoutCode = "";
 
-                            teamRecord.Brand = idItem.Brand;
-                            teamRecord.TurnoutColor = idItem.TurnoutColor;
+                            teamRecord.Brand = idItem?.Brand;
+                            teamRecord.TurnoutColor = idItem?.TurnoutColor;
 
                         }
 
@@ -127,6 +127,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                             tempRecord.TurnoutCode += Environment.NewLine;
                         }
                         tempRecord.PublishName += member.Member.GetName();
+                        tempRecord.Fullname += member.Member.GetName();
                         tempRecord.ContestantNumber += number;
                         tempRecord.TurnoutCode += (string)teamRecord.TurnoutCode;
 
