@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
         public Task<IEnumerable> GetData(Report report)
         {
-            return GetData(report);
+            return GetData(report, (ServiceBase)IoC.Get<Contracts.IStandingsService>());
         }
 
         public async Task<IEnumerable> GetData(Report report, ServiceBase service)
