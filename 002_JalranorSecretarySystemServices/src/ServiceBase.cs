@@ -82,9 +82,9 @@ namespace Jalranor.SecretarySystem.Services
         /// <returns></returns>
         public string GetEnumDescription(Enum enumObj)
         {
-            // Takes the first custom attribute of any type. If that attribute is not a
-            // DescriptionAttribute, the cast gives null and reading Description throws.
-            object[] attrib = enumObj.GetType().GetField(enumObj.ToString()).GetCustomAttributes(false);
+            // Takes the first DescriptionAttribute, falling back to the enum name when none is
+            // present.
+            object[] attrib = enumObj.GetType().GetField(enumObj.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (attrib.Length == 0)
             {
                 return enumObj.ToString();
