@@ -60,7 +60,7 @@ namespace Jalranor.SecretarySystem.Services
                      (int)b.EventId == (int)compEvt.EventId && b.RodeoId == compEvt.RodeoId);
 
                   //this determines whether one of the modified events doesn't override the GoType
-                  if (compEvtConfig == null) return;
+                  if (compEvtConfig == null) continue;
                   // One event without an average, or with a short or bracket go left out of the
                   // average, turns off the aggregate update for the whole batch.
                   if (!compEvtConfig.HasAverage
@@ -96,34 +96,26 @@ namespace Jalranor.SecretarySystem.Services
                         .GroupBy(r => new
                                     {
                                        r.RodeoId,
-                                       r.CompetitionEventId,
                                        r.EventEntryId,
-                                       r.MemberId,
-                                       r.StockId,
-                                       r.GoPosition,
-                                       r.CompetitionPosition,
-                                       r.RideCodeId,
-                                       r.RerideCodeId,
-                                       r.StockName,
-                                       r.ContractorName
+                                       r.MemberId
                                     })
                         .Select(r =>
                            new RideResultModel
                            {
                               RodeoId = r.Key.RodeoId,
-                              CompetitionEventId = r.Key.CompetitionEventId,
+                              CompetitionEventId = r.Select(t => t.CompetitionEventId).FirstOrDefault(),
                               EventEntryId = (int)r.Key.EventEntryId,
                               MemberId = r.Key.MemberId,
-                              StockId = r.Key.StockId,
-                              GoPosition = r.Key.GoPosition,
-                              CompetitionPosition = r.Key.CompetitionPosition,
-                              RideCodeId = r.Key.RideCodeId,
-                              RerideCodeId = r.Key.RerideCodeId,
+                              StockId = r.Select(t => t.StockId).FirstOrDefault(),
+                              GoPosition = r.Select(t => t.GoPosition).FirstOrDefault(),
+                              CompetitionPosition = r.Select(t => t.CompetitionPosition).FirstOrDefault(),
+                              RideCodeId = r.Select(t => t.RideCodeId).FirstOrDefault(),
+                              RerideCodeId = r.Select(t => t.RerideCodeId).FirstOrDefault(),
                               GroundMoney = r.Sum(t => t.GroundMoney),
                               DayMoney = r.Sum(t => t.DayMoney),
-                              StockName = r.Key.StockName,
+                              StockName = r.Select(t => t.StockName).FirstOrDefault(),
                               TotalScore = r.Average(t => t.TotalScore),
-                              ContractorName = r.Key.ContractorName
+                              ContractorName = r.Select(t => t.ContractorName).FirstOrDefault()
                            }).OrderByDescending(o => o.TotalScore).ToList().Select(p =>
                            {
                               var x = new RideResult();
