@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace Jalranor.SecretarySystem.Services
 {
 
-    public class StandingsService : ServiceBase, IStandingsService
+    public partial class StandingsService : ServiceBase, IStandingsService
     {
         /// <summary>
         /// Returns an empty list when neither calculation applies to the given events.
