@@ -376,14 +376,15 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // judge sets... average includes both judges so need to divide by number of judges 
-            var eventConfigs = await eventConfigurationService.GetEventConfigForRodeoEventAsync(rodeoId, eventIds.First());
-
             if (saveData)
             {
                 var saveStopwatch = Stopwatch.StartNew();
+                foreach (var eventGroup in aggDatasList.GroupBy(a => a.EventId).ToList())
+                {
+                var eventConfigs = await eventConfigurationService.GetEventConfigForRodeoEventAsync(rodeoId, eventGroup.Key);
                 if (eventConfigs != null && eventConfigs.LeftRightJudgesSets > 1)
                 {
-                    foreach (var aggregateData in aggDatasList)
+                    foreach (var aggregateData in eventGroup)
                     {
                         // Both totals are divided by the judge-set count because every judge set
                         // records its own ride row for the same run, so each run is counted once
@@ -394,6 +395,7 @@ namespace Jalranor.SecretarySystem.Services
                         aggregateData.SummaryScore = aggregateData.SummaryScore / eventConfigs.LeftRightJudgesSets;
                     }
                     LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - Score adjustment completed for {eventConfigs.LeftRightJudgesSets} judge sets", rodeoId);
+                }
                 }
 
                 LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - Creating aggregate data, RecordCount={aggDatasList.Count}", rodeoId);
