@@ -326,11 +326,11 @@ namespace Jalranor.SecretarySystem.Services
 
             // Warns when both entries are in the same competition event in a 2nd or later Go,
             // unless the second entry's turnout code is anything other than NotConfirmed; a null
-            // turnout code counts as the default value here.
+            // turnout code counts as NotConfirmed here.
             if (model == null || (model.IsSecondOrGreaterGo && model.FirstEventEntry.CompetitionEvent.CompetitionEventId
                                   == model.SecondEventEntry.CompetitionEvent.CompetitionEventId
-                                  && model.SecondEventEntry.TurnoutCodeId.GetValueOrDefault()
-                                  != TurnoutCodeIds.NotConfirmed))
+                                  && model.SecondEventEntry.TurnoutCodeId.GetValueOrDefault(TurnoutCodeIds.NotConfirmed)
+                                  == TurnoutCodeIds.NotConfirmed))
             {
                 response.AddWarning(MessageTradeToOpenSpot);
             }
