@@ -42,14 +42,14 @@ namespace Jalranor.SecretarySystem.Services
                         // started, and adding people would then clash with results already given.
                         if (compEvents.Where(y => eventIds.Contains(y.EventId)).Select(d => d.CompetitionEventId).ToList().Contains(x.CompetitionEventId.Value))
                         {
-                            if (x.RideCodeId.HasValue)
+                            if (x.RideCodeId.HasValue || x.HasRide())
                                 return true;
                         }
                     }
                     return false;
                 }).ToList();
-                // Any matching result already has RideCodeId set, so the first one found always
-                // sets the flag. HasRide is checked first and stops the check early.
+                // Any matching result already has a ride code or a recorded ride, so the first one
+                // found always sets the flag.
                 var rideResultsSpotted = false;
                 if (rideResultsForCurrentComps != null && rideResultsForCurrentComps.Any())
                 {
@@ -390,10 +390,10 @@ namespace Jalranor.SecretarySystem.Services
                         }
                         if (nextItem.TeamNumber == 0)
                         {
-                            // Takes the number of the first team member that has a Team loaded.
-                            // This may be a team other than teamId.
-                            var existingTeamMember = teamMembers?.FirstOrDefault(x => x.Team != null);
-                            nextItem.TeamNumber = existingTeamMember?.Team?.Number ?? 0;
+                            // Takes the number from the first member of team teamId that has a
+                            // Team loaded.
+                            var existingTeamMember = teamMembers?.FirstOrDefault(x => x.Team != null && x.TeamId == teamId);
+                            nextItem.TeamNumber = existingTeamMember?.Team?.Number ?? newTeam?.Number ?? 0;
                         }
                         if (teamMembers.FirstOrDefault(x => x.MemberId == member.MemberId && x.TeamId == teamId) == null)
                         {
