@@ -77,9 +77,9 @@ namespace Jalranor.SecretarySystem.Services
 				if (sectionRange.Key > 0)
 				{
 					// Direction of go numbering in the section: -1 when the first entry's go is
-					// below the last's, otherwise +1 (including a single entry, where both ends
+					// above the last's, otherwise +1 (including a single entry, where both ends
 					// are equal).
-					var addGoValue = (sectionRange.Value.Item3 < sectionRange.Value.Item4) ? -1 : 1; // ex. | TO 123 -> Go 1 - ? |  -or-   | TO 123 -> Go 10 - ? |
+					var addGoValue = (sectionRange.Value.Item3 > sectionRange.Value.Item4) ? -1 : 1; // ex. | TO 123 -> Go 1 - ? |  -or-   | TO 123 -> Go 10 - ? |
 					tradeGoPosition = 0; // safety valve, end result should be > 0 anyway
 
 					findCompEvent = sectionRange.Value.Item6 ?? new CompetitionEvent(); // set here, will be available later as a return val
@@ -127,7 +127,7 @@ namespace Jalranor.SecretarySystem.Services
 						var afterMatchPosEnd = afterMatch.Value.Item5;
 
 						// Entry counts decide the side: the section with fewer entries receives
-						// the entrant, placed one go beyond that section's first entry.
+						// the entrant, placed one go beyond that section's end nearest the desired position.
 						if (afterMatchPosEnd < beforeMatchPosEnd) // count from before
 						{
 							// Placed just outside the after section's first entry, stepping
@@ -144,9 +144,9 @@ namespace Jalranor.SecretarySystem.Services
 						}
 						else // count from after
 						{
-							// Uses the before section's first-entry go, not its last, even though
-							// that section ends nearest the desired position.
-							tradeGoPosition = beforeMatch.Value.Item3;
+							// Uses the before section's last-entry go, since that section ends
+							// nearest the desired position.
+							tradeGoPosition = beforeMatch.Value.Item4;
 
 							if (beforeMatch.Value.Item3 < beforeMatch.Value.Item4) // section is go up
 								tradeGoPosition = tradeGoPosition + 1;
@@ -181,7 +181,7 @@ namespace Jalranor.SecretarySystem.Services
 						var afterMatch = oversizeMatch.Last();
 						var sectionNum = afterMatch.Key;
 
-						tradeGoPosition = afterMatch.Value.Item3;
+						tradeGoPosition = afterMatch.Value.Item4;
 
 						if (afterMatch.Value.Item3 < afterMatch.Value.Item4) // section is go up
 							tradeGoPosition = tradeGoPosition + 1;
@@ -204,8 +204,8 @@ namespace Jalranor.SecretarySystem.Services
 				}
 
 				// findCompEvent is null here when a FirstOrDefault found no section, or when the
-				// error branch ran, so this line can throw.
-				compEventId = findCompEvent.CompetitionEventId;
+				// error branch ran, so the id then stays 0.
+				compEventId = findCompEvent?.CompetitionEventId ?? 0;
 			}
 
 			return retVal;
