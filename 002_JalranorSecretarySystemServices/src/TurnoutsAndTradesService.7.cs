@@ -26,7 +26,7 @@ namespace Jalranor.SecretarySystem.Services
         {
             // A trade needs trade details, a trading member number, and an original member number
             // from either the item or the trade details. If the item number is set but the trade's
-            // original number is 0, this check passes, and the lookup below then searches with 0.
+            // original number is 0, this check passes, and the lookup below then uses the item number.
             if (nextItem.TradeItem == null || (nextItem.MemberNumber == 0 && nextItem.TradeItem.OriginalMemberNumber == 0) || nextItem.TradeItem.TradeMemberNumber == 0)
             {
                 AddErrorMessageToProcessItem(nextItem, $"Skipped processing {nextItem.Description}, Trade information such as one of the Member numbers is missing");
@@ -36,7 +36,7 @@ namespace Jalranor.SecretarySystem.Services
             // The person id passed is 0, so contestants are matched only by member number and card
             // type. A missing card type is passed as Unknown.
             var contestant = FindRodeoContestant(0,
-                nextItem.TradeItem.OriginalMemberNumber,
+                nextItem.TradeItem.OriginalMemberNumber == 0 ? nextItem.MemberNumber : nextItem.TradeItem.OriginalMemberNumber,
                 nextItem.TradeItem.OriginalMemberCardTypeId ?? CardTypeIds.Unknown,
                 contestants, members);
 
@@ -231,7 +231,7 @@ namespace Jalranor.SecretarySystem.Services
             }
 
             // A card type of 0 on the turnout falls back to the default card type passed in.
-            var contestant = FindRodeoContestant(nextItem.TurnoutItem.PersonId, nextItem.MemberNumber, (nextItem.TurnoutItem.MemberCardTypeId == 0 ? defaultCardTypeId : nextItem.TurnoutItem.MemberCardTypeId), contestants, members);
+            var contestant = FindRodeoContestant(nextItem.TurnoutItem.PersonId, (nextItem.MemberNumber == 0 ? nextItem.TurnoutItem.MemberNumber : nextItem.MemberNumber), (nextItem.TurnoutItem.MemberCardTypeId == 0 ? defaultCardTypeId : nextItem.TurnoutItem.MemberCardTypeId), contestants, members);
 
             if (contestant == null)
             {
@@ -286,12 +286,11 @@ namespace Jalranor.SecretarySystem.Services
                         GoNumber = findEventEntry.CompetitionEvent?.GoNumber.ToString() ?? "0"
                     };
 
-                    // The fee refund is requested before the turnout result is checked. It
-                    // therefore runs even when the item is reported below as a failed turnout.
-                    await FeeMaintenanceService.RefundEventFees(refundModel);
-
+                    // The fee refund is requested only once the turnout result is confirmed.
                     if (turnoutResult != null && turnoutResult.EventEntryId > 0 && turnoutResult.TurnoutCodeId == nextItem.TurnoutItem.NewTurnoutId)
                     {
+                        await FeeMaintenanceService.RefundEventFees(refundModel);
+
                         nextItem.ProcessedSummaryMessages.Add("Successfully applied Turnout");
                     }
                     else
