@@ -184,6 +184,8 @@ namespace Jalranor.SecretarySystem.Services
             newItem.PartnerPlanDesc = item.PartnerPlanDesc;
             newItem.TeamId = item.TeamId == 0 ? null : item.TeamId;
             newItem.TeamNumber = item.TeamNumber;
+            newItem.TradeTeamId = item.TradeTeamId;
+            newItem.TradeTeamNumber = item.TradeTeamNumber;
             newItem.FirstViewedDate = item.FirstViewedDate;
             newItem.LastViewedDate = item.LastViewedDate;
             newItem.IsProcessed = item.IsProcessed;
@@ -200,6 +202,7 @@ namespace Jalranor.SecretarySystem.Services
             catch (Exception e)
             {
                 e.Message.ToString();
+                throw;
             }
 
             return newItem;
@@ -218,7 +221,7 @@ namespace Jalranor.SecretarySystem.Services
                 Member member = FindMember(0, memberNumber, cardTypeId, members);
                 if (member != null)
                 {
-                    rodeoContestant = contestants.FirstOrDefault(x => x.Contestant.MemberId == member.MemberId);
+                    rodeoContestant = contestants.FirstOrDefault(x => x.Contestant != null && x.Contestant.MemberId == member.MemberId);
                 }
             }
 
@@ -277,7 +280,7 @@ namespace Jalranor.SecretarySystem.Services
                 List<int> findCompetitionEvents = compEvents.Where(x => eventIds.Contains(x.EventId) && x.GoNumber == goNumber).Select(x => x.CompetitionEventId).ToList() ?? new List<int>();
 
                 // Since we didn't match on the ZENSAVAN Id which has been the more flawed one, lets next look for the competition event
-                var evtEntries = existingEventEntries.Where(x => x.CompetitionEventId > 0 && findCompetitionEvents.Contains(x.CompetitionEventId.Value) && x.MemberId == memberId);
+                var evtEntries = existingEventEntries != null ? existingEventEntries.Where(x => x.CompetitionEventId > 0 && findCompetitionEvents.Contains(x.CompetitionEventId.Value) && x.MemberId == memberId) : null;
 
                 // A position of zero or less means the record has none, and the member's first
                 // entry in the go is taken instead.
