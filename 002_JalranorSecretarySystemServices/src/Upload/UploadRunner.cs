@@ -123,8 +123,9 @@ namespace Jalranor.SecretarySystem.Services.Upload
 
                     result.AddErrorRange(validatorResult.ValidationErrors);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    result.AddError("Validation failed for " + GetUploaderName(uploader) + ": " + ex.Message);
                 }
             }
 
