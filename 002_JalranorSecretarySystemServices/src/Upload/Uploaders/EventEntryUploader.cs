@@ -65,9 +65,9 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
                 {
                     try
                     {
-                        // Loads every entry of that original event ordered by position, and writes
-                        // through tracked entities so SaveChanges persists the new numbers.
-                        var results = UnitOfWork.EventEntries.Where(e => e.OriginalCompetitionEventId == item.OriginalCompetitionEventId).OrderBy(e => e.OriginalCompetitionPosition).ToList();
+                        // Loads every entry of that original event with a position above zero, ordered by
+                        // position, and writes through tracked entities so SaveChanges persists the new numbers.
+                        var results = UnitOfWork.EventEntries.Where(e => e.OriginalCompetitionEventId == item.OriginalCompetitionEventId && e.OriginalCompetitionPosition > 0).OrderBy(e => e.OriginalCompetitionPosition).ToList();
                         // Numbering restarts at 1 for each event. Example: positions 1, 2, 2, 4
                         // become 1, 2, 3, 4, and 1, 3, 3 become 1, 2, 3.
                         var counter = 1;
