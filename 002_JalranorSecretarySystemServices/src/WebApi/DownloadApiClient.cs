@@ -43,8 +43,8 @@ namespace Jalranor.SecretarySystem.Services.WebApi
                 .Replace("{page}", pagesRequestCount.ToString())
                 .Replace("{username}", currentUserUserName);
 
-            // Partial downloads add "/partial" to the first URL only. Standings pages after page 0
-            // are built again without it.
+            // Partial downloads add "/partial" to the URL. Standings pages after page 0 add it
+            // again when rebuilt.
             if (!isFullDownload)
             {
                 url = url + "/partial";
@@ -68,6 +68,10 @@ namespace Jalranor.SecretarySystem.Services.WebApi
                         .Replace("{baseDownload}", lastDownload.ToUrlSafeString("yyyy-MM-dd-HHmmss"))
                         .Replace("{page}", pagesRequestCount.ToString())
                         .Replace("{username}", currentUserUserName);
+                    if (!isFullDownload)
+                    {
+                        url = url + "/partial";
+                    }
                     response = WebApiHelper.Get<List<T>>(url, true);
                 }
 
