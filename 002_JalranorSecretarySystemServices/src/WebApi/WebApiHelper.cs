@@ -245,10 +245,9 @@ namespace Jalranor.SecretarySystem.Services.WebApi
 
                     try
                     {
-                        // Result holds an unawaited task, and Success is set before
-                        // deserialization finishes. A failure inside that task is not caught here;
-                        // it surfaces only when WrapResponse or the caller reads Result.
-                        serviceResponse.Result = response.Result.Content.ReadAsAsync<T>();
+                        // Deserialization completes here before Success is set, so a failure is
+                        // caught below; Result holds an already completed task.
+                        serviceResponse.Result = Task.FromResult(response.Result.Content.ReadAsAsync<T>().Result);
                         serviceResponse.Success = true;
                     }
                     catch (Exception ex)
@@ -450,7 +449,7 @@ namespace Jalranor.SecretarySystem.Services.WebApi
         /// </summary>
         private static HttpClient CreateXmlClient(string url)
         {
-            HttpClient client = CreateClient(url, false);
+            HttpClient client = CreateClient(url, false, false);
             // Replaces the JSON Accept header set by CreateClient, so the server is asked for XML
             // only.
             client.DefaultRequestHeaders.Accept.Clear();
