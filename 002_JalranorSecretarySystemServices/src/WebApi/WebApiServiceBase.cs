@@ -61,7 +61,7 @@ namespace Jalranor.SecretarySystem.Services.WebApi
         private string GetUrl<T>(object[] input) =>
             input != null &&
             input.Any() &&
-            input.All(i => i.GetType().Name.StartsWith("KeyValuePair"))
+            input.All(i => i != null && i.GetType().Name.StartsWith("KeyValuePair") && i is ICollection<KeyValuePair<string, object>>)
             ? GetUrlFromKeyValuePair<T>(input.SelectMany(arg => (ICollection<KeyValuePair<string, object>>)arg).ToList())
             : GetUrl<T>() + string.Join("/", input.Select(i => i == null || string.IsNullOrWhiteSpace(i.ToString())
                 ? " "
