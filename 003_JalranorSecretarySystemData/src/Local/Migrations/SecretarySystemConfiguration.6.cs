@@ -694,18 +694,17 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             // Event codes given a configuration row for every circuit; their order fixes the inner
             // part of each generated id.
             var evts = new List<string> { "BB", "SB", "TD", "TRHD", "TRHL", "SW", "GB", "BR","SR" };
-            var circuits = context.Circuits.ToList();
+            var circuits = context.Circuits.OrderBy(x => x.CircuitId).ToList();
+            var existingConfigs = context.CircuitEventConfigurations.ToList();
             // Circuit codes that hold steer roping; "99" is the code seeded for the N/A circuit.
             var srCircuits = new List<string> { "CR", "MS", "T", "LS", "P", "F", "BL", "99" };
 
-            // Ids come from a running counter over the loop order, not from the circuit or event
-            // ids. With the 16 circuits seeded above and 9 event codes there are 144 rows: the
-            // circuit at position i and event code at position j get id i * 9 + j + 1, so the 2nd
-            // circuit's "TD" row is 1 * 9 + 2 + 1 = 12. Changing the order of either list, or the
-            // number of circuits, shifts which pair an existing id stands for.
-            int id = 1;
-            // The circuit query has no OrderBy, so the loop order, and with it every id, follows
-            // whatever order the database returns.
+            // Ids for new rows come from a running counter that starts after the highest stored
+            // id. Rows already stored keep their own id, because rows are matched on circuit and
+            // event rather than on the generated id.
+            int id = existingConfigs.Any() ? existingConfigs.Max(x => x.CircuitEventConfigurationId) + 1 : 1;
+            // Circuits are taken in CircuitId order, so the loop order does not depend on the
+            // order the database returns.
             foreach (var c in circuits)
             {
                 foreach (var evt in evts)
@@ -730,10 +729,10 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                         config.HasEvent = srCircuits.Contains(c.Code);
                     }
 
-                    // AddOrUpdate matches on the generated id alone, so an existing row with the
-                    // same id is overwritten with this circuit, event and HasEvent value.
+                    // AddOrUpdate matches on circuit and event, so an existing row for the same
+                    // pair keeps its id and only its HasEvent value is updated.
                     context.CircuitEventConfigurations.AddOrUpdate(
-                        cec => cec.CircuitEventConfigurationId,
+                        cec => new { cec.CircuitId, cec.EventId },
                         config);
                 }
             }
