@@ -738,6 +738,8 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                 }
 
             };
+            // Only the first declaration of each Name is used.
+            reports = reports.GroupBy(g => g.Name).Select(g => g.First()).ToList();
 
             // AddOrUpdate below matches reports by Name and fails when more than one stored row
             // has the same Name, so duplicates must be gone first. Within each group the first row
