@@ -41,7 +41,19 @@ namespace Jalranor.Common.Comparers
 				var (xl01, xl02) = GetSegmentAtIndex(i, xl);
 				var (yl01, yl02) = GetSegmentAtIndex(i, yl);
 
-				// Only positions where both sides have a number are compared. With both counts
+				// Letter parts after the whole-text segment group values by their prefix.
+				if (i > 0 && xl02 == null && yl02 == null)
+				{
+					var prefixResult = Comparer.Compare(xl01, yl01);
+					if (prefixResult != 0)
+					{
+						return prefixResult;
+					}
+
+					continue;
+				}
+
+				// Numbers are only compared where both sides have one. With both counts
 				// equal, "QB 2" vs "QB 10" is decided by 2 vs 10.
 				if ((xl01 == string.Empty ^ yl01 == string.Empty) || xl02 == null || yl02 == null)
 				{
