@@ -345,8 +345,8 @@ namespace Jalranor.Common.Util
             var cardType = GetCardType(StringUtil.SafeTrim(value));
 
             // "F" sits in firstYearCodes, not cardCodes, so GetCardType returns JALRANORFirstYear
-            // for it and this branch is reached only if cardCodes gains "F".
-            if ((cardType == CardTypeIds.JALRANORCard) && (StringUtil.SafeTrim(value).ToUpper() == "F"))
+            // for it and this branch handles that type.
+            if (cardType == CardTypeIds.JALRANORFirstYear)
             {
                 return CardLevelIds.CardFirstYear;
             }
@@ -443,9 +443,6 @@ namespace Jalranor.Common.Util
                     animalType = AnimalTypeIds.Horse;
                     break;
                 case EventIds.SW:
-                case EventIds.TRHD:
-                case EventIds.TRHL:
-                case EventIds.TR:
                 case EventIds.SR:
                     animalType = AnimalTypeIds.Steer;
                     break;
@@ -453,6 +450,9 @@ namespace Jalranor.Common.Util
                     animalType = AnimalTypeIds.Bull;
                     break;
                 case EventIds.TD:
+                case EventIds.TRHD:
+                case EventIds.TRHL:
+                case EventIds.TR:
                 case EventIds.LB:
                     animalType = AnimalTypeIds.Calf;
                     break;
