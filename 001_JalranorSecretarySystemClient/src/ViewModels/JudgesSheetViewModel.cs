@@ -885,6 +885,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             var index = RerideEntries.IndexOf(SelectedRREntry);
 
+            if (index < 0)
+            {
+                CanMoveRRUp = CanMoveRRDown = false;
+                return;
+            }
             if (index == 0)
             {
                 CanMoveRRUp = false;
