@@ -968,6 +968,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
 
             _competitions = new BindableCollection<SelectionModelBase<string>>();
+            _selectedCompetition = null;
             if (addPleaseSelect)
             {
                 _competitions.Add(new SelectionModelBase<string> { DisplayCode = "", DisplayText = "", IsEnabled = true, SelectionItem = "" });
