@@ -273,6 +273,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // Title is not recomputed because SetTitle is not called here.
                     if (this._rodeos != null) {
                         UpdateRodeosData(true).ContinueWith(callback => {
+                            if (callback.IsFaulted || callback.IsCanceled) {
+                                this.InProgress = false;
+                                this.MessageTextStyle = "StandardDanger";
+                                this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
+                                this.Message = callback.IsFaulted
+                                    ? callback.Exception.GetInnermostException().Message
+                                    : string.Format("Retrieving List of Rodeos for {0} was cancelled.", (object)this.Operation().ToLower());
+                            }
                         });
                         this.NotifyOfPropertyChange("Rodeos");
                         this.NotifyOfPropertyChange("Title");
