@@ -1639,6 +1639,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 }
             }
             );
+            IsDeleting = false;
         }
 
         private async Task DeleteStock(StockModel stock, bool deleteAll = false)
