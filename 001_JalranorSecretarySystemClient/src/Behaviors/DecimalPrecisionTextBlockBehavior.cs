@@ -73,9 +73,8 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
 
                 if (DecimalPrecision <= 0)
                 {
-                    // Truncates toward zero, so 3.7 shows "3" and -2.9 shows "-2". Values beyond
-                    // the int range throw.
-                    AssociatedObject.Text = ((int)decimalValue).ToString();
+                    // Truncates toward zero, so 3.7 shows "3" and -2.9 shows "-2".
+                    AssociatedObject.Text = decimal.Truncate(decimalValue).ToString("0");
                 }
                 else
                     AssociatedObject.Text = decimalValue.ToString("0." + "".PadRight(DecimalPrecision, '0'));
