@@ -476,6 +476,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                         DownloadedEntryDescription = PartialDescription.GetPartialDescription(findDownloadedStock, findContractorInDownload),
                                     }
                                 };
+                                saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(partialStockEntry2);
                             }
 
                             rodeoStockEntry = partialStockEntry2;
@@ -764,6 +765,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                             LocalEntryDescription = PartialDescription.GetPartialDescription(removedRS.Stock, findExistingContractor)
                                         }
                                     };
+                                    saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(partialStockEntry2);
 
                                 }
 
