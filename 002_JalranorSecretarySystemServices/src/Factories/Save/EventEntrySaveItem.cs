@@ -760,6 +760,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                                     LocalEntryDescription = PartialDescription.GetPartialDescription(eventEntry.Stock, findStockContractor)
                                                 }
                                             };
+                                            saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(findStockModel);
                                         }
                                         // Removal matches are keyed by local EventEntryId. A new
                                         // match model is only populated with local data when it is
@@ -794,6 +795,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
                                                     LocalEntryDescription = PartialDescription.GetPartialDescription(eventEntry.Member)
                                                 }
                                             };
+                                            saveOperationArgs.PartialDownloadInfo.RodeoContestantsPartial.ContestantEntries.Add(findContestantEntryModel);
                                         }
                                         findContestantEntryMatchModel = findContestantEntryModel.EventEntryMatches.FirstOrDefault(x => x.LocalEntry != null &&
                                             x.LocalEntry.EventEntryId == eventEntry.EventEntryId);
