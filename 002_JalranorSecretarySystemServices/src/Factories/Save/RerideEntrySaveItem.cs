@@ -78,9 +78,8 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 						if (downloadPartial)
 						{
 							// In a partial download each reride entry is grouped under the preview
-							// model for its downloaded stock. If no stock model exists yet, a
-							// detached one is built here; it is not added to StockEntries in this
-							// method.
+							// model for its downloaded stock. If no stock model exists yet, one is
+							// built here and added to StockEntries.
 							partialDownloadStockEntryModel = saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.FirstOrDefault(x => x.StockMatch.DownloadedEntry != null && x.StockMatch.DownloadedEntry.StockId == rerideEntry.StockId);
 							var partialDownloadedCompetitionEvent = saveOperationArgs.DownloadedRodeoData.CompetitionEvents.FirstOrDefault(x => x.CompetitionEventId == rerideEntry.CompetitionEventId);
 							var findDownloadedStock = saveOperationArgs.DownloadedRodeoData.Stock.FirstOrDefault(x => x.StockId == rerideEntry.StockId);
@@ -98,6 +97,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 										DownloadedEntryDescription = PartialDescription.GetPartialDescription(findDownloadedStock, findDownloadedContractor)
 									}
 								};
+								saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(partialDownloadStockEntryModel);
 							}
 
 							// A preview row for the same competition event and stock is reused, so
@@ -388,6 +388,7 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 										LocalEntry = rerideEntry.Stock,
 										LocalEntryDescription = PartialDescription.GetPartialDescription(rerideEntry.Stock, findContractor)
 									};
+									saveOperationArgs.PartialDownloadInfo.StockPartial.StockEntries.Add(partialDownloadStockEntryModel);
 								}
 
 								rerideEntryMatchModel = partialDownloadStockEntryModel.RerideEntryMatches.FirstOrDefault(x => x.LocalEntry != null && x.LocalEntry.RerideEntryId == rerideEntry.RerideEntryId);
