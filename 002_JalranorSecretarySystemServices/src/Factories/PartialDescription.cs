@@ -59,7 +59,7 @@ namespace Jalranor.SecretarySystem.Services.Factories
         {
             // A null local EventId leaves the code slot empty, so the label starts with a space,
             // as in " #12 Ann Lee".
-            return contestantEvent == null ? NotInLocalDatabaseString : string.Format("{0} #{1} {2} {3}", contestantEvent.EventId.HasValue ? contestantEvent.EventId.Value.GetEventCode() : string.Empty , member.MemberNumber, member.FirstName.SafeTrim(), member.LastName.SafeTrim());
+            return contestantEvent == null ? NotInLocalDatabaseString : string.Format("{0} {1}", contestantEvent.EventId.HasValue ? contestantEvent.EventId.Value.GetEventCode() : string.Empty , GetPartialDescription(member));
         }
 
         /// <summary>
