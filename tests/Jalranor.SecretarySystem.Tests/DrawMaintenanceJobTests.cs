@@ -100,6 +100,44 @@ namespace Jalranor.SecretarySystem.Tests
             }
         }
 
+        [Fact]
+        public async Task SetStockIdForEntries_LeavesARepeatRideUnassigned_AndClearsStockBesideAnUnstockedEntry()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var (rodeoId, competitionEventId) = AddDraw();
+            int firstId, secondId, partnerId, b1;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // The same contestant in the second go of the event, already on B1.
+                var first = unitOfWork.EventEntries.Single();
+                var competition = unitOfWork.Competitions.Single();
+                var go2 = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 2, GoType = GoType.LongGo });
+                b1 = unitOfWork.Stock.Single(x => x.Brand == "B1").StockId;
+                var second = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = go2, MemberId = first.MemberId, CompetitionPosition = 1, GoPosition = 1, StockId = b1 });
+                // A second contestant on the same go 1 row.
+                var partner = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, FirstName = "Al", LastName = "Rider", PublishName = "Al Rider", MemberNumber = 13 });
+                var partnerEntry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEventId = competitionEventId, Member = partner, CompetitionPosition = 2, GoPosition = 2 });
+                unitOfWork.SaveChanges();
+                (firstId, secondId, partnerId) = (first.EventEntryId, second.EventEntryId, partnerEntry.EventEntryId);
+            }
+            var eventEntryService = IoC.Get<IEventEntryService>();
+
+            // AssignStock: B1 again for Jo's go 1 is a repeat ride; when the secretary answers No
+            // Jo's entry must still have no stock.
+            var response = await eventEntryService.SetStockIdForEntries(new List<int> { firstId, partnerId }, b1);
+            Assert.Equal(StockEventResultType.ExistingRide, response.Single(r => r.ItemId == firstId).Result);
+            // Clearing go 2's stock while go 1 has none is no repeat ride.
+            response = await eventEntryService.SetStockIdForEntries(new List<int> { secondId }, null);
+            Assert.Equal(StockEventResultType.Success, Assert.Single(response).Result);
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Null(unitOfWork.EventEntries.Single(x => x.EventEntryId == firstId).StockId);
+                Assert.Null(unitOfWork.EventEntries.Single(x => x.EventEntryId == secondId).StockId);
+            }
+        }
+
         /// <summary>
         /// What LoadData and its FillItemModels build for the selected competition events.
         /// </summary>
