@@ -69,6 +69,60 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task HoldBack_IntoAnEmptyLaterPerformance_PutsTheEntryAtTheEndOfTheGo()
+        {
+            var (rodeoId, perf1, perf2) = CreateRodeo();
+            int adaId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var ada = AddEntry(unitOfWork, rodeoId, perf1, "Ada", 1, 1, 1);
+                AddEntry(unitOfWork, rodeoId, perf1, "Bo", 2, 2, 2);
+                unitOfWork.SaveChanges();
+                adaId = ada.MemberId.Value;
+            }
+            var eventEntryService = IoC.Get<IEventEntryService>();
+            var competitionEventService = IoC.Get<ICompetitionEventService>();
+
+            // Perf 2 has no contestants, so the button reads "Add Contestant" (First, no row).
+            var contestantEvent = (await eventEntryService.GetEventsForContestant(rodeoId, adaId)).Single();
+            var rodeoEvent = (await competitionEventService.GetCompetitionsAfterEventAsync(rodeoId, contestantEvent.EventEntryId)).Single(c => c.CompetitionEventId == perf2);
+            var model = new ContestantHoldBackModel { RodeoId = rodeoId, Primary = contestantEvent.Member, IsTeam = false };
+            model.SourceEventEntry = await eventEntryService.Get(contestantEvent.EventEntryId, false, false);
+            model.CompetitionPosition = 1;
+            model.DestinationCompetitionEvents = await competitionEventService.GetChildCompetitionEventsAsync(model.RodeoId, rodeoEvent);
+            await eventEntryService.HoldBack(model, HoldBackContestant.First);
+
+            var slots = Slots(rodeoId);
+            Assert.Equal((perf1, 1, 1), slots["Bo"]);
+            Assert.Equal((perf2, 1, 2), slots["Ada"]);
+        }
+
+        [Fact]
+        public async Task ClearingATurnout_CreditsBackOnlyTheFeesThatWereRefunded()
+        {
+            var (rodeoId, perf1, _) = CreateRodeo();
+            int adaId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var ada = AddEntry(unitOfWork, rodeoId, perf1, "Ada", 1, 1, 1);
+                unitOfWork.SaveChanges();
+                adaId = ada.MemberId.Value;
+                unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, MemberId = adaId, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Entry, Amount = 150m, Refunded = true });
+                unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, MemberId = adaId, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Entry, Amount = 40m });
+                unitOfWork.SaveChanges();
+            }
+
+            // ContestantTurnoutViewModel.ReverseReturnFees.
+            Assert.True(await IoC.Get<IFeeMaintenanceService>().ReverseRefundEventFees(new RefundEventFeesModel { RodeoId = rodeoId, MemberId = adaId, TurnoutCodeId = TurnoutCodeIds.DoctorRelease, EventId = EventIds.BB, RefundFee = true, GoNumber = "1" }));
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(150m, unitOfWork.Payments.Single().Amount);
+                Assert.All(unitOfWork.Fees.ToList(), f => Assert.False(f.Refunded));
+            }
+        }
+
+        [Fact]
         public async Task Turnout_RefundsTheEntryFee_AndTheListRecalculatesTheGo()
         {
             var (rodeoId, perf1, _) = CreateRodeo();
