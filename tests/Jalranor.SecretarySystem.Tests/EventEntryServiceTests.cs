@@ -49,5 +49,32 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(4, maxGoPos);
             Assert.Equal(2, maxCompPos);
         }
+
+        [Fact]
+        public async Task AddEventEntry_KeepsTheIncomingOriginalCompetitionEvent()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+
+            int rodeoId, go1Id, go2Id;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Test Rodeo", StartDate = DateTime.Today, EndDate = DateTime.Today });
+                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1" });
+                var go1 = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 1, GoType = GoType.LongGo });
+                var go2 = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.BB, GoNumber = 2, GoType = GoType.LongGo });
+                unitOfWork.SaveChanges();
+                (rodeoId, go1Id, go2Id) = (rodeo.RodeoId, go1.CompetitionEventId, go2.CompetitionEventId);
+            }
+
+            // An entry moved on from go 1 (as PlacementService passes a stored entry back) keeps
+            // go 1 as its original event.
+            var entry = await IoC.Get<IEventEntryService>().AddEventEntry(new EventEntry { RodeoId = rodeoId, CompetitionEventId = go2Id, OriginalCompetitionEventId = go1Id, CompetitionPosition = 1, GoPosition = 1, OriginalCompetitionPosition = 1, OriginalGoPosition = 1 }, rodeoId, false);
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(go1Id, unitOfWork.EventEntries.Single(e => e.EventEntryId == entry.EventEntryId).OriginalCompetitionEventId);
+            }
+        }
     }
 }
