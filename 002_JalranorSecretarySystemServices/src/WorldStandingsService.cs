@@ -223,8 +223,10 @@ namespace Jalranor.SecretarySystem.Services
                     SeasonWinnings = g.GroupBy(x => x.c.EventId.GetValueOrDefault())
                         .Sum(eg => eg.Min(x => x.s != null ? x.s.Earnings : 0m)),
                     RodeoWinnings = g.Sum(x => x.rr != null ? x.rr.PayoffMoney : 0m)
-                                    + g.Min(x => x.w != null ? x.w.PayoffMoney : 0m)
-                                    + g.Min(x => x.a != null ? x.a.PayoffMoney : 0m),
+                                    + g.GroupBy(x => x.c.EventId.GetValueOrDefault())
+                                        .Sum(eg => eg.Min(x => x.w != null ? x.w.PayoffMoney : 0m))
+                                    + g.GroupBy(x => x.c.EventId.GetValueOrDefault())
+                                        .Sum(eg => eg.Min(x => x.a != null ? x.a.PayoffMoney : 0m)),
                     TotalWinnings = 0m
                 };
 
