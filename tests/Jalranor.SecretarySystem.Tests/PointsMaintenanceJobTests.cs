@@ -148,6 +148,57 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task Standings_AreRankedForEveryGo_WhenAnEarlierGoHasNoConfiguration()
+        {
+            // The bareback go (made first) loses its configuration; a saddle bronc go with one
+            // follows and both are recalculated together.
+            var go = CreateGo();
+            int sbId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                unitOfWork.EventConfigurations.Remove(unitOfWork.EventConfigurations.Single(c => c.RodeoId == go.RodeoId));
+                var competition = unitOfWork.Competitions.Single(c => c.RodeoId == go.RodeoId);
+                var sb = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = go.RodeoId, Competition = competition, EventId = EventIds.SB, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.EventConfigurations.Add(new EventConfiguration { RodeoId = go.RodeoId, EventId = EventIds.SB, GoCount = 1, LeftRightJudgesSets = 1, PayoffActionEnum = PayoffAction.Go });
+                for (var i = 0; i < 2; i++)
+                {
+                    var memberId = go.MemberIds[i];
+                    var entry = unitOfWork.EventEntries.Add(new EventEntry { RodeoId = go.RodeoId, CompetitionEvent = sb, MemberId = memberId, CompetitionPosition = i + 1, GoPosition = i + 1 });
+                    unitOfWork.Rides.Add(new RideResult { RodeoId = go.RodeoId, CompetitionEvent = sb, EventEntry = entry, MemberId = memberId, TotalScore = 80 + i * 5, RideCodeId = RideCodeIds.Competed });
+                }
+
+                unitOfWork.SaveChanges();
+                sbId = sb.CompetitionEventId;
+            }
+
+            await IoC.Get<IStandingsService>().CalcRodeoEventStandings(go.RodeoId, new List<int> { go.CompetitionEventId, sbId });
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var places = unitOfWork.Rides.Where(r => r.CompetitionEventId == sbId).OrderBy(r => r.MemberId).Select(r => r.StandingPlace).ToList();
+                Assert.Equal(new int?[] { 2, 1 }, places);
+            }
+        }
+
+        [Fact]
+        public async Task WorldStandings_KeepTheSeasonEarnings_OfAMemberInTwoEvents()
+        {
+            // Ann rides bareback and saddle bronc; only her bareback world standing has earnings.
+            var go = CreateGo();
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var annId = go.MemberIds[0];
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = go.RodeoId, MemberId = annId, EventId = EventIds.SB, ContestantNumber = 10, GoNumber = 1 });
+                unitOfWork.Standings.Add(new Standing { MemberId = annId, RodeoSeasonId = 1, StandingTypeId = StandingTypeIds.WorldStandings, EventId = EventIds.BB, Place = 3, Earnings = 1500m });
+                unitOfWork.SaveChanges();
+            }
+
+            var standings = await IoC.Get<IStandingsService>().GetWorldStandings(go.RodeoId, new List<EventIds> { EventIds.BB, EventIds.SB });
+
+            Assert.Equal(1500m, standings.Single(s => s.MemberId == go.MemberIds[0]).SeasonWinnings);
+        }
+
+        [Fact]
         public void RideCodes_ListsAllCodes_OrOnlyDisqualifiedAndInjured()
         {
             TestDatabase.CreateFresh();
