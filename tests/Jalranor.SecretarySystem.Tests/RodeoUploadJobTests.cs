@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -59,6 +60,38 @@ namespace Jalranor.SecretarySystem.Tests
             var messages = JArray.Parse(File.ReadAllText(Path.Combine(CentralWebApi.DataFolder, "rodeos", ZensavanRodeoId.ToString(), "logMessages.json")));
             Assert.Equal(new[] { "Archive started", "Archive completed", "Upload started", "Upload completed" }, messages.Select(m => (string)m["Message"]));
             Assert.True(container.GetInstance<IRodeoService>().Get(rodeoId).Result.RodeoComplete);
+        }
+
+        [Fact]
+        public async Task UploadCheck_RenumbersDuplicateOriginalPositions_LeavingEntriesWithoutOne()
+        {
+            var container = RodeoDownloadTests.SignIn();
+            var rodeoId = AddRodeo();
+            int withoutId;
+            List<int> drawnIds;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competitionEvent = unitOfWork.CompetitionEvents.Single(c => c.RodeoId == rodeoId);
+                EventEntry Entry(int originalPosition) => unitOfWork.EventEntries.Add(new EventEntry
+                {
+                    RodeoId = rodeoId, CompetitionEventId = competitionEvent.CompetitionEventId, CompetitionPosition = 2, GoPosition = 2,
+                    OriginalCompetitionEventId = competitionEvent.CompetitionEventId, OriginalCompetitionPosition = originalPosition,
+                    Member = new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, LastName = "Pos" + originalPosition, MemberNumber = 1100 + originalPosition }
+                });
+                // Two entries drawn at original position 1, and one with no original position.
+                var drawn = new[] { Entry(1), Entry(1) };
+                var without = Entry(0);
+                unitOfWork.SaveChanges();
+                (withoutId, drawnIds) = (without.EventEntryId, drawn.Select(e => e.EventEntryId).ToList());
+            }
+
+            await container.GetInstance<IUploadRunner>().ValidateAsync(rodeoId, UploadType.Archive);
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(0, unitOfWork.EventEntries.Single(e => e.EventEntryId == withoutId).OriginalCompetitionPosition);
+                Assert.Equal(new[] { 1, 2 }, unitOfWork.EventEntries.Where(e => drawnIds.Contains(e.EventEntryId)).Select(e => e.OriginalCompetitionPosition).OrderBy(p => p).ToList());
+            }
         }
 
         /// <summary>
