@@ -65,6 +65,65 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task DownloadAll_LinksEntryStockByIdentifierAndKeepsListedStockActive()
+        {
+            const int rodeoId = 9003;
+            var container = SignIn();
+            WriteRodeo("rodeos.json", "download", rodeoId, CurrentSeasonId());
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // An animal the server knows only by its identifier.
+                unitOfWork.Stock.Add(new Data.Local.Entity.Stock { Brand = "L1", Name = "Local Horse", EventId = EventIds.BB, AnimalTypeId = AnimalTypeIds.Horse, StockIdentifier = "LOCAL-1", Active = true });
+                unitOfWork.SaveChanges();
+            }
+            var folder = $"rodeos/{rodeoId}/download/";
+            CentralWebApi.Write(folder + "Contractor.json", new[]
+            {
+                new StockContractorModel { ZensavanId = 77, Name = "Zed Rodeo Co", Abbreviation = "ZZ", LegacyNumber = 7, RodeoContractor = new RodeoContractorModel { ZensavanId = 78, ContractorId = 77, RodeoId = rodeoId, ContractorTypeId = StockContractorTypeIds.Primary } }
+            });
+            // The rodeo stock row's own id (500) is not its animal's id (600).
+            CentralWebApi.Write(folder + "Stock.json", new[]
+            {
+                new RodeoStockModel { ZensavanId = 500, EventId = ZensavanEventIds.BB, Name = "Zed Horse", Brand = "Z1", Stock = new StockModel { ZensavanId = 600, ContractorId = 77, Name = "Zed Horse", Brand = "Z1", EventId = ZensavanEventIds.BB, AnimalTypeId = AnimalTypeIds.Horse, StockIdentifier = "ZED-1" } }
+            });
+            CentralWebApi.Write(folder + "EventEntry.json", new[]
+            {
+                new EventEntryModel { ZensavanId = rodeoId * 10 + 5, CompetitionEventId = rodeoId * 10 + 4, PersonId = rodeoId * 10 + 1, GoPosition = 1, CompetitionPosition = 1, StockId = -1, StockIdentifier = "LOCAL-1" },
+                new EventEntryModel { ZensavanId = rodeoId * 10 + 6, CompetitionEventId = rodeoId * 10 + 4, PersonId = rodeoId * 10 + 2, GoPosition = 2, CompetitionPosition = 2 }
+            });
+            CentralWebApi.Write(folder + "Payment.json", new[]
+            {
+                new PaymentModel { ZensavanId = 801, PaymentId = 801, PersonId = rodeoId * 10 + 1, Amount = 50m },
+                new PaymentModel { ZensavanId = 802, PaymentId = 802, PersonId = rodeoId * 10 + 1, Amount = -50m, AssociatedPaymentId = 801 }
+            });
+
+            var result = await container.GetInstance<IDownloadRunner>().RunAsync(rodeoId, DateTime.MinValue, new List<DownloadType>());
+
+            Assert.True(result.Success, result.ErrorMessage);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal("LOCAL-1", unitOfWork.EventEntries.Where(e => e.RodeoId == result.RodeoId && e.GoPosition == 1).Select(e => e.Stock.StockIdentifier).Single());
+                Assert.True(unitOfWork.Stock.Single(s => s.ZensavanId == 600).Active);
+                var first = unitOfWork.Payments.Single(p => p.ZensavanId == 801);
+                Assert.Equal(first.PaymentId, unitOfWork.Payments.Single(p => p.ZensavanId == 802).AssociatedPaymentId);
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task DownloadAll_FailsWhenTheServerCannotSendAList()
+        {
+            const int rodeoId = 9004;
+            var container = SignIn();
+            WriteRodeo("rodeos.json", "download", rodeoId, CurrentSeasonId());
+            // Not a list: the server answers the entry download with an error.
+            CentralWebApi.Write($"rodeos/{rodeoId}/download/EventEntry.json", new { Error = "broken" });
+
+            var result = await container.GetInstance<IDownloadRunner>().RunAsync(rodeoId, DateTime.MinValue, new List<DownloadType>());
+
+            Assert.False(result.Success);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task Restore_SavesTheRodeoFromTheRestoreLists()
         {
             const int rodeoId = 9002;
