@@ -360,7 +360,7 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<EventEntry> GetPreviousEventEntry(CompetitionEvent competitionEvent, int memberId, List<int> excludedCompEvtIds)
         {
             // The member's entry in the same rodeo, event and go, outside the excluded competition
-            // events (EventEntryService.7.cs).
+            // events (EventEntryService.CompletedEventsAndPreviousEntry.cs).
             return await this.GetPreviousCompetitionEvent(memberId, competitionEvent, excludedCompEvtIds);
         }
 
