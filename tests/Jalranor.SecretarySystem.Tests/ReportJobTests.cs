@@ -189,7 +189,7 @@ namespace Jalranor.SecretarySystem.Tests
 
         private static string ReportsFolder([CallerFilePath] string thisFile = "")
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "001_JalranorSecretarySystemClient", "Reports"));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Jalranor.SecretarySystem.Client", "Reports"));
         }
 
         /// <summary>
