@@ -82,23 +82,23 @@ namespace Jalranor.SecretarySystem.Client.Models
 
 			Description = item?.Description?.SafeTrim() ?? string.Empty;
 
-			var competitionPerfDescription = originalPerfDescription.SafeTrim();
-			var tradePerfDescription2 = tradePerfDescription.SafeTrim();
+			var originalPerfDescriptionNormalized = originalPerfDescription.SafeTrim();
+			var tradePerfDescriptionNormalized = tradePerfDescription.SafeTrim();
 			// An id of 0 or a blank stored description falls back to a lookup by performance
 			// number, go round and person, with go position fixed at 0.
 			if (item.OriginalCompetitionEventId == 0 || string.IsNullOrWhiteSpace(originalPerfDescription))
 			{
-				competitionPerfDescription = ListTurnoutDisplayModel.FindPerfDescription(localCompetitionEventDescriptions, EventId,
+				originalPerfDescriptionNormalized = ListTurnoutDisplayModel.FindPerfDescription(localCompetitionEventDescriptions, EventId,
 					item.OriginalPerfNumber, item.OriginalGoNumber, 0, item.OriginalPersonId);
-				OriginalPerfDescription = competitionPerfDescription;
+				OriginalPerfDescription = originalPerfDescriptionNormalized;
 			}
 			// Same fallback for the trade side; it is checked on its own, so one side can come
 			// from the stored id and the other from the lookup.
 			if (item.TradeCompetitionEventId == 0 || string.IsNullOrWhiteSpace(tradePerfDescription))
 			{
-				tradePerfDescription2 = ListTurnoutDisplayModel.FindPerfDescription(localCompetitionEventDescriptions, EventId,
+				tradePerfDescriptionNormalized = ListTurnoutDisplayModel.FindPerfDescription(localCompetitionEventDescriptions, EventId,
 					item.TradePerfNumber, item.TradeGoNumber, 0, item.TradePersonId);
-				TradePerfDescription = tradePerfDescription2;
+				TradePerfDescription = tradePerfDescriptionNormalized;
 			}
 
 			// Replaces the Description set above; a team trade gets a "Team " prefix, e.g. "Team
@@ -125,16 +125,16 @@ namespace Jalranor.SecretarySystem.Client.Models
 
 			// Matching descriptions, ignoring case, word the entry as a move within one
 			// performance; otherwise it names both performances as a trade.
-			if (competitionPerfDescription.Equals(tradePerfDescription2, StringComparison.OrdinalIgnoreCase))
+			if (originalPerfDescriptionNormalized.Equals(tradePerfDescriptionNormalized, StringComparison.OrdinalIgnoreCase))
 			{
 				if (OriginalGoNumber == TradeGoNumber)
 				{
-					PerfDescription = string.Format("Go {0} {1} - Move from Position {2} to {3}", OriginalGoNumber, competitionPerfDescription,
+					PerfDescription = string.Format("Go {0} {1} - Move from Position {2} to {3}", OriginalGoNumber, originalPerfDescriptionNormalized,
 						OriginalCompetitionPosition, TradeCompetitionPosition);
 				}
 				else
 				{
-					PerfDescription = string.Format("{0}: Move from Go {1} Position {2} to GO {3} Position {4}", competitionPerfDescription,
+					PerfDescription = string.Format("{0}: Move from Go {1} Position {2} to GO {3} Position {4}", originalPerfDescriptionNormalized,
 						OriginalGoNumber, OriginalCompetitionPosition, TradeGoNumber, TradeCompetitionPosition);
 				}
 			}
@@ -143,12 +143,12 @@ namespace Jalranor.SecretarySystem.Client.Models
 				if (OriginalGoNumber == TradeGoNumber)
 				{
 					PerfDescription = string.Format("Go {0}: Trade from {1} Position {2} to {3} Position {4}", OriginalGoNumber,
-						competitionPerfDescription, OriginalCompetitionPosition, tradePerfDescription2, TradeCompetitionPosition);
+						originalPerfDescriptionNormalized, OriginalCompetitionPosition, tradePerfDescriptionNormalized, TradeCompetitionPosition);
 				}
 				else
 				{
 					PerfDescription = string.Format("Trade from Go {0} {1} Position {2} to GO {3} {4} Position {5}", OriginalGoNumber,
-						competitionPerfDescription, OriginalCompetitionPosition, TradeGoNumber, tradePerfDescription2, TradeCompetitionPosition);
+						originalPerfDescriptionNormalized, OriginalCompetitionPosition, TradeGoNumber, tradePerfDescriptionNormalized, TradeCompetitionPosition);
 				}
 			}
 			// Partners are shown only when both sides have one; if either is blank, only the two
