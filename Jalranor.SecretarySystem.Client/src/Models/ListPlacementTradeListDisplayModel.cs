@@ -338,11 +338,11 @@ namespace Jalranor.SecretarySystem.Client.Models
         {
             get
             {
-                string cScalar = this.PhoneNumber.SafeTrim();
+                string phoneNumber = this.PhoneNumber.SafeTrim();
 
-                if (!string.IsNullOrWhiteSpace(cScalar) && cScalar.Length == 10)
+                if (!string.IsNullOrWhiteSpace(phoneNumber) && phoneNumber.Length == 10)
                 {
-                    return $"({cScalar.Substring(0, 3)}) {cScalar.Substring(3, 3)}-{cScalar.Substring(6, 4)}";
+                    return $"({phoneNumber.Substring(0, 3)}) {phoneNumber.Substring(3, 3)}-{phoneNumber.Substring(6, 4)}";
                 }
 
                 return this.PhoneNumber.SafeTrim();
@@ -353,16 +353,16 @@ namespace Jalranor.SecretarySystem.Client.Models
         {
             get
             {
-                string scalar = this.PersonName.SafeTrim();
+                string personName = this.PersonName.SafeTrim();
 
                 // Drops a trailing " - HDR" or " - HLR" in any case. Both suffixes are 6
                 // characters, so "Jo Doe - HDR" becomes "Jo Doe".
-                if (scalar.ToUpper().EndsWith(" - HDR") || scalar.ToUpper().EndsWith(" - HLR"))
+                if (personName.ToUpper().EndsWith(" - HDR") || personName.ToUpper().EndsWith(" - HLR"))
                 {
-                    return scalar.Substring(0, scalar.Length - 6);
+                    return personName.Substring(0, personName.Length - 6);
                 }
 
-                return scalar;
+                return personName;
             }
         }
     }
