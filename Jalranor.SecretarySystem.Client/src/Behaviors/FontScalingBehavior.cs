@@ -91,30 +91,30 @@ namespace Jalranor.SecretarySystem.Client.Behaviors
             { delta = 2; }
 
             double baselineMenuFontSize = 14 + delta;
-            double currentApp = SystemFonts.MenuFontSize;
+            double currentMenuFontSize = SystemFonts.MenuFontSize;
 
             // When the menu font equals the baseline nothing is written, and the resources keep
             // their previous values.
-            if (currentApp != baselineMenuFontSize)
+            if (currentMenuFontSize != baselineMenuFontSize)
             {
-                var d = (baselineMenuFontSize - currentApp) / baselineMenuFontSize;
+                var d = (baselineMenuFontSize - currentMenuFontSize) / baselineMenuFontSize;
                 Action work = () =>
                 {
                     var size = 18;
-                    var diff = (1 - d) * size;
-                    Application.Current.Resources["FontSizeDefault"] = diff;
+                    var scaledSize = (1 - d) * size;
+                    Application.Current.Resources["FontSizeDefault"] = scaledSize;
                     size = 16;
-                    diff = (1 - d) * size;
-                    Application.Current.Resources["FontSizeSmall"] = diff;
+                    scaledSize = (1 - d) * size;
+                    Application.Current.Resources["FontSizeSmall"] = scaledSize;
                     size = 18;
-                    diff = (1 - d) * size;
-                    Application.Current.Resources["FontSizeSmaller"] = diff;
+                    scaledSize = (1 - d) * size;
+                    Application.Current.Resources["FontSizeSmaller"] = scaledSize;
                     size = 20;
-                    diff = (1 - d) * size;
-                    Application.Current.Resources["FontSizeLarge"] = diff;
+                    scaledSize = (1 - d) * size;
+                    Application.Current.Resources["FontSizeLarge"] = scaledSize;
                     size = 22;
-                    diff = (1 - d) * size;
-                    Application.Current.Resources["FontSizeLarger"] = diff;
+                    scaledSize = (1 - d) * size;
+                    Application.Current.Resources["FontSizeLarger"] = scaledSize;
                 };
                 // Without a running Application nothing happens. From another thread the update is
                 // queued at background priority on the UI dispatcher.
