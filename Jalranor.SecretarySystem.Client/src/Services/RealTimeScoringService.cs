@@ -227,8 +227,8 @@ namespace Jalranor.SecretarySystem.Client.Services
           var aastandingsResults = await StandingsService.GetWorldAllAroundStandings(completedCompetitionEvent.RodeoId).ConfigureAwait(false);
           if (aastandingsResults != null)
             {
-            var aampstands = await CreateAllAroundStanding(aastandingsResults).ConfigureAwait(false);
-            worldStandings.AddRange(aampstands);
+            var allAroundStands = await CreateAllAroundStanding(aastandingsResults).ConfigureAwait(false);
+            worldStandings.AddRange(allAroundStands);
             }
           }
 
