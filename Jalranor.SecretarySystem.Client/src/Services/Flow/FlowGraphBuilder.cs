@@ -120,7 +120,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
                     
                     // Note: EntryCount and Contestants will be populated if EventEntries are loaded
                     EntryCount = _contestantCache.TryGetValue(ce.CompetitionEventId, out var cachedEntries) ? cachedEntries.Count : 0,
-                    Contestants = (_contestantCache.TryGetValue(ce.CompetitionEventId, out var entries2) ? entries2 : new List<EventEntry>())
+                    Contestants = (_contestantCache.TryGetValue(ce.CompetitionEventId, out var contestantEntries) ? contestantEntries : new List<EventEntry>())
                         .Select(e =>
                         {
                             var summary = new FlowContestantSummary
