@@ -19,7 +19,7 @@ namespace Jalranor.SecretarySystem.Client.Proxies
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 
