@@ -96,7 +96,7 @@ namespace Jalranor.SecretarySystem.Client.Services.Flow
             var ridesByMember = ridesForEvent.ToLookup(r => r.MemberId);
 
             // Determine if this is a timed event for placement sort direction
-            var eventType = eventIds.Any() ? LegacyUtil.GetEventType(eventIds.First()) : (EventType)0;
+            var eventType = eventIds.Any() ? LegacyUtil.GetEventType(eventIds.First()) : EventType.Unknown;
 
             // First pass: Build base nodes from competition events
             foreach (var ce in allCompEvents)
