@@ -231,8 +231,8 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             // assigns new ids. The held identity values are never copied.
             List<string> newColumns = GetColumns(con, tran, "dbo", table.NewName, excludeIdentity: true);
 
-            List<string> selectList = new List<string>();
-            List<string> insertList = new List<string>();
+            List<string> insertColumns = new List<string>();
+            List<string> selectColumns = new List<string>();
 
             foreach (string column in newColumns)
             {
@@ -263,8 +263,8 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                         table.NewName, column, table.OldName));
                 }
 
-                selectList.Add(string.Format("[{0}]", column));
-                insertList.Add(string.Format("h.[{0}]", source));
+                insertColumns.Add(string.Format("[{0}]", column));
+                selectColumns.Add(string.Format("h.[{0}]", source));
             }
 
             // More than one legacy ruleset version can convert to the same Rodeo
@@ -276,7 +276,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     SELECT *, MAX(RuleSetVersion) OVER (PARTITION BY NewRodeoTypeId, EventId) AS NewestVersion
                     FROM [{3}].[{4}]
                 ) h
-                WHERE h.RuleSetVersion = h.NewestVersion", table.NewName, string.Join(", ", selectList), string.Join(", ", insertList), HoldingSchema, table.OldName);
+                WHERE h.RuleSetVersion = h.NewestVersion", table.NewName, string.Join(", ", insertColumns), string.Join(", ", selectColumns), HoldingSchema, table.OldName);
 
             // Seeded tables keep their existing rows for a Rodeo Type and event. Held rows are
             // added only where that pair has nothing yet.
