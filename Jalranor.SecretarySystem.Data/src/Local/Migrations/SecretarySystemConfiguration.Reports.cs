@@ -746,7 +746,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
             // is kept and the rest are removed. For example, three rows named "ProgramReport.rdlc"
             // leave one behind and two are deleted. The grouping runs in SQL, and Skip(1) runs in
             // memory after AsEnumerable.
-            var duplicateReportNames =
+            var duplicateReports =
                 context.Reports
                     .GroupBy(grp => grp.Name)
                     .Where(w => w.Count() > 1)
@@ -754,7 +754,7 @@ namespace Jalranor.SecretarySystem.Data.Local.Migrations
                     .SelectMany(sm => sm.Skip(1)).ToList();
             // The removed rows are tracked entities, so RemoveRange only marks them; nothing is
             // deleted until SaveChanges.
-            context.Reports.RemoveRange(duplicateReportNames);
+            context.Reports.RemoveRange(duplicateReports);
             // Saving here means the obsolete-report query reads a table that no longer holds the
             // extra copies.
             context.SaveChanges();
