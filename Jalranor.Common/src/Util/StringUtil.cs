@@ -634,12 +634,12 @@ namespace Jalranor.Common.Util
         /// <returns></returns>
         public static string GetNumberText(int number)
         {
-            string[] isoString = { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten", "eleven", "twelve", "thirteen", "fourteen", "fifteen", "sixteen", "seventeen", "eightteen", "nineteen", "twenty" };
+            string[] numberWords = { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten", "eleven", "twelve", "thirteen", "fourteen", "fifteen", "sixteen", "seventeen", "eightteen", "nineteen", "twenty" };
 
             // Only 1 through 20 are mapped. Any other value gives "".
             if (number > 0 && number < 21)
             {
-                return isoString[number - 1];
+                return numberWords[number - 1];
             }
 
             return string.Empty;
