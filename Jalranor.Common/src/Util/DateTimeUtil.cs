@@ -83,9 +83,9 @@ namespace Jalranor.Common.Util
 
         public static DateTime ToMountainTime(this DateTime input)
         {
-            var easternZone = TimeZoneInfo.FindSystemTimeZoneById("Mountain Standard Time");
+            var mountainZone = TimeZoneInfo.FindSystemTimeZoneById("Mountain Standard Time");
             // Throws if input has Kind Local; Unspecified is treated as UTC.
-            return TimeZoneInfo.ConvertTimeFromUtc(input, easternZone);
+            return TimeZoneInfo.ConvertTimeFromUtc(input, mountainZone);
         }
 
         public static DateTimeOffset ToDateTimeOffset(this DateTime input, DateTimeKind dateTimeKind = DateTimeKind.Local)
