@@ -38,13 +38,13 @@ namespace Jalranor.Common.Comparers
 
 			for (var i = 0; i < max; i++)
 			{
-				var (xl01, xl02) = GetSegmentAtIndex(i, xl);
-				var (yl01, yl02) = GetSegmentAtIndex(i, yl);
+				var (xText, xNumber) = GetSegmentAtIndex(i, xl);
+				var (yText, yNumber) = GetSegmentAtIndex(i, yl);
 
 				// Letter parts after the whole-text segment group values by their prefix.
-				if (i > 0 && xl02 == null && yl02 == null)
+				if (i > 0 && xNumber == null && yNumber == null)
 				{
-					var prefixResult = Comparer.Compare(xl01, yl01);
+					var prefixResult = Comparer.Compare(xText, yText);
 					if (prefixResult != 0)
 					{
 						return prefixResult;
@@ -55,12 +55,12 @@ namespace Jalranor.Common.Comparers
 
 				// Numbers are only compared where both sides have one. With both counts
 				// equal, "QB 2" vs "QB 10" is decided by 2 vs 10.
-				if ((xl01 == string.Empty ^ yl01 == string.Empty) || xl02 == null || yl02 == null)
+				if ((xText == string.Empty ^ yText == string.Empty) || xNumber == null || yNumber == null)
 				{
 					continue;
 				}
 
-				var result = Comparer.Compare(xl02, yl02);
+				var result = Comparer.Compare(xNumber, yNumber);
 				if (result != 0)
 				{
 					return result;
