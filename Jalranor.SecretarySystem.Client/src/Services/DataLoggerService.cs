@@ -46,11 +46,11 @@ namespace Jalranor.SecretarySystem.Client.Services
         /// Starts the telemetry client, tagged with the application version. Without an Application
         /// Insights connection string in the environment, telemetry is not sent anywhere.
         /// </summary>
-        public void InitializeLogging(string toString)
+        public void InitializeLogging(string applicationVersion)
         {
             _telemetryConfiguration = TelemetryConfiguration.CreateDefault();
             TelemetryClient = new TelemetryClient(_telemetryConfiguration);
-            TelemetryClient.Context.Component.Version = toString;
+            TelemetryClient.Context.Component.Version = applicationVersion;
             TelemetryClient.Context.Session.Id = Guid.NewGuid().ToString();
             TelemetryClient.Context.Device.OperatingSystem = Environment.OSVersion.ToString();
         }

@@ -57,7 +57,7 @@ namespace Jalranor.Common.Logging.Contracts
         /// Call before logging starts, and call ShutdownLogging at the end so buffered telemetry is
         /// not lost.
         /// </summary>
-        void InitializeLogging(string toString);
+        void InitializeLogging(string applicationVersion);
         void ShutdownLogging();
     }
 
