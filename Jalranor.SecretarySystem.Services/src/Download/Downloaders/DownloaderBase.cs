@@ -122,7 +122,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             //We reset the ZENSAVAN Id to 0.
             if (NegativeZENSAVANIdDestinationItems != null && NegativeZENSAVANIdDestinationItems.Any())
             {
-                bool something = false;
+                bool anyIdReset = false;
                 foreach (TDestination destinationItem in NegativeZENSAVANIdDestinationItems)
                 {
                     if (destinationItem is ZensavanEntityBase itemWithZensavanId)
@@ -130,12 +130,12 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                         if (itemWithZensavanId.ZensavanId < 0)
                         {
                             itemWithZensavanId.ZensavanId = 0;
-                            something = true;
+                            anyIdReset = true;
                         }
                     }
                 }
 
-                if (something == true)
+                if (anyIdReset == true)
                 {
                     UnitOfWork.SaveChanges();
                 }
