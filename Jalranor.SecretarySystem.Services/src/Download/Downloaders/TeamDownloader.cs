@@ -132,14 +132,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         /// </summary>
         protected override async Task FinalProcessing(IList<Team> destinationItems)
         {
-            var localUoW = await UnitOfWork.Teams.Where(x => x.RodeoId == DestinationRodeoId).ToListAsync();
-            if (localUoW != null && localUoW.Any())
+            var localTeams = await UnitOfWork.Teams.Where(x => x.RodeoId == DestinationRodeoId).ToListAsync();
+            if (localTeams != null && localTeams.Any())
             {
                 // Source TeamIds are the web service's own ids, so each link is first found among
                 // the source items and then mapped to its local team.
                 foreach (var originalSourceItem in SourceItems)
                 {
-                    var teamToUpdate = localUoW.FirstOrDefault(GetDestinationItemExpression(originalSourceItem));
+                    var teamToUpdate = localTeams.FirstOrDefault(GetDestinationItemExpression(originalSourceItem));
                     if (teamToUpdate != null)
                     {
                         // Cleared first so a link that can no longer be resolved ends up null
@@ -150,14 +150,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
                         var parentTeam = SourceItems?.FirstOrDefault(x => x.TeamId == originalSourceItem.ParentTeamId);
                         if (parentTeam != null)
                         {
-                            var parentTeamToUpdate = localUoW.FirstOrDefault(GetDestinationItemExpression(parentTeam));
+                            var parentTeamToUpdate = localTeams.FirstOrDefault(GetDestinationItemExpression(parentTeam));
                             if (parentTeamToUpdate != null) { teamToUpdate.ParentTeamId = parentTeamToUpdate?.TeamId; }
                         }
 
                         var substitutionTeam = SourceItems?.FirstOrDefault(x => x.TeamId == originalSourceItem.SubstitutionTeamId);
                         if (substitutionTeam != null)
                         {
-                            var substitutionTeamToUpdate = localUoW.FirstOrDefault(GetDestinationItemExpression(substitutionTeam));
+                            var substitutionTeamToUpdate = localTeams.FirstOrDefault(GetDestinationItemExpression(substitutionTeam));
                             if (substitutionTeamToUpdate != null) { teamToUpdate.SubstitutionTeamId = substitutionTeamToUpdate?.TeamId; }
                         }
                     }
