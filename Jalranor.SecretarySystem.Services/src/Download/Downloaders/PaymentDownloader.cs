@@ -219,13 +219,13 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
             // RemoveEmptyEntries drops empty parts, so a separator at either end leaves fewer than
             // two parts and returns null; only the first two parts are used.
-            var ripCosts = payment.AssociatedFeeId.ToString().Split(new string[] { "987" }, StringSplitOptions.RemoveEmptyEntries);
-            if(ripCosts == null || ripCosts.Length <= 1)
+            var feeIdParts = payment.AssociatedFeeId.ToString().Split(new string[] { "987" }, StringSplitOptions.RemoveEmptyEntries);
+            if(feeIdParts == null || feeIdParts.Length <= 1)
             {
                 return null;
             }
-            var fcString = ripCosts[0];
-            var evtString = ripCosts[1];
+            var fcString = feeIdParts[0];
+            var evtString = feeIdParts[1];
             var fcInt = 0;
             var eventInt = 0;
             var zensavanEvtId = ZensavanEventIds.Unknown;
