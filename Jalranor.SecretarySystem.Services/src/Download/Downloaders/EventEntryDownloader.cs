@@ -320,14 +320,14 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             // AllRideComplete was not being set correctly 
             // when entries were overwritten during comparison download.
-            var tmp = SourceItems
+            var turnoutCounts = SourceItems
                 .Join(CompetitionEvents ?? new List<CompetitionEvent>(), ee => ee.CompetitionEventId, ce => ce.ZensavanId,
                     (ee, ce) => new { ee, ce })
                 .Where(a=>a.ee.RodeoId > 0)
                 .GroupBy(a => a.ee.CompetitionEventId, a => a.ee)
                 .Select(tocnt => new
                 {
-                    Total = tocnt.Key,
+                    CompetitionEventId = tocnt.Key,
                     TurnComplete = tocnt.Count(x => x.TurnoutCodeId.HasValue),
                     NotTurnComplete = tocnt.Count(x => !x.TurnoutCodeId.HasValue)
                 })
@@ -336,9 +336,9 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
             // An event is marked complete only when it has at least one entry and every entry has
             // a TurnoutCodeId; for example 5 entries with codes and 0 without qualifies, while 5
             // and 1 does not.
-            var data = tmp
+            var data = turnoutCounts
                 .Where(t => t.TurnComplete > 0 && t.NotTurnComplete == 0)
-                .Select(t => t.Total)
+                .Select(t => t.CompetitionEventId)
                 .ToList();
 
             var compEvts = await UnitOfWork.CompetitionEvents
