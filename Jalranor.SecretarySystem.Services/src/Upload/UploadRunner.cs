@@ -161,9 +161,7 @@ namespace Jalranor.SecretarySystem.Services.Upload
 
         private async Task SetRodeoForUploadersAsync(int rodeoId)
         {
-            Rodeo rodeo = await UnitOfWork.Rodeos.SingleOrDefaultAsync(r => r.RodeoId == rodeoId);
-
-            Rodeo = rodeo;
+            Rodeo = await UnitOfWork.Rodeos.SingleOrDefaultAsync(r => r.RodeoId == rodeoId);
             // Every uploader gets the same Rodeo instance, which is null when the id is not found.
             Uploaders.ForEach(u => u.Rodeo = Rodeo);
         }
