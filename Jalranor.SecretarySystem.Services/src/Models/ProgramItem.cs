@@ -41,7 +41,7 @@ namespace Jalranor.SecretarySystem.Services.Models
             {
                 // 999 is the GoNumber that stands for the final go; every other value, including
                 // 0, prints as "Go n".
-                if (GoNumber == 999)
+                if (GoNumber == (int)SpecialGoValues.Final)
                 {
                     return "Final";
                 }

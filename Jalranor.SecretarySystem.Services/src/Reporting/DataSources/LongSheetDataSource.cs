@@ -70,7 +70,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
         {
             // Only this event type gets the HTML markup with initials and stock name; the rest
             // return just the brand, or "" when it is null.
-            if (eventType == (EventType)2)
+            if (eventType == EventType.Riding)
                 return contractorInitials + " <b>" + brand + "</b><br />" + stockName;
 
             return brand ?? "";
