@@ -145,15 +145,15 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
                 if (useCompId)
                 {
-                    var memberNumbs = new List<int>();
+                    var memberIds = new List<int>();
                     foreach (var tm in sm.OrderedTeamMembers)
                     {
-                        memberNumbs.Add(tm.MemberId);
+                        memberIds.Add(tm.MemberId);
                     }
                     // Ride details come only from the first competition event id. If there is
                     // none, FirstOrDefault gives 0. The query is run before taking the first row,
                     // so that row is whatever the database returns first.
-                    var firstRide = uow.Rides.Where(x => x.RodeoId == rodeoId.Value && x.CompetitionEventId.Value == compEventIds.FirstOrDefault() && memberNumbs.Contains(x.MemberId))
+                    var firstRide = uow.Rides.Where(x => x.RodeoId == rodeoId.Value && x.CompetitionEventId.Value == compEventIds.FirstOrDefault() && memberIds.Contains(x.MemberId))
                                              .ToList()
                                              .FirstOrDefault();
 
