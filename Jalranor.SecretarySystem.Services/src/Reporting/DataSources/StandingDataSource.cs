@@ -73,17 +73,17 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
             if (useCompId)
             {
                 int perf = (int)report.Parameters.FirstOrDefault(p => p.Name == "@CompetitionId").Value;
-                var compEventId = eventSelectionId.Value.ToString();
+                var eventSelectionCode = eventSelectionId.Value.ToString();
                 List<CompetitionEvent> compEvents;
                 // The team roping selection covers both the heading and heeling competition
                 // events.
-                if (compEventId == "TR")
+                if (eventSelectionCode == "TR")
                 {
                     compEvents = uow.CompetitionEvents.Where(x => x.RodeoId == rodeoId && x.CompetitionId == perf && x.GoNumber == goNumber && (x.EventId.ToString() == "TRHD" || x.EventId.ToString() == "TRHL")).ToList();
                 }
                 else
                 {
-                    compEvents = uow.CompetitionEvents.Where(x => x.RodeoId == rodeoId && x.CompetitionId == perf && x.GoNumber == goNumber && x.EventId.ToString() == compEventId).ToList();
+                    compEvents = uow.CompetitionEvents.Where(x => x.RodeoId == rodeoId && x.CompetitionId == perf && x.GoNumber == goNumber && x.EventId.ToString() == eventSelectionCode).ToList();
                 }
                 foreach (var ce in compEvents)
                 {
