@@ -44,8 +44,7 @@ public partial class GoAggregateDataSource : IDataSource
         // A missing or null @CompetitionId becomes 0, and a missing @GoNumber becomes 0 below.
         var competitionId = (int?)report.Parameters.FirstOrDefault(p => p.Name == "@CompetitionId")?.Value ?? 0;
         var goNumber = report.Parameters.FirstOrDefault(p => p.Name == "@GoNumber") == null ? 0 : (int)report.Parameters.FirstOrDefault(p => p.Name == "@GoNumber").Value;
-        var xxx = await GenerateAggregateData(rodeoId, eventSelectionId, whatIf, showAllContestants, showWorldEarnings, competitionId, goNumber);
-        return xxx;
+        return await GenerateAggregateData(rodeoId, eventSelectionId, whatIf, showAllContestants, showWorldEarnings, competitionId, goNumber);
     }
 
     #region helpers
