@@ -156,10 +156,10 @@ public partial class GoAggregateDataSource : IDataSource
             // Build the place string once for this group
             var placeString = BuildPlaceString(place, tiedCount, isTeamRoping);
 
-            // Assign the same place string to all patterns with this place value
-            foreach (var pattern in placeGroup)
+            // Assign the same place string to all rows with this place value
+            foreach (var row in placeGroup)
             {
-                pattern.PlaceString = placeString;
+                row.PlaceString = placeString;
             }
         }
     }
