@@ -116,7 +116,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
 
                         }
 
-                        var number = (string)teamRecord.ContestantNumber;
+                        var number = teamRecord.ContestantNumber;
                         // Lines after the first are prefixed with a new line, so each member sits
                         // on its own line in the same member order across every field.
                         if (!first)
@@ -129,7 +129,7 @@ namespace Jalranor.SecretarySystem.Services.Reporting.DataSources
                         tempRecord.PublishName += member.Member.GetName();
                         tempRecord.Fullname += member.Member.GetName();
                         tempRecord.ContestantNumber += number;
-                        tempRecord.TurnoutCode += (string)teamRecord.TurnoutCode;
+                        tempRecord.TurnoutCode += teamRecord.TurnoutCode;
 
                         
                         // The first non-empty turnout color wins, so the merged row keeps the
