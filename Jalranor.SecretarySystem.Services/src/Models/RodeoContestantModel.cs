@@ -99,7 +99,7 @@ namespace Jalranor.SecretarySystem.Services.Models
         public override string ToString()
         {
             // The contestant parts are empty when Contestant is null.
-            return $"{(int)ContestantNumber}:{Contestant?.MemberId}:{Contestant?.MemberNumber}";
+            return $"{ContestantNumber}:{Contestant?.MemberId}:{Contestant?.MemberNumber}";
         }
         private string GetEventCodeForEventList(string code)
         {
