@@ -60,48 +60,43 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
         {
             if (StockContractors == null || !StockContractors.Any())
             {
-                List<Contractor> Lc = await UnitOfWork.RodeoStockContractors
+                StockContractors = await UnitOfWork.RodeoStockContractors
                     .AsNoTracking()
                     .Include(c => c.Contractor)
                     .Where(c => c.RodeoId == DestinationRodeoId)
                     .Select(c => c.Contractor)
                     .ToListAsync();
-                StockContractors = Lc;
             }
 
             if (AllContractors == null || !AllContractors.Any())
             {
-                List<Contractor> Lc = await UnitOfWork.StockContractors
+                AllContractors = await UnitOfWork.StockContractors
                 .AsNoTracking()
                 .ToListAsync();
-                AllContractors = Lc;
             }
 
             if (Stock == null || !Stock.Any())
             {
-                List<Stock> Ls = await UnitOfWork.Stock
+                Stock = await UnitOfWork.Stock
                 .AsNoTracking()
                 .Include(s => s.Contractor)
                 .ToListAsync();
-                Stock = Ls;
             }
 
             if (RodeoStockContractors == null || !RodeoStockContractors.Any())
             {
-                List<RodeoStockContractor> Lc = await UnitOfWork.RodeoStockContractors
+                RodeoStockContractors = await UnitOfWork.RodeoStockContractors
                 .AsNoTracking()
                 .Where(x => x.RodeoId == DestinationRodeoId)
                 .ToListAsync();
-                RodeoStockContractors = Lc;
             }
 
             if (EventConfigurations == null || !EventConfigurations.Any())
             {
-                List<EventConfiguration> Le = await UnitOfWork.EventConfigurations
+                EventConfigurations = await UnitOfWork.EventConfigurations
                 .AsNoTracking()
                 .Where(x => x.RodeoId == DestinationRodeoId)
                 .ToListAsync();
-                EventConfigurations = Le;
                 // Missing event configurations are only logged; Process then logs again for each
                 // event and adds no contractor links.
                 if (EventConfigurations == null || !EventConfigurations.Any())
