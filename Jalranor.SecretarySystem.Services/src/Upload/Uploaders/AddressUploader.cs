@@ -56,53 +56,53 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
             var ids = new List<int>();
             var memberIds = new List<int>();
 
-            var addedMemberIds =  UnitOfWork.ContestantEvents
+            var queryIds =  UnitOfWork.ContestantEvents
                 .AsNoTracking()
                 .Where(x => x.RodeoId == rodeoId && !memberIds.Contains(x.MemberId))
                 .Select(x => x.MemberId)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                memberIds.AddRange(addedMemberIds);
+                memberIds.AddRange(queryIds);
             }
 
 
-            addedMemberIds =  UnitOfWork.TeamMembers
+            queryIds =  UnitOfWork.TeamMembers
                 .AsNoTracking()
                 .Include(x => x.Team)
                 .Where(x => x.Team.RodeoId == rodeoId && !memberIds.Contains(x.MemberId))
                 .Select(x => x.MemberId)
                 .Distinct().ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                memberIds.AddRange(addedMemberIds);
+                memberIds.AddRange(queryIds);
             }
 
 
             // A contract staff row or entry without a member becomes id 0; no member has id 0, so
             // it matches no address.
-            addedMemberIds =  UnitOfWork.ContractPersonnel
+            queryIds =  UnitOfWork.ContractPersonnel
                 .AsNoTracking()
                 .Where(x => x.RodeoId == rodeoId && !memberIds.Contains((x.MemberId ?? 0)))
                 .Select(x => x.MemberId ?? 0)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                memberIds.AddRange(addedMemberIds);
+                memberIds.AddRange(queryIds);
             }
 
 
-            addedMemberIds =  UnitOfWork.EventEntries
+            queryIds =  UnitOfWork.EventEntries
                 .AsNoTracking()
                 .Where(x => x.RodeoId == rodeoId && !memberIds.Contains((x.MemberId ?? 0)))
                 .Select(x => x.MemberId ?? 0)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                memberIds.AddRange(addedMemberIds);
+                memberIds.AddRange(queryIds);
             }
 
             // Home addresses are not deduplicated here; repeated ids are harmless because the
@@ -114,39 +114,39 @@ namespace Jalranor.SecretarySystem.Services.Upload.Uploaders
                 .ToList() ?? new List<int>();
 
             // Members without a hometown address add 0, which matches no address.
-            addedMemberIds =  UnitOfWork.Members
+            queryIds =  UnitOfWork.Members
                 .AsNoTracking()
                 .Where(x => memberIds.Contains(x.MemberId))
                 .Select(x => x.HometownAddressId ?? 0)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                ids.AddRange(addedMemberIds);
+                ids.AddRange(queryIds);
             }
 
-            addedMemberIds =  UnitOfWork.Rodeos
+            queryIds =  UnitOfWork.Rodeos
                 .AsNoTracking()
                 .Where(x => x.RodeoId == rodeoId && x.AddressId != 0)
                 .Select(x => x.AddressId ?? 0)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                ids.AddRange(addedMemberIds);
+                ids.AddRange(queryIds);
             }
 
             // Organizations are not filtered by rodeo, so every organization's address is always
             // uploaded.
-            addedMemberIds =  UnitOfWork.Organizations
+            queryIds =  UnitOfWork.Organizations
                 .AsNoTracking()
                 .Where(x => x.AddressId != 0)
                 .Select(x => x.AddressId ?? 0)
                 .Distinct()
                 .ToList();
-            if (addedMemberIds != null && addedMemberIds.Any())
+            if (queryIds != null && queryIds.Any())
             {
-                ids.AddRange(addedMemberIds);
+                ids.AddRange(queryIds);
             }
 
             // Returned unexecuted so the caller runs it asynchronously; ids is turned into an IN
