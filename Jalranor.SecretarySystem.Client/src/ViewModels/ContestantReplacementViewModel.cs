@@ -273,7 +273,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 				// The partner who stays on the team is whichever of the new pair is not the
 				// incoming contestant; a null NewHeeler here throws before validation.
-				Member otherTeamMember = NewHeeler.MemberId == SelectedContestant.Member.MemberId ? (Member)NewHeader : NewHeeler;
+				Member otherTeamMember = NewHeeler.MemberId == SelectedContestant.Member.MemberId ? NewHeader : NewHeeler;
 
 				var validateResult = await ReplacementService.GetDataAndValidateReplacementAsync(Contestant.Contestant, SelectedCompetition.CompetitionId,
 					SelectedContestant.Member, otherTeamMember, ActiveRodeoId);

@@ -595,8 +595,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     );
 
             SelectedContractorType = ContractorTypes
-                .FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Primary)
-                as SelectionModelBase<StockContractorTypeIds>;
+                .FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Primary);
         }
 
 
@@ -653,7 +652,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                           }).ToList().ForEach(States.Add);
             }
 
-            SelectedState = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown) as SelectionModelBase<StateIds>;
+            SelectedState = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown);
         }
 
         private async Task GetCountries()
@@ -676,7 +675,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // If the United States is not in the list, SelectedCountry stays null and StatesFilter
             // shows every state.
-            SelectedCountry = Countries.FirstOrDefault(c => c.SelectionItem == CountryIds.United_States) as SelectionModelBase<CountryIds>;
+            SelectedCountry = Countries.FirstOrDefault(c => c.SelectionItem == CountryIds.United_States);
         }
 
         #endregion
@@ -717,24 +716,23 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 MemberNumberVisible    = item.LegacyContractorID <= 0;
                 City                   = item.City.SafeTrim();
                 MemberNumber           = item.MemberNumber;
-                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == item.ContractorType) as
-                                             SelectionModelBase<StockContractorTypeIds>;
+                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == item.ContractorType);
 
                 // Country is set from the state's ParentItemId before the state itself. Setting
                 // SelectedCountry refreshes the filtered state view, so the state is then picked
                 // from a view that already shows it. An unknown state falls back to the United
                 // States and leaves SelectedState null.
-                var selState = States.FirstOrDefault(x => x.SelectionItem == item.StateId) as SelectionModelBase< StateIds>;
+                var selState = States.FirstOrDefault(x => x.SelectionItem == item.StateId);
                 if (selState != null)
                 {
-                    SelectedCountry = Countries.FirstOrDefault(x => (int) x.SelectionItem == selState.ParentItemId) as SelectionModelBase<CountryIds>;
+                    SelectedCountry = Countries.FirstOrDefault(x => (int) x.SelectionItem == selState.ParentItemId);
                 }
                 else
                 {
-                    SelectedCountry = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int) CountryIds.United_States) as SelectionModelBase<CountryIds>;
+                    SelectedCountry = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int) CountryIds.United_States);
                 }
                 SelectedState =
-                    States.FirstOrDefault(x => x.SelectionItem == item.StateId) as SelectionModelBase<StateIds>;
+                    States.FirstOrDefault(x => x.SelectionItem == item.StateId);
                 if (setModeOnEdit)
                 {
                     AddMode  = false;
@@ -751,9 +749,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 MemberNumber           = default(int?);
                 // A reset defaults the type to TimedEvent, while GetContractorTypes defaults it to
                 // ProRodeo on load.
-                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Sub) as SelectionModelBase<StockContractorTypeIds>;
-                SelectedCountry        = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int)CountryIds.United_States) as SelectionModelBase<CountryIds>;
-                SelectedState          = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown) as SelectionModelBase<StateIds>;
+                SelectedContractorType = ContractorTypes.FirstOrDefault(x => x.SelectionItem == StockContractorTypeIds.Sub);
+                SelectedCountry        = Countries.FirstOrDefault(x => (int)x.SelectionItem == (int)CountryIds.United_States);
+                SelectedState          = States.FirstOrDefault(x => x.SelectionItem == StateIds.Unknown);
                 if (setAddModeIfNull)
                 {
                     AddMode    = true;

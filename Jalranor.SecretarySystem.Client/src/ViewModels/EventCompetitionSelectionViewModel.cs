@@ -565,7 +565,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
             // A stored value of 0 or less selects "All", and the whole performance becomes the
             // selected set.
-            var section = (int?)StateManager.SelectedSectionNumber ?? -1;
+            var section = StateManager.SelectedSectionNumber ?? -1;
             if (section <= 0)
             {
                 AllSelectedCompetitionEvents = AllCompetitionEventsCollection.Where(x =>
