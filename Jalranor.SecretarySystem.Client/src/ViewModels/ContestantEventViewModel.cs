@@ -1917,7 +1917,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     bool updateStock = false;
                     if ((eventEntry.CompetitionEvent.EventId == this.SelectedEvent.EventId // Same event,
-                        && (!this.ShowPartner || (int)eventEntry.CompetitionEvent.EventId == (this.SelectedEvent.EventId == EventIds.TRHD ? 4 : 3)) // or different team event,
+                        && (!this.ShowPartner || (int)eventEntry.CompetitionEvent.EventId == (this.SelectedEvent.EventId == EventIds.TRHD ? (int)EventIds.TRHL : (int)EventIds.TRHD)) // or different team event,
                         && eventEntry.TurnoutCodeId != null && eventEntry.CompetitionEvent.GoNumber >= this.SelectedEventEntry.CompetitionEvent.GoNumber) // turned out and equal to or later than this go
                         || eventEntry.OldMemberId == this.MemberId) // or already replaced by this member
                     {
