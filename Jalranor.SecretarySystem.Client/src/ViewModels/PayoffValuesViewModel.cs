@@ -408,8 +408,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             {
                 // Rules are read for the first selected event only; the screen shows them and
                 // UpdateButton copies them to the others.
-                EventIds mtvTemp = SelectedEventConfigurations[0].EventId;
-                RuleSetPayoffMasters = await PayoffService.GetAllPayoffMasterRecords(mtvTemp,
+                EventIds eventId = SelectedEventConfigurations[0].EventId;
+                RuleSetPayoffMasters = await PayoffService.GetAllPayoffMasterRecords(eventId,
                             ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value);
                 if (RuleSetPayoffMasters != null && RuleSetPayoffMasters.Count() > 0)
                 {
@@ -434,11 +434,11 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             else
             {
-                EventIds mtvTemp = SelectedEventConfigurations[0].EventId;
+                EventIds eventId = SelectedEventConfigurations[0].EventId;
                 // A new collection is assigned rather than cleared, so the grid rebinds through
                 // the property notification.
                 RuleSetPayoffPlaces = new BindableCollection<RuleSetPayoffPlacesOverride>();
-                RuleSetPayoffPlaces.AddRange(await PayoffService.GetAllPayoffPlacesRecords(mtvTemp,
+                RuleSetPayoffPlaces.AddRange(await PayoffService.GetAllPayoffPlacesRecords(eventId,
                 ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value));
 
                 if (RuleSetPayoffPlaces != null && RuleSetPayoffPlaces.Count() > 0)
@@ -475,8 +475,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             else
             {
-                EventIds mtvTemp = SelectedEventConfigurations[0].EventId;
-                RuleSetPayoffPercentages = await PayoffService.GetAllPayoffPercentageRecords(mtvTemp,
+                EventIds eventId = SelectedEventConfigurations[0].EventId;
+                RuleSetPayoffPercentages = await PayoffService.GetAllPayoffPercentageRecords(eventId,
                             ActiveRodeo.RodeoTypeId ?? RodeoTypeIds.Standard, ActiveRodeoID.Value);
 
                 if (RuleSetPayoffPercentages != null && RuleSetPayoffPercentages.Count() > 0)
