@@ -79,7 +79,7 @@ public class SelectRodeoViewModel : ViewModelBase
     public async Task Delete()
     {
         var printingRodeoDescr = $"{SelectedItem.Name} start: {SelectedItem.StartDate.ToShortDateString()}";
-        var rodeoNameAndDate = SelectedItem.RodeoId;
+        var deletedRodeoId = SelectedItem.RodeoId;
         // City and state replace the name in the prompt only when both are present.
         if (!string.IsNullOrEmpty(SelectedItem.RodeoCity))
         {
@@ -104,7 +104,7 @@ public class SelectRodeoViewModel : ViewModelBase
 
             if (ActiveRodeoID != null)
             {
-                if (rodeoNameAndDate == ActiveRodeoID.Value)
+                if (deletedRodeoId == ActiveRodeoID.Value)
                 {
                     // Deleting the active rodeo resets the id to 0, not null.
                     ActiveRodeoID = 0;
