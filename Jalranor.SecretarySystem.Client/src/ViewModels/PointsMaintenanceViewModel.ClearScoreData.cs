@@ -39,7 +39,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 this.Message = string.Empty;
                 if (sender is PointsLineItemModel i)
                 {
-                    var baResultsToUpdate = new List<int>();
+                    var updatedEventEntryIds = new List<int>();
                     var updatedRideResultIds = new List<int>();
                     var rideIdsToDelete = new List<int>();
                     bool recalcStandings = false;
@@ -114,7 +114,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                     var eventEntryIds = turnouts.Select(x => x.EventEntryId).ToList();
 
                                     //track these for more recalc
-                                    baResultsToUpdate.AddRange(eventEntryIds);
+                                    updatedEventEntryIds.AddRange(eventEntryIds);
 
                                     var clearResult = await EventEntryService.ClearTurnouts(eventEntryIds);
 
@@ -180,7 +180,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                         
                         // Sent after standings and payoffs are saved, so live scoring sees the
                         // recalculated values.
-                        await NotifyRealTimeScoring(baResultsToUpdate, updatedRideResultIds, rideIdsToDelete);
+                        await NotifyRealTimeScoring(updatedEventEntryIds, updatedRideResultIds, rideIdsToDelete);
 
                         foreach(var ce in SelectedCompetitionEvents)
                         {
