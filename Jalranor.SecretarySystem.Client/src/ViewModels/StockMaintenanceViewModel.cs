@@ -884,7 +884,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             return enabled;
         }
 
-        private static bool IsInspectedStatusEnabled(StockInspectedStatus animalType)
+        private static bool IsInspectedStatusEnabled(StockInspectedStatus inspectedStatus)
         {
             return true;
         }

@@ -328,7 +328,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         /// <summary>
         /// Every inspected status is offered and accepted from a stored stock.
         /// </summary>
-        private static bool IsInspectedStatusEnabled(StockInspectedStatus animalType)
+        private static bool IsInspectedStatusEnabled(StockInspectedStatus inspectedStatus)
         {
             return true;
         }
