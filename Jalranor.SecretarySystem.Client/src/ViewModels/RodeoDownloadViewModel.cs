@@ -159,7 +159,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // The default view is tied to whatever instance _rodeos holds at this moment.
                     // Code that replaces the collection must null _rodeosView so this getter
                     // builds a new view. The Rodeos setter alone only refreshes the old view.
-                    this._rodeosView = (ICollectionView)CollectionViewSource.GetDefaultView((object)this._rodeos);
+                    this._rodeosView = CollectionViewSource.GetDefaultView((object)this._rodeos);
                     if (this._rodeosView != null) {
                         this._rodeosView.CurrentChanged += new EventHandler(this.RodeoSelectionChanged);
                         this._rodeosView.Filter = new Predicate<object>(this.RodeosFilter);
@@ -217,7 +217,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             if (this.FilterOnlySecretaryOfRecord)
                 flag = (sender as Rodeo).UserIsSecretaryOfRecord;
             if (this.Filter != null && this.Filter != string.Empty)
-                flag = StringUtil.SafeTrim((string)(sender as Rodeo).RodeoCity).ToUpper().Contains(this.Filter.ToUpper()) || StringUtil.SafeTrim((string)(sender as Rodeo).Name).ToUpper().Contains(this.Filter.ToUpper()) || (sender as Rodeo).Number.ToString().Contains(this.Filter) || (sender as Rodeo).StateCode.ToString().Contains(this.Filter);
+                flag = StringUtil.SafeTrim((sender as Rodeo).RodeoCity).ToUpper().Contains(this.Filter.ToUpper()) || StringUtil.SafeTrim((sender as Rodeo).Name).ToUpper().Contains(this.Filter.ToUpper()) || (sender as Rodeo).Number.ToString().Contains(this.Filter) || (sender as Rodeo).StateCode.ToString().Contains(this.Filter);
             return flag;
         }
 
@@ -522,7 +522,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             // handler.
             if (this.RodeosView != null) {
                 this.Rodeos = new ObservableCollection<Rodeo>();
-                this._rodeosView = (ICollectionView)null;
+                this._rodeosView = null;
                 this.NotifyOfPropertyChange("RodeosView");
             }
             this.RodeoComplete = false;
@@ -546,7 +546,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                 // the heading or message. Only an unsuccessful call shows an error.
                 if (downloadList.Success && downloadList.Result != null) {
                     this.Rodeos = new ObservableCollection<Rodeo>((IEnumerable<Rodeo>)downloadList.Result);
-                    this._rodeosView = (ICollectionView)null;
+                    this._rodeosView = null;
                     this.RodeosView.Refresh();
                     this.NotifyOfPropertyChange("RodeosView");
                     this.Heading = string.Format("Select a Rodeo to {0}", (object)this.Operation());
@@ -557,7 +557,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     if (!downloadList.Success) {
                         this.MessageTextStyle = "StandardDanger";
                         this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
-                        this.Message = StringUtil.SafeTrim((string)downloadList.Message);
+                        this.Message = StringUtil.SafeTrim(downloadList.Message);
                     }
                 }
             }
