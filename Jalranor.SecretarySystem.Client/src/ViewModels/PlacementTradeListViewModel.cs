@@ -951,7 +951,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     if (addPleaseSelect)
                     {
-                        _events.Add(new SelectionModelBase<EventIds> { DisplayCode = "", DisplayText = "", IsEnabled = true, SelectionItem = 0 });
+                        _events.Add(new SelectionModelBase<EventIds> { DisplayCode = "", DisplayText = "", IsEnabled = true, SelectionItem = EventIds.Unknown });
                     }
                     doRefreshEvents = true;
                 }
@@ -1042,7 +1042,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     {
                         // The first real event (non-zero id) is preferred over the blank
                         // placeholder. The placeholder is chosen only when it is the sole entry.
-                        _selectedEvent = _events.FirstOrDefault(x => x.SelectionItem != 0) ?? _events.First();
+                        _selectedEvent = _events.FirstOrDefault(x => x.SelectionItem != EventIds.Unknown) ?? _events.First();
                     }
                 }
                 NotifyOfPropertyChange(() => SelectedEvent);

@@ -135,7 +135,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             // Compared as ints, so no reride selection, or one with value 0, matches reride codes
             // whose id is 0.
-            return (int)x.RerideCodeId == (SelectedRerideCode != null && SelectedRerideCode.SelectionItem != 0 ? (int)SelectedRerideCode.SelectionItem : 0);
+            return (int)x.RerideCodeId == (SelectedRerideCode != null && SelectedRerideCode.SelectionItem != RerideCodeIds.Unknown ? (int)SelectedRerideCode.SelectionItem : 0);
         }
     }
 }

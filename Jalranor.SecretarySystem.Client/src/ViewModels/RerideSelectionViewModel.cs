@@ -353,7 +353,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         {
             RerideCodeCollection = CollectionViewSource.GetDefaultView(RerideService.GetAllRerideCodes().Where(x => x.RerideCodeId != RerideCodeIds.RerideNotTaken));
 
-            if (DefaultSelectedRerideCode != null && DefaultSelectedRerideCode.RerideCodeId != 0)
+            if (DefaultSelectedRerideCode != null && DefaultSelectedRerideCode.RerideCodeId != RerideCodeIds.Unknown)
             {
                 // Matches by RerideCodeId against the freshly loaded list so the selection is an
                 // item of the bound view; stays null if the earlier code is not in the list (for
