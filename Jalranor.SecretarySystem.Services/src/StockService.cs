@@ -183,7 +183,7 @@ namespace Jalranor.SecretarySystem.Services
                 if (item.AnimalTypeId == AnimalTypeIds.Horse || item.AnimalTypeId == AnimalTypeIds.Steer)
                 {
                     // using stock representation, there could be different contractors in different names, need to save for all of them.
-                    // FindRodeoStockAsync(SC-1157) will get the existing stock based on Animal type/Contractor/Brand.
+                    // FindRodeoStockAsync will get the existing stock based on Animal type/Contractor/Brand.
                     var tmpStock = await this.FindRodeoStockAsync(item.StockRepresentation, eventId) ??
                                    new List<RodeoStock>();
                     // The list comes back empty or null-coalesced when nothing matches. A blank
@@ -315,7 +315,7 @@ namespace Jalranor.SecretarySystem.Services
                     // written by whichever SaveChangesAsync runs next in this branch.
                     if (findStock != null)
                     {
-                        // SC-1555: Need to update the stock in the database as well
+                        // Need to update the stock in the database as well
                         findStock.Brand = item.Brand.SafeTrim();
                     }
                     
@@ -387,7 +387,7 @@ namespace Jalranor.SecretarySystem.Services
             {
                 if (!orderByEntry)
                 {
-                    // SC-1475: order by the display order of the stock's event
+                    // order by the display order of the stock's event
                     list = list.OrderBy(x => x.Event?.DisplayOrder ?? 1)
                                .ThenBy(
                                    x => x.Stock?.Contractor != null ? x.Stock.Contractor.Name : string.Empty)
@@ -601,7 +601,7 @@ namespace Jalranor.SecretarySystem.Services
 
         /// <summary>
         /// Get full stock list not anchored to rodeo. The interface will filter and only 
-        /// add stock not already included by GetListForRodeo. This effected SC-1095 and is a missing piece of that defect
+        /// add stock not already included by GetListForRodeo.
         /// </summary>
         /// <param name="rodeoId">The rodeo Id</param>
         /// <param name="eventIds">A list of event IDs</param>
@@ -618,7 +618,6 @@ namespace Jalranor.SecretarySystem.Services
             {
                 // permanent cattle, barrel horse will have the same animal type as these but do not have event ids where
                 // anchored to rodeo
-                // SC-1556
                 stock = await this.UnitOfWork.Stock.Where(x => (int)x.AnimalTypeId == 1 && 
                                                                contractors.Contains(x.ContractorId ?? 0) 
                                                                && x.Active == true).Include(x => x.Contractor).ToListAsync();
