@@ -1,4 +1,3 @@
-using Jalranor.Common.Data.Contracts;
 using Jalranor.Common.Logging;
 using Jalranor.Common.Models;
 using Jalranor.Common.Util;
@@ -53,7 +52,7 @@ namespace Jalranor.SecretarySystem.Services
 
             var uow = UnitOfWork;
             uow.EmailMessages.Add(entity);
-            await ((IUnitOfWork)uow).SaveChangesAsync(default(CancellationToken));
+            await uow.SaveChangesAsync(default(CancellationToken));
 
             SendQueuedEmails();
         }
@@ -88,7 +87,7 @@ namespace Jalranor.SecretarySystem.Services
                     lock (lockObject)
                     {
                         uow.EmailMessages.Remove(email);
-                        ((IUnitOfWork)uow).SaveChanges();
+                        uow.SaveChanges();
                     }
                 }
                 catch (Exception ex)

@@ -271,7 +271,7 @@ namespace Jalranor.SecretarySystem.Services
             // Populate model
             var model = new EventFeeDetailModel
             {
-                EventId = (EventIds)eventId
+                EventId = eventId
             };
 
             if (fees.Any())
@@ -292,7 +292,7 @@ namespace Jalranor.SecretarySystem.Services
             if (feeAdjustments.Any())
             {
                 model.FeeAdjustmentCount = feeAdjustments.Count();
-                model.FeeAdjustments = feeAdjustments.Sum(f => (decimal)f.Amount);
+                model.FeeAdjustments = feeAdjustments.Sum(f => f.Amount);
             }
 
             if (config != null)

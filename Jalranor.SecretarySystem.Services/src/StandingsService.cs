@@ -6,7 +6,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Jalranor.Common;
-using Jalranor.Common.Data.Contracts;
 using Jalranor.Common.Enum;
 using Jalranor.Common.Logging;
 using Jalranor.SecretarySystem.Data.Local.Entity;
@@ -354,7 +353,7 @@ namespace Jalranor.SecretarySystem.Services
                         // the aggregate service.
                         if (uow.ChangeTracker != null)
                             uow.ChangeTracker.DetectChanges();
-                        await ((IUnitOfWork)uow).SaveChangesAsync();
+                        await uow.SaveChangesAsync();
                         LoggerService.Instance.Info($"PERF: CalcRodeoEventAggregate - SaveChanges completed in {stepStopwatch.ElapsedMilliseconds}ms", rodeoId);
 
                         if (uow.Configuration != null)
