@@ -57,7 +57,7 @@ namespace Jalranor.SecretarySystem.Services
                     // Only rides with a no-decision code in go-type 1 count, and the ride being
                     // checked is excluded, so one such ride on another result is enough to make
                     // the member ineligible.
-                    bool LinkedRidesExist = await UnitOfWork.Rides.Where(r => r.RodeoId == rodeoId && r.MemberId == memberId && r.RideResultId != rideResult.RideResultId && r.RideCodeId == RideCodeIds.NoDecision && (int)r.CompetitionEvent.GoType == 1).AnyAsync();
+                    bool LinkedRidesExist = await UnitOfWork.Rides.Where(r => r.RodeoId == rodeoId && r.MemberId == memberId && r.RideResultId != rideResult.RideResultId && r.RideCodeId == RideCodeIds.NoDecision && r.CompetitionEvent.GoType == GoType.LongGo).AnyAsync();
                     return !LinkedRidesExist;
                 }
             }
@@ -125,7 +125,7 @@ namespace Jalranor.SecretarySystem.Services
                     .Where(x => rodeoIds.Contains(x.RodeoId) && 
                              memberIds.Contains(x.MemberId) &&
                              x.RideCodeId == RideCodeIds.NoDecision &&
-                             (int)x.CompetitionEvent.GoType == 1)
+                             x.CompetitionEvent.GoType == GoType.LongGo)
                     .GroupBy(x => new { x.RodeoId, x.MemberId })
                     .ToDictionaryAsync(g => (g.Key.RodeoId, g.Key.MemberId), g => g.Select(r => r.RideResultId).ToList());
 

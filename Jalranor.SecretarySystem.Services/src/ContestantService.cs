@@ -668,7 +668,7 @@ namespace Jalranor.SecretarySystem.Services
         public Task<Member> GetJalranorMemberByNumber(int rodeoId, int memberNumber) =>
             UnitOfWork.Members.Include(m => m.CardLevel)
                 .Include(m => m.CardType)
-                .Where(c => c.MemberNumber == memberNumber && (int)c.OrganizationId == 1 && c.RodeoId == rodeoId)
+                .Where(c => c.MemberNumber == memberNumber && c.OrganizationId == OrganizationIds.JALRANOR && c.RodeoId == rodeoId)
                 .SingleOrDefaultAsync();
 
         public async Task<List<Member>> GetForMiniUpload(int rodeoId)

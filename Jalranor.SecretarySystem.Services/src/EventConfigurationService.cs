@@ -93,7 +93,7 @@ namespace Jalranor.SecretarySystem.Services
             // The highest long-go number; a rodeo event with no long-go rows gives zero.
             var longGoCount = await UnitOfWork.CompetitionEvents.Where(ce => 
                                             ce.EventId == eventId
-                                            && (int)ce.GoType == 1
+                                            && ce.GoType == GoType.LongGo
                                             && ce.RodeoId == rodeoId)
                                             .MaxAsync(ce => (int?)ce.GoNumber);
 
@@ -106,7 +106,7 @@ namespace Jalranor.SecretarySystem.Services
             // count once; no matching rows gives zero.
             var progressiveGoCount = await UnitOfWork.CompetitionEvents.Where(ce => 
                                             ce.EventId == eventId
-                                            && (int)ce.GoType == 2
+                                            && ce.GoType == GoType.Progressive
                                             && ce.RodeoId == rodeoId)
                                             .Select(ce => ce.GoNumber)
                                             .Distinct()

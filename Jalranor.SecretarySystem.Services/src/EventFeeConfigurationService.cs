@@ -248,8 +248,8 @@ namespace Jalranor.SecretarySystem.Services
                 // amount. Negative ones stay negative and positive ones stay positive. Zero
                 // payments are left as they are. This uses the base amount even for fees that were
                 // set to the short go amount above.
-                uow.Payments.Where(p => (int)p.PaymentType == 1 && items.Contains(p.AssociatedFeeId ?? 0) && p.Amount < 0).ToList().ForEach(y => { y.Amount = efcModel.Amount * -1; });
-                uow.Payments.Where(p => (int)p.PaymentType == 1 && items.Contains(p.AssociatedFeeId ?? 0) && p.Amount > 0).ToList().ForEach(y => { y.Amount = efcModel.Amount; });
+                uow.Payments.Where(p => p.PaymentType == PaymentType.Adjustment && items.Contains(p.AssociatedFeeId ?? 0) && p.Amount < 0).ToList().ForEach(y => { y.Amount = efcModel.Amount * -1; });
+                uow.Payments.Where(p => p.PaymentType == PaymentType.Adjustment && items.Contains(p.AssociatedFeeId ?? 0) && p.Amount > 0).ToList().ForEach(y => { y.Amount = efcModel.Amount; });
             }
         }
 

@@ -249,7 +249,7 @@ namespace Jalranor.SecretarySystem.Services
             var config = await UnitOfWork.EventFeeConfigurations.FirstOrDefaultAsync(c => c.RodeoId == rodeoId &&
                                                                         c.EventId == eventId &&
                                                                         c.CardTypeId == cardTypeId &&
-                                                                        (int)c.FeeCodeId == 1);
+                                                                        c.FeeCodeId == FeeCodeIds.Entry);
 
 
             // Get purseMoney
@@ -258,14 +258,14 @@ namespace Jalranor.SecretarySystem.Services
 
             // Get fees
             var fees = await UnitOfWork.Fees.Where(f => f.RodeoId == rodeoId &&
-                                                        (int)f.FeeType.FeeCodeId == 1 &&
+                                                        f.FeeType.FeeCodeId == FeeCodeIds.Entry &&
                                                         f.EventId == eventId).ToListAsync();
             // Get entry count
             var entryCount = await UnitOfWork.EventEntries.CountAsync(e => e.RodeoId == rodeoId &&
                                                                                    e.CompetitionEvent.EventId == eventId);
             // Get fee adjustments
             var feeAdjustments = await UnitOfWork.Fees.Where(f => f.RodeoId == rodeoId &&
-                                                        (int)f.FeeType.FeeCodeId == 1 &&
+                                                        f.FeeType.FeeCodeId == FeeCodeIds.Entry &&
                                                         f.EventId == eventId &&
                                                         f.Refunded).ToListAsync();
             // Populate model

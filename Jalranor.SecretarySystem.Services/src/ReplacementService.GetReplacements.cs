@@ -84,7 +84,7 @@ namespace Jalranor.SecretarySystem.Services
                 // Only registered replacements of organization 1 are kept, the original member
                 // excluded.
                 var wr = from w in joined
-                         where (int)w.Member.OrganizationId == 1 && w.Member.MemberId != originalMemberId
+                         where w.Member.OrganizationId == OrganizationIds.JALRANOR && w.Member.MemberId != originalMemberId
                          select w.Member;
                 foreach (var m in wr)
                 {
@@ -151,7 +151,7 @@ namespace Jalranor.SecretarySystem.Services
                                ce.EventId != Jalranor.Common.Enum.EventIds.TD &&
                                ce.EventId != Jalranor.Common.Enum.EventIds.GoatTying &&
                                !trIds.Contains(ce.MemberId)
-                            && (int)ce.Member.OrganizationId == 1
+                            && ce.Member.OrganizationId == OrganizationIds.JALRANOR
                          select ce;
 
                 contestantEvents.AddRange(wr);
