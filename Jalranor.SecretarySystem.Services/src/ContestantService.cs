@@ -598,12 +598,11 @@ namespace Jalranor.SecretarySystem.Services
         public Task<Member> GetMemberFromMaster(int rodeoId, int memberMasterId)
         {
             var uow = UnitOfWork;
-            // The join matches a master record to rodeo members by ZensavanPersonId. The result
-            // selector swaps the names, so in the anonymous type "m" is the Member and "mm" is the
-            // MemberMaster. SingleOrDefault throws when more than one member of this rodeo shares
-            // the person id.
+            // The join matches a master record to rodeo members by ZensavanPersonId. In the
+            // anonymous type "m" is the Member and "mm" is the MemberMaster. SingleOrDefault throws
+            // when more than one member of this rodeo shares the person id.
             return uow.MemberMasters
-                .Join(uow.Members, mm => mm.ZensavanPersonId, m => m.ZensavanPersonId, (m, mm) => new { m = mm, mm = m })
+                .Join(uow.Members, mm => mm.ZensavanPersonId, m => m.ZensavanPersonId, (mm, m) => new { m = m, mm = mm })
                 .Include(m => m.m.CardLevel)
                 .Include(m => m.m.CardType)
                 .Where(c => c.mm.MemberMasterId == memberMasterId && c.m.RodeoId == rodeoId)
