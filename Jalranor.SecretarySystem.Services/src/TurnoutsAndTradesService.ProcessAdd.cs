@@ -94,18 +94,18 @@ namespace Jalranor.SecretarySystem.Services
                     // Starts from the first non-empty team list and intersects it with every later
                     // non-empty list. People with no teams do not shrink the result, and if no one
                     // has a team, teamId stays 0 and a new team is created further down.
-                    var smallestIntersectionCount = personTeamIds.FirstOrDefault(x => x.Item3 != null && x.Item3.Count > 0)?.Item3 ?? new List<int>();
+                    var commonTeamIds = personTeamIds.FirstOrDefault(x => x.Item3 != null && x.Item3.Count > 0)?.Item3 ?? new List<int>();
                     if (personTeamIds.Count > 1)
                     {
                         for (var i = 1; i < personTeamIds.Count; i++)
                         {
                             if (personTeamIds[i].Item3?.Any() == true)
                             {
-                                smallestIntersectionCount = smallestIntersectionCount.Intersect(personTeamIds[i].Item3).ToList();
+                                commonTeamIds = commonTeamIds.Intersect(personTeamIds[i].Item3).ToList();
                             }
                         }
                     }
-                    teamId = smallestIntersectionCount.FirstOrDefault();
+                    teamId = commonTeamIds.FirstOrDefault();
                 }
 
                 if (nextItem.RelatedPersonModels?.Any() == true)
