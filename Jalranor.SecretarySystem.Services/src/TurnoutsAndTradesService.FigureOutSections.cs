@@ -108,17 +108,17 @@ namespace Jalranor.SecretarySystem.Services
 				else
 				{
 					// sectionRange not able to match, this might be because person is sized - but in different sections, if its > or < than highest perf and lowest perf we can help
-					var oversizeMatch = rangeMap.Where(x => x.Value.Item2 < desiredCompetitionPosition)?.OrderBy(x => x.Value.Item1)?.ToList();
+					var sectionsBefore = rangeMap.Where(x => x.Value.Item2 < desiredCompetitionPosition)?.OrderBy(x => x.Value.Item1)?.ToList();
 					// Sections lying wholly after the desired position, ordered so First() is the
 					// nearest one.
-					var overSizeMatch = rangeMap.Where(x => x.Value.Item1 > desiredCompetitionPosition)?.OrderBy(x => x.Value.Item1)?.ToList();
+					var sectionsAfter = rangeMap.Where(x => x.Value.Item1 > desiredCompetitionPosition)?.OrderBy(x => x.Value.Item1)?.ToList();
 
-					if (oversizeMatch != null && oversizeMatch.Any() && overSizeMatch != null && overSizeMatch.Any())
+					if (sectionsBefore != null && sectionsBefore.Any() && sectionsAfter != null && sectionsAfter.Any())
 					{
 						// can have two possible options here
 
-						var beforeMatch = oversizeMatch.Last();
-						var afterMatch = overSizeMatch.First();
+						var beforeMatch = sectionsBefore.Last();
+						var afterMatch = sectionsAfter.First();
 
 						//normalize the counts take -> count from count difference that is lower
 						//ex. | TO 123 -> M 3, M4, M5, M6, M7, M8 (before was pos 25) |    VS.     | TO 123 -> M 14, M15, M16, M17 (after was pos 33) |
@@ -157,11 +157,11 @@ namespace Jalranor.SecretarySystem.Services
 							findCompEvent = findCompEvents.FirstOrDefault(x => x.SectionNumber == beforeMatch.Key);
 						}
 					}
-					else if (overSizeMatch != null && overSizeMatch.Any())
+					else if (sectionsAfter != null && sectionsAfter.Any())
 					{
 						// always for before
 
-						var beforeMatch = overSizeMatch.First();
+						var beforeMatch = sectionsAfter.First();
 						var sectionNum = beforeMatch.Key;
 
 						tradeGoPosition = beforeMatch.Value.Item3;
@@ -174,11 +174,11 @@ namespace Jalranor.SecretarySystem.Services
 						// use this comp event
 						findCompEvent = findCompEvents.FirstOrDefault(x => x.SectionNumber == sectionNum);
 					}
-					else if (oversizeMatch != null && oversizeMatch.Any())
+					else if (sectionsBefore != null && sectionsBefore.Any())
 					{
 						// always for after
 
-						var afterMatch = oversizeMatch.Last();
+						var afterMatch = sectionsBefore.Last();
 						var sectionNum = afterMatch.Key;
 
 						tradeGoPosition = afterMatch.Value.Item4;
