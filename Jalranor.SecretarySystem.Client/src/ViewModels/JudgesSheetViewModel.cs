@@ -713,12 +713,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             }
             foreach (var eventEntry in SelectedEntry.EventEntries)
             {
-                if (eventEntry.StockId != null)
-                {
-                    AddMessage(MessageType.Error, "You cannot delete an entry with a stock assigned. Remove the stock first and then delete the entry.", "");
-                    return;
-                }
-
                 await EventEntryService.DeleteEventEntry(eventEntry, eventEntry.RodeoId);
             }
             Entries.Remove(SelectedEntry);

@@ -105,16 +105,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // The list load runs without being awaited. A failure or cancellation clears
                     // the busy state and shows a message here, and a quick second change of
                     // season can overlap with the first load.
-                    UpdateRodeosData(true).ContinueWith(callback => {
-                        if (callback.IsFaulted || callback.IsCanceled) {
-                            this.InProgress = false;
-                            this.MessageTextStyle = "StandardDanger";
-                            this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
-                            this.Message = callback.IsFaulted
-                                ? callback.Exception.GetInnermostException().Message
-                                : string.Format("Retrieving List of Rodeos for {0} was cancelled.", (object)this.Operation().ToLower());
-                        }
-                    });
+                    UpdateRodeosData(true).ContinueWith(ShowRodeoListLoadFailure);
                 }
                 NotifyOfPropertyChange(() => SelectedRodeoSeason);
             }
@@ -272,16 +263,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                     // content depends on the mode. Before that, only the heading changes, and
                     // Title is not recomputed because SetTitle is not called here.
                     if (this._rodeos != null) {
-                        UpdateRodeosData(true).ContinueWith(callback => {
-                            if (callback.IsFaulted || callback.IsCanceled) {
-                                this.InProgress = false;
-                                this.MessageTextStyle = "StandardDanger";
-                                this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
-                                this.Message = callback.IsFaulted
-                                    ? callback.Exception.GetInnermostException().Message
-                                    : string.Format("Retrieving List of Rodeos for {0} was cancelled.", (object)this.Operation().ToLower());
-                            }
-                        });
+                        UpdateRodeosData(true).ContinueWith(ShowRodeoListLoadFailure);
                         this.NotifyOfPropertyChange("Rodeos");
                         this.NotifyOfPropertyChange("Title");
                         this.NotifyOfPropertyChange("SubTitle");
@@ -504,6 +486,21 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
 
         private void SetTitle() {
             this.Title = this.Operation() + " Rodeo";
+        }
+
+        /// <summary>
+        /// Continuation of a list load that is not awaited: a failure or cancellation clears the
+        /// busy state and shows a message.
+        /// </summary>
+        private void ShowRodeoListLoadFailure(Task callback) {
+            if (callback.IsFaulted || callback.IsCanceled) {
+                this.InProgress = false;
+                this.MessageTextStyle = "StandardDanger";
+                this.Heading = string.Format("Error getting {0} List", (object)this.Operation());
+                this.Message = callback.IsFaulted
+                    ? callback.Exception.GetInnermostException().Message
+                    : string.Format("Retrieving List of Rodeos for {0} was cancelled.", (object)this.Operation().ToLower());
+            }
         }
 
         public async Task UpdateRodeosData(bool refreshRodeosView) {
