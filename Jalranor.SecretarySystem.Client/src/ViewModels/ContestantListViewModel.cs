@@ -627,7 +627,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 				if (result.HasValue && result == true)
 				{
-					if (vm.AddAsReplacement)
+					// With no contestant selected a replacement goes to the branch below, which
+					// stops at its NoSelectedError check.
+					if (vm.AddAsReplacement && vm.SelectedContestant != null)
 					{
 						// Copy from masterfile
 
@@ -661,9 +663,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 						bool isAddComplete = false;
 						do
 						{
-							// A null MemberId is looked up as 0 here. Declining the prompt ends
+							// A null contestant or MemberId is looked up as 0 here, so the
+							// NoSelectedError check below is reached. Declining the prompt ends
 							// this loop with a code that does not restart the outer loop.
-							if (await ContestantService.GetMemberFromMaster(RodeoId, vm.SelectedContestant.MemberId.GetValueOrDefault()) != null)
+							if (await ContestantService.GetMemberFromMaster(RodeoId, vm.SelectedContestant?.MemberId ?? 0) != null)
 							{
 								if (!AskYesNoQuestion("Already Assigned", @"This contestant has already been assigned to this rodeo, are you sure you want to continue?"))
 								{
