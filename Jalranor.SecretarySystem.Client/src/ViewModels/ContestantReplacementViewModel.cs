@@ -502,8 +502,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			Contestant = contestant;
 
 			// GetHistory runs after Contestant is set because it reads
-			// Contestant.Contestant.MemberId, and it overwrites the team fields and CanUndo set
-			// above when a history exists.
+			// Contestant.Contestant.MemberId, and it overwrites the team fields when a history
+			// exists; CanUndo keeps the team check made above.
 			await GetHistory();
 
 			if(hasTeammate && !_beenReplaced) {
@@ -537,8 +537,6 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				var newHeeler = _replacementHistory.Team1.Members.Where(t => t.EventId == EventIds.TRHL).FirstOrDefault();
 				if(newHeeler != null)
 					NewHeeler = newHeeler.Member;
-
-				CanUndo = true;
 			}
 		}
 
