@@ -469,9 +469,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                     cModel.IsTeam = true;
                     var teamMember = await CheckForTRTeam(e);
                     // For a relay team the partner found by CheckForTRTeam fills the Heading or
-                    // Heeling side and this entry's member fills the other side.
-                    cModel.Primary = teamMember.EventId == Common.Enum.EventIds.TRHD ? teamMember.Member : e.Member;
-                    cModel.Second = teamMember.EventId == Common.Enum.EventIds.TRHL ? teamMember.Member : e.Member;
+                    // Heeling side and this entry's member fills the other side; with no partner
+                    // found (any other team type) this entry's member fills both sides.
+                    cModel.Primary = teamMember?.EventId == Common.Enum.EventIds.TRHD ? teamMember.Member : e.Member;
+                    cModel.Second = teamMember?.EventId == Common.Enum.EventIds.TRHL ? teamMember.Member : e.Member;
                     cModel.Members = new List<Member> { cModel.Primary, cModel.Second };
                     // All entries for this team in the same competition event are stored so Save
                     // can pair each source entry by event.
