@@ -291,11 +291,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
                     // Trade history is dropped and all lists reload so that Save/Undo is decided
                     // again from fresh data.
-                    ClearTradeValues();
-
-                    // Reloads eligible performances for the current contestant entry, which in
-                    // turn refreshes the target grid.
-                    LoadCompetitions();
+                    await ClearTradeValues();
                     ShowMessage("Trade was successful");
                 }
             }
@@ -311,16 +307,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         /// <summary>
-        /// Order matters: history is cleared before LoadData resets PreviousTrade, then
+        /// Order matters: history is cleared before LoadData resets PreviousTrade; the entry
+        /// LoadData selects then reloads the performances and, through them, the target grid, where
         /// LoadContestants rebuilds undo history from the server.
         /// </summary>
-        private async void ClearTradeValues()
+        private async Task ClearTradeValues()
         {
             PreviousTrade.Clear();
             //Reset contestant modesl
             ContestantEventEntries.Clear();
             await LoadData();
-            LoadContestants();
         }
 
         /// <summary>
@@ -335,7 +331,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     await TradeService.Undo(th);
                 }
-                ClearTradeValues();
+                await ClearTradeValues();
                 ShowMessage("Undo was successful");
             }
             catch (ApplicationException ae)
