@@ -34,6 +34,7 @@ namespace Jalranor.SecretarySystem.Tests
             container.RegisterSingleton(typeof(IRealTimeScoringService), null, typeof(RealTimeScoringService));
             var (rodeo, rides) = AddTimedGo();
             ApplicationState.CurrentUser = new Account { UserName = CentralWebApi.UserName, MemberNumber = 4242, IsSecretary = true };
+            ApplicationState.IsNetworkConnected = true;
             IoC.Get<IUserSettingService>().SaveUserSetting(UserSettingType.UseRealTimeScoring, "true");
             var realTimeScoring = IoC.Get<IRealTimeScoringService>();
 
@@ -49,6 +50,30 @@ namespace Jalranor.SecretarySystem.Tests
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
                 Assert.Empty(unitOfWork.RealTimeScoringItems);
+            }
+        }
+
+        [Fact]
+        public async Task RealTimeScoring_TurnedOff_LeavesQueuedScoresUnsent()
+        {
+            _ = CentralWebApi.DataFolder;
+            TestDatabase.CreateFresh();
+            var container = AppServices.Create();
+            container.RegisterSingleton(typeof(IRealTimeScoringService), null, typeof(RealTimeScoringService));
+            var (rodeo, rides) = AddTimedGo();
+            ApplicationState.CurrentUser = new Account { UserName = CentralWebApi.UserName, MemberNumber = 4242, IsSecretary = true };
+            ApplicationState.IsNetworkConnected = true;
+            IoC.Get<IUserSettingService>().SaveUserSetting(UserSettingType.UseRealTimeScoring, "false");
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                unitOfWork.RealTimeScoringItems.Add(new RealTimeScoringItem { SyncId = rides[0].RideResultId, ScoreDate = DateTime.UtcNow, IsAdded = true, IsRideResult = true });
+                unitOfWork.SaveChanges();
+            }
+
+            await IoC.Get<IRealTimeScoringService>().ProcessScores(rodeo.RodeoId);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(0, Assert.Single(unitOfWork.RealTimeScoringItems).ProcessingAttemptCount);
             }
         }
 

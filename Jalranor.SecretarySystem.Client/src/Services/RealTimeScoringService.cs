@@ -63,7 +63,7 @@ namespace Jalranor.SecretarySystem.Client.Services
     
     public async Task ProcessScores(int rodeoId)
       {
-      if (!await GetUseRealTimeScoring().ConfigureAwait(false) &&
+      if (!await GetUseRealTimeScoring().ConfigureAwait(false) ||
           !ApplicationState.IsNetworkConnected || Working)
         return;
 
