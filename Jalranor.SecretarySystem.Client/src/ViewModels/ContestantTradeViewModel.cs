@@ -464,7 +464,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 {
                     cModel.IsTeam = true;
                     var teamMember = await CheckForTRTeam(e);
-                    // For a relay team the partner found by CheckForTRTeam fills the Heading or
+                    // For a team-roping team the partner found by CheckForTRTeam fills the Heading or
                     // Heeling side and this entry's member fills the other side; with no partner
                     // found (any other team type) this entry's member fills both sides.
                     cModel.Primary = teamMember?.EventId == Common.Enum.EventIds.TRHD ? teamMember.Member : e.Member;
@@ -566,15 +566,15 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
         }
 
         /// <summary>
-        /// Returns the other member of a relay team for this entry, or null when the entry has no
-        /// team, the team is not a relay team, or no other member is found.
+        /// Returns the other member of a team-roping (event) team for this entry, or null when the
+        /// entry has no team, the team is not an event team, or no other member is found.
         /// </summary>
         private async Task<TeamMember> CheckForTRTeam(EventEntry ce)
         {
             TeamMember teamMember = null;
             if (ce.TeamId.HasValue)
             {
-                if (TeamService.GetTeamType(ce.TeamId.Value) == Common.Enum.TeamTypeIds.Relay)
+                if (TeamService.GetTeamType(ce.TeamId.Value) == Common.Enum.TeamTypeIds.Event)
                 {
                     teamMember = (await TeamService.GetTeamMembersForTeam(ce.TeamId)).Where(t => t.MemberId != ce.MemberId.Value).FirstOrDefault();
                 }
