@@ -56,7 +56,7 @@ namespace Jalranor.SecretarySystem.Services
                         }
 
                         var removedTeamMember = history.Team2.Members
-                            .FirstOrDefault(m => m.MemberId == history.MemberId1);
+                            .FirstOrDefault(m => m.MemberId == history.MemberId2);
                         var mbr2Id = history.MemberId2.Value;
                         // This picks the first member of the temporary team who is not the
                         // incoming contestant, so it assumes a two-member team.
