@@ -879,13 +879,16 @@ public class PlacementService : ServiceBase, IPlacementService
                 currentPosition = position;
             }
 
-            var first = rideResult.First();
+            // A copy of the group's first ride, so the totals written below stay off the shared
+            // ride list that winnings are summed from.
+            var first = new RideResult { EventEntry = rideResult.First().EventEntry, Member = rideResult.First().Member };
+            first.CopyFrom(rideResult.First());
 
             // Contestants with no time or a zero score get place 999, ranking them below every
             // real placing.
             first.Place = (gotDidnt ? 999 : currentPosition);
-            // Totals are written onto the group's first ride. That ride alone represents the
-            // member from here on.
+            // Totals are written onto the copy of the group's first ride. That copy alone
+            // represents the member from here on.
             first.PayoffMoney = rideResult.Sum(g => g.PayoffMoney);
             first.GroundMoney = rideResult.Sum(g => g.GroundMoney);
             first.AverageTime = averageScore;
@@ -944,8 +947,8 @@ public class PlacementService : ServiceBase, IPlacementService
 
     internal virtual async Task<List<RideResult>> GetAllRidesForRodeoAsync(int rodeoId)
     {
-        // Loaded untracked with entry, competition event and member. Places and totals written
-        // onto these rides during ranking are not saved.
+        // Loaded untracked with entry, competition event and member. Ranking writes its places
+        // and totals onto copies of these rides, and none of them is saved.
         return await UnitOfWork.Rides.Where(r => r.RodeoId == rodeoId).Include(r => r.EventEntry).Include(r => r.CompetitionEvent).Include(r => r.Member).AsNoTracking().ToListAsync();
     }
 

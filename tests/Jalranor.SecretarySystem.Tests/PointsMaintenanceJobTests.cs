@@ -199,6 +199,33 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task Standings_CountEachRidesWinningsOnce_ForAMemberWithTwoRides()
+        {
+            // Ann won 100 in go 1 and 50 in go 2; Bo rode go 1 only.
+            var go = CreateGo();
+            var ceIds = new List<int> { go.CompetitionEventId };
+            List<RideResult> allRides;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competition = unitOfWork.Competitions.Single(c => c.RodeoId == go.RodeoId);
+                var go2 = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = go.RodeoId, Competition = competition, EventId = EventIds.BB, GoNumber = 2, GoType = GoType.LongGo });
+                foreach (var (ce, memberId, score, money) in new[] { ((CompetitionEvent)null, go.MemberIds[0], 80m, 100m), (null, go.MemberIds[1], 70m, 0m), (go2, go.MemberIds[0], 75m, 50m) })
+                {
+                    var entry = ce == null ? unitOfWork.EventEntries.Single(e => e.MemberId == memberId) : unitOfWork.EventEntries.Add(new EventEntry { RodeoId = go.RodeoId, CompetitionEvent = ce, MemberId = memberId, CompetitionPosition = 1, GoPosition = 1 });
+                    unitOfWork.Rides.Add(new RideResult { RodeoId = go.RodeoId, CompetitionEventId = entry.CompetitionEventId, CompetitionEvent = ce, EventEntry = entry, MemberId = memberId, TotalScore = score, PayoffMoney = money, RideCodeId = RideCodeIds.Competed });
+                }
+
+                unitOfWork.SaveChanges();
+                ceIds.Add(go2.CompetitionEventId);
+                allRides = unitOfWork.Rides.Where(r => r.RodeoId == go.RodeoId).Include(r => r.EventEntry).Include(r => r.CompetitionEvent).Include(r => r.Member).AsNoTracking().ToList();
+            }
+
+            var standings = await ((PlacementService)IoC.Get<IPlacementService>()).GetStandings(false, go.RodeoId, EventIds.BB, new List<int?> { null }, false, ceIds, allRides);
+
+            Assert.Equal(150m, standings.Single(s => s.MemberId == go.MemberIds[0]).Winnings);
+        }
+
+        [Fact]
         public void RideCodes_ListsAllCodes_OrOnlyDisqualifiedAndInjured()
         {
             TestDatabase.CreateFresh();
