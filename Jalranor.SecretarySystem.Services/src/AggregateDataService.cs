@@ -84,8 +84,8 @@ namespace Jalranor.SecretarySystem.Services
                 .Where(x => memberIds.Contains(x.MemberId) &&
                          rodeoIds.Contains(x.Member.RodeoId) &&
                          eventIds.Contains(x.EventId))
-                .GroupBy(x => x.MemberId)
-                .ToDictionaryAsync(g => g.Key, g => g.Select(tm => tm.TeamId).Distinct().ToList());
+                .GroupBy(x => new { x.MemberId, x.EventId })
+                .ToDictionaryAsync(g => (g.Key.MemberId, g.Key.EventId), g => g.Select(tm => tm.TeamId).Distinct().ToList());
 
             LoggerService.Instance.Info($"PERF: LoadEligibilityCache - Query 2 (MemberTeams) completed in {stopwatch.ElapsedMilliseconds}ms, Count={cache.MemberTeams.Count}", rodeoIds.FirstOrDefault());
             stopwatch.Restart();
@@ -150,11 +150,10 @@ namespace Jalranor.SecretarySystem.Services
                 ? cache.RodeoTeamEntries[rodeoId] 
                 : new List<int>();
                 
-            // MemberTeams is keyed by member alone, so a member's teams from every rodeo and event
-            // given to the loader are pooled here, unlike the per-rodeo, per-event query in
-            // IsEligible.
-            List<int> memberTeams = cache.MemberTeams.ContainsKey(memberId) 
-                ? cache.MemberTeams[memberId] 
+            // MemberTeams is keyed by member and event, so only the member's teams in this event
+            // count, as in the per-event query in IsEligible.
+            List<int> memberTeams = cache.MemberTeams.ContainsKey((memberId, eventId)) 
+                ? cache.MemberTeams[(memberId, eventId)] 
                 : new List<int>();
 
             // The cache path applies the same "more than one shared team" rule as the database

@@ -11,7 +11,7 @@ namespace Jalranor.SecretarySystem.Services
     {
         public Dictionary<int, List<int>> RodeoTeamEntries { get; set; }
 
-        public Dictionary<int, List<int>> MemberTeams { get; set; }
+        public Dictionary<(int MemberId, EventIds EventId), List<int>> MemberTeams { get; set; }
 
         public Dictionary<int, RodeoTypeIds?> RodeoTypes { get; set; }
 
@@ -26,7 +26,7 @@ namespace Jalranor.SecretarySystem.Services
         public EligibilityCache()
         {
             RodeoTeamEntries = new Dictionary<int, List<int>>();
-            MemberTeams = new Dictionary<int, List<int>>();
+            MemberTeams = new Dictionary<(int, EventIds), List<int>>();
             RodeoTypes = new Dictionary<int, RodeoTypeIds?>();
             Turnouts = new HashSet<(int, int?, EventIds)>();
             QualifiedRideResults = new Dictionary<(int, int), List<int>>();

@@ -78,6 +78,40 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.DoesNotContain(await teamService.GetTeamsAsync(rodeoId, false), t => t.TeamTypeId == TeamTypeIds.Circuit);
         }
 
+        [Fact]
+        public async Task AverageEligibility_FromACacheOfBothRopingEvents_CountsOnlyTheTeamsOfTheEvent()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            int rodeoId, hankId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Team Rodeo", StartDate = new DateTime(2024, 7, 4), EndDate = new DateTime(2024, 7, 4) });
+                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1 });
+                var heading = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHD, GoNumber = 1, GoType = GoType.LongGo });
+                var heeling = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHL, GoNumber = 1, GoType = GoType.LongGo });
+                unitOfWork.SaveChanges();
+                // Hank heads for team 1 and heels for team 2, one entered team in each event.
+                var hank = AddMember(unitOfWork, rodeo.RodeoId, "Hank", 21, EventIds.TRHD);
+                foreach (var (number, eventId, go) in new[] { (1, EventIds.TRHD, heading), (2, EventIds.TRHL, heeling) })
+                {
+                    var team = unitOfWork.Teams.Add(new Team { RodeoId = rodeo.RodeoId, Name = "Team " + number, Number = number, TeamTypeId = TeamTypeIds.Event });
+                    unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = hank, EventId = eventId, SequenceNumber = number });
+                    unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeo.RodeoId, CompetitionEvent = go, Member = hank, EventTeam = team, CompetitionPosition = 1, GoPosition = 1 });
+                }
+                unitOfWork.SaveChanges();
+                (rodeoId, hankId) = (rodeo.RodeoId, hank.MemberId);
+            }
+            var aggregates = IoC.Get<IAggregateDataService>();
+
+            Assert.True(await aggregates.IsEligible(rodeoId, EventIds.TRHD, hankId));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var cache = await aggregates.LoadEligibilityCache(unitOfWork, new List<int> { rodeoId }, new List<int> { hankId }, new List<EventIds> { EventIds.TRHD, EventIds.TRHL });
+                Assert.True(aggregates.IsEligibleFromCache(rodeoId, EventIds.TRHD, hankId, null, cache));
+            }
+        }
+
         private static Member AddMember(SecretarySystemUnitOfWork unitOfWork, int rodeoId, string firstName, int memberNumber, EventIds eventId)
         {
             var member = unitOfWork.Members.Add(new Member { RodeoId = rodeoId, FirstName = firstName, LastName = "Rider", MemberNumber = memberNumber, OrganizationId = OrganizationIds.JALRANOR, CardTypeId = CardTypeIds.JALRANORCard, CardLevelId = CardLevelIds.CardFull, Active = true });
