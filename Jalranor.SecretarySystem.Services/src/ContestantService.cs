@@ -388,6 +388,9 @@ namespace Jalranor.SecretarySystem.Services
                 destination = new Member();
             }
 
+            // Names, member number, organization and card come over by property name, as the
+            // download's copy does, before the defaults below read them.
+            source.Copy(destination, true);
             destination.Active = true;
             destination.ZensavanPersonId = source.ZensavanId;
             destination.PaymentOptionId = source.PaymentOptionId;

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data;
 using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Models;
 using Xunit;
@@ -243,6 +244,18 @@ namespace Jalranor.SecretarySystem.Tests
 
             Assert.False(await contestantEventService.HasEvents(rodeo.RodeoId, member.MemberId));
             Assert.Null(await contestantService.GetMember(rodeo.RodeoId, member.MemberId));
+        }
+
+        [Fact]
+        public async Task AddPersonAsMember_SavesThePersonsNamesNumberAndOrganization()
+        {
+            var rodeo = CreateRodeo(out _);
+            var person = new Jalranor.Common.Models.PersonModel { FirstName = "Ada", LastName = "Zane", MemberNumber = 11, OrganizationId = OrganizationIds.WPRA, CardTypeId = CardTypeIds.WPRACard, HometownStateId = StateIds.Wyoming };
+
+            var member = await ((ContestantService)IoC.Get<IContestantService>()).AddPersonAsMember(person, rodeo.RodeoId);
+
+            var saved = await IoC.Get<IContestantService>().GetMember(rodeo.RodeoId, member.MemberId);
+            Assert.Equal(("Ada", "Zane", 11, OrganizationIds.WPRA, CardTypeIds.WPRACard), (saved.FirstName, saved.LastName, saved.MemberNumber, saved.OrganizationId, saved.CardTypeId));
         }
 
         private static Rodeo CreateRodeo(out int competitionEventId)
