@@ -16,11 +16,11 @@ namespace Jalranor.SecretarySystem.Services
         public async Task<List<State>> GetForRodeo(int rodeoId)
         {
                 var uow = UnitOfWork;
-                // The states are not joined to the rodeo, so this yields every state once per
-                // rodeo row with this id, and an empty list when no rodeo matches.
+                // The rodeo's own state, through its RodeoStateId; an empty list when no rodeo
+                // matches or the rodeo has no state.
                 return await (from r in uow.Rodeos
                               from s in uow.States
-                              where r.RodeoId == rodeoId
+                              where r.RodeoId == rodeoId && s.StateId == r.RodeoStateId
                               select s).ToListAsync();
         }
 

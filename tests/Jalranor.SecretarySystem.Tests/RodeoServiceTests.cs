@@ -55,5 +55,21 @@ namespace Jalranor.SecretarySystem.Tests
                 Assert.Empty(unitOfWork.Members);
             }
         }
+
+        [Fact]
+        public async Task GetForRodeo_ReturnsTheRodeosStateOnly()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            int rodeoId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Cody", RodeoCity = "Cody", RodeoStateId = StateIds.Wyoming, StartDate = DateTime.Today, EndDate = DateTime.Today });
+                unitOfWork.SaveChanges();
+                rodeoId = rodeo.RodeoId;
+            }
+
+            Assert.Equal(new[] { StateIds.Wyoming }, (await IoC.Get<IStateService>().GetForRodeo(rodeoId)).Select(s => s.StateId));
+        }
     }
 }
