@@ -221,16 +221,15 @@ namespace Jalranor.SecretarySystem.Data
         /// </summary>
         public void RefreshContextCollection()
         {
-            // The query is lazy; it is run again when Refresh enumerates it, after every entry has
-            // become Unchanged, so it yields nothing by then.
-            var entities = this.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged);
+            // The changed entries are listed before their states are reset, so Refresh gets them.
+            var entities = this.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList();
             foreach (var entity in entities)
             {
                 entity.State = EntityState.Unchanged;
             }
 
             var objectContext = ((IObjectContextAdapter)this).ObjectContext;
-            objectContext.Refresh(System.Data.Entity.Core.Objects.RefreshMode.StoreWins, entities);
+            objectContext.Refresh(System.Data.Entity.Core.Objects.RefreshMode.StoreWins, entities.Select(e => e.Entity));
         }
 
         /// <summary>

@@ -44,5 +44,22 @@ namespace Jalranor.SecretarySystem.Tests
                 Assert.Equal(1, unitOfWork.Database.SqlQuery<int>("SELECT COUNT(*) FROM __MigrationHistory").Single());
             }
         }
+
+        [Fact]
+        public void RefreshContextCollection_GivesAnEditedEntityTheStoredValues()
+        {
+            TestDatabase.CreateFresh();
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var state = unitOfWork.States.Single(s => s.StateId == StateIds.Texas);
+                state.Description = "Edited";
+                unitOfWork.Database.ExecuteSqlCommand("UPDATE State SET Description = @p0 WHERE StateId = @p1", "Stored", (int)StateIds.Texas);
+
+                unitOfWork.RefreshContextCollection();
+
+                Assert.Equal("Stored", state.Description);
+                Assert.False(unitOfWork.ContextHasChanges());
+            }
+        }
     }
 }
