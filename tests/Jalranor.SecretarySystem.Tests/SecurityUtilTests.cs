@@ -1,3 +1,5 @@
+using Jalranor.Common.Logging;
+using Jalranor.Common.Logging.Models;
 using Jalranor.Common.Util;
 using Xunit;
 
@@ -22,6 +24,23 @@ namespace Jalranor.SecretarySystem.Tests
         {
             Assert.Null(SecurityUtil.DecryptUsername(SecurityUtil.EncryptString("nopassword"), true));
             Assert.Null(SecurityUtil.DecryptUsername("secretary\n", false));
+        }
+
+        [Fact]
+        public void LoggerBase_WarnWithTaskType_RecordsAWarning()
+        {
+            var logger = new LastItemLogger();
+
+            logger.Warn(LogTaskType.Unknown, "warning");
+
+            Assert.Equal(LogLevel.Warn, logger.Item.LogLevel);
+        }
+
+        private class LastItemLogger : LoggerBase
+        {
+            public ApplicationLogItem Item { get; private set; }
+
+            public override void Log(ApplicationLogItem item) => Item = item;
         }
     }
 }

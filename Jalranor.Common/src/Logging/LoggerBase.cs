@@ -56,7 +56,7 @@ namespace Jalranor.Common.Logging
         }
 
         /// <summary>
-        /// This overload skips the level check and builds the item with LogLevel.Info, not Debug.
+        /// This overload skips the level check.
         /// </summary>
         public virtual void Debug(LogTaskType taskType, string message, object obj = null)
         {
@@ -64,7 +64,7 @@ namespace Jalranor.Common.Logging
             {
                 TaskType = taskType,
                 Message = message,
-                LogLevel = LogLevel.Info,
+                LogLevel = LogLevel.Debug,
                 UserName = UserName,
                 Detail = new ApplicationLogDetail { Item = obj }
             };
@@ -88,8 +88,8 @@ namespace Jalranor.Common.Logging
         }
 
         /// <summary>
-        /// Skips the level check and records LogLevel.Info. A rodeoId of 0 is kept here, because
-        /// this path never applies the 0 to null mapping.
+        /// Skips the level check. A rodeoId of 0 is kept here, because this path never applies the
+        /// 0 to null mapping.
         /// </summary>
         public virtual void Debug(LogTaskType taskType, string message, int rodeoId, object obj = null)
         {
@@ -97,7 +97,7 @@ namespace Jalranor.Common.Logging
             {
                 TaskType = taskType,
                 Message = message,
-                LogLevel = LogLevel.Info,
+                LogLevel = LogLevel.Debug,
                 RodeoId = rodeoId,
                 UserName = UserName,
                 Detail = new ApplicationLogDetail { Item = obj }
@@ -203,8 +203,7 @@ namespace Jalranor.Common.Logging
         }
 
         /// <summary>
-        /// Skips the level check and records LogLevel.Info, so these entries do not show up as
-        /// warnings.
+        /// Skips the level check.
         /// </summary>
         public virtual void Warn(LogTaskType taskType, string message, object obj = null)
         {
@@ -212,7 +211,7 @@ namespace Jalranor.Common.Logging
             {
                 TaskType = taskType,
                 Message = message,
-                LogLevel = LogLevel.Info,
+                LogLevel = LogLevel.Warn,
                 UserName = UserName,
                 Detail = new ApplicationLogDetail { Item = obj }
             };
@@ -244,8 +243,7 @@ namespace Jalranor.Common.Logging
         }
 
         /// <summary>
-        /// Skips the level check and records LogLevel.Info. RodeoId is stored unchanged, 0
-        /// included.
+        /// Skips the level check. RodeoId is stored unchanged, 0 included.
         /// </summary>
         public virtual void Warn(LogTaskType taskType, string message, int rodeoId, object obj = null)
         {
@@ -253,7 +251,7 @@ namespace Jalranor.Common.Logging
             {
                 TaskType = taskType,
                 Message = message,
-                LogLevel = LogLevel.Info,
+                LogLevel = LogLevel.Warn,
                 RodeoId = rodeoId,
                 UserName = UserName,
                 Detail = new ApplicationLogDetail { Item = obj }
