@@ -20,7 +20,12 @@ namespace Jalranor.Common.DependencyInjection
         {
             // Each call adds another binding. For an interface bound twice, GetAll returns both,
             // while Ninject's Get fails because the binding is ambiguous.
-            Kernel.Bind(interfaceType).To(concreteType);
+            var binding = Kernel.Bind(interfaceType).To(concreteType);
+            // Request keeps Ninject's default: outside a web request its request scope is transient.
+            if (scope == IoC.Scope.Singleton)
+            {
+                binding.InSingletonScope();
+            }
         }
 
         public void Bind<TInterface, TConcrete>() where TConcrete : TInterface
