@@ -29,13 +29,7 @@ namespace Jalranor.SecretarySystem.Tests
         public async Task RealTimeScoring_PostsATimedGosTimes_AndSendsARidesRemoval()
         {
             var data = CentralWebApi.DataFolder;
-            TestDatabase.CreateFresh();
-            var container = AppServices.Create();
-            container.RegisterSingleton(typeof(IRealTimeScoringService), null, typeof(RealTimeScoringService));
-            var (rodeo, rides) = AddTimedGo();
-            ApplicationState.CurrentUser = new Account { UserName = CentralWebApi.UserName, MemberNumber = 4242, IsSecretary = true };
-            ApplicationState.IsNetworkConnected = true;
-            IoC.Get<IUserSettingService>().SaveUserSetting(UserSettingType.UseRealTimeScoring, "true");
+            var (rodeo, rides) = StartRealTimeScoring("true");
             var realTimeScoring = IoC.Get<IRealTimeScoringService>();
 
             await realTimeScoring.ProcessScores(rodeo.RodeoId, rides.Select(r => r.RideResultId).ToList(), new List<int>(), new List<int>());
@@ -57,13 +51,7 @@ namespace Jalranor.SecretarySystem.Tests
         public async Task RealTimeScoring_TurnedOff_LeavesQueuedScoresUnsent()
         {
             _ = CentralWebApi.DataFolder;
-            TestDatabase.CreateFresh();
-            var container = AppServices.Create();
-            container.RegisterSingleton(typeof(IRealTimeScoringService), null, typeof(RealTimeScoringService));
-            var (rodeo, rides) = AddTimedGo();
-            ApplicationState.CurrentUser = new Account { UserName = CentralWebApi.UserName, MemberNumber = 4242, IsSecretary = true };
-            ApplicationState.IsNetworkConnected = true;
-            IoC.Get<IUserSettingService>().SaveUserSetting(UserSettingType.UseRealTimeScoring, "false");
+            var (rodeo, rides) = StartRealTimeScoring("false");
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
                 unitOfWork.RealTimeScoringItems.Add(new RealTimeScoringItem { SyncId = rides[0].RideResultId, ScoreDate = DateTime.UtcNow, IsAdded = true, IsRideResult = true });
@@ -75,6 +63,21 @@ namespace Jalranor.SecretarySystem.Tests
             {
                 Assert.Equal(0, Assert.Single(unitOfWork.RealTimeScoringItems).ProcessingAttemptCount);
             }
+        }
+
+        /// <summary>
+        /// A fresh database with the timed go below, its secretary signed in, the network up and
+        /// the UseRealTimeScoring setting as given.
+        /// </summary>
+        private static (Rodeo rodeo, List<RideResult> rides) StartRealTimeScoring(string useRealTimeScoring)
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create().RegisterSingleton(typeof(IRealTimeScoringService), null, typeof(RealTimeScoringService));
+            var (rodeo, rides) = AddTimedGo();
+            ApplicationState.CurrentUser = new Account { UserName = CentralWebApi.UserName, MemberNumber = 4242, IsSecretary = true };
+            ApplicationState.IsNetworkConnected = true;
+            IoC.Get<IUserSettingService>().SaveUserSetting(UserSettingType.UseRealTimeScoring, useRealTimeScoring);
+            return (rodeo, rides);
         }
 
         /// <summary>

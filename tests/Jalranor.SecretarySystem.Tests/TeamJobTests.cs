@@ -27,11 +27,7 @@ namespace Jalranor.SecretarySystem.Tests
             int rodeoId, competitionId, adaId;
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
-                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Team Rodeo", StartDate = new DateTime(2024, 7, 4), EndDate = new DateTime(2024, 7, 4) });
-                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1 });
-                var heading = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHD, GoNumber = 1, GoType = GoType.LongGo });
-                var heeling = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHL, GoNumber = 1, GoType = GoType.LongGo });
-                unitOfWork.SaveChanges();
+                var (rodeo, competition, heading, heeling) = AddRopingGo(unitOfWork);
                 var ada = AddMember(unitOfWork, rodeo.RodeoId, "Ada", 11, EventIds.BB);
                 var hank = AddMember(unitOfWork, rodeo.RodeoId, "Hank", 21, EventIds.TRHD);
                 var lou = AddMember(unitOfWork, rodeo.RodeoId, "Lou", 22, EventIds.TRHL);
@@ -86,11 +82,7 @@ namespace Jalranor.SecretarySystem.Tests
             int rodeoId, hankId;
             using (var unitOfWork = new SecretarySystemUnitOfWork())
             {
-                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Team Rodeo", StartDate = new DateTime(2024, 7, 4), EndDate = new DateTime(2024, 7, 4) });
-                var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1 });
-                var heading = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHD, GoNumber = 1, GoType = GoType.LongGo });
-                var heeling = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHL, GoNumber = 1, GoType = GoType.LongGo });
-                unitOfWork.SaveChanges();
+                var (rodeo, _, heading, heeling) = AddRopingGo(unitOfWork);
                 // Hank heads for team 1 and heels for team 2, one entered team in each event.
                 var hank = AddMember(unitOfWork, rodeo.RodeoId, "Hank", 21, EventIds.TRHD);
                 foreach (var (number, eventId, go) in new[] { (1, EventIds.TRHD, heading), (2, EventIds.TRHL, heeling) })
@@ -110,6 +102,19 @@ namespace Jalranor.SecretarySystem.Tests
                 var cache = await aggregates.LoadEligibilityCache(unitOfWork, new List<int> { rodeoId }, new List<int> { hankId }, new List<EventIds> { EventIds.TRHD, EventIds.TRHL });
                 Assert.True(aggregates.IsEligibleFromCache(rodeoId, EventIds.TRHD, hankId, null, cache));
             }
+        }
+
+        /// <summary>
+        /// A saved rodeo with one performance holding a heading and a heeling go.
+        /// </summary>
+        private static (Rodeo rodeo, Competition competition, CompetitionEvent heading, CompetitionEvent heeling) AddRopingGo(SecretarySystemUnitOfWork unitOfWork)
+        {
+            var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Team Rodeo", StartDate = new DateTime(2024, 7, 4), EndDate = new DateTime(2024, 7, 4) });
+            var competition = unitOfWork.Competitions.Add(new Competition { Rodeo = rodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1 });
+            var heading = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHD, GoNumber = 1, GoType = GoType.LongGo });
+            var heeling = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = rodeo, Competition = competition, EventId = EventIds.TRHL, GoNumber = 1, GoType = GoType.LongGo });
+            unitOfWork.SaveChanges();
+            return (rodeo, competition, heading, heeling);
         }
 
         private static Member AddMember(SecretarySystemUnitOfWork unitOfWork, int rodeoId, string firstName, int memberNumber, EventIds eventId)
