@@ -255,17 +255,17 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // and each change raises the error notifications that many times.
             PropertyChanged += PropertyChangedHandler;
 
-            // Lookup lists and defaults are filled only for a new competition; in edit mode these
-            // collections are left as they are.
+            // Lookup lists are filled for every competition; defaults are set only for a new
+            // competition, so in edit mode the stored settings are kept.
+            SetEnumCollection(AdvancementTypes, false, BracketAdvanceType.Unknown);
+            SetEnumCollection(FillOrders, false, OrderOfFillType.Unknown);
+            SetEnumCollection(PlacementTypes, false, PlacementType.Unknown);
+            // Final types show the enum name and description, for example "Slack-" followed by
+            // its description; the others show the description only.
+            SetEnumCollection(FinalTypes, true, FinalType.Unknown);
+
             if (!IsEditMode)
             {
-                SetEnumCollection(AdvancementTypes, false, BracketAdvanceType.Unknown);
-                SetEnumCollection(FillOrders, false, OrderOfFillType.Unknown);
-                SetEnumCollection(PlacementTypes, false, PlacementType.Unknown);
-                // Final types show the enum name and description, for example "Slack-" followed by
-                // its description; the others show the description only.
-                SetEnumCollection(FinalTypes, true, FinalType.Unknown);
-
                 AdvancementType = BracketAdvanceType.StandardTop;
                 FillOrder = OrderOfFillType.TopToBottom;
                 PlacementType = PlacementType.Place;
