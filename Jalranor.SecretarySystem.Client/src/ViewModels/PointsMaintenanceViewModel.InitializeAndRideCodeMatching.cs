@@ -77,7 +77,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             // Existing selections are kept only when the task reports true and the entry's first
             // ride is a reride. Otherwise the ride code is reset to the entry's own and the reride
             // and turnout choices are cleared. Reading x.Result blocks until the task completes.
-            if (!(x.Result && SelectedItem.FirstRide != null && SelectedItem.FirstRide.RideCodeId == RideCodeIds.Reride))
+            if (!(x.Result && SelectedItem?.FirstRide != null && SelectedItem.FirstRide.RideCodeId == RideCodeIds.Reride))
             {
                 // With no item or first ride this looks up None. If the list has no matching code,
                 // the result is null.

@@ -316,7 +316,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                                                   // to the first ride's code, or Good when there is
                                                   // none. The reride and turnout picks are cleared in
                                                   // that case.
-                                                  if (!x.Result || SelectedItem.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckedOff)
+                                                  if (!x.Result || SelectedItem?.FirstRide == null || SelectedItem.FirstRide.RideCodeId != RideCodeIds.BuckedOff)
                                                   {
                                                       // Assigning SelectedRideCode here re-enters this
                                                       // setter. It does not loop, because it either sets
