@@ -600,10 +600,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             if(Report.Title == "Performance Placement Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
                     var l = new List<EventIds> { EventIds.GB, EventIds.SB, EventIds.BR, EventIds.TD, EventIds.TRHL, EventIds.TRHD };
-                    // Only the first selected competition event picks the layout; FirstOrDefault
-                    // returns null on an empty selection, so reading EventId then throws rather
-                    // than falling back to the vertical layout.
-                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
+                    // Only the first selected competition event picks the layout; an empty
+                    // selection reads as Unknown and falls back to the vertical layout.
+                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault()?.EventId ?? EventIds.Unknown;
                     if(l.Contains(name)) {
                         Report.Name = "HorizontalPlacementReport.rdlc";
                     }
@@ -618,7 +617,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             else if (Report.Title == "Points Entry Report") {
                 if (EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
                     var l = new List<EventIds> { EventIds.GB, EventIds.SB, EventIds.BR};
-                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
+                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault()?.EventId ?? EventIds.Unknown;
                     if (l.Contains(name)) {
                         Report.Name = "RoughstockPointsEntryReport.rdlc";
                     }
@@ -633,7 +632,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             else if(Report.Title == "NFR Go-Round Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
                     var l = new List<EventIds> { EventIds.TD, EventIds.TRHL, EventIds.TRHD };
-                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
+                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault()?.EventId ?? EventIds.Unknown;
                     if(l.Contains(name)) {
                         Report.Name = "NfrGoRoundReportTeamRoping.rdlc";
                     }
@@ -648,7 +647,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
             else if(Report.Title == "NFR Printer Report") {
                 if(EventCompetitionSelection != null && EventCompetitionSelection.AllSelectedCompetitionEvents != null) {
                     var l = new List<EventIds> { EventIds.TD, EventIds.TRHL, EventIds.TRHD };
-                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault().EventId;
+                    EventIds name = EventCompetitionSelection.AllSelectedCompetitionEvents.FirstOrDefault()?.EventId ?? EventIds.Unknown;
                     if(l.Contains(name)) {
                         Report.Name = "NfrGoRoundReportTeamRoping.rdlc";
                     }
