@@ -307,16 +307,16 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                                 switch(r.ChoiceValues) {
                                     case "EventSelections": {
                                         var values = r.Choices as List<ParameterValue<EventSelectionIds>>;
-                                        // "All" is marked selected while any other choice is
-                                        // unselected and cleared once all others are selected;
+                                        // "All" is cleared while any other choice is unselected
+                                        // and marked selected once all others are selected;
                                         // this runs before the clicked box is handled, so clicking
                                         // "All" itself then sets or clears every choice, "All"
                                         // included.
                                         if (values.Where(x => x.Key != "All").Any(y => !y.Selected)) {
-                                            values.Where(x => x.Key == "All").First().Selected = true;
+                                            values.Where(x => x.Key == "All").First().Selected = false;
                                         }
                                         else {
-                                            values.Where(x => x.Key == "All").First().Selected = false;
+                                            values.Where(x => x.Key == "All").First().Selected = true;
                                         }
 
                                         // Comparing Content by text means a checkbox with null
@@ -334,10 +334,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels {
                                     case "Competitions": {
                                         var values = r.Choices as List<ParameterValue<int>>;
                                         if (values.Where(x => x.Key != "All").Any(y => !y.Selected)) {
-                                            values.Where(x => x.Key == "All").First().Selected = true;
+                                            values.Where(x => x.Key == "All").First().Selected = false;
                                         }
                                         else {
-                                            values.Where(x => x.Key == "All").First().Selected = false;
+                                            values.Where(x => x.Key == "All").First().Selected = true;
                                         }
 
                                         if (itemSource.Content.ToString() == "All") {
