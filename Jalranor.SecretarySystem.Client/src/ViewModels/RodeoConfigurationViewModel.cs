@@ -191,8 +191,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
 			if (RodeoTypes != null && RodeoTypes.Any() && ActiveRodeo != null)
 			{
-				// RodeoTypeId.Value throws if the active rodeo has no rodeo type stored.
-				RodeoTypeSelection = RodeoTypes.FirstOrDefault(t => t.RodeoTypeId == ActiveRodeo.RodeoTypeId.Value);
+				// A rodeo with no rodeo type stored matches nothing and takes the fallback below.
+				RodeoTypeSelection = RodeoTypes.FirstOrDefault(t => t.RodeoTypeId == ActiveRodeo.RodeoTypeId);
 			}
 
 			// Falls back to a Standard type that is not an item of RodeoTypes, so
