@@ -1750,9 +1750,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                 // Check for refunded entry fee and reverse
                 if (fee.FeeCodeId == Common.Enum.FeeCodeIds.Entry && userFees != null)
                 {
-                    // Any existing entry fee of this contestant counts, matched on fee code alone.
-                    // A refunded one is reinstated, and no second entry fee is added either way.
-                    var refundableFee = userFees.Fees.FirstOrDefault(f => f.FeeCodeId == Common.Enum.FeeCodeIds.Entry);
+                    // An existing entry fee of this contestant for this event counts. A refunded one
+                    // is reinstated, and no second entry fee is added either way.
+                    var refundableFee = userFees.Fees.FirstOrDefault(f => f.FeeCodeId == Common.Enum.FeeCodeIds.Entry && f.EventId == fee.EventId);
                     if (refundableFee != null)
                     {
                         if (refundableFee.Refunded)
