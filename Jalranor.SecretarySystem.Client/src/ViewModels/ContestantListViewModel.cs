@@ -827,9 +827,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 					}
 					if (await StandingsService.AllRidesComplete(cEvts))
 					{
-						// The go type is read from the first gathered competition event and not
-						// from the event in this pass.
-						if (selectedCompEvents.FirstOrDefault().GoType == GoType.GoRounds)
+						// The go type is read from the first gathered competition event of the
+						// event in this pass.
+						if (selectedCompEvents.FirstOrDefault(c => c.EventId == evt.EventId).GoType == GoType.GoRounds)
 						{
 							var dayMoney = await DayMoneyCalculationService.GetDayMoneyAsync(ActiveRodeo.RodeoId, evt.EventId, cEvts);
 							dayMoney.CompetitionEventIds = cEvts;
