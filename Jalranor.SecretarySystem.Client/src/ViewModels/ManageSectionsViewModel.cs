@@ -140,6 +140,8 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 			SelectedEventIds = messageEventIds;
 
 			var competitionEvents = await CompetitionEventService.GetByEventRodeo(RodeoId, SelectedEventIds);
+			CompetitionEvents.Clear();
+			CompetitionEvents.AddRange(competitionEvents.Select(c => c.Copy<CompetitionEvent, CompetitionEventModel>()));
 			var eventEntries = await EventEntryService.GetByCompetitionEvent(competitionEvents);
 			var sections = await BuildSectionsAsync(competitionEvents, eventEntries);
 			// Section zero is kept apart from the numbered list, so only sections numbered above
