@@ -46,6 +46,9 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 
         public StockViewModel()
         {
+            this.StockService = IoC.Get<IStockService>();
+            this.ContractorService = IoC.Get<IContractorService>();
+            this.WindowManager = IoC.Get<IWindowManager>();
             this.DeliveryTypes = new ObservableCollection<SelectionModelBase<DeliveryType>>();
             this.AnimalTypes = new ObservableCollection<SelectionModelBase<AnimalTypeIds>>();
             this.InspectedStatusTypes = new ObservableCollection<SelectionModelBase<StockInspectedStatus>>();
