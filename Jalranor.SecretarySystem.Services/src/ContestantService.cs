@@ -212,10 +212,10 @@ namespace Jalranor.SecretarySystem.Services
                 throw new ApplicationException("Error adding contestant, no member information sent in");
             }
 
-            // The lookup uses only the member number and does not filter by rodeo, so a member
-            // with this number in any rodeo blocks the add.
+            // Members are copied per rodeo, so only a member with this number in this rodeo blocks
+            // the add.
             var contestant = uow.Members
-                .FirstOrDefault(m => m.MemberNumber == model.Contestant.MemberNumber);
+                .FirstOrDefault(m => m.MemberNumber == model.Contestant.MemberNumber && m.RodeoId == rodeoId);
 
 
             // Is this member already in this rodeo
@@ -228,6 +228,7 @@ namespace Jalranor.SecretarySystem.Services
 
             // Copy the values
             contestant = CopyModelToEntity(model, contestant);
+            contestant.RodeoId = rodeoId;
 
             uow.Members.Add(contestant);
 

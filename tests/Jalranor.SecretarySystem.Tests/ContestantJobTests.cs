@@ -258,6 +258,28 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(("Ada", "Zane", 11, OrganizationIds.WPRA, CardTypeIds.WPRACard), (saved.FirstName, saved.LastName, saved.MemberNumber, saved.OrganizationId, saved.CardTypeId));
         }
 
+        [Fact]
+        public async Task AddContestant_AddsAMemberNumberHeldInAnotherRodeo_ToThisRodeo()
+        {
+            var rodeo = CreateRodeo(out _);
+            int otherRodeoId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var other = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Other Rodeo", StartDate = new DateTime(2024, 8, 1), EndDate = new DateTime(2024, 8, 1) });
+                unitOfWork.SaveChanges();
+                AddMember(unitOfWork, other.RodeoId, "Ada", "Zane", 11);
+                unitOfWork.SaveChanges();
+                otherRodeoId = other.RodeoId;
+            }
+            var model = new RodeoContestantModel { RodeoId = rodeo.RodeoId, Contestant = new Member { FirstName = "Ada", LastName = "Zane", MemberNumber = 11, CardTypeId = CardTypeIds.JALRANORCard } };
+
+            var member = await IoC.Get<IContestantService>().AddContestant(rodeo.RodeoId, model);
+
+            Assert.Equal(rodeo.RodeoId, member.RodeoId);
+            Assert.NotNull(await IoC.Get<IContestantService>().GetMember(rodeo.RodeoId, member.MemberId));
+            await Assert.ThrowsAsync<ApplicationException>(() => IoC.Get<IContestantService>().AddContestant(rodeo.RodeoId, model));
+        }
+
         private static Rodeo CreateRodeo(out int competitionEventId)
         {
             TestDatabase.CreateFresh();
