@@ -225,6 +225,13 @@ namespace Jalranor.SecretarySystem.Services.Factories.Save
 												{
 													findReriderHistory.EventEntry.CompetitionEventId = findCompetitionEvent.CompetitionEventId;
 												}
+												else
+												{
+													// A new record is linked to the mapped member's entry
+													// in the matched competition event.
+													var memberId = saveOperationArgs.SSToLocalContestantMapping[rerideHistory.MemberId ?? 0].MemberId;
+													findReriderHistory.EventEntryId = UnitOfWork.EventEntries.Where(x => x.CompetitionEventId == findCompetitionEvent.CompetitionEventId && x.MemberId == memberId).Select(x => x.EventEntryId).FirstOrDefault();
+												}
 												findReriderHistory.StockId = findStock?.StockId ?? 0;
 												findReriderHistory.CompetitionPosition = rerideHistory.CompetitionPosition;
 												findReriderHistory.GoPosition = rerideHistory.GoPosition;
