@@ -56,10 +56,11 @@ namespace Jalranor.SecretarySystem.Services
             // These are the member's other entries in the same event across all non-performance
             // go-rounds, with this entry left out. If this entry has no competition event, the
             // query returns nothing.
+            var eventId = eventEntry.CompetitionEvent?.EventId;
             var allTurnoutEntries =
                 await uow.EventEntries.AsQueryable().Include(nameof(EventEntry.CompetitionEvent)).Where(x =>
                     eventEntry.CompetitionEventId != null && x.CompetitionEventId != null &&
-                    x.CompetitionEvent.EventId == eventEntry.CompetitionEvent.EventId &&
+                    x.CompetitionEvent.EventId == eventId &&
                     x.MemberId == eventEntry.MemberId &&
                     x.EventEntryId != eventEntry.EventEntryId &&
                     x.CompetitionEvent.GoType != GoType.LongGo).ToListAsync();

@@ -76,5 +76,28 @@ namespace Jalranor.SecretarySystem.Tests
                 Assert.Equal(go1Id, unitOfWork.EventEntries.Single(e => e.EventEntryId == entry.EventEntryId).OriginalCompetitionEventId);
             }
         }
+
+        [Fact]
+        public async Task Turnout_OfAnEntryWithoutACompetitionEvent_StoresTheCode()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+
+            int entryId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Test Rodeo", StartDate = DateTime.Today, EndDate = DateTime.Today });
+                var entry = unitOfWork.EventEntries.Add(new EventEntry { Rodeo = rodeo, CompetitionPosition = 1, GoPosition = 1 });
+                unitOfWork.SaveChanges();
+                entryId = entry.EventEntryId;
+            }
+
+            await IoC.Get<IEventEntryService>().Turnout(entryId, TurnoutCodeIds.DoctorRelease);
+
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Equal(TurnoutCodeIds.DoctorRelease, unitOfWork.EventEntries.Single(e => e.EventEntryId == entryId).TurnoutCodeId);
+            }
+        }
     }
 }
