@@ -96,7 +96,7 @@ namespace Jalranor.SecretarySystem.Services
                                                                 && (x.TurnoutCodeId == null || (x.TurnoutCodeId != null && x.TurnoutCodeId == TurnoutCodeIds.Unknown))).ToList();
             var otherEventEntries = findEventEntry != null
                 ? memberEventEntries.Where(x => x.EventEntryId != findEventEntry.EventEntryId).ToList()
-                : new List<EventEntry>();
+                : memberEventEntries;
             
             // Team id and number are captured before deletion, because the entry and its team link
             // are gone afterwards.

@@ -241,6 +241,32 @@ namespace Jalranor.SecretarySystem.Tests
             }
         }
 
+        [Fact]
+        public async Task ApplyRemoval_OfAGoWithoutAnEntry_KeepsTheFeesOfTheEntryStillInTheEvent()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, _) = AddRodeo();
+            int feeId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var hale = unitOfWork.Members.Single(m => m.RodeoId == rodeoId && m.MemberNumber == 2001);
+                var fee = unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, MemberId = hale.MemberId, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Entry, Amount = 150m });
+                unitOfWork.SaveChanges();
+                feeId = fee.FeeId;
+            }
+
+            // The office removes the contestant from go 2, where no entry was drawn; the go 1 entry stays.
+            var removal = new MoveItemModel { IsDelete = true, Description = "Remove from go 2", EventId = EventIds.BB.ToZensavanEventId(), MemberNumber = 2001, PersonId = 92011, MemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 2, OriginalPerfNumber = 1, MoveTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(removal);
+            await ApplyAsync(rodeoId, row, removal.MemberNumber);
+
+            Assert.True(row.ProcessedSuccess, string.Join("; ", row.ProcessedErrorMessages));
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.False(unitOfWork.Fees.Single(f => f.FeeId == feeId).Refunded);
+            }
+        }
+
         /// <summary>
         /// What ApplySelectedList loads up front and hands to the service for one selected row.
         /// </summary>
