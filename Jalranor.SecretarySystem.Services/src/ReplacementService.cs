@@ -114,7 +114,7 @@ namespace Jalranor.SecretarySystem.Services
                                                        ? true
                                                        : (eventId == null)
                                                            ? (ce.RodeoId == rodeoId && validEventIds.Contains(ce.EventId.Value))
-                                                           : (ce.EventId == eventId)) &&
+                                                           : (ce.RodeoId == rodeoId && ce.EventId == eventId)) &&
                                                    (((m.CardLevelId == Enums.CardLevelIds.CardGold ||
                                                    m.CardLevelId == Enums.CardLevelIds.CardSilver))
                                                        ? true

@@ -298,6 +298,28 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Null(await replacementService.GetReplacementHistory(rodeoId, hankId));
         }
 
+        [Fact]
+        public async Task ReplacementCandidates_ForAnEvent_TakeOnlyThisRodeosEntries()
+        {
+            var (rodeoId, _, _) = CreateRodeo();
+            int hankId, rexId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var otherRodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, RodeoTypeId = RodeoTypeIds.Standard, Name = "Other Rodeo", StartDate = new DateTime(2024, 8, 1), EndDate = new DateTime(2024, 8, 2) });
+                var hank = AddRoper(unitOfWork, rodeoId, "Hank", 21, EventIds.TRHD);
+                var rex = AddRoper(unitOfWork, rodeoId, "Rex", 23, EventIds.TRHD);
+                unitOfWork.SaveChanges();
+                // Rex is entered in heading at another rodeo too, under another number.
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = otherRodeo.RodeoId, Member = rex, EventId = EventIds.TRHD, ContestantNumber = 99 });
+                unitOfWork.SaveChanges();
+                (hankId, rexId) = (hank.MemberId, rex.MemberId);
+            }
+
+            var candidates = await IoC.Get<IReplacementService>().GetAllEligibleTeammateEntries(rodeoId, false, EventIds.TRHD, hankId);
+
+            Assert.Equal(23, candidates.Single(c => c.MemberId == rexId).ContestantNumber);
+        }
+
         /// <summary>
         /// Each contestant's competition event, competition position and go position, as stored.
         /// </summary>
