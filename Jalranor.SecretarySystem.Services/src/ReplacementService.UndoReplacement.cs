@@ -76,7 +76,7 @@ namespace Jalranor.SecretarySystem.Services
                                 var parent = CompetitionEventService.GetChildCompetitionEvents(
                                         history.RodeoId,
                                         uow.CompetitionEvents.FirstOrDefault(
-                                            c => c.CompetitionEventId == history.CompetitionEventId))?.First(c => c.HasQuit == false);
+                                            c => c.CompetitionEventId == history.CompetitionEventId))?.FirstOrDefault(c => c.HasQuit == false);
 
                                 if (parent != null)
                                 {
@@ -93,15 +93,18 @@ namespace Jalranor.SecretarySystem.Services
                         // The partner takes the opposite event and sequence slot of the member
                         // still on the original team: a TieDown member at sequence 1 gets
                         // Breakaway at sequence 2.
-                        var newMember = new TeamMember
+                        if (otherMember != null)
                         {
-                            TeamId = team1.TeamId,
-                            MemberId = otherMember.MemberId,
-                            EventId = team1.EventId == Jalranor.Common.Enum.EventIds.TD ? Jalranor.Common.Enum.EventIds.LB : Jalranor.Common.Enum.EventIds.TD,
-                            SequenceNumber = team1.SequenceNumber == 1 ? 2 : 1
-                        };
+                            var newMember = new TeamMember
+                            {
+                                TeamId = team1.TeamId,
+                                MemberId = otherMember.MemberId,
+                                EventId = team1.EventId == Jalranor.Common.Enum.EventIds.TD ? Jalranor.Common.Enum.EventIds.LB : Jalranor.Common.Enum.EventIds.TD,
+                                SequenceNumber = team1.SequenceNumber == 1 ? 2 : 1
+                            };
 
-                        uow.TeamMembers.Add(newMember);
+                            uow.TeamMembers.Add(newMember);
+                        }
 
                         var otherTeamMembers = uow.TeamMembers.Where(t => t.TeamId == history.TeamId2).ToList();
                         uow.TeamMembers.RemoveRange(otherTeamMembers);
