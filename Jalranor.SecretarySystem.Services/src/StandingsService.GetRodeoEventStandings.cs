@@ -357,10 +357,10 @@ namespace Jalranor.SecretarySystem.Services
                                         turnouts.Add(tm.Member, null);
                                     }
                                 }
-                                // Rows are built only for members entered in a selected
-                                // competition event or Go. With nothing selected, showHighlightRow
-                                // stays false and no rows are produced.
-                                if (showHighlightRow)
+                                // With a competition event or Go selected, rows are built only for
+                                // members entered in it; with nothing selected, every member gets a
+                                // row (not highlighted).
+                                if (showHighlightRow || !useStockDogPrecedence)
                                 {
                                     var standing = new StandingModel
                                     {

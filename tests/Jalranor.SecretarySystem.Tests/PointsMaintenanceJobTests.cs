@@ -226,6 +226,21 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task Standings_ListEveryMember_WhenNoGoIsSelected()
+        {
+            // Ann scores 82 and Bo 78; the event's standings are asked for with no go chosen, as
+            // the standings export does.
+            var go = CreateGo();
+            var lines = await LoadPoints(new List<int> { go.CompetitionEventId });
+            await SaveScore(go, lines[0], 40, 42);
+            await SaveScore(go, lines[1], 38, 40);
+
+            var standings = await IoC.Get<IStandingsService>().GetRodeoEventStandings(go.RodeoId, new List<EventIds> { EventIds.BB }, null, null, null);
+
+            Assert.Equal(new[] { ("Ann", (decimal?)82m), ("Bo", 78m) }, standings.Select(s => (s.Team.Members.Single().Member.FirstName, s.GoScoreOrTime)).OrderBy(s => s.Item1));
+        }
+
+        [Fact]
         public void RideCodes_ListsAllCodes_OrOnlyDisqualifiedAndInjured()
         {
             TestDatabase.CreateFresh();
