@@ -124,6 +124,20 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task DownloadAll_FailsWhenTheServerCannotSendTheStandings()
+        {
+            const int rodeoId = 9005;
+            var container = SignIn();
+            WriteRodeo("rodeos.json", "download", rodeoId, CurrentSeasonId());
+            // Not a list: the server answers the paged standings download with an error.
+            CentralWebApi.Write($"rodeos/{rodeoId}/download/Standing.json", new { Error = "broken" });
+
+            var result = await container.GetInstance<IDownloadRunner>().RunAsync(rodeoId, DateTime.MinValue, new List<DownloadType>());
+
+            Assert.False(result.Success);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task Restore_SavesTheRodeoFromTheRestoreLists()
         {
             const int rodeoId = 9002;

@@ -51,7 +51,7 @@ namespace Jalranor.SecretarySystem.Services.WebApi
             }
 
             // Pages start at 0 and are requested until a page comes back empty or fails. A failed
-            // page ends the loop quietly and returns what was gathered, while other actions throw.
+            // page throws, as a failed request of any other action does.
             if (action == DownloadAction.Standing) //get paged data
             {
                 var result = new List<T>();
@@ -73,6 +73,11 @@ namespace Jalranor.SecretarySystem.Services.WebApi
                         url = url + "/partial";
                     }
                     response = WebApiHelper.Get<List<T>>(url, true);
+                }
+
+                if (!response.Success)
+                {
+                    throw response.Exception ?? new Exception($"Error in {action} Download: {(string.IsNullOrWhiteSpace(response.UserMessage) ? response.StatusCode.ToString() : response.UserMessage.Trim())}");
                 }
 
                 return result;
