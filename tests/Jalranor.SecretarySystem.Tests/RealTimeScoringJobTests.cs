@@ -34,7 +34,7 @@ namespace Jalranor.SecretarySystem.Tests
 
             await realTimeScoring.ProcessScores(rodeo.RodeoId, rides.Select(r => r.RideResultId).ToList(), new List<int>(), new List<int>());
             var stored = JsonConvert.DeserializeObject<List<RodeoScoreModel>>(File.ReadAllText(Path.Combine(data, "scores.json"))).Where(s => s.RodeoId == rodeo.ZensavanRodeoId);
-            Assert.Equal(new[] { ("Roper, Cy", "9.4", (string)null), ("Roper, Dee", "8.1", null) }, stored.Select(s => (s.ContestantName, s.TotalTime, s.TotalScore)));
+            Assert.Equal(new[] { ("Roper, Cy", "9.4", (string)null), ("Roper, Dee", "8.1", null) }, stored.OrderBy(s => s.ContestantName).Select(s => (s.ContestantName, s.TotalTime, s.TotalScore)));
 
             // Clearing Dee's score removes her ride; its removal is sent and leaves the queue.
             await IoC.Get<IRideResultService>().RemoveRides(new List<RideResult> { rides[1] });
