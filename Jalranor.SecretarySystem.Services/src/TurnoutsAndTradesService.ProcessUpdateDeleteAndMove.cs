@@ -41,7 +41,7 @@ namespace Jalranor.SecretarySystem.Services
             // event.
             var eventIds = EventService.GetMappedChildEvents(nextItem.EventId);
             var relevantCompEventIds = compEvents.Where(x => eventIds.Contains(x.EventId)).Select(x => x.CompetitionEventId).ToList() ?? new List<int>();
-            var relevantRideResults = rideResults.Where(x => x.CompetitionEventId.HasValue && relevantCompEventIds.Contains(x.CompetitionEventId.Value) && x.RideCodeId.HasValue).ToList();
+            var relevantRideResults = rideResults.Where(x => x.CompetitionEventId.HasValue && relevantCompEventIds.Contains(x.CompetitionEventId.Value)).ToList();
             var relevantRideResultsExist = false;
             if (relevantRideResults != null && relevantRideResults.Any()){
                 foreach (var rr in relevantRideResults){

@@ -267,6 +267,30 @@ namespace Jalranor.SecretarySystem.Tests
             }
         }
 
+        [Fact]
+        public async Task ApplyRemoval_OfAGoWithAScoreButNoRideCode_IsRefusedAndKeepsTheEntry()
+        {
+            RodeoDownloadTests.SignIn();
+            var (rodeoId, entryId) = AddRodeo();
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var entry = unitOfWork.EventEntries.Single(e => e.EventEntryId == entryId);
+                unitOfWork.Rides.Add(new RideResult { RodeoId = rodeoId, CompetitionEventId = entry.CompetitionEventId, EventEntry = entry, MemberId = entry.MemberId.Value, JudgesSheetNumber = 1, TotalScore = 80m });
+                unitOfWork.SaveChanges();
+            }
+
+            // The go has been ridden (a score, no ride code), so the office's removal must be turned down.
+            var removal = new MoveItemModel { IsDelete = true, Description = "Remove from go 1", EventId = EventIds.BB.ToZensavanEventId(), MemberNumber = 2001, PersonId = 92011, MemberCardTypeId = CardTypeIds.JALRANORCard, OriginalGoNumber = 1, OriginalPerfNumber = 1, MoveTime = DateTime.Now };
+            var row = new TurnoutListServiceModel(removal);
+            await ApplyAsync(rodeoId, row, removal.MemberNumber);
+
+            Assert.False(row.ProcessedSuccess);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.True(unitOfWork.EventEntries.Any(e => e.EventEntryId == entryId));
+            }
+        }
+
         /// <summary>
         /// What ApplySelectedList loads up front and hands to the service for one selected row.
         /// </summary>
