@@ -36,11 +36,12 @@ namespace Jalranor.SecretarySystem.Services
                         (r.EventId == EventIds.GB || r.EventId == EventIds.PoleBending) &&
                         trMemberIds.Contains(r.MemberId))
                     .Select(r => r.MemberId)
+                    .Distinct()
                     .OrderBy(r => r)
                     .ToListAsync();
 
-                // This counts entry rows, not distinct members, so a member entered in both
-                // BarrelHorse and Poles adds two.
+                // This counts distinct members, as the gross figure does, so a member entered in
+                // both BarrelHorse and Poles adds one.
                 model.GrossTRContestants = trContestants.Count();
             }
 

@@ -347,6 +347,34 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(new[] { (1, 30m), (2, 30m), (3, 30m) }, dayMoney.OrderBy(c => c.GoNumber).Select(c => (c.GoNumber, c.Amount)));
         }
 
+        [Fact]
+        public async Task RodeoFinancials_ATourMemberInBothTourEvents_IsTakenOnceFromTheGrossContestants()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.BB);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // The Poles tour event, whose ProCom fee (20) is below the main one (50).
+                unitOfWork.Events.Add(new Event { EventId = EventIds.PoleBending, OrganizationId = OrganizationIds.JALRANOR, Code = "PB", Description = "Pole Bending", DisplayOrder = 13, EventType = EventType.Timed, AnimalType = AnimalTypeIds.NA });
+                unitOfWork.EventFeeConfigurations.Add(new EventFeeConfiguration { RodeoId = rodeoId, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Procom, Amount = 50m });
+                unitOfWork.EventFeeConfigurations.Add(new EventFeeConfiguration { RodeoId = rodeoId, EventId = EventIds.PoleBending, FeeCodeId = FeeCodeIds.Procom, Amount = 20m });
+                // Ada rides bareback; Tess, on the tour, is entered in both BarrelHorse and Poles.
+                var ada = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, FirstName = "Ada", LastName = "Rider", MemberNumber = 1 });
+                var tess = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeoId, FirstName = "Tess", LastName = "Rider", MemberNumber = 2 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = ada, EventId = EventIds.BB, ContestantNumber = 1 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = tess, EventId = EventIds.GB, ContestantNumber = 2 });
+                unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = tess, EventId = EventIds.PoleBending, ContestantNumber = 2 });
+                unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, Member = ada, EventId = EventIds.BB, FeeCodeId = FeeCodeIds.Procom, Amount = 50m });
+                unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, Member = tess, EventId = EventIds.PoleBending, FeeCodeId = FeeCodeIds.Procom, Amount = 20m });
+                unitOfWork.SaveChanges();
+            }
+
+            var financials = await IoC.Get<IRodeoFinancialService>().GetRodeoFinancials(rodeoId);
+
+            Assert.Equal((1, 1), (financials.GrossJalranorContestants, financials.GrossTRContestants));
+        }
+
         /// <summary>
         /// FinancialConfigurationViewModel.UpdateButton with a new default appearance fee typed in
         /// (RefreshData, CheckForEventConfigChange, the save of the linked configurations).
