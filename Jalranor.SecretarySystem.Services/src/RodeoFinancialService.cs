@@ -215,16 +215,19 @@ namespace Jalranor.SecretarySystem.Services
                 }
 
                 // This step runs only for whole-organization counts. A listed BarrelHorse or Poles
-                // entry each adds one to the entry count before it is compared again. For example,
-                // 3 events with 2 matching entries and one BarrelHorse entry gives 3 == 3, so the
-                // member counts.
+                // entry each adds one to the entry count before it is compared again, unless a listed
+                // go-round 1 entry of that event is already in the entry count. For example, 3 events
+                // with 2 matching entries and one BarrelHorse entry listed only in go-round 2 gives
+                // 3 == 3, so the member counts.
                 if (eventIds == null)
                 {
                     var barrelHorseCount = await UnitOfWork.EventEntries.CountAsync(c =>
                         c.RodeoId == rodeoId &&
                         c.MemberId == turnedOutMemberId &&
                         c.CompetitionEvent.EventId == EventIds.GB &&
-                        jalranorContestantFilter.Contains(c.TurnoutCodeId));
+                        jalranorContestantFilter.Contains(c.TurnoutCodeId) &&
+                        !UnitOfWork.EventEntries.Any(g => g.RodeoId == rodeoId && g.MemberId == turnedOutMemberId && g.CompetitionEvent.GoNumber == 1 &&
+                            g.CompetitionEvent.EventId == EventIds.GB && jalranorContestantFilter.Contains(g.TurnoutCodeId)));
 
                     if (barrelHorseCount > 0)
                     {
@@ -242,7 +245,9 @@ namespace Jalranor.SecretarySystem.Services
                         c.RodeoId == rodeoId &&
                         c.MemberId == turnedOutMemberId &&
                         c.CompetitionEvent.EventId == EventIds.PoleBending &&
-                        jalranorContestantFilter.Contains(c.TurnoutCodeId));
+                        jalranorContestantFilter.Contains(c.TurnoutCodeId) &&
+                        !UnitOfWork.EventEntries.Any(g => g.RodeoId == rodeoId && g.MemberId == turnedOutMemberId && g.CompetitionEvent.GoNumber == 1 &&
+                            g.CompetitionEvent.EventId == EventIds.PoleBending && jalranorContestantFilter.Contains(g.TurnoutCodeId)));
 
                     if (polesCount > 0)
                     {

@@ -375,6 +375,40 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal((1, 1), (financials.GrossJalranorContestants, financials.GrossTRContestants));
         }
 
+        [Fact]
+        public async Task RodeoFinancials_ABarrelRacerStillInAnotherEvent_IsNoDrawOut()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var rodeoId = AddRodeo(EventIds.GB, EventIds.LB);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1 });
+                var barrels = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.GB, GoNumber = 1, GoType = GoType.LongGo });
+                var breakaway = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = EventIds.LB, GoNumber = 1, GoType = GoType.LongGo });
+                // The turned-out code, as the turnout code download stores it.
+                unitOfWork.TurnoutCodes.Add(new TurnoutCode { TurnoutCodeId = TurnoutCodeIds.TurnedOut, Code = "TO", Description = "Turned Out" });
+                // Both turned out of the barrels and had the ProCom fee refunded; Bea still ropes in breakaway.
+                foreach (var name in new[] { "Bea", "Cy" })
+                {
+                    var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.WPRACard, RodeoId = rodeoId, FirstName = name, LastName = "Racer", MemberNumber = name[0] });
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = EventIds.GB, ContestantNumber = name[0] });
+                    unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = barrels, Member = member, CompetitionPosition = name[0], TurnoutCodeId = TurnoutCodeIds.TurnedOut });
+                    unitOfWork.Fees.Add(new Fee { RodeoId = rodeoId, Member = member, EventId = EventIds.GB, FeeCodeId = FeeCodeIds.Procom, Amount = 20m, Refunded = true });
+                    if (name == "Bea")
+                    {
+                        unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = EventIds.LB, ContestantNumber = name[0] });
+                        unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = breakaway, Member = member, CompetitionPosition = 1 });
+                    }
+                }
+                unitOfWork.SaveChanges();
+            }
+
+            var financials = await IoC.Get<IRodeoFinancialService>().GetRodeoFinancials(rodeoId);
+
+            Assert.Equal(1, financials.WpraDrawOuts);
+        }
+
         /// <summary>
         /// FinancialConfigurationViewModel.UpdateButton with a new default appearance fee typed in
         /// (RefreshData, CheckForEventConfigChange, the save of the linked configurations).
