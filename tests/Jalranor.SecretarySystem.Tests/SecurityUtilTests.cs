@@ -36,11 +36,26 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(LogLevel.Warn, logger.Item.LogLevel);
         }
 
+        [Fact]
+        public void LoggerBase_DebugWithTaskType_IsNotWrittenWhileDebugIsDisabled()
+        {
+            var logger = new NoDebugLogger();
+
+            logger.Debug(LogTaskType.Unknown, "debug");
+
+            Assert.Null(logger.Item);
+        }
+
         private class LastItemLogger : LoggerBase
         {
             public ApplicationLogItem Item { get; private set; }
 
             public override void Log(ApplicationLogItem item) => Item = item;
+        }
+
+        private class NoDebugLogger : LastItemLogger
+        {
+            protected override bool IsLogLevelEnabled(LogLevel level) => level != LogLevel.Debug;
         }
     }
 }

@@ -55,20 +55,20 @@ namespace Jalranor.Common.Logging
             }
         }
 
-        /// <summary>
-        /// This overload skips the level check.
-        /// </summary>
         public virtual void Debug(LogTaskType taskType, string message, object obj = null)
         {
-            ApplicationLogItem item = new ApplicationLogItem
+            if (IsLogLevelEnabled(LogLevel.Debug))
             {
-                TaskType = taskType,
-                Message = message,
-                LogLevel = LogLevel.Debug,
-                UserName = UserName,
-                Detail = new ApplicationLogDetail { Item = obj }
-            };
-            Log(item);
+                ApplicationLogItem item = new ApplicationLogItem
+                {
+                    TaskType = taskType,
+                    Message = message,
+                    LogLevel = LogLevel.Debug,
+                    UserName = UserName,
+                    Detail = new ApplicationLogDetail { Item = obj }
+                };
+                Log(item);
+            }
         }
 
         public void Debug(LogTaskType taskType, string message, string view, string control, object item, string changedText)
@@ -566,7 +566,7 @@ namespace Jalranor.Common.Logging
 
         /// <summary>
         /// The default lets every level through. Overriding it only affects overloads that call it,
-        /// and the Error, Fatal and item-building overloads never do.
+        /// and the Error, Fatal and most item-building overloads never do.
         /// </summary>
         protected virtual bool IsLogLevelEnabled(LogLevel level) => true;
 
