@@ -42,6 +42,7 @@ namespace Jalranor.SecretarySystem.Tests
             var logger = new NoDebugLogger();
 
             logger.Debug(LogTaskType.Unknown, "debug");
+            logger.Debug(LogTaskType.Unknown, "debug", 1);
 
             Assert.Null(logger.Item);
         }

@@ -88,21 +88,23 @@ namespace Jalranor.Common.Logging
         }
 
         /// <summary>
-        /// Skips the level check. A rodeoId of 0 is kept here, because this path never applies the
-        /// 0 to null mapping.
+        /// A rodeoId of 0 is kept here, because this path never applies the 0 to null mapping.
         /// </summary>
         public virtual void Debug(LogTaskType taskType, string message, int rodeoId, object obj = null)
         {
-            ApplicationLogItem item = new ApplicationLogItem
+            if (IsLogLevelEnabled(LogLevel.Debug))
             {
-                TaskType = taskType,
-                Message = message,
-                LogLevel = LogLevel.Debug,
-                RodeoId = rodeoId,
-                UserName = UserName,
-                Detail = new ApplicationLogDetail { Item = obj }
-            };
-            Log(item);
+                ApplicationLogItem item = new ApplicationLogItem
+                {
+                    TaskType = taskType,
+                    Message = message,
+                    LogLevel = LogLevel.Debug,
+                    RodeoId = rodeoId,
+                    UserName = UserName,
+                    Detail = new ApplicationLogDetail { Item = obj }
+                };
+                Log(item);
+            }
         }
 
         public void Debug(LogTaskType taskType, string message, string view, string control, object item, string changedText, int rodeoId)
