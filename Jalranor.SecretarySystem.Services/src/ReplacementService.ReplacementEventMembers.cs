@@ -42,12 +42,12 @@ namespace Jalranor.SecretarySystem.Services
             var events = unitOfWork.ContestantEvents.Include(ce => ce.Member).Include(ce => ce.Member.CardType).Include(ce => ce.Event);
             var teamMembers = unitOfWork.TeamMembers;
 
-            // This is a left join to TeamMembers. Keeping rows where TeamMember is null leaves
-            // only the entries in this event whose member has no team partner.
+            // This is a left join to TeamMembers on member and rodeo. Keeping rows where TeamMember
+            // is null leaves only the entries in this event whose member is on no team at this rodeo.
             var query = events.GroupJoin(
                                       teamMembers,
-                                      ce => ce.MemberId,
-                                      tm => tm.MemberId,
+                                      ce => new { ce.MemberId, ce.RodeoId },
+                                      tm => new { tm.MemberId, RodeoId = tm.Team.RodeoId.Value },
                                       (x, y) => new { ContestantEvent = x, TeamMembers = y })
                                   .SelectMany(
                                       x => x.TeamMembers.DefaultIfEmpty(),

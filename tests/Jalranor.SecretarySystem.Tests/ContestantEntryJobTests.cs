@@ -320,6 +320,27 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(23, candidates.Single(c => c.MemberId == rexId).ContestantNumber);
         }
 
+        [Fact]
+        public async Task ReplacementEventMembers_PassOverTeamsOfAnotherRodeo()
+        {
+            var (rodeoId, _, _) = CreateRodeo();
+            int rexId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var otherRodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, RodeoTypeId = RodeoTypeIds.Standard, Name = "Other Rodeo", StartDate = new DateTime(2024, 8, 1), EndDate = new DateTime(2024, 8, 2) });
+                var rex = AddRoper(unitOfWork, rodeoId, "Rex", 23, EventIds.TRHD);
+                // Rex roped on a team at another rodeo.
+                var team = unitOfWork.Teams.Add(new Team { Rodeo = otherRodeo, Name = "Team 1", Number = 1, TeamTypeId = TeamTypeIds.Event });
+                unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = rex, EventId = EventIds.TRHD, SequenceNumber = 1 });
+                unitOfWork.SaveChanges();
+                rexId = rex.MemberId;
+            }
+
+            var members = await ((Jalranor.SecretarySystem.Services.ReplacementService)IoC.Get<IReplacementService>()).GetReplacementEventMembersAsync(rodeoId, (int)EventIds.TRHD, 0);
+
+            Assert.Equal(rexId, members.Single().MemberId);
+        }
+
         /// <summary>
         /// Each contestant's competition event, competition position and go position, as stored.
         /// </summary>
