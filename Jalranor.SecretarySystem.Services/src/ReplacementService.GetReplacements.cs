@@ -118,7 +118,7 @@ namespace Jalranor.SecretarySystem.Services
                     .Include(a => a.EventEntry.EventTeam);
             // A team qualifies when it has no substitution team and some but not all entries
             // turned out, e.g. 1 of 2; teams holding the original member are left out.
-            // EventId.Value is read here, so a null EventId throws once a team qualifies.
+            // Contestant events in EventId are left out; with no EventId, each one with an event is kept.
             var re = from ce in cer
                      group ce by ce.EventEntry.EventTeam into grouped
                      where grouped.Key.SubstitutionTeamId == null
@@ -126,7 +126,7 @@ namespace Jalranor.SecretarySystem.Services
                         && grouped.Count(ee => ee.EventEntry.TurnoutCodeId != null) < grouped.Count()
                         && (originalMemberId == 0
                         || !grouped.Any(ee => ee.ContestantEvent.MemberId == originalMemberId))
-                     from e in grouped.Where(ee => ee.EventEntry.TurnoutCodeId == null && ee.ContestantEvent.EventId != EventId.Value).Select(ee => ee.ContestantEvent).Distinct()
+                     from e in grouped.Where(ee => ee.EventEntry.TurnoutCodeId == null && ee.ContestantEvent.EventId != EventId).Select(ee => ee.ContestantEvent).Distinct()
                      select e;
             // Nothing is deduplicated across the sources, so one member can appear several times.
             contestantEvents.AddRange(re);
