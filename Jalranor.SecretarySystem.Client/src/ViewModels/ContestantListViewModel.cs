@@ -958,14 +958,14 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
 				var otherTeamMember = teamMembers.FirstOrDefault(t => t.MemberId != SelectedMemberId.Value);
 				if (otherTeamMember != null)
 				{
-					// First() throws if the partner is missing from the loaded list or has no
-					// team-roping entry.
-					var roperRnd = cModels.First(c => c.Contestant.MemberId == otherTeamMember.MemberId)
-						.EventEntryData.First(x => x.CompetitionEvent.Event.EventId == EventIds.TRHD ||
-						x.CompetitionEvent.Event.EventId == EventIds.TRHL);
+					// A partner missing from the loaded list or with no team-roping entry gives
+					// null, as there is no roping turnout of theirs to refuse on.
+					var roperRnd = cModels.FirstOrDefault(c => c.Contestant.MemberId == otherTeamMember.MemberId)
+						?.EventEntryData.FirstOrDefault(x => x.CompetitionEvent != null && (x.CompetitionEvent.Event.EventId == EventIds.TRHD ||
+						x.CompetitionEvent.Event.EventId == EventIds.TRHL));
 					// If the partner already has a turnout code above NotEntered, replacement is
 					// refused.
-					if (roperRnd.TurnoutCodeId > TurnoutCodeIds.Unknown)
+					if (roperRnd?.TurnoutCodeId > TurnoutCodeIds.Unknown)
 					{
 						ShowMessage("Team Roper partner cannot be turned out.");
 						return;
