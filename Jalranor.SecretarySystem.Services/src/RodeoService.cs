@@ -1057,6 +1057,13 @@ namespace Jalranor.SecretarySystem.Services
                     return response;
                 }
 
+                // BackupRider is stored as BackupJudge. The remap comes before the duplicate check
+                // and sequence lookup, so both use the stored type.
+                if (personnel.ContractPersonnelTypeId == ContractPersonnelTypeIds.BackupRider)
+                {
+                    personnel.ContractPersonnelTypeId = ContractPersonnelTypeIds.BackupJudge;
+                }
+
                 // A record with no id or no sequence number counts as new. It is first checked for
                 // an existing member/type/rodeo match and then given a sequence number.
                 if (personnel.ContractPersonnelId <= 0 || personnel.SequenceNumber <= 0)
@@ -1069,16 +1076,8 @@ namespace Jalranor.SecretarySystem.Services
                         return response;
                     }
 
-                    // The sequence is computed for the type as given, before any BackupRider
-                    // remapping below.
+                    // The sequence is computed for the stored type.
                     personnel.SequenceNumber = await GetNextPersonnelSequence(personnel.RodeoId, personnel.ContractPersonnelTypeId, onload);
-                }
-
-                // BackupRider is stored as BackupJudge. The remap comes after the duplicate check
-                // and sequence lookup, which both used BackupRider.
-                if (personnel.ContractPersonnelTypeId == ContractPersonnelTypeIds.BackupRider)
-                {
-                    personnel.ContractPersonnelTypeId = ContractPersonnelTypeIds.BackupJudge;
                 }
 
                 var uow = UnitOfWork;

@@ -71,5 +71,33 @@ namespace Jalranor.SecretarySystem.Tests
 
             Assert.Equal(new[] { StateIds.Wyoming }, (await IoC.Get<IStateService>().GetForRodeo(rodeoId)).Select(s => s.StateId));
         }
+
+        [Fact]
+        public async Task UpdatePersonnel_BackupRiderAlreadyStoredAsBackupJudge_IsRefusedAsDuplicate()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            int rodeoId, memberId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var rodeo = unitOfWork.Rodeos.Add(new Rodeo { RodeoSeasonId = 1, Name = "Cody", RodeoCity = "Cody", StartDate = DateTime.Today, EndDate = DateTime.Today });
+                unitOfWork.ContractPersonnelTypes.Add(new ContractPersonnelType { ContractPersonnelTypeId = ContractPersonnelTypeIds.BackupJudge, Code = "BKJ", Description = "Backup Judge", Sequence = 20 });
+                unitOfWork.SaveChanges();
+                var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.JALRANORCard, RodeoId = rodeo.RodeoId, FirstName = "Bo", LastName = "Backup", MemberNumber = 7 });
+                unitOfWork.SaveChanges();
+                rodeoId = rodeo.RodeoId;
+                memberId = member.MemberId;
+            }
+            var rodeoService = IoC.Get<IRodeoService>();
+
+            Assert.True((await rodeoService.UpdatePersonnel(new ContractPersonnel { RodeoId = rodeoId, MemberId = memberId, ContractPersonnelTypeId = ContractPersonnelTypeIds.BackupRider }, false)).Success);
+            var again = await rodeoService.UpdatePersonnel(new ContractPersonnel { RodeoId = rodeoId, MemberId = memberId, ContractPersonnelTypeId = ContractPersonnelTypeIds.BackupRider }, false);
+
+            Assert.False(again.Success);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                Assert.Single(unitOfWork.ContractPersonnel);
+            }
+        }
     }
 }
