@@ -489,9 +489,10 @@ namespace Jalranor.SecretarySystem.Services
                         {
                             if (standing.AverageTotal != null && standing.AverageTotal > 0)
                             {
-                                // Average place counts rows with a strictly higher total, so a
-                                // higher total always ranks better, even for times.
-                                var tmpPlaceIndex = standings.Count(x => x.AverageTotal > standing.AverageTotal);
+                                // Average place counts rows with a strictly better total, as the
+                                // Go place does: a higher total for scores, a lower positive one
+                                // for times.
+                                var tmpPlaceIndex = standings.Count(x => useScore ? x.AverageTotal > standing.AverageTotal : x.AverageTotal > 0 && x.AverageTotal < standing.AverageTotal);
                                 standing.AveragePlace = tmpPlaceIndex + 1;
 
                                 var resultCount = standings.Count(x => x.AverageTotal == standing.AverageTotal) - 1;

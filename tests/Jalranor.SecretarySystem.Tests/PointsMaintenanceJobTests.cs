@@ -241,6 +241,25 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task Standings_PlaceTheFastestAverageFirst_ForATimedEvent()
+        {
+            // Ann runs 9.5 and Bo 8.1 in a tie-down go that has an average.
+            var go = CreateGo(EventIds.TD);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                unitOfWork.EventConfigurations.Single(c => c.RodeoId == go.RodeoId).HasAverage = true;
+                unitOfWork.SaveChanges();
+            }
+            var lines = await LoadPoints(new List<int> { go.CompetitionEventId });
+            await SaveScore(go, lines[0], 0, 0, 9.5m);
+            await SaveScore(go, lines[1], 0, 0, 8.1m);
+
+            var standings = await IoC.Get<IStandingsService>().GetRodeoEventStandings(go.RodeoId, new List<EventIds> { EventIds.TD }, null, null, null);
+
+            Assert.Equal(new[] { ("Ann", (int?)2), ("Bo", 1) }, standings.Select(s => (s.Team.Members.Single().Member.FirstName, s.AveragePlace)).OrderBy(s => s.Item1));
+        }
+
+        [Fact]
         public void RideCodes_ListsAllCodes_OrOnlyDisqualifiedAndInjured()
         {
             TestDatabase.CreateFresh();
