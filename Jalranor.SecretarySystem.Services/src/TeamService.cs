@@ -256,8 +256,7 @@ namespace Jalranor.SecretarySystem.Services
             var uow = UnitOfWork;
 
             var newTeam = uow.Teams.Create();
-            // The team type is always Event here, whatever teamType is passed.
-            newTeam.TeamTypeId = TeamTypeIds.Event;
+            newTeam.TeamTypeId = teamType;
             newTeam.RodeoId = rodeoId;
             // Numbers run per rodeo from the current highest; with teams 1, 2 and 5 the new team
             // is 6 and named "Team 6". With no teams yet the max is null, so numbering starts at

@@ -75,6 +75,22 @@ namespace Jalranor.SecretarySystem.Tests
         }
 
         [Fact]
+        public async Task CreateTeam_StoresTheRequestedTeamType()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            int rodeoId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                rodeoId = AddRopingGo(unitOfWork).rodeo.RodeoId;
+            }
+
+            var team = await IoC.Get<ITeamService>().CreateTeam(rodeoId, new List<TeamMember>(), TeamTypeIds.Circuit);
+
+            Assert.Equal(TeamTypeIds.Circuit, IoC.Get<ITeamService>().GetTeamType(team.TeamId));
+        }
+
+        [Fact]
         public async Task AverageEligibility_FromACacheOfBothRopingEvents_CountsOnlyTheTeamsOfTheEvent()
         {
             TestDatabase.CreateFresh();
