@@ -466,11 +466,11 @@ namespace Jalranor.SecretarySystem.Services
 
         public async Task<Team> GetTeamWithMembers(List<int> memberIds, int rodeoid)
         {
-            // Matches teams of any rodeo holding any of the given members; the first such team is
+            // Matches the rodeo's teams holding any of the given members; the first such team is
             // returned, or null.
             var teamids = await UnitOfWork.TeamMembers.Where(x => memberIds.Contains(x.MemberId)).Select(x => x.TeamId).ToListAsync();
 
-            return await UnitOfWork.Teams.Where(t => teamids.Contains(t.TeamId)).FirstOrDefaultAsync();
+            return await UnitOfWork.Teams.Where(t => t.RodeoId == rodeoid && teamids.Contains(t.TeamId)).FirstOrDefaultAsync();
         }
 
         #endregion

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Jalranor.Common.Enum;
 using Jalranor.SecretarySystem.Data;
 using Jalranor.SecretarySystem.Data.Local.Entity;
+using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Xunit;
 
@@ -88,6 +89,26 @@ namespace Jalranor.SecretarySystem.Tests
             var team = await IoC.Get<ITeamService>().CreateTeam(rodeoId, new List<TeamMember>(), TeamTypeIds.Circuit);
 
             Assert.Equal(TeamTypeIds.Circuit, IoC.Get<ITeamService>().GetTeamType(team.TeamId));
+        }
+
+        [Fact]
+        public async Task GetTeamWithMembers_LeavesOutTeamsOfAnotherRodeo()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            int laterRodeoId, hankId;
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                // Hank roped on team 1 at an earlier rodeo.
+                var earlier = AddRopingGo(unitOfWork).rodeo;
+                var hank = AddMember(unitOfWork, earlier.RodeoId, "Hank", 21, EventIds.TRHD);
+                var team = unitOfWork.Teams.Add(new Team { RodeoId = earlier.RodeoId, Name = "Team 1", Number = 1, TeamTypeId = TeamTypeIds.Event });
+                unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = hank, EventId = EventIds.TRHD, SequenceNumber = 1 });
+                unitOfWork.SaveChanges();
+                (laterRodeoId, hankId) = (AddRopingGo(unitOfWork).rodeo.RodeoId, hank.MemberId);
+            }
+
+            Assert.Null(await ((TeamService)IoC.Get<ITeamService>()).GetTeamWithMembers(new List<int> { hankId }, laterRodeoId));
         }
 
         [Fact]
