@@ -444,7 +444,7 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
                             SelectedContestantModel = ContestantModels.FirstOrDefault(c => c.Members.Contains(SelectedEventEntry.Member));
                         }
                     }
-                });
+                }).Unwrap().ContinueWith(t => LoggerService.Instance.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
