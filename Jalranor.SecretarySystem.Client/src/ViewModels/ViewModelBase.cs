@@ -645,7 +645,10 @@ namespace Jalranor.SecretarySystem.Client.ViewModels
             dialog.ShowCancelButton = showCancelButton;
             dialog.ShowYesButton = showYesButton;
             dialog.ShowNoButton = showNoButton;
+            dialog.OkButtonText = okButtonText;
             dialog.CancelButtonText = cancelButtonText;
+            dialog.YesButtonText = yesButtonText;
+            dialog.NoButtonText = noButtonText;
 
             //Track the page view.
             LoggerService.Instance.DataLoggerService.TrackPageView(dialog.Title);
