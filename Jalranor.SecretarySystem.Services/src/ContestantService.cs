@@ -824,7 +824,7 @@ namespace Jalranor.SecretarySystem.Services
                 // For every other type, the candidates are the master records linked to that
                 // contract personnel type.
                 var ret = uow.ContractPersonnelTypes.FirstOrDefault(c => c.ContractPersonnelTypeId == contractPersonnelTypeId);
-                mmids = ret?.MemberMasters.Select(c => c.MemberMasterId);
+                mmids = ret?.MemberMasters.Select(c => c.MemberMasterId) ?? Enumerable.Empty<int>();
             }
             var members = await uow.MemberMasters
                 .Where(m => mmids.Contains(m.MemberMasterId))

@@ -280,6 +280,14 @@ namespace Jalranor.SecretarySystem.Tests
             await Assert.ThrowsAsync<ApplicationException>(() => IoC.Get<IContestantService>().AddContestant(rodeo.RodeoId, model));
         }
 
+        [Fact]
+        public async Task ContestantAdd_ContractPersonnelOfATypeWithNoRow_ListsNoOne()
+        {
+            CreateRodeo(out _);
+
+            Assert.Empty(await IoC.Get<IContestantService>().GetAvailableContractPersonnel(ContractPersonnelTypeIds.Unknown));
+        }
+
         private static Rodeo CreateRodeo(out int competitionEventId)
         {
             TestDatabase.CreateFresh();
