@@ -9,6 +9,7 @@ using Jalranor.SecretarySystem.Data;
 using Jalranor.SecretarySystem.Services;
 using Jalranor.SecretarySystem.Services.Contracts;
 using Jalranor.SecretarySystem.Services.Download;
+using Jalranor.SecretarySystem.Services.Download.Downloaders;
 using Jalranor.SecretarySystem.Services.WebApi;
 using Xunit;
 
@@ -154,6 +155,18 @@ namespace Jalranor.SecretarySystem.Tests
 
             Assert.True(result.Success, result.ErrorMessage);
             AssertRodeoRows(rodeoId, result.RodeoId);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Restore_RestoresTheRodeosStockContractorsBeforeItsStock()
+        {
+            const int rodeoId = 9006;
+            var runner = (DownloadRunner)SignIn().GetInstance<IDownloadRunner>();
+            WriteRodeo("restore-rodeos.json", "restore", rodeoId, CurrentSeasonId());
+
+            Assert.True((await runner.RunRestoreAsync(rodeoId)).Success);
+
+            Assert.Contains(runner.Downloaders.OfType<RodeoStockContractorDownloader>().Single(), runner.Downloaders.OfType<StockDownloader>().Single().Dependencies);
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace Jalranor.SecretarySystem.Services.Download.Downloaders
 
         public override List<Type> GetDependencies()
         {
-            return new List<Type> { typeof(RodeoDownloader), typeof(ContractorDownloader), typeof(EventConfigurationDownloader), typeof(RodeoStockContractor) };
+            return new List<Type> { typeof(RodeoDownloader), typeof(ContractorDownloader), typeof(EventConfigurationDownloader), typeof(RodeoStockContractorDownloader) };
         }
 
         public override bool AppliesTo(DownloadType type)
