@@ -58,16 +58,16 @@ namespace Jalranor.SecretarySystem.Services
 
             replacementEvents.AddRange(query);
 
-            // Takes only first-round (GoNumber 1) entries, limited to the linked events when any
-            // were found. The join to ContestantEvents matches on member only, not on event or
-            // rodeo.
+            // Takes only this rodeo's first-round (GoNumber 1) entries, limited to the linked events
+            // when any were found. The join to this rodeo's ContestantEvents matches on member only,
+            // not on event.
             var eventEntriesJoin = unitOfWork.EventEntries
                 .Include(ee => ee.EventTeam)
                 .Include(ee => ee.CompetitionEvent)
-                .Where(ee => ee.CompetitionEvent.GoNumber == 1 &&
+                .Where(ee => ee.RodeoId == rodeoId && ee.CompetitionEvent.GoNumber == 1 &&
                              (eventIds.Count() < 1 || eventIds.Contains(ee.CompetitionEvent.EventId)))
                 .Join(
-                    unitOfWork.ContestantEvents,
+                    unitOfWork.ContestantEvents.Where(ce => ce.RodeoId == rodeoId),
                     ee => ee.MemberId,
                     ce => ce.MemberId,
                     (ee, ce) => new { ContestantEvent = ce, EventEntry = ee })

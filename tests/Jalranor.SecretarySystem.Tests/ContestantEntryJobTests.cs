@@ -334,6 +334,12 @@ namespace Jalranor.SecretarySystem.Tests
                 unitOfWork.TeamMembers.Add(new TeamMember { Team = team, Member = rex, EventId = EventIds.TRHD, SequenceNumber = 1 });
                 unitOfWork.SaveChanges();
                 rexId = rex.MemberId;
+                // There his partner turned out of the first go, and he did not.
+                var heeling = unitOfWork.CompetitionEvents.Add(new CompetitionEvent { Rodeo = otherRodeo, Competition = unitOfWork.Competitions.Add(new Competition { Rodeo = otherRodeo, CompetitionType = CompetitionType.Performance, CompetitionNumber = "1", Description = "Perf 1", SequenceNumber = 1, StartDate = otherRodeo.StartDate }), EventId = EventIds.TRHL, GoNumber = 1, GoType = GoType.LongGo });
+                var lou = AddRoper(unitOfWork, otherRodeo.RodeoId, "Lou", 22, EventIds.TRHL);
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = otherRodeo.RodeoId, CompetitionEvent = heeling, OriginalCompetitionEvent = heeling, Member = lou, EventTeam = team, CompetitionPosition = 1, GoPosition = 1, TurnoutCodeId = TurnoutCodeIds.VisibleInjury });
+                unitOfWork.EventEntries.Add(new EventEntry { RodeoId = otherRodeo.RodeoId, CompetitionEvent = heeling, OriginalCompetitionEvent = heeling, Member = rex, EventTeam = team, CompetitionPosition = 2, GoPosition = 2 });
+                unitOfWork.SaveChanges();
             }
 
             var members = await ((Jalranor.SecretarySystem.Services.ReplacementService)IoC.Get<IReplacementService>()).GetReplacementEventMembersAsync(rodeoId, (int)EventIds.TRHD, 0);
