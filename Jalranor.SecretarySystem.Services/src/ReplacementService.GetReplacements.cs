@@ -108,7 +108,7 @@ namespace Jalranor.SecretarySystem.Services
                      select ee;
 
             var joined2 = from er2 in er
-                          join ce in uow.ContestantEvents
+                          join ce in uow.ContestantEvents.Where(c => c.RodeoId == rodeoId)
                               on er2.MemberId equals ce.MemberId
                           select new { ContestantEvent = ce, EventEntry = er2 };
             var cer = joined2
