@@ -159,7 +159,7 @@ namespace Jalranor.SecretarySystem.Services
             };
 
             var turnOuts = await UnitOfWork.Fees
-                .Where(f => f.FeeCodeId == FeeCodeIds.Procom && f.Refunded == true)
+                .Where(f => f.RodeoId == rodeoId && f.FeeCodeId == FeeCodeIds.Procom && f.Refunded == true)
                 .Select(m => m.MemberId)
                 .Distinct()
                 .ToListAsync();

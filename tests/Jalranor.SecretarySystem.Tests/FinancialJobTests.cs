@@ -409,6 +409,31 @@ namespace Jalranor.SecretarySystem.Tests
             Assert.Equal(1, financials.WpraDrawOuts);
         }
 
+        [Fact]
+        public async Task RodeoFinancials_AProComFeeRefundedAtAnotherRodeo_MakesNoDrawOutHere()
+        {
+            TestDatabase.CreateFresh();
+            AppServices.Create();
+            var otherRodeoId = AddRodeo();
+            var rodeoId = AddRodeo(EventIds.GB, EventIds.LB);
+            using (var unitOfWork = new SecretarySystemUnitOfWork())
+            {
+                var competition = unitOfWork.Competitions.Add(new Competition { RodeoId = rodeoId, CompetitionType = CompetitionType.Performance, Description = "Perf 1", SequenceNumber = 1 });
+                unitOfWork.TurnoutCodes.Add(new TurnoutCode { TurnoutCodeId = TurnoutCodeIds.TurnedOut, Code = "TO", Description = "Turned Out" });
+                // Di turned out of both events here, but her ProCom fee was refunded at another rodeo only.
+                var member = unitOfWork.Members.Add(new Member { CardTypeId = CardTypeIds.WPRACard, RodeoId = rodeoId, FirstName = "Di", LastName = "Racer", MemberNumber = 4 });
+                foreach (var eventId in new[] { EventIds.GB, EventIds.LB })
+                {
+                    unitOfWork.ContestantEvents.Add(new ContestantEvent { RodeoId = rodeoId, Member = member, EventId = eventId, ContestantNumber = 4 });
+                    unitOfWork.EventEntries.Add(new EventEntry { RodeoId = rodeoId, CompetitionEvent = new CompetitionEvent { RodeoId = rodeoId, Competition = competition, EventId = eventId, GoNumber = 1, GoType = GoType.LongGo }, Member = member, CompetitionPosition = 1, TurnoutCodeId = TurnoutCodeIds.TurnedOut });
+                }
+                unitOfWork.Fees.Add(new Fee { RodeoId = otherRodeoId, Member = member, EventId = EventIds.GB, FeeCodeId = FeeCodeIds.Procom, Amount = 20m, Refunded = true });
+                unitOfWork.SaveChanges();
+            }
+
+            Assert.Equal(0, (await IoC.Get<IRodeoFinancialService>().GetRodeoFinancials(rodeoId)).WpraDrawOuts);
+        }
+
         /// <summary>
         /// FinancialConfigurationViewModel.UpdateButton with a new default appearance fee typed in
         /// (RefreshData, CheckForEventConfigChange, the save of the linked configurations).
